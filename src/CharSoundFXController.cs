@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Holds no behaviour.
+/// </summary>
+public class CharSoundFXController : MonoBehaviour
+{
+}

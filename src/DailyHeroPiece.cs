@@ -1,0 +1,5 @@
+public class DailyHeroPiece {
+
+	public int resetTS;
+	public int[] bIDs;
+}

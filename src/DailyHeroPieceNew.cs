@@ -1,0 +1,5 @@
+public class DailyHeroPieceNew {
+
+	public int resetTS;
+	public int bID;
+}

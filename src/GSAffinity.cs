@@ -1,0 +1,6 @@
+using Core;
+
+[System.Serializable]
+public class GSAffinity : GSStaticData<GSAffinity> {
+
+}

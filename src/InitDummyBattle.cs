@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no logic; calling initDummyData has no effect.
+/// </summary>
+public class InitDummyBattle {
+    public static void initDummyData(){
+    }
+}

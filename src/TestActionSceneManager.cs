@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class TestActionSceneManager : MonoBehaviour
+{
+
+	// Use this for initialization
+	void Start ()
+	{
+		// Starts the assigned action once when the scene starts; it does nothing if none is set.
+		if (ac != null)
+		{
+			ac.startAction();
+		}
+	}
+
+	[SerializeField] private ActionController ac;
+}
