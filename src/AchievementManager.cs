@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using System;
-using Facebook.Unity;
 using UnityEngine.SocialPlatforms;
 using Core;
 

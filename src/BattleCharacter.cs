@@ -4,9 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Core;
-using DataTypes;
-using Raids;
-using buttons;
 
 /// <summary>
 /// Fighter in a battle. Sorting a list of these gives turn order, fastest first.

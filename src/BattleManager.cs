@@ -1030,7 +1030,7 @@ public class BattleManager : MonoBehaviour
         // result.
         foreach(BattleCharacter character in needPassives)
         {
-            character.ApplyPassives();
+            character.ApplyPassives(false, false);
         }
         foreach (BattleCharacter character in needPassives)
         {
@@ -1272,8 +1272,8 @@ public class BattleManager : MonoBehaviour
         var skill = Skill.FromStaticSkill(weatherStaticSkill, target.character, -1);
         EffectProcessor casterProcessor = new EffectProcessor(skill.SpawnCasterEffects(target, target), true);
         EffectProcessor targetProcessor = new EffectProcessor(skill.SpawnEffects(target, target), true);
-        casterProcessor.processEverything(target, target);
-        targetProcessor.processEverything(target, target);
+        casterProcessor.processEverything(target, target, true);
+        targetProcessor.processEverything(target, target, true);
     }
 
     //Action Select

@@ -8,11 +8,7 @@ using UnityEngine.UI;
 using Core;
 using ServerObjects;
 using DB;
-using BlitzD20.Brawl;
 using I2.Loc;
-using BlitzD20.Party;
-using BlitzD20.Player.Achievements;
-using Blitz.Notes;
 
 public class BattleUIManager : MonoBehaviour
 {
@@ -140,7 +136,7 @@ public class BattleUIManager : MonoBehaviour
 			}
 			else
 			{
-				BattleManager.Instance().EndBattle();
+				BattleManager.Instance().EndBattle(false);
 			}
 		}
 	}

@@ -149,7 +149,7 @@ public class CharSetup
             }
 			// Any boss in the wave switches placement to plain index order, with bosses on their
 			// own boss slot.
-			if(enemyInfo.bossType != BattleInitChar.BossType.None)
+			if(enemyInfo.bossType != BattleInitChar.BossType.NotBoss)
 			{
 				playMonsterMovingSound = false;
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ArabicSupport;
 using Core;
 
 using Debug = UnityEngine.Debug;

@@ -44,7 +44,7 @@ public class CurrencyExplosionManager : MonoBehaviour
         animFrom.SetParent(((MonoBehaviour)handler).transform, true);
 
         ((MonoBehaviour)handler).GetComponentInChildren<Image>(true).sprite = iconSprite;
-        LocUtil.AssignText(((MonoBehaviour)handler).GetComponentInChildren<Text>(true), string.Format("+{0}", Util.FormatNumber(amount)));
+        LocUtil.AssignText(((MonoBehaviour)handler).GetComponentInChildren<Text>(true), string.Format("+{0}", Core.Util.FormatNumber(amount)));
         ((MonoBehaviour)handler).gameObject.SetActive(true);
         handler.PlayAnimation(true);
     }

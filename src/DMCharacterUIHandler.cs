@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Core;
-using Core.Events;
 using Core.UI;
 
 using I2.Loc;

@@ -1,6 +1,5 @@
 using Core;
 using DB;
-using Dungeon;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

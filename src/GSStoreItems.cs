@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using GameSparks.Core;
 using System.Linq;
-using GameSparks;
 using I2.Loc;
 using System.Security.Cryptography;
 using LitJson;

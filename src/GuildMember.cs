@@ -1,4 +1,3 @@
-using BlitzkriegConstants;
 using UnityEngine;
 
 public class GuildMember

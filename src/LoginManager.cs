@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DSAPIModel;
 using I2.Loc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using UnityEngine;
+using ca.melvario.analytics;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

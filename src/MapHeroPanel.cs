@@ -1,6 +1,5 @@
 using Core.UI;
 using DB;
-using Spriter2UnityDX;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using VoxelBusters.DebugPRO;
 
 /// <summary>
 /// Holds one GameMenu per menu type, from scene children or from the event menus asset bundle.

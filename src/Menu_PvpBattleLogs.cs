@@ -1,7 +1,7 @@
 using UnityEngine;
 using ServerObjects;
 using DB;
-using DB.PvpDB;
+using static DB.PvpDB;
 
 public class menu_PvpBattleLogs : GameMenu, IGameMenu
 {

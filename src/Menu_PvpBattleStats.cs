@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
-using DB.PvpDB;
+using static DB.PvpDB;
 
 public class menu_PvpBattleStats : GameMenu, IGameMenu
 {

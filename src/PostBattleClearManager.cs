@@ -194,8 +194,8 @@ public class PostBattleClearManager : Singleton<PostBattleClearManager>
         {
             m_TimeSlice = 5;
 
-            long downloaded, size;
-            ABMs.GetBytes(out downloaded, out size);
+            long downloaded = 0, size = 0;
+            ABMs.GetBytes(ref downloaded, ref size);
 
             // A total size of 0 means nothing needs downloading, so the download text is hidden
             // instead of showing 0 of 0 bytes.

@@ -1,6 +1,4 @@
-using GameStates;
 using ServerObjects;
-using ServerObjects.JSON;
 using System;
 using System.Collections.Generic;
 using System.Linq;

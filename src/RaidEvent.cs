@@ -1,7 +1,4 @@
-using GameStates;
 using ServerObjects;
-using ServerObjects.JSON;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 

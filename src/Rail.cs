@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using DragonBones; 
 using Core;
 
 /// <summary>

@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Core;
-using Mod;
-using BBData;
 
 /// <summary>
 /// Owns the player controller and one opponent controller per wave; opponent rails are generated as

@@ -1,5 +1,4 @@
 using ServerObjects;
-using ServerObjects.JSON;
 using UnityEngine;
 
 [System.Serializable]

@@ -30,7 +30,7 @@ public class RegenerateEffect : Effect
             return 0;
         }
 
-        ApplyHealEffect();
+        ApplyHealEffect(-1);
 
         if (DoFX)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SW.UI.Extensions;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

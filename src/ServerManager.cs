@@ -13,7 +13,6 @@ using Newtonsoft.Json.Converters;
 
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
-using MaterialUI;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;

@@ -25,12 +25,12 @@ public class SkillManager : MonoBehaviour
 		// If no controller, we do the effects on all targets and we're done
 		if (skill.controller == null && overrideNullController)
 		{
-			List<BattleCharacter> targetBattleCharacters = GetSkillHitTargets(skill, battleCharacter, target);
-			List<EffectProcessor> processors = EffectProcessor.UseSkillOnAllTargets(skill, battleCharacter, targetBattleCharacters);
+			List<BattleCharacter> hitTargets = GetSkillHitTargets(skill, battleCharacter, target);
+			List<EffectProcessor> processors = EffectProcessor.UseSkillOnAllTargets(skill, battleCharacter, hitTargets);
 
-			for (int i = 0; i < targetBattleCharacters.Count; i++)
+			for (int i = 0; i < hitTargets.Count; i++)
 			{
-				processors[i].processEverything(battleCharacter, targetBattleCharacters[i], true);
+				processors[i].processEverything(battleCharacter, hitTargets[i], true);
 			}
 
 			yield break;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Core;
 using System.Collections.Generic;
 using System.Linq;
 

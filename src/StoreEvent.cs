@@ -1,5 +1,4 @@
 using I2.Loc;
-using menu;
 using AOT;
 
 /// <summary>
@@ -78,7 +77,7 @@ public class StoreEvent : GSStoreEvent, ISchedulable
         GSStoreItems storeItem = DB.StoreDB.GetStoreItem(storeEvent.storeItemID);
         if (storeItem == null)
         {
-            Debug.LogError("listItem_TrackerBadge.OpenStoreEventMenu: Store event with id \"" + storeEvent.id + "\" has an invalid store item id \"" + storeEvent.storeItemID + "\".");
+            UnityEngine.Debug.LogError("listItem_TrackerBadge.OpenStoreEventMenu: Store event with id \"" + storeEvent.id + "\" has an invalid store item id \"" + storeEvent.storeItemID + "\".");
             return;
         }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Core;
 using DB;
 using Debug = UnityEngine.Debug;
-using BG;
 
 public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 {

@@ -5,6 +5,7 @@ using I2.Loc;
 using ServerObjects;
 using UI;
 using UnityEngine;
+using ca.melvario.analytics;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;

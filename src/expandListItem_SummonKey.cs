@@ -3,12 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UMA;
 using Spine.Unity;
 using UI;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using MaterialRigging;
 
 public class expandListItem_SummonKey : ExpandableListItem
 {

@@ -1,4 +1,3 @@
-using Blitz;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.UI;
-using ArabicSupport;
 using I2.Loc;
 
 using DB;

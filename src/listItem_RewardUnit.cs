@@ -3,9 +3,7 @@ using UnityEngine;
 using I2.Loc;
 using UnityEngine.UI;
 using Spine.Unity;
-using DataGeneratedTypes;
 using Core;
-using Core.UI.ListHelpers;
 
 /// <summary>
 /// Post-battle hero row showing level, power and experience gain; Setup fills the static state and

@@ -1,11 +1,8 @@
 using System;
-using JetBrains.Annotations;
 using Core;
-using Core.UI.ListHelpers;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using DataGeneratedTypes;
 
 /// <summary>
 /// Row data for the season leaderboard; the list orders entries by the user's rank.

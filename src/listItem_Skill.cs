@@ -261,7 +261,7 @@ public class listItem_Skill : MonoBehaviour
 		// Walks the skill lists in dictionary order and stops at the first that holds an entry
 		// exactly one awaken level below the next awakening. The count and level reported are for
 		// the list where the loop stopped, or the last list searched.
-		foreach( KeyValuePair<int, List<GSSkill>> kvp in m_Character.rawSkills )
+		foreach( KeyValuePair<string, List<GSSkill>> kvp in m_Character.rawSkills )
 		{
 			m_RequiredSkillLevelCount = kvp.Value.Count;
 			m_RequiredSkillLevel = m_RequiredSkillLevelCount;

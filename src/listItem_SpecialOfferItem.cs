@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using DB;
 using System.Collections.Generic;
 using System.Linq;
-using Constants;
 /// <summary>
 /// Populates an individual item for special offers(deals)
 /// </summary>

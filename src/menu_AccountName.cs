@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Text.RegularExpressions;
 using ServerObjects;
-using BlitzDataModel;
 
 public class menu_AccountName : GameMenu, IGameMenu {
 

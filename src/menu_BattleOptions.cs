@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using BlitzDataModel;
 using Core;
 using I2.Loc;
 

@@ -1,7 +1,5 @@
-using Core.Device;
 using DB;
-using DB.CraftingDB;
-using Devdog.General2;
+using static DB.CraftingDB;
 using ServerObjects;
 using System.Collections.Generic;
 using UnityEngine;

@@ -10,7 +10,7 @@ using DB;
 using Core;
 using ServerObjects;
 using System.Linq;
-using DB.CraftingDB;
+using static DB.CraftingDB;
 using I2.Loc;
 using Spine.Unity;
 

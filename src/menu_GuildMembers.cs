@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using System.Security.Cryptography;
-using ArabicSupport;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 using I2.Loc;
-using Com.Amalgamated.CBG.Blitz;
 using Newtonsoft.Json;
-using Axiom.Core;
 
 public class menu_GuildMembers : GameMenu, IGameMenu
 {

@@ -6,8 +6,6 @@ using System.Linq;
 using I2.Loc;
 using UnityEngine.UI;
 using Core;
-using Core.AssetBundles;
-using Core.Runtime;
 using Spine.Unity;
 using DG.Tweening;
 

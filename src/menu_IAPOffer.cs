@@ -90,7 +90,7 @@ public class menu_IAPOffer : GameMenu,IGameMenu
                 craftable = item.maxQuantity;
             }
             RectTransform itemGO;
-            if (item.currencyType != eCurrencyType.NONE)
+            if (item.currencyType != LocalUser.CurrencyEnum.none)
             {
                 itemGO = listItem_SpecialOfferItem.InstantiateAsGeneric(DB.ItemDB.CurrencySpritePath(item.currencyType), amount, item.item).GetComponent<RectTransform>();
             }

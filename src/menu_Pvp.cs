@@ -1,4 +1,3 @@
-using GameAnalyticsSDK;
 using System;
 using System.Text;
 using I2.Loc;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Stores;
 using System.Linq;
 using ServerObjects;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ServerObjects;
 using System;
-using Made.Characters.Data;
 
 public class menu_PvpVersusMenu : GameMenu, IGameMenu
 {

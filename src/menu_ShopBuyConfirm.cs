@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ECGIAP;
 using ServerObjects;
-using Server;
 using System.Collections;
 using System.Linq;
 using DG.Tweening;

@@ -156,7 +156,7 @@ public class menu_ShopBuyConfirmHeroes : GameMenu, IGameMenu
 		//rareness/rarity
 		txtCost.text = cost.ToString();
 
-		m_userCanAfford = BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coin, cost, false) ? true : false;
+		m_userCanAfford = BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, cost, false) ? true : false;
 		Color currencyCol = Color.white;
 		imgCurrencyType.SetSprite("UI_Eco_Coin");
 		
@@ -173,7 +173,7 @@ public class menu_ShopBuyConfirmHeroes : GameMenu, IGameMenu
 		// Calling with true is the path for the not-enough-coins case instead of a purchase.
 		if (m_rarityData != null && !m_userCanAfford) //dont have currency to buy.
 		{
-			BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coin, m_rarityData.Cost(m_StoreObj.GetCharacter().classID), true);
+			BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, m_rarityData.Cost(m_StoreObj.GetCharacter().classID), true);
 		}
 		else
 		{
@@ -200,7 +200,7 @@ public class menu_ShopBuyConfirmHeroes : GameMenu, IGameMenu
 	{
 		if (m_rarityData == null)
 			return;
-		m_userCanAfford = BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coin, m_rarityData.Cost(m_StoreObj.GetCharacter().classID), false) ? true : false;
+		m_userCanAfford = BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, m_rarityData.Cost(m_StoreObj.GetCharacter().classID), false) ? true : false;
 		if (!m_userCanAfford)
 		{
 			txtCost.color = ColorConstants.outOfResources;

@@ -41,15 +41,15 @@ public class menu_ShopOOR : SubMenu, IGameMenu
 
 		switch (craftCosts.firstCurrencyCost.type)
 		{
-		case (int)LocalUser.UserResoureType.coin:
+		case (int)LocalUser.UserResoureType.coins:
 			currency = "Coins";
 			// Missing amount is cost minus balance cast to int; the balance is truncated if it
 			// exceeds the int range.
-			missingCurrencyAmount = craftCosts.firstCurrencyCost.amount -  (int)CurrencyManager.getCurrency(currencyType.Coins);
+			missingCurrencyAmount = craftCosts.firstCurrencyCost.amount -  (int)CurrencyManager.getCurrency(CurrencyManager.CurrencyType.coins);
 			break;
-		case (int)LocalUser.UserResoureType.crown:
+		case (int)LocalUser.UserResoureType.gold:
 			currency = "Crowns";
-			missingCurrencyAmount = craftCosts.firstCurrencyCost.amount - (int)CurrencyManager.getCurrency(currencyType.Crowns);
+			missingCurrencyAmount = craftCosts.firstCurrencyCost.amount - (int)CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns);
 			break;
 		// A type of -1 marks a non-currency cost; the missing amount then stays 0.
 		case -1:

@@ -728,7 +728,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 		}
 
 		float chance = 0f;
-		if (BattleInitData.gameMode == MenuGameMode.VSDungeon)
+		if (BattleInitData.gameMode == GameMode.DraftDungeon)
 		{
 			chance = GSProperties.ByIdAsFloat("shop preview chance");
 

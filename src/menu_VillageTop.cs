@@ -1,4 +1,3 @@
-using Blitzkit;
 using UnityEngine;
 
 /// <summary>

@@ -214,7 +214,7 @@ public class submenu_HeroCollectionBottomBar : GameMenu, IGameMenu
 		}
 
 		m_HeroMenu.OpenPetInfoMenu(m_SelectedPreview.pet);
-		m_HeroMenu.SetMenuState(MenuStates.MAIN);
+		m_HeroMenu.SetMenuState((int)menu_HeroCollections.MenuState.PROFILE);
 		m_HeroMenu.DeselectSelectedPet();
 	}
 
@@ -269,7 +269,7 @@ public class submenu_HeroCollectionBottomBar : GameMenu, IGameMenu
 
 		if (m_SelectedPreview.pet == null)
 		{
-			m_HeroMenu.SetMenuState(MenuStates.MAIN);
+			m_HeroMenu.SetMenuState((int)menu_HeroCollections.MenuState.PROFILE);
 		}
 		else
 		{

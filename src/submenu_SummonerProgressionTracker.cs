@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Core;
 using DB;
 using I2.Loc;
-using Prime31;
 using UnityEngine;
 using UnityEngine.UI;
 

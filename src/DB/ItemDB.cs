@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MiniJSON;
 using System;
 using Core;
 /// <summary>
@@ -105,7 +104,7 @@ namespace DB {
                     itemCounts[item.ID] = 0;
                 }
 
-                if( item.category == ItemCategory.CURRENCY ) {
+                if( (ItemCategory)item.category == ItemCategory.CURRENCY ) {
                     itemCounts[ item.ID ] += CurrencyAmount( item.ID );
                 }
                 else {
@@ -121,7 +120,7 @@ namespace DB {
         // -------------------------------------------------------------
         public static int LootTokenAmount(int itemID) {
             GSItem item = GetItem(itemID);
-            if (item != null && item.category == ItemCategory.LOOT_TOKEN) {
+            if (item != null && (ItemCategory)item.category == ItemCategory.LOOT_TOKEN) {
                 var attributes = GetItemAttributes(itemID);
                 if (attributes.Count > 0)
                     return attributes[0].val1;
@@ -131,7 +130,7 @@ namespace DB {
 
         public static int CurrencyAmount(int itemID) {
             GSItem item = GetItem(itemID);
-            if (item != null && item.category == ItemCategory.CURRENCY) {
+            if (item != null && (ItemCategory)item.category == ItemCategory.CURRENCY) {
                 var attributes = GetItemAttributes(itemID);
                 if (attributes.Count > 0)
                     return attributes[0].val2;
@@ -153,7 +152,7 @@ namespace DB {
 
             // Every category except BAG and CURRENCY uses the item's own img field.
             string imageName = string.Empty;
-            switch( item.category ) {
+            switch( (ItemCategory)item.category ) {
                 case ItemCategory.LOOT_TOKEN: imageName = item.img; break;
                 case ItemCategory.EXCHANGE_ITEM:
                 case ItemCategory.RECIPE_MATERIAL:

@@ -1,0 +1,20 @@
+/// <summary>
+/// GuildActivityLog.activityType.
+/// </summary>
+public enum ActivityLogType
+{
+	GUILD_CREATED = 1,
+	USER_JOINED,
+	USER_ADDED,
+	USER_LEFT,
+	USER_RANK_CHANGE,
+	USER_DONATE,
+	USER_MESSAGE,
+	USER_KICKED,
+	TITAN_LEVELUP,
+	TITAN_CHANGE,
+	GUILD_GIFT,
+	LEVEL_REACHED,
+	HERO_SUMMONED,
+	SHARED_EVENT
+}

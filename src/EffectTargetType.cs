@@ -1,0 +1,10 @@
+/// <summary>
+/// Whose stats an effect reads (statSourceTarget) or changes (statAffectedTarget).
+/// </summary>
+public enum EffectTargetType
+{
+	None,
+	Caster,
+	Target,
+	PreviousEffect,
+}

@@ -1,0 +1,43 @@
+using Newtonsoft.Json;
+
+/// <summary>
+/// A scheduled experience event, built from its static GSExpEvent record.
+/// </summary>
+public class ExpEvent : GSExpEvent, ISchedulable
+{
+	public static ExpEvent FromStatic(string id, GSSchedule schedule)
+	{
+		ExpEvent e = JsonConvert.DeserializeObject<ExpEvent>(JsonConvert.SerializeObject(GSStaticData<GSExpEvent>.ByID(id)));
+		e.schedule = schedule;
+		return e;
+	}
+
+	public GSSchedule schedule { get; set; }
+	string ISchedulable.Title { get { return Title; } }
+	string ISchedulable.Desc { get { return Desc; } }
+	string ISchedulable.MainBackgroundImage { get { return MainBackgroundImage; } }
+	string ISchedulable.ActionButtonImage { get { return ActionButtonImage; } }
+	string ISchedulable.InfoTooltipID { get { return InfoTooltipID; } }
+	string ISchedulable.RulesTitleText { get { return RulesTitleText; } }
+	string ISchedulable.RulesTooltipHeaderText { get { return RulesTooltipHeaderText; } }
+	string ISchedulable.RulesTooltipInfoText { get { return RulesTooltipInfoText; } }
+
+	public void BadgeClicked()
+	{
+	}
+
+	/// <summary>Shown while one of its bonus periods runs.</summary>
+	public bool BadgeVisible()
+	{
+		return CurrentlyRunningPeriod() != null;
+	}
+
+	public void UpdateNotifications()
+	{
+	}
+
+	public void MarkSeen()
+	{
+		BlitzPlayerPrefs.SetInt("ExpEventSeen" + id, (int)DBTimeHelper.GetCurrentDBTimestamp());
+	}
+}

@@ -1,0 +1,7 @@
+namespace ServerObjects
+{
+	public class DonationBonus
+	{
+		public int itemID;
+	}
+}

@@ -1,0 +1,7 @@
+namespace ServerObjects
+{
+	public class DungeonFloor
+	{
+		public string floorID;
+	}
+}

@@ -1,0 +1,9 @@
+namespace ServerObjects
+{
+	public class GuildGift
+	{
+		public int guildGiftId;
+		public string giftId;
+		public string giverName;
+	}
+}

@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class GuildUnopenedChest
+	{
+		public int titanID;
+		public int titanExp;
+	}
+}

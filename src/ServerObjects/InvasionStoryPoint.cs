@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class InvasionStoryPoint
+	{
+		public string startId;
+		public string endId;
+	}
+}

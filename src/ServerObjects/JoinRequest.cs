@@ -1,0 +1,10 @@
+namespace ServerObjects
+{
+	public class JoinRequest
+	{
+		public int requestID;
+		public int userID;
+		public string username;
+		public long elapsedTime;
+	}
+}

@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class PetUnequippedObj
+	{
+		public int petID;
+		public int unitID;
+	}
+}

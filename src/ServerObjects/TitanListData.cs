@@ -1,0 +1,9 @@
+namespace ServerObjects
+{
+	public class TitanListData
+	{
+		public int titanID;
+		public int level;
+		public int exp;
+	}
+}

@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class UnitSurviveObj
+	{
+		public int classID;
+		public bool survived;
+	}
+}

@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class currAddedObj
+	{
+		public int currencyType;
+		public int amount;
+	}
+}

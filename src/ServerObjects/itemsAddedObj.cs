@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class itemsAddedObj
+	{
+		public int itemID;
+		public int quantity;
+	}
+}

@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class profileStatsObj
+	{
+		public int avatarClassID;
+		public int strongestHeroClassID;
+	}
+}

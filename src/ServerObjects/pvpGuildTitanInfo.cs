@@ -1,0 +1,8 @@
+namespace ServerObjects
+{
+	public class pvpGuildTitanInfo
+	{
+		public int titanID;
+		public int level;
+	}
+}

@@ -1,0 +1,35 @@
+/// <summary>
+/// A character stat that an effect reads or changes; "result" is the previous effect's output.
+/// </summary>
+public enum StatType
+{
+	none,
+	hp,
+	maxHp,
+	maxHpBase,
+	attackPower,
+	attackPowerUnbuffed,
+	defensePower,
+	willPower,
+	willPowerUnbuffed,
+	skillPower,
+	skillPowerUnbuffed,
+	power,
+	damage,
+	defense,
+	defenseUnbuffed,
+	defenseRating,
+	speed,
+	crit,
+	critDamage,
+	evasion,
+	shield,
+	level,
+	raceBonus,
+	raceDefense,
+	affinityBonus,
+	affinityDefense,
+	result,
+	flatValue,
+	fractionValue,
+}

@@ -1,0 +1,127 @@
+// Stand-in for the game's server: each command's answer, the fields its client handler reads, from the record.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	static class Commands
+	{
+		/// <summary>success plus what the command's handler reads; commands not named here change nothing and just succeed.</summary>
+		public static JObject Answer(string cmd, JObject request)
+		{
+			if (cmd == "user.create")
+				return Create();
+			if (cmd == "user.login")
+				return Login(request);
+			JObject answer = new JObject { { "success", true } };
+			long now = Server.Now();
+			if (cmd == "village.getTime")
+			{
+				answer["DBTime"] = now;
+				return answer;
+			}
+			PlayerRecord player = Server.Record;
+			if (player == null)
+				return new JObject { { "success", false }, { "error", "invalid session" } };
+			switch (cmd)
+			{
+				case "village.getDailyRewardTest":
+					answer["remainingSecsUntilNextDay"] = 86400 - now % 86400;
+					break;
+				case "village.doResetableAction":
+					player.resetTimers[(int)request["resetActionType"]] = now;
+					answer["resetTimers"] = ResetTimers(player);
+					break;
+				case "village.getResetableTimers":
+					answer["resetTimers"] = ResetTimers(player);
+					break;
+				case "dev.addKey":
+					AddKeys(player, answer, new Dictionary<int, int> { { (int)request["keyID"], (int)request["quantity"] } });
+					break;
+				case "dev.addKeys":
+					Dictionary<int, int> keys = new Dictionary<int, int>();
+					foreach (JToken key in request["keys"])
+						keys[(int)key] = keys.ContainsKey((int)key) ? keys[(int)key] + 1 : 1;
+					AddKeys(player, answer, keys);
+					break;
+				case "dev.addKeysWithQuantities":
+					AddKeys(player, answer, request["keys"].ToObject<Dictionary<int, int>>());
+					break;
+				case "village.giveUserExp":
+					player.exp += (long)request["amount"];
+					answer["userExpAdded"] = new JArray((long)request["amount"]);
+					break;
+				case "user.changeName":
+				case "user.changeNameWithCost":
+					player.username = (string)request["userName"];
+					break;
+				case "user.getProfile":
+					if ((int)request["targetUserID"] == player.userID)
+					{
+						answer["username"] = player.username;
+						answer["pets"] = new JArray(player.pets.Values);
+					}
+					break;
+				case "user.changeAvatar":
+					player.avatarClassID = (int)request["classID"];
+					break;
+				case "mail.getMail":
+					answer["mail"] = new JArray(player.mail);
+					break;
+				case "mail.getMailEx":
+					answer["mails"] = new JArray(player.mailsEx);
+					break;
+			}
+			return answer;
+		}
+
+		/// <summary>A new account replaces the one held (its ID follows the last); the client keeps ID and pass.</summary>
+		static JObject Create()
+		{
+			int id = Server.Record == null ? 1 : Server.Record.userID + 1;
+			Server.Record = new PlayerRecord { userID = id, pass = Guid.NewGuid().ToString("N"), username = "Player" + id, creationTimestamp = Server.Now() };
+			return new JObject
+			{
+				{ "success", true }, { "loginType", 0 }, { "userID", id }, { "pass", Server.Record.pass },
+				{ "flarePlatformUserID", "" }, { "flarePass", "" }, { "abTest", "" }
+			};
+		}
+
+		static JObject Login(JObject request)
+		{
+			PlayerRecord p = Server.Record;
+			if (p == null || p.userID != (int)request["userID"] || p.pass != (string)request["pass"])
+				return new JObject { { "success", false }, { "error", "invalid login" } };
+			JObject user = new JObject
+			{
+				{ "userID", p.userID }, { "username", p.username }, { "exp", p.exp }, { "creationTimestamp", p.creationTimestamp },
+				{ "currency", JObject.FromObject(p.currency) }, { "items", JObject.FromObject(p.items) }, { "keys", JObject.FromObject(p.keys) },
+				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }
+			};
+			JObject stats = new JObject { { "avatarClassID", p.avatarClassID }, { "strongestHeroClassID", p.strongestHeroClassID } };
+			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats } };
+		}
+
+		static JArray ResetTimers(PlayerRecord player)
+		{
+			JArray timers = new JArray();
+			foreach (KeyValuePair<int, long> t in player.resetTimers)
+				timers.Add(new JObject { { "ID", t.Key }, { "lastResetTS", t.Value } });
+			return timers;
+		}
+
+		/// <summary>keysAdded names each key once per unit added.</summary>
+		static void AddKeys(PlayerRecord player, JObject answer, Dictionary<int, int> keys)
+		{
+			JArray added = new JArray();
+			foreach (KeyValuePair<int, int> k in keys)
+			{
+				player.keys[k.Key] = (player.keys.ContainsKey(k.Key) ? player.keys[k.Key] : 0) + k.Value;
+				for (int i = 0; i < k.Value; i++)
+					added.Add(k.Key);
+			}
+			answer["keysAdded"] = added;
+		}
+	}
+}

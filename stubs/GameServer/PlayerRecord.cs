@@ -1,0 +1,26 @@
+// Stand-in for the game's server: the one player's record it keeps in memory.
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	/// <summary>What the server knows of its one player; commands read it and write it back, nothing more.</summary>
+	public class PlayerRecord
+	{
+		public int userID;
+		public string pass;
+		public string username;
+		public long exp;
+		public long creationTimestamp;
+		public int avatarClassID;
+		public int strongestHeroClassID;
+		public Dictionary<int, long> currency = new Dictionary<int, long>();
+		public Dictionary<int, int> items = new Dictionary<int, int>();
+		public Dictionary<int, int> keys = new Dictionary<int, int>();
+		public Dictionary<int, JObject> units = new Dictionary<int, JObject>();
+		public Dictionary<int, JObject> pets = new Dictionary<int, JObject>();
+		public Dictionary<int, long> resetTimers = new Dictionary<int, long>();
+		public List<JObject> mail = new List<JObject>();
+		public List<JObject> mailsEx = new List<JObject>();
+	}
+}
