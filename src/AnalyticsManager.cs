@@ -939,7 +939,7 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		AddEvent(trackingEvent);
 	}
 
-	public void DoBattleStart(ServerObjects.ServerObj_Response response, string context, string battleType, int enemyOrBattleID, List<int> unitIDs, int energyCost)
+	public void DoBattleStart(ServerObjects.ServerObj_Response response, string context, string battleType, int enemyOrBattleID, List<int> unitIDs, int energyCost = 0)
 	{
 		var trackingEvent = new TrackingEvent("battle_start");
 		trackingEvent.Payload["enemy_id"] = enemyOrBattleID;
@@ -1124,7 +1124,7 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		PurchaseFailed(productName, productId, storeObj.descQuantity, (double)receipt.metadata.localizedPrice, currencyId, transactionId, storeObj.tabID.ToString());
 	}
 
-	public void PurchaseMade(string productName, string productId, int quantity, double price, string currency, string transactionId, string category, float priceUSD)
+	public void PurchaseMade(string productName, string productId, int quantity, double price, string currency, string transactionId, string category, float priceUSD = 0f)
 	{
 		Singleton<Analytics>.Instance.sendPaymentEvent(productName, productId, quantity, price, currency, transactionId, category, "purchase_item", priceUSD, new Dictionary<string, object>());
 		// USD spent is rounded to whole dollars for the server total; 4.99 adds 5.

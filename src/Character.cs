@@ -153,7 +153,7 @@ public class Character : GSCharacter
         }
     }
 
-    public static Character FromCharacter(GSCharacter character, int exp, int rank, int unitID = -1, Dictionary<int, int> unitKeys = null, float currentHp = -1, BattleInitChar.BossType bossType = BattleInitChar.BossType.NotBoss, int entersOnWave = 0)
+    public static Character FromCharacter(GSCharacter character, int exp = 0, int rank = 0, int unitID = -1, Dictionary<int, int> unitKeys = null, float currentHp = -1, BattleInitChar.BossType bossType = BattleInitChar.BossType.NotBoss, int entersOnWave = 0)
     {
         // A JSON round trip deep-copies the static GSCharacter fields into a new Character
         // instance.
@@ -1761,7 +1761,7 @@ public class Character : GSCharacter
         return res;
     }
 
-    public void AddUnitKey(int kID, int q)
+    public void AddUnitKey(int kID, int q = 1)
     {
         if (unitKeys == null)
         {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using ServerObjects;
 
@@ -26,6 +27,10 @@ public class LeaderboardEvent : GSLeaderboardEvent, ISchedulable
 	string ISchedulable.RulesTitleText { get { return RulesTitleText; } }
 	string ISchedulable.RulesTooltipHeaderText { get { return RulesTooltipHeaderText; } }
 	string ISchedulable.RulesTooltipInfoText { get { return RulesTooltipInfoText; } }
+
+	/// <summary>1 when the event has no board of that kind (no rewards of that type), else 0.</summary>
+	[JsonIgnore] public int hideGuild { get { return rewards.Any(r => r.type == TournamentType.guild.ToString()) ? 0 : 1; } }
+	[JsonIgnore] public int hidePersonal { get { return rewards.Any(r => r.type == TournamentType.personal.ToString()) ? 0 : 1; } }
 
 	/// <summary>Keeps the points of each player in the reply's users for the event.</summary>
 	public static void UpdateEntries(string eventID, ServerObj_Response response)

@@ -146,8 +146,8 @@ public class LevelUpSequence : MonoBehaviour
 		{
 			listItem_GenericItemNamed unlockItem =
 				listItem_GenericItemNamed.InstantiateWithSpriteAndName(
-					spriteName: GSLevelUnlock.SpriteNameForFeature(featureID),
-					nameKey: GSLevelUnlock.LocStringForFeature(featureID));
+					spritePath: GSLevelUnlock.SpriteNameForFeature(featureID),
+					name: GSLevelUnlock.LocStringForFeature(featureID));
 
 			RectTransform unlockRect = unlockItem.GetComponent<RectTransform>();
 			unlockRect.SetParent(m_UnlockSlots[m_UnlockCount], true);

@@ -433,7 +433,7 @@ public class LoginManager : MonoBehaviour
                 if (!logObj.success && logObj.errorCode == (int)ServerObjects.ServerError.ACCOUNT_SUSPENDED) {
                     PopupManager.Instance().NewConfirmationPopup(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Issue, I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Banned,
                     I2.Loc.ScriptLocalization.TXT_UI_Generic_OKAY, I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Contact, () => StartSceneManager.RestartGame(), () => {
-                        menu_Options02.CSEmail("Dark Moon Feedback - Account suspended", logObj.userData.userID, logObj.userData.username);
+                        menu_Options02.CSEmail("Dark Moon Feedback - Account suspended", logObj.userData.userID, logObj.userData.username, DB.AccountLevelDB.GetAccountLevel(logObj.userData.exp));
                         StartSceneManager.RestartGame();
                     }, ColorConstants.buttonBlue, ColorConstants.buttonGreen);
                 } else {

@@ -318,7 +318,7 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
         }
 	}
 
-    public void SimpleSetUp(int classID, float power)
+    public void SimpleSetUp(int classID, float power = 0f)
     {
         heroImage = m_CharacterPortrait.GetComponent<Image>();
 

@@ -94,7 +94,7 @@ public class MenuManager : MonoBehaviour
     /// </summary>
     private void LoadMenu(VillageManager.MenuType type)
     {
-        if (type == VillageManager.MenuType.None)
+        if (type == VillageManager.MenuType.Menu_None)
             return;
 
         if (m_Menus.ContainsKey(type))

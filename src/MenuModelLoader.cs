@@ -246,7 +246,7 @@ public class MenuModelLoader : Singleton<MenuModelLoader> {
         }
     }
 
-    public static void ClampHeight(GameObject modelObj, float scale, float maxHeight) {
+    public static void ClampHeight(GameObject modelObj, float scale, float maxHeight = 5.0f) {
         float height = 0.0f;
         var renderers = modelObj.GetComponentsInChildren<Renderer>();
 

@@ -69,6 +69,11 @@ public class PopupManager : MonoBehaviour
         return popup;
     }
 
+    public GenericPopup NewYesNoPopup(string title, string message, UnityAction onYes, UnityAction onNo)
+    {
+        return NewConfirmationPopup(title, message, ScriptLocalization.TXT_UI_Generic_Yes, ScriptLocalization.TXT_UI_Generic_No, onYes, onNo);
+    }
+
     public GenericPopup NewConfirmationPopup(string title, string message, string leftLabel, string rightLabel, UnityAction onLeft, UnityAction onRight, Color leftColor = default(Color), Color rightColor = default(Color))
     {
         GenericPopup popup = Open(title, message);

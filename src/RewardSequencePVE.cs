@@ -379,7 +379,7 @@ public class RewardSequencePVE : MonoBehaviour
 		{
 			num4++;
 			new GSItem().category = 19;
-			XPItemRef = listItem_GenericItem.InstantiateWithSprite("UI_Ico_XP_Icon", mostRecentAcquisition: true, haveRefTransform: false, userXPTarget);
+			XPItemRef = listItem_GenericItem.InstantiateWithSprite("UI_Ico_XP_Icon", showBackground: true, useAlternateBG: false, userXPTarget);
 			XPItemRef.GetComponent<TooltipButton>().SetCustomTooltip(GSStaticData<GSTooltip>.ByID("ListItem_PlayerXP"));
 			m_RewardItems.Add(XPItemRef);
 			XPItemRef.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
@@ -418,7 +418,7 @@ public class RewardSequencePVE : MonoBehaviour
 				num4++;
 				if (num4 <= MAX_ITEM_REWARDS)
 				{
-					listItem_GenericItem listItem_GenericItem = listItem_GenericItem.InstantiateAsItem(key5, BattleOverData.itemsGained[key5], mostRecentAcquisition: true, haveRefTransform: false, BattleOverData.GetBonusItemAmount(key5));
+					listItem_GenericItem listItem_GenericItem = listItem_GenericItem.InstantiateAsItem(key5, BattleOverData.itemsGained[key5], showBackground: true, useAlternateBG: false, BattleOverData.GetBonusItemAmount(key5));
 					m_RewardItems.Add(listItem_GenericItem);
 					listItem_GenericItem.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
 				}
@@ -447,7 +447,7 @@ public class RewardSequencePVE : MonoBehaviour
 				if (num4 <= MAX_ITEM_REWARDS)
 				{
 					int currencyType = BattleOverData.currencyGained[j].currencyType;
-					listItem_GenericItem listItem_GenericItem3 = listItem_GenericItem.InstantiateAsCurrency(currencyType, BattleOverData.currencyGained[j].amount, mostRecentAcquisition: true, showAmty: true, haveRefTransform: false, BattleOverData.GetBonusCurrencyAmount(currencyType));
+					listItem_GenericItem listItem_GenericItem3 = listItem_GenericItem.InstantiateAsCurrency(currencyType, BattleOverData.currencyGained[j].amount, showBackground: true, showCurrencyAmount: true, useAlternateBG: false, BattleOverData.GetBonusCurrencyAmount(currencyType));
 					listItem_GenericItem3.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
 				}
 			}
@@ -740,7 +740,7 @@ public class RewardSequencePVE : MonoBehaviour
 		yield return StartCoroutine(RewardListItemAnimate());
 		if (m_ProgressionEventTracker != null)
 		{
-			m_ProgressionEventTracker.Show(instant: false, submenu_SummonerProgressionTracker.DelayDuration.Immediate);
+			m_ProgressionEventTracker.Show(hideWhenComplete: false, submenu_SummonerProgressionTracker.DelayDuration.Immediate);
 		}
 		if (SkipButton != null)
 		{

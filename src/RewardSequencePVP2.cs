@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using GameCore;
 using I2.Loc;
 using BI = Core.BundleInfo;
 using ST = Core.Str;

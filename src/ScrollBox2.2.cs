@@ -537,7 +537,7 @@ public class ScrollBox2 : MonoBehaviour
                 return item;
             }
         }
-        return null;
+        return default(T);
     }
 
     /// <summary>
@@ -611,7 +611,7 @@ public class ScrollBox2 : MonoBehaviour
         {
             return (T)m_Data[index].listItem.externalListItem;
         }
-        return null;
+        return default(T);
     }
 
     public ScrollBox2DataSource FindLast(Predicate<ScrollBox2DataSource> predicate)

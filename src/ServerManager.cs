@@ -76,7 +76,7 @@ public class ServerManager : MonoBehaviour
 
 	private static readonly float SERVER_DELAY_SHOW_LOAD_TIME = 4.0f;
 
-    private static Boolean useEncryption = true;
+    private static Boolean useEncryption { get { return Settings.encryptRequests; } }
 
     private void Awake()
     {

@@ -14,4 +14,6 @@ public static class Settings
     public static string enviroment;
     public static string language = "EN";
     public static bool loadCustomSettingsScene;
+    /// <summary>Whether ServerManager encrypts its requests; whoever starts the game may turn it off.</summary>
+    public static bool encryptRequests = true;
 }

@@ -59,9 +59,9 @@ public class ShopPurchaseManager: Singleton<ShopPurchaseManager> {
                 ItemBought(selectedItem, resp, currentTab, onSuccess, onFailed, onComplete);
             });
         } else {
-            ServerManager.Instance.SendMSG_villageCraft(selectedItem.craftingID, "store", sourceEventItemId: -10, onSuccess: (ServerObj_Response resp) => {
+            ServerManager.Instance.SendMSG_villageCraft(selectedItem.craftingID, "store", unitID: -10, processedCallback: (ServerObj_Response resp) => {
                 ItemBought(selectedItem, resp, currentTab, onSuccess, onFailed, onComplete);
-            }, craftAmount: 1);
+            }, qty: 1);
         }
     }
 
@@ -73,8 +73,8 @@ public class ShopPurchaseManager: Singleton<ShopPurchaseManager> {
         var costs = StoreDB.CalculateCraftCosts(selectedItem.craftingID);
         // Only the first currency cost is reported, so a mixed-cost item is logged under its first
         // currency alone.
-        var currencyType = costs.firstCurrencyCost.type == (int) Currency.CROWNS ? "Crowns" :
-                           costs.firstCurrencyCost.type == (int) Currency.COINS ? "Coins" :
+        var currencyType = costs.firstCurrencyCost.type == (int) LocalUser.CurrencyEnum.crowns ? "Crowns" :
+                           costs.firstCurrencyCost.type == (int) LocalUser.CurrencyEnum.coins ? "Coins" :
                            "Unknown";
         var storeObjId = "craftingID_" + selectedItem.craftingID.ToString();
 

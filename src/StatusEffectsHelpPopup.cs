@@ -19,6 +19,17 @@ public class StatusEffectsHelpPopup : MonoBehaviour
 	}
 	
 	/// <summary>
+	/// Activates the popup and fades its CanvasGroup back in from transparent, also while paused.
+	/// </summary>
+	public void Show()
+	{
+		gameObject.SetActive(true);
+		CanvasGroup can = GetComponent<CanvasGroup>();
+		can.alpha = 0.0f;
+		can.DOFade(1.0f, 0.2f).SetUpdate(true);
+	}
+
+	/// <summary>
 	/// Fades the popup's CanvasGroup out over 0.2 seconds and only deactivates it once the fade
 	/// finishes.
 	/// </summary>

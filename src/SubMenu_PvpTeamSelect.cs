@@ -46,7 +46,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 	public MapHeroPanel[] 		 	m_EnemyPanels;
 	[SerializeField]private ScrollBox2 		 	m_ScrollBox;
 
-	public Button				 	m_InfoButton; 		// The info popup
+	public Core.ClickableTooltip	m_InfoButton; 		// The info popup
 	public ZoopAnimation         	m_PropertyTooltipZoop; 	// The info popup takeover
 
 	public GameObject				m_DefendersBonusPanel; // Shows when opponent power multiplier is greater than one.

@@ -457,7 +457,7 @@ public class VillageManager : MonoBehaviour {
         this.OpenMenuInternal<GameMenu>(menuType, null);
     }
 
-    public T OpenMenu<T>(VillageManager.MenuType menuType, System.Action<T> setupCall) where T : GameMenu
+    public T OpenMenu<T>(VillageManager.MenuType menuType, System.Action<T> setupCall = null) where T : GameMenu
     {
         return this.OpenMenuInternal<T>(menuType, setupCall);
     }

@@ -250,7 +250,7 @@ public class menu_DailyRewards : GameMenu, IGameMenu
 	{
 		if ((UnityEngine.Object)VillageManager.Instance != (UnityEngine.Object)null)
 		{
-			VillageManager.Instance.SetTopVisible(show: true, showCurrency: false, showVIPCurrency: true, showEne: true, showSC: true, showGuild: true, showInventory: true, showSettings: true, showInfo: true, showAlerts: false, ReadoutEvent.ReadoutCategory.defaulted);
+			VillageManager.Instance.SetTopVisible(true, false, true, true, true, true, true, true, true, false, ReadoutEvent.ReadoutCategory.defaulted);
 		}
 	}
 

@@ -310,7 +310,7 @@ public class menu_Guild : GameMenu, IGameMenu
 
     public void LoadGuildData()
     {
-        GuildManager.Instance.GetLocalGuildInfo(autoClose: true, showPrefloader: true, queueAlert: true, limitNumberOfLogs: true, (ServerObj_Response resp) =>
+        GuildManager.Instance.GetLocalGuildInfo(getActivityLog: true, getMembers: true, getChat: true, getGifts: true, (ServerObj_Response resp) =>
         {
             if (resp != null)
             {

@@ -157,7 +157,7 @@ public class menu_Mail : GameMenu,IGameMenu
 
     public override void OnMenuClose()
     {
-        VillageManager.Instance.SetTopVisible();
+        VillageManager.Instance.SetTopVisible(true);
     }
 
     public void Button_News()

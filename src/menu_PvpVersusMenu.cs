@@ -16,7 +16,7 @@ public class menu_PvpVersusMenu : GameMenu, IGameMenu
 
     private Action m_OnCloseCallback;
 
-    public void Setup(ServerObj_Response opponentData, TournamentEvent tournament, bool closeToVillage)
+    public void Setup(ServerObj_Response opponentData, TournamentEvent tournament = null, bool closeToVillage = false)
     {
         m_TeamSelect.Initialize(opponentData, tournament);
         m_IsTournament = tournament != null;

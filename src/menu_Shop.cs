@@ -536,7 +536,7 @@ public class menu_Shop : GameMenu, IGameMenu
 	public void ChangeTopConfig() {
 		if (VillageManager.Instance != null) {
 			bool readOverrideShowMenu = VillageManager.Instance.ReadoutOverride != null && VillageManager.Instance.ReadoutOverride.appear_in_store;
-			VillageManager.Instance.SetTopVisible(true, hideSettings: false, hideProfile: true, hideInfo: false, hideEbisu: false, hidePvP: true, hideBarracks: false, hideInbox: true, false, readOverrideShowMenu);
+			VillageManager.Instance.SetTopVisible(true, showUsername: false, showCurrency: true, showOptions: false, showQuestButton: false, showPVEStam: true, showChat: false, showQuickLoot: true, false, readOverrideShowMenu);
 			VillageManager.Instance.SetBottomVisible(false);
 		}
 	}

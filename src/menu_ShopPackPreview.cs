@@ -268,7 +268,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 
 				RectTransform itemView = null;
 				// Found virtual currency
-				if (qcItem.currencyType != Constant.ANY_VC.ANY_VC_NONE)
+				if (qcItem.currencyType != LocalUser.CurrencyEnum.none)
 				{
 					itemView = listItem_SpecialOfferItem.InstantiateAsGeneric(
 						ItemDB.CurrencySpritePath(qcItem.currencyType), defaultQuantity, qcItem.item, -1).GetComponent<RectTransform>();

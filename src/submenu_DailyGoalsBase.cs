@@ -75,7 +75,7 @@ public abstract class submenu_DailyGoalsBase : MonoBehaviour
             questDataList.Add(new DailyQuestData(activeQuest, OnGoButtonClicked, OnCollectButtonClicked));
         }
 
-        m_ScrollBox.AddItems(questDataList, m_ListItemPrefab, sendStart:true);
+        m_ScrollBox.AddItems(questDataList, m_ListItemPrefab, animated: true);
     }
 
     private void OnGoButtonClicked (DB.QuestDB.QuestDaily questData)
@@ -158,7 +158,7 @@ public abstract class submenu_DailyGoalsBase : MonoBehaviour
             // completion ordering.
             int questIndex = m_ActiveQuests.FindIndex(match => match.ID == questToAdd.ID);
             DailyQuestData questData = new DailyQuestData(questToAdd, OnGoButtonClicked, OnCollectButtonClicked);
-            m_ScrollBox.Insert(questIndex, questData, m_ListItemPrefab, sendStart: false);
+            m_ScrollBox.Insert(questIndex, questData, m_ListItemPrefab, animated: false);
         }
 
         m_ScrollBox.Sort(SortScrollBox);

@@ -183,8 +183,8 @@ namespace DB {
             if( attributes.Count > 0 ){
                 int currencyType = attributes[0].val1;
                 switch( currencyType ) {
-                    case (int)LocalUser.CurrencyEnum.SILVER: iconPath = shopVersion ? "UI_Eco_Coin02" : "UI_Eco_Coin"; break;
-                    case (int)LocalUser.CurrencyEnum.GOLD: iconPath = shopVersion ? "UI_Eco_Crowns02" : "UI_Eco_Crowns"; break;
+                    case (int)LocalUser.CurrencyEnum.coins: iconPath = shopVersion ? "UI_Eco_Coin02" : "UI_Eco_Coin"; break;
+                    case (int)LocalUser.CurrencyEnum.crowns: iconPath = shopVersion ? "UI_Eco_Crowns02" : "UI_Eco_Crowns"; break;
 
                     default: Debug.LogError( "[listItem_GenericItem.cs] trying to load an icon for an unknown currency: " + currencyType ); break;
                 }
@@ -203,8 +203,8 @@ namespace DB {
         public static string CurrencySpritePath( LocalUser.CurrencyEnum type, bool shopVersion = false ) {
             string iconPath = string.Empty;
             switch( type ) {
-                case LocalUser.CurrencyEnum.SILVER: iconPath = shopVersion ? "UI_Eco_Coin02" : "UI_Eco_Coin"; break;
-                case LocalUser.CurrencyEnum.GOLD: iconPath = shopVersion ? "UI_Eco_Crowns02" : "UI_Eco_Crowns"; break;
+                case LocalUser.CurrencyEnum.coins: iconPath = shopVersion ? "UI_Eco_Coin02" : "UI_Eco_Coin"; break;
+                case LocalUser.CurrencyEnum.crowns: iconPath = shopVersion ? "UI_Eco_Crowns02" : "UI_Eco_Crowns"; break;
                 default: Debug.LogError( "[listItem_GenericItem.cs] trying to load an icon for an unknown currency: " + type ); break;
             }
             return iconPath;

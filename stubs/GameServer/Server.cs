@@ -1,6 +1,5 @@
 // Stand-in for the game's server: an HTTP listener on 127.0.0.1 that answers the client's commands from one player's record.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -57,7 +56,8 @@ namespace GameServer
 					HttpListenerContext context;
 					try { context = listener.GetContext(); }
 					catch (Exception) { return; }
-					Serve(context);
+					try { Serve(context); }
+					catch (HttpListenerException) { }
 				}
 			}) { IsBackground = true }.Start();
 			return BaseUrl;

@@ -39,7 +39,6 @@ namespace DarkTonic.MasterAudio
         }
 
         public static bool PlaySoundAndForget(string sType) { return PlaySound(sType) != null; }
-        public static bool IsSoundGroupPlaying(string sType) { return playing.Exists(v => v.SoundGroupName == sType); }
         public static void FadeOutAllOfSound(string sType, float fadeTime) { playing.RemoveAll(v => v.SoundGroupName == sType); }
         public static void PauseMixer() { IsMixerPaused = true; }
         public static void UnpauseMixer() { IsMixerPaused = false; }

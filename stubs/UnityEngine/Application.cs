@@ -12,6 +12,9 @@ namespace UnityEngine
 
     public static class Application
     {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        internal static void RaiseLog(string text, string stackTrace, LogType type) { if (logMessageReceived != null) logMessageReceived(text, stackTrace, type); }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static void Quit() { Engine.Quit(); }
         public static string persistentDataPath { get; set; } = AppContext.BaseDirectory;

@@ -67,28 +67,18 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal Func<AsyncOperation, bool> poll;
-        Action<AsyncOperation> onCompleted;
 
-        public AsyncOperation() { }
         internal AsyncOperation(Func<AsyncOperation, bool> poll) { this.poll = poll; Engine.Track(this); }
 
         public bool isDone { get; private set; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else onCompleted += value; }
-            remove { onCompleted -= value; }
-        }
 
-        internal void Poll() { if (!isDone && (poll == null || poll(this))) Complete(); }
-        internal void Complete()
+        internal void Poll()
         {
-            if (isDone) return;
+            if (isDone || (poll != null && !poll(this))) return;
             isDone = true;
             progress = 1f;
-            if (onCompleted != null) onCompleted(this);
         }
     }
 }

@@ -7,13 +7,13 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
 
         internal static void Write(LogType type, object message)
         {
             string text = message == null ? "Null" : message.ToString();
             if (type == LogType.Log) Console.Out.WriteLine(text);
             else Console.Error.WriteLine(type + ": " + text);
+            Application.RaiseLog(text, message is Exception ? ((Exception)message).StackTrace ?? "" : "", type);
         }
 
         public static void Log(object message) { Write(LogType.Log, message); }

@@ -365,7 +365,6 @@ namespace UnityEngine
                 foreach (GameObject g in Objects())
                     if (!g.destroyed && g.transform.parent == null && !g.keepOnLoad) DestroyNow(g);
             Scene s = SceneManager.Open(name, mode);
-            Time.levelLoadTime = Time.time;
             Action build;
             if (!sceneBuilders.TryGetValue(name, out build)) Debug.LogWarning("Scene '" + name + "' has no contents named by the host.");
             int first = objects.Count;
@@ -472,6 +471,9 @@ namespace UnityEngine
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
                 if (t.IsAbstract || t.IsInterface || depth > 2) return null;
+                if (!buildingAsset && IsSingleton(t))
+                    foreach (GameObject other in Objects())
+                        if (other.GetComponent(t) != null) return other.GetComponent(t);
                 bool rect = t == typeof(RectTransform) || owner.transform is RectTransform;
                 GameObject g = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
                 g.transform.SetParent(owner.transform, false);
@@ -484,6 +486,18 @@ namespace UnityEngine
             Object o = NewObject(t);
             if (o != null) o.name = name;
             return o;
+        }
+
+        static bool IsSingleton(Type t)
+        {
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+            foreach (string n in new[] { "Instance", "instance", "s_Instance" })
+            {
+                PropertyInfo p = t.GetProperty(n, flags);
+                FieldInfo f = t.GetField(n, flags);
+                if ((p != null && p.PropertyType == t) || (f != null && f.FieldType == t)) return true;
+            }
+            return false;
         }
 
         static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();

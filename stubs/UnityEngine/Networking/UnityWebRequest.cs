@@ -18,7 +18,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isDone { get; private set; }
         public DownloadHandler downloadHandler { get; set; }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; downloadHandler = new DownloadHandlerBuffer(); }
@@ -40,11 +39,10 @@ namespace UnityEngine.Networking
         }
         public Dictionary<string, string> GetResponseHeaders() { return responseHeaders; }
 
-        public AsyncOperation Send() { return SendWebRequest(); }
-        public UnityWebRequestAsyncOperation SendWebRequest()
+        public AsyncOperation Send()
         {
             Task<HttpResponseMessage> task = Start();
-            return new UnityWebRequestAsyncOperation(this, op =>
+            return new AsyncOperation(op =>
             {
                 try
                 {
@@ -57,7 +55,6 @@ namespace UnityEngine.Networking
                     if (responseCode >= 400) error = "HTTP/1.1 " + responseCode + " " + resp.ReasonPhrase;
                 }
                 catch (Exception e) { error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host"; }
-                isDone = true;
                 return true;
             });
         }
@@ -75,16 +72,9 @@ namespace UnityEngine.Networking
         public void Dispose() { }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; private set; }
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request, Func<AsyncOperation, bool> poll) : base(poll) { webRequest = request; }
-    }
-
     public class DownloadHandler : IDisposable
     {
         internal byte[] data;
-        public byte[] GetData() { return data; }
         public string text { get { return data == null ? null : System.Text.Encoding.UTF8.GetString(data); } }
         public void Dispose() { }
     }

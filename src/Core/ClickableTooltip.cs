@@ -1,0 +1,11 @@
+using UnityEngine.UI;
+
+namespace Core
+{
+    /// <summary>
+    /// A button whose screen position anchors the tooltip that its click opens.
+    /// </summary>
+    public class ClickableTooltip : Button
+    {
+    }
+}
