@@ -54,6 +54,12 @@ public class ServerResponseHandler {
 				UnitManager.UnitsAltered(respObj.unitData, source);
 			}
 
+			// The event schedule is a server-only table, filled from the reply that carries it.
+			if (respObj.schedule != null)
+			{
+				GSStaticData<GSSchedule>.RuntimeFill(respObj.schedule);
+			}
+
 			if( respObj.userExpAdded != null && respObj.userExpAdded.Length > 0 ) {
               LevelManager.AddExp( respObj.userExpAdded[0] );
             }

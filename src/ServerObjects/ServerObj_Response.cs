@@ -25,6 +25,7 @@ namespace ServerObjects
 		public Dictionary<int, Unit> unitsAdded;
 		public int[] unitsRemoved;
 		public Dictionary<int, Unit> unitData;
+		public Dictionary<string, GSSchedule> schedule;
 		public Unit[] unitExp;
 		public int[] userExpAdded;
 		public Dictionary<int, float> xpMultipliersApplied;

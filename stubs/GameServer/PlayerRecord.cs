@@ -14,13 +14,15 @@ namespace GameServer
 		public long creationTimestamp;
 		public int avatarClassID;
 		public int strongestHeroClassID;
-		public Dictionary<int, long> currency = new Dictionary<int, long>();
+		public Dictionary<int, long> currency = new Dictionary<int, long> { { (int)LocalUser.CurrencyEnum.crowns, 0 }, { (int)LocalUser.CurrencyEnum.coins, 0 } };
 		public Dictionary<int, int> items = new Dictionary<int, int>();
 		public Dictionary<int, int> keys = new Dictionary<int, int>();
 		public Dictionary<int, JObject> units = new Dictionary<int, JObject>();
 		public Dictionary<int, JObject> pets = new Dictionary<int, JObject>();
 		public Dictionary<int, long> resetTimers = new Dictionary<int, long>();
 		public List<JObject> mail = new List<JObject>();
+		/// <summary>The event schedule (GSSchedule rows by id) that the login answer carries.</summary>
+		public JObject schedule = new JObject();
 		public List<JObject> mailsEx = new List<JObject>();
 	}
 }
