@@ -60,6 +60,7 @@ public static class Scenes
         Engine.RegisterPrefab("ELog", g => g.AddComponent<ca.melvario.analytics.ELog>());
         Engine.RegisterPrefab("AudioListener", g => g.AddComponent<AudioListener>());
         Engine.RegisterPrefab("IntroTutorial", g => g.AddComponent<IntroTutorialManager>());
+        Engine.RegisterPrefab("LanguageSourceMain", g => g.AddComponent<I2.Loc.LanguageSource>());
 
         Engine.RegisterScene("real_start_scene", () =>
         {
@@ -87,7 +88,7 @@ public static class Scenes
             New<menu_VillageTop>("menu_VillageTop", village.transform);
             Popups();
         });
-        Engine.RegisterScene("VillageMenus", () =>
+        Action villageMenus = () =>
         {
             MenuManager menus = New<MenuManager>("MenuManager");
             foreach (KeyValuePair<VillageManager.MenuType, Type> menu in MENUS)
@@ -96,7 +97,9 @@ public static class Scenes
                 child.transform.SetParent(menus.transform, false);
                 child.AddComponent(menu.Value);
             }
-        });
+        };
+        Engine.RegisterScene("VillageMenus", villageMenus);
+        Engine.RegisterScene("VillageMenus_Tutorial", villageMenus);
         Engine.RegisterScene("Battle", () =>
         {
             New<BattleManager>("BattleManager");

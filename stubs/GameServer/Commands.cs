@@ -72,6 +72,39 @@ namespace GameServer
 				case "mail.getMailEx":
 					answer["mails"] = new JArray(player.mailsEx);
 					break;
+				case "village.consumeUnitEXPItemsWithQuantities":
+					JArray removed = new JArray();
+					foreach (KeyValuePair<int, int> item in request["items"].ToObject<Dictionary<int, int>>())
+					{
+						player.items[item.Key] = (player.items.ContainsKey(item.Key) ? player.items[item.Key] : 0) - item.Value;
+						removed.Add(new JObject { { "itemID", item.Key }, { "quantity", item.Value } });
+					}
+					answer["removedItems"] = removed;
+					break;
+				case "village.sellPetMulti":
+					foreach (JToken petID in request["petIDs"])
+						player.pets.Remove((int)petID);
+					answer["petsRemoved"] = request["petIDs"];
+					break;
+				case "village.equipPetMulti":
+				case "village.unequipPetMulti":
+					JObject pet = player.pets[(int)request["petID"]];
+					bool equip = cmd == "village.equipPetMulti";
+					pet["unitID"] = equip ? (int)request["unitID"] : 0;
+					if (equip)
+						answer["petEquipped"] = pet;
+					else
+					{
+						pet["active"] = false;
+						answer["petsUnequipped"] = new JArray(new JObject { { "petID", pet["petID"] }, { "unitID", request["unitID"] } });
+					}
+					break;
+			}
+			JObject decided;
+			if (player.pending.TryGetValue(cmd, out decided))
+			{
+				player.pending.Remove(cmd);
+				answer.Merge(decided);
 			}
 			return answer;
 		}

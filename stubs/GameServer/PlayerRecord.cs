@@ -24,5 +24,7 @@ namespace GameServer
 		/// <summary>The event schedule (GSSchedule rows by id) that the login answer carries.</summary>
 		public JObject schedule = new JObject();
 		public List<JObject> mailsEx = new List<JObject>();
+		/// <summary>What the server decided for the next run of a command (by cmd), e.g. the units a summon gives: merged into that answer, then dropped.</summary>
+		public Dictionary<string, JObject> pending = new Dictionary<string, JObject>();
 	}
 }
