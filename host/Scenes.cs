@@ -3,6 +3,7 @@
 // prefabs are not written; only the managers and menus that the code looks for are named here.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 public static class Scenes
@@ -60,7 +61,13 @@ public static class Scenes
         Engine.RegisterPrefab("ELog", g => g.AddComponent<ca.melvario.analytics.ELog>());
         Engine.RegisterPrefab("AudioListener", g => g.AddComponent<AudioListener>());
         Engine.RegisterPrefab("IntroTutorial", g => g.AddComponent<IntroTutorialManager>());
+        Engine.RegisterPrefab("UI/ListItems/ListItem_MapLocation", g => { g.AddComponent<RectTransform>(); g.AddComponent<ListItem_MapLocation>(); });
         Engine.RegisterPrefab("LanguageSourceMain", g => g.AddComponent<I2.Loc.LanguageSource>());
+        Engine.RegisterPrefab("listItem_DailyQuest", g => { g.AddComponent<RectTransform>(); g.AddComponent<listItem_DailyQuest>(); });
+        Engine.RegisterPrefab("listItem_DailyRewards", g => { g.AddComponent<RectTransform>(); g.AddComponent<listItem_DailyRewards>(); });
+        foreach (string shopRow in new[] { "UI/listItems/listItem_Shop", "UI/listItems/listItem_ShopPack" })
+            Engine.RegisterPrefab(shopRow, g => g.AddComponent<listItem_Shop>());
+        Engine.RegisterPrefab("LanguageItem", g => { g.AddComponent<LanguageItem>(); g.AddComponent<I2.Loc.SetLanguage>(); });
 
         Engine.RegisterScene("real_start_scene", () =>
         {
@@ -81,11 +88,29 @@ public static class Scenes
         Engine.RegisterScene("CustomSettings", () => New<SettingsSceneManager>("SettingsSceneManager"));
         Engine.RegisterScene("PreBattleClear", () => { });
         Engine.RegisterScene("PostBattleClear", () => { });
+        Engine.RegisterScene("BattleTester", () => New<menu_BattleTester>("menu_BattleTester"));
         Engine.RegisterScene("Village", () =>
         {
             VillageManager village = New<VillageManager>("VillageManager");
             village.m_villageMain = New<menu_VillageMain>("menu_VillageMain", village.transform);
             New<menu_VillageTop>("menu_VillageTop", village.transform);
+            // The village's UI sits under a canvas; the hero picker shows the team in four windows.
+            village.gameObject.AddComponent<Canvas>();
+            village.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+            village.m_MapHeroWindows = Ui<MapHeroWindows>("MapHeroWindows", village.transform);
+            village.m_MapHeroWindows.m_Windows = new MapHeroWindow[subMenu_HeroPicker.MAX_SELECTABLE_UNITS];
+            for (int i = 0; i < village.m_MapHeroWindows.m_Windows.Length; i++)
+            {
+                MapHeroWindow window = village.m_MapHeroWindows.m_Windows[i] = new MapHeroWindow();
+                foreach (FieldInfo f in typeof(MapHeroWindow).GetFields())
+                {
+                    if (f.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(f.FieldType))
+                        continue;
+                    GameObject part = new GameObject(f.Name, typeof(RectTransform));
+                    part.transform.SetParent(village.m_MapHeroWindows.transform, false);
+                    f.SetValue(window, f.FieldType == typeof(GameObject) ? part : (object)(part.GetComponent(f.FieldType) ?? part.AddComponent(f.FieldType)));
+                }
+            }
             Popups();
         });
         Action villageMenus = () =>
@@ -93,16 +118,70 @@ public static class Scenes
             MenuManager menus = New<MenuManager>("MenuManager");
             foreach (KeyValuePair<VillageManager.MenuType, Type> menu in MENUS)
             {
-                GameObject child = new GameObject(menu.Key.ToString());
+                GameObject child = new GameObject(menu.Key.ToString(), typeof(RectTransform));
                 child.transform.SetParent(menus.transform, false);
                 child.AddComponent(menu.Value);
+                if (menu.Key == VillageManager.MenuType.Menu_Map)
+                    Map(child.GetComponent<menu_Map>());
             }
+            // The options menu lists one language item per language, made from this prefab.
+            typeof(menu_Options02).GetField("m_LanguageItemPrefab", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(menus.GetComponentInChildren<menu_Options02>(true), Prefab("LanguageItem"));
         };
         Engine.RegisterScene("VillageMenus", villageMenus);
         Engine.RegisterScene("VillageMenus_Tutorial", villageMenus);
+        // A battle's models and maps: a fighter's root holds BattleChar and DeathEffects2; a map's
+        // RailManager has a player rail of one segment per wave, waypoints 15 units apart along +z.
+        foreach (string model in new[] { "Char_Knight", "Char_Druid", "Char_Mage", "Char_Rogue", "Char_Blob", "Char_Crab", "Char_SandGolem" })
+            Engine.RegisterPrefab(model, g => { g.AddComponent<BattleChar>().characterCollider = g.AddComponent<CapsuleCollider>(); g.AddComponent<DeathEffects2>(); });
+        foreach (string map in new[] { "Env_Beach", "Env_Dunes", "Env_Arena" })
+            Engine.RegisterPrefab(map, g =>
+            {
+                Rail rail = New<Rail>("PlayerRail", g.transform);
+                Segment[] segments = new Segment[3];
+                for (int i = 0; i < segments.Length; i++)
+                {
+                    segments[i] = New<Segment>("Sg" + i, rail.transform);
+                    segments[i].mWaypoints = new Waypoint[2];
+                    for (int w = 0; w < 2; w++)
+                    {
+                        segments[i].mWaypoints[w] = New<Waypoint>("Wp" + w, segments[i].transform);
+                        segments[i].mWaypoints[w].transform.position = new Vector3(0f, 0f, 15f * (i + w));
+                    }
+                }
+                rail.SetSegments(segments);
+                rail.SetBossSegment(segments[segments.Length - 1]);
+                g.AddComponent<RailManager>().m_PlayerRail = rail;
+            });
+        Engine.RegisterPrefab("CharIndicator", g => g.AddComponent<CharIndicator>());
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_GENERIC_RESOURCES_PATH, g => { g.AddComponent<listItem_GenericItem>(); g.AddComponent<TooltipButton>(); });
         Engine.RegisterScene("Battle", () =>
         {
-            New<BattleManager>("BattleManager");
+            BattleManager battle = New<BattleManager>("BattleManager");
+            battle.characterTurnManager = New<CharTurnManager>("CharTurnManager", battle.transform);
+            battle.characterTurnManager.indicatorManager = New<CharIndicatorManager>("CharIndicatorManager", battle.transform);
+            battle.characterTurnManager.indicatorManager.indicatorPrefab = Prefab("CharIndicator");
+            BattleUIManager ui = New<BattleUIManager>("BattleUIManager");
+            ui.bm = battle;
+            Set(battle, "battleUIManager", ui);
+            New<UnityEngine.UI.CanvasScaler>("Canvas", ui.transform);
+            ui.lastEnemyTarget = Inactive<BattleCharacter>("lastEnemyTarget", ui.transform);
+            ui.battleOptionsMenu = New<menu_BattleOptions>("menu_BattleOptions");
+            ui.battleOptionsMenu.m_BattleUIManager = ui;
+            ui.rewardSequencePVE = New<RewardSequencePVE>("RewardSequencePVE", ui.transform);
+            ui.rewardSequencePVE.m_BattleUI = ui.battleOptionsMenu;
+            ui.rewardSequencePVE.m_PlayerLevelProgressBar = New<UnityEngine.UI.Image>("PlayerLevelProgressBar", ui.rewardSequencePVE.transform);
+            ui.rewardSequencePVE.m_PlayerLevelProgressBar.gameObject.AddComponent<UITintable>();
+            ui.rewardSequencePVP = New<RewardSequencePVP2>("RewardSequencePVP", ui.transform);
+            ui.playerCharacterUIHandlers = new DMCharacterUIHandler[4];
+            ui.opponentCharacterUIHandlers = new DMCharacterUIHandler[6];
+            for (int i = 0; i < ui.opponentCharacterUIHandlers.Length; i++)
+            {
+                if (i < ui.playerCharacterUIHandlers.Length)
+                    ui.playerCharacterUIHandlers[i] = Overhead("Player" + i, ui.transform);
+                ui.opponentCharacterUIHandlers[i] = Overhead("Opponent" + i, ui.transform);
+            }
+            ui.bossCharacterUIHandler = Overhead("Boss", ui.transform);
             New<DialogueManager>("DialogueManager");
             GameObject camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
@@ -122,9 +201,73 @@ public static class Scenes
         New<ScrollingText>("ScrollingText");
     }
 
+    /// <summary>The map's difficulty buttons, hero picker (team select), quick loot button and quick loot popup.</summary>
+    static void Map(menu_Map map)
+    {
+        MapDifficultyButton[] buttons = new MapDifficultyButton[DB.BattleDB.DIFFICULTY_COUNT];
+        for (int i = 0; i < buttons.Length; i++)
+            buttons[i] = Ui<MapDifficultyButton>("Difficulty" + i, map.transform);
+        typeof(menu_Map).GetField("m_DifficultyButtons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(map, buttons);
+        subMenu_HeroPicker picker = Ui<subMenu_HeroPicker>("HeroPicker", map.transform);
+        picker.m_OpponentProperties = new UnityEngine.UI.Image[5];
+        for (int i = 0; i < picker.m_OpponentProperties.Length; i++)
+            picker.m_OpponentProperties[i] = Ui<UnityEngine.UI.Image>("Property" + i, picker.transform);
+        picker.m_FriendIcons = new UnityEngine.UI.Image[subMenu_HeroPicker.MAX_SELECTABLE_UNITS];
+        for (int i = 0; i < picker.m_FriendIcons.Length; i++)
+        {
+            picker.m_FriendIcons[i] = Ui<UnityEngine.UI.Image>("FriendIcon" + i, picker.transform);
+            Ui<UnityEngine.UI.Text>("FriendLevel", picker.m_FriendIcons[i].transform);
+        }
+        picker.m_UnitPanelPrefab = Ui<MapHeroPanel>("UnitPanel", picker.transform);
+        picker.m_UnitPanelPrefab.m_CharacterPortrait = Ui<SimpleCharacterPortrait>("Portrait", picker.m_UnitPanelPrefab.transform);
+        picker.m_UnitPanelPrefab.m_CharacterPortrait.gameObject.AddComponent<UIDesaturater>();
+        picker.gameObject.SetActive(false);
+        typeof(menu_Map).GetField("m_HeroPickerPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(map, picker);
+        map.m_QuickButton = Ui<UnityEngine.UI.Button>("QuickButton", map.transform).gameObject;
+        map.m_QuickButton.AddComponent<UIDesaturater>();
+        DB.SubMenu_QuickLoot quickLoot = Ui<DB.SubMenu_QuickLoot>("QuickLoot", map.transform);
+        quickLoot.m_MenuMap = map;
+        quickLoot.m_GenericItemPanel = Ui<listItem_GenericItem>("GenericItemPanel", quickLoot.transform).gameObject;
+        listItem_HeroPiece piece = Ui<listItem_HeroPiece>("HeroPiecePanel", quickLoot.transform);
+        piece.m_IdleFX = Ui<Spine.Unity.SkeletonGraphic>("IdleFX", piece.transform).gameObject;
+        quickLoot.m_HeroPiecePanel = piece.gameObject;
+        quickLoot.gameObject.SetActive(false);
+        map.m_QuickLoot = quickLoot.gameObject;
+    }
+
+    static T Ui<T>(string name, Transform parent) where T : Component
+    {
+        GameObject g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent, false);
+        return g.AddComponent<T>();
+    }
+
     static GameObject Prefab(string name)
     {
         return Resources.Load<GameObject>(name);
+    }
+
+    /// <summary>A fighter's overhead panel: its status bar lays its status icons out in a UILayout.</summary>
+    static DMCharacterUIHandler Overhead(string name, Transform parent)
+    {
+        DMCharacterUIHandler panel = New<DMCharacterUIHandler>(name, parent);
+        DMStatusBar bar = New<DMStatusBar>("StatusBar", panel.transform);
+        Set(bar, "m_StatusPanelParent", New<UILayout>("StatusPanels", bar.transform).transform);
+        Set(panel, "m_StatusBar", bar);
+        return panel;
+    }
+
+    /// <summary>A serialized private field that the scene fills.</summary>
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    static T Inactive<T>(string name, Transform parent) where T : Component
+    {
+        T c = New<T>(name, parent);
+        c.gameObject.SetActive(false);
+        return c;
     }
 
     static T New<T>(string name, Transform parent = null) where T : Component

@@ -303,7 +303,7 @@ public class CharSetup
     }
     private float CalculateSizeRating(BattleCharacter character)
     {
-        CapsuleCollider characterCollider = character.GetComponentInChildren<CapsuleCollider>();
+        CapsuleCollider characterCollider = character.GetComponentInChildren<CapsuleCollider>(true);
         return characterCollider.radius;
     }
 

@@ -30,6 +30,9 @@ public class GSAchievement : GSStaticData<GSAchievement> {
 		GSAchievement staticAchievement = GSStaticData<GSAchievement>.data[achievementID];
 		
 		var questData = new QuestDB.QuestDaily();
+		questData.name = staticAchievement.name;
+		questData.description = staticAchievement.description;
+		questData.isAchievement = 1;
 		questData.goalType = staticAchievement.goalType;
 		questData.num = staticAchievement.num;
 		questData.reqProperty = staticAchievement.reqProperty;

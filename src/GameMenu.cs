@@ -23,9 +23,12 @@ public class GameMenu : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// By default a menu is opened as a copy and destroyed on close; kept menus override this.
+    /// </summary>
     public virtual bool DestroyOnClose()
     {
-        return false;
+        return true;
     }
 
     public virtual void OpenMenu()

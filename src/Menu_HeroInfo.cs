@@ -222,6 +222,7 @@ public class Menu_HeroInfo : GameMenu, IGameMenu
         m_PetLevelGradient.SetActive(true);
         m_PetLevelText.text = I2.Loc.ScriptLocalization.TXT_SCRIPTS_Generic_LV + " " + m_Character.activePet.level;
 
+        m_PetRarityImage.gameObject.SetActive(true);
         m_PetRarityImage.SetSprite(m_Character.activePet.rarityIcon);
     }
 
@@ -230,8 +231,6 @@ public class Menu_HeroInfo : GameMenu, IGameMenu
         m_NoPetImage.SetActive(true);
         m_PetImage.gameObject.SetActive(false);
         m_PetLevelGradient.SetActive(false);
-        // m_PetRarityImage is hidden here, but SetupPetWidgetWithPet never turns it back on, so it
-        // stays hidden once it has been turned off.
         m_PetRarityImage.gameObject.SetActive(false);
     }
 

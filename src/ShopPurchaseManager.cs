@@ -26,7 +26,7 @@ public class ShopPurchaseManager: Singleton<ShopPurchaseManager> {
         Debug.Log($"ShopPurchaseManager.BuyIAP: Starting iap of \"{selectedStoreObj.name}\"\n timestamp {Time.realtimeSinceStartup}");
         // Every platform goes through the Android product lookup here. The iOS path is reached
         // only through BuyGSIAPDataIOS with an explicit product ID.
-        BuyIAPAndroid(StoreDB.GetAndroidIAP(selectedStoreObj.ID).productID, selectedStoreObj, onComplete);
+        BuyIAPAndroid(StoreDB.GetAndroidIAP(selectedStoreObj.IAPID).productID, selectedStoreObj, onComplete);
     }
 
     public void BuyGSIAPDataIOS(string productID, GSStoreItems selectedStoreObj, Action<bool> onComplete = null) {

@@ -11,7 +11,7 @@ public abstract class Singleton : MonoBehaviour
 }
 
 /// <summary>
-/// The scene's T, found on first use; if none exists one is created on a new object.
+/// The scene's T, found on first use; if none exists one is created on a new object kept across scene loads.
 /// </summary>
 public class Singleton<T> : Singleton where T : MonoBehaviour
 {
@@ -27,6 +27,7 @@ public class Singleton<T> : Singleton where T : MonoBehaviour
                 if (s_Instance == null)
                 {
                     s_Instance = new GameObject(typeof(T).Name).AddComponent<T>();
+                    DontDestroyOnLoad(s_Instance.gameObject);
                 }
             }
             return s_Instance;

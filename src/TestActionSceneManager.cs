@@ -6,10 +6,10 @@ public class TestActionSceneManager : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		// Starts the assigned action once when the scene starts; it does nothing if none is set.
+		// Starts the assigned action once when the scene starts (as a coroutine on the action); it does nothing if none is set.
 		if (ac != null)
 		{
-			ac.startAction();
+			ac.StartCoroutine(ac.startAction());
 		}
 	}
 

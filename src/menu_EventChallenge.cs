@@ -25,9 +25,9 @@ public class menu_EventChallenge : GameMenu, IGameMenu
     {
         m_Event = challenge;
         challenge.MarkSeen();
-        LocUtil.LocalizeAndAssignText(m_TxtTitle, challenge.Title);
-        LocUtil.LocalizeAndAssignText(m_TxtDesc, challenge.Desc);
-        m_Background.SetSprite(challenge.MainBackgroundImage);
+        LocUtil.LocalizeAndAssignText(m_TxtTitle, ((ISchedulable)challenge).Title);
+        LocUtil.LocalizeAndAssignText(m_TxtDesc, ((ISchedulable)challenge).Desc);
+        m_Background.SetSprite(((ISchedulable)challenge).MainBackgroundImage);
         m_HeroPicker.gameObject.SetActive(false);
         Refresh();
     }

@@ -32,9 +32,9 @@ public class menu_EventProgression : GameMenu, IGameMenu
     {
         m_Event = progressionEvent;
         progressionEvent.MarkSeen();
-        LocUtil.LocalizeAndAssignText(m_TxtTitle, progressionEvent.Title);
-        LocUtil.LocalizeAndAssignText(m_TxtDesc, progressionEvent.Desc);
-        m_Background.SetSprite(progressionEvent.MainBackgroundImage);
+        LocUtil.LocalizeAndAssignText(m_TxtTitle, ((ISchedulable)progressionEvent).Title);
+        LocUtil.LocalizeAndAssignText(m_TxtDesc, ((ISchedulable)progressionEvent).Desc);
+        m_Background.SetSprite(((ISchedulable)progressionEvent).MainBackgroundImage);
         Refresh();
         ServerManager.Instance.SendMSG_eventGetProgressionEventProgress(progressionEvent.id, p =>
         {

@@ -29,9 +29,9 @@ public class menu_EventTournament : GameMenu, IGameMenu
     void Setup(TournamentEvent tournament)
     {
         m_Event = tournament;
-        LocUtil.LocalizeAndAssignText(m_TxtTitle, tournament.Title);
-        LocUtil.LocalizeAndAssignText(m_TxtDesc, tournament.Desc);
-        m_Background.SetSprite(tournament.MainBackgroundImage);
+        LocUtil.LocalizeAndAssignText(m_TxtTitle, ((ISchedulable)tournament).Title);
+        LocUtil.LocalizeAndAssignText(m_TxtDesc, ((ISchedulable)tournament).Desc);
+        m_Background.SetSprite(((ISchedulable)tournament).MainBackgroundImage);
         m_TeamSelect.gameObject.SetActive(false);
         ReSetup();
     }

@@ -43,9 +43,9 @@ public class menu_IAPOffer : GameMenu,IGameMenu
         m_TxtItemName.text = storeObj.localizedDisplayName;
         m_SelectedStoreObj = storeObj;
         m_ItemIcon.SetSprite(storeObj.image);
-        // result is computed here but not passed on; the rewards list is filled only by
-        // SpawnListItems.
+        // The rewards list shows what the offer's crafting gives.
         List<DB.CraftingDB.QuantityChanceItem> result = DB.CraftingDB.FlattenCraftQC(storeObj.craftingID);
+        SpawnListItems(result);
         m_TimeLeft = timeLeft;
         if(m_TimeLeft<=0)
         {

@@ -106,9 +106,10 @@ namespace DB {
             TextAsset folderFile = DBFileHelper.TestLoadFromAB("PetDB");
             ObjectSerializer<petImportObj> objectSerializer = new ObjectSerializer<petImportObj>();
             s_PetData = objectSerializer.GetSerializedObjectFromTextAsset(folderFile);
-            // The second load replaces the result of the first.
+            // The resources copy is read only when the bundle has none (a blank one would wipe it).
             ObjectSerializer<petImportObj> objectSerializer2 = new ObjectSerializer<petImportObj>();
-            s_PetData = objectSerializer2.GetSerializedObjectFromResources("bindata/PetDB");
+            if (s_PetData == null)
+                s_PetData = objectSerializer2.GetSerializedObjectFromResources("bindata/PetDB");
         }
 
         private static void InitFromJSON() {

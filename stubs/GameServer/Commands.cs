@@ -29,6 +29,14 @@ namespace GameServer
 				case "village.getDailyRewardTest":
 					answer["remainingSecsUntilNextDay"] = 86400 - now % 86400;
 					break;
+				case "dungeon.getDungeonInfo":
+				case "dungeon.battleOver":
+					if (player.dungeonInfo != null)
+						answer["dungeonInfo"] = player.dungeonInfo;
+					break;
+				case "quest.getSideQuests":
+					answer["userSideQuests"] = new JArray(player.sideQuests);
+					break;
 				case "village.doResetableAction":
 					player.resetTimers[(int)request["resetActionType"]] = now;
 					answer["resetTimers"] = ResetTimers(player);
@@ -66,11 +74,41 @@ namespace GameServer
 				case "user.changeAvatar":
 					player.avatarClassID = (int)request["classID"];
 					break;
+				case "battle.battleStart":
+					answer["battleOverKey"] = Guid.NewGuid().ToString("N");
+					break;
 				case "mail.getMail":
 					answer["mail"] = new JArray(player.mail);
 					break;
 				case "mail.getMailEx":
 					answer["mails"] = new JArray(player.mailsEx);
+					break;
+				case "guild.create":
+					player.guild = new JObject { { "guildID", 1000 + player.userID }, { "name", request["name"] }, { "guildType", request["guildType"] }, { "description", request["description"] },
+						{ "language", request["language"] }, { "flag", request["flag"] }, { "flagColour", request["flagColour"] }, { "minPlayerLevel", request["minPlayerLevel"] },
+						{ "guildTitanID", request["titanID"] }, { "level", 1 }, { "numMembers", 1 } };
+					player.guildMembers = new JArray(new JObject { { "userID", player.userID }, { "username", player.username }, { "rank", (int)GuildRank.GuildLeader }, { "joinedTimestamp", now } });
+					player.guildChat.Clear();
+					answer["guildID"] = player.guild["guildID"];
+					break;
+				case "guild.getGuildInfo":
+					if (player.guild != null)
+					{
+						answer["guildInfo"] = player.guild;
+						answer["guildMembers"] = player.guildMembers;
+						if ((bool)request["getChat"])
+							answer["msgs"] = new JArray(player.guildChat);
+					}
+					break;
+				case "guild.leave":
+					player.guild = null;
+					break;
+				case "guild_chat.sendMsg":
+					player.guildChat.Add(new JObject { { "msgNum", player.guildChat.Count + 1 }, { "userID", player.userID }, { "username", player.username }, { "msg", request["msg"] }, { "ts", now } }.ToString());
+					answer["msgs"] = new JArray(player.guildChat);
+					break;
+				case "mail.setMailRead":
+					ReadMail(player, answer, (int)request["userMailID"], now);
 					break;
 				case "village.consumeUnitEXPItemsWithQuantities":
 					JArray removed = new JArray();
@@ -133,7 +171,7 @@ namespace GameServer
 				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }
 			};
 			JObject stats = new JObject { { "avatarClassID", p.avatarClassID }, { "strongestHeroClassID", p.strongestHeroClassID } };
-			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule } };
+			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild } };
 		}
 
 		static JArray ResetTimers(PlayerRecord player)
@@ -142,6 +180,27 @@ namespace GameServer
 			foreach (KeyValuePair<int, long> t in player.resetTimers)
 				timers.Add(new JObject { { "ID", t.Key }, { "lastResetTS", t.Value } });
 			return timers;
+		}
+
+		/// <summary>The held mail is stamped read and what it carries goes to the player: the new currency totals and the items added.</summary>
+		static void ReadMail(PlayerRecord player, JObject answer, int userMailID, long now)
+		{
+			JObject mail = player.mail.Find(m => (int)m["userMailID"] == userMailID && ((long?)m["readTS"] ?? 0) <= 0);
+			if (mail == null)
+				return;
+			mail["readTS"] = now;
+			if (mail["currencies"] != null)
+				foreach (KeyValuePair<int, long> c in mail["currencies"].ToObject<Dictionary<int, long>>())
+					player.currency[c.Key] = (player.currency.ContainsKey(c.Key) ? player.currency[c.Key] : 0) + c.Value;
+			answer["currency"] = JObject.FromObject(player.currency);
+			JArray added = new JArray();
+			foreach (JToken item in mail["items"] ?? new JArray())
+			{
+				int id = (int)item["itemID"], qty = (int)item["quantity"];
+				player.items[id] = (player.items.ContainsKey(id) ? player.items[id] : 0) + qty;
+				added.Add(new JObject { { "itemID", id }, { "quantity", qty } });
+			}
+			answer["itemsAdded"] = added;
 		}
 
 		/// <summary>keysAdded names each key once per unit added.</summary>

@@ -24,6 +24,14 @@ namespace GameServer
 		/// <summary>The event schedule (GSSchedule rows by id) that the login answer carries.</summary>
 		public JObject schedule = new JObject();
 		public List<JObject> mailsEx = new List<JObject>();
+		/// <summary>The player's guild (its GuildInfo fields), null when in none; its members and its chat, each message a JSON string.</summary>
+		public JObject guild;
+		public JArray guildMembers = new JArray();
+		public List<string> guildChat = new List<string>();
+		/// <summary>The player's draft dungeon state (a DungeonInfo) that the dungeon commands answer with.</summary>
+		public JObject dungeonInfo;
+		/// <summary>The player's side quests (UserSideQuest rows).</summary>
+		public List<JObject> sideQuests = new List<JObject>();
 		/// <summary>What the server decided for the next run of a command (by cmd), e.g. the units a summon gives: merged into that answer, then dropped.</summary>
 		public Dictionary<string, JObject> pending = new Dictionary<string, JObject>();
 	}

@@ -232,7 +232,7 @@ namespace UnityEngine
         {
             c.destroyed = true;
             MonoBehaviour m = c as MonoBehaviour;
-            if (m == null) return;
+            if (ReferenceEquals(m, null)) return;
             StopCoroutines(m, null, null, null);
             CancelInvoke(m, null);
         }
@@ -426,7 +426,8 @@ namespace UnityEngine
             buildingAsset = true;
             try
             {
-                GameObject g = new GameObject(name);
+                // Prefabs are mostly UI, so a blank one is a RectTransform object (still a Transform for the rest).
+                GameObject g = new GameObject(name, typeof(RectTransform));
                 Action<GameObject> build;
                 if (prefabBuilders.TryGetValue(path, out build) || prefabBuilders.TryGetValue(name, out build)) build(g);
                 foreach (Component c in g.GetComponentsInChildren<Component>(true)) FillPlaceholders(c);

@@ -1,0 +1,132 @@
+using System.Linq;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using ServerObjects;
+using UnityEngine;
+using Xunit;
+
+public class PvpTests
+{
+    static JObject Rival()
+    {
+        return new JObject { { "userID", 900 }, { "username", "Rival" }, { "level", 5 }, { "numTrophies", 40 }, { "pvpDefenders", new JArray(2) },
+            { "units", new JObject { { "1", new JObject { { "unitID", 1 }, { "classID", 1 }, { "exp", 0 } } }, { "2", new JObject { { "unitID", 2 }, { "classID", 2 }, { "exp", 0 } } } } } };
+    }
+
+    /// <summary>Opens the PvP menu from the village and presses fight; the server's opponent is put in its answer.</summary>
+    static bool Fight(JObject opponent)
+    {
+        World.Village();
+        Singleton<BrawlManager>.Instance.ClearCachedOpponent();
+        Server.Record.pending["pvp.getOpponents"] = new JObject { { "oppData", opponent == null ? null : new JArray(opponent) } };
+        SubMenu_PvpTeamSelect select = MenuManager.GetMenu<menu_PvpVersusMenu>(VillageManager.MenuType.Menu_PvpVersusMenu).m_TeamSelect;
+        if (select.m_EnemyPanels.Length == 0)
+        {
+            // The team select's scene content: its enemy and selected hero panels and the bounce over the selected slots, the fight button's greying.
+            select.m_EnemyPanels = Enumerable.Range(0, 5).Select(i => Panel(select.transform)).ToArray();
+            select.m_SelectedPanels = Enumerable.Range(0, SubMenu_PvpTeamSelect.MAX_SELECTABLE_UNITS).Select(i => Panel(select.transform)).ToArray();
+            select.gameObject.AddComponent<ScaleBounce>().m_TargetTransforms = select.m_SelectedPanels.Select(p => p.transform).ToArray();
+            select.m_StartGameButton.gameObject.AddComponent<UIDesaturater>();
+        }
+        VillageManager.Instance.ButtonPvp();
+        Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Pvp));
+        int popups = Popups().Length;
+        VillageManager.Instance.GetMenu<menu_Pvp>().StartMatchmaking();
+        return World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpVersusMenu) || Popups().Length > popups);
+    }
+
+    /// <summary>An enemy hero panel of the team select, as its scene holds five.</summary>
+    static MapHeroPanel Panel(Transform parent)
+    {
+        GameObject g = new GameObject("EnemyPanel", typeof(RectTransform));
+        g.SetActive(false);
+        g.transform.SetParent(parent, false);
+        MapHeroPanel panel = g.AddComponent<MapHeroPanel>();
+        Engine.FillPlaceholders(panel);
+        return panel;
+    }
+
+    static GenericPopup[] Popups()
+    {
+        return PopupManager.Instance().GetComponentsInChildren<GenericPopup>();
+    }
+
+    static void Done()
+    {
+        Singleton<BrawlManager>.Instance.ClearCachedOpponent();
+        // Closing the versus screen goes back to the PvP menu, which is then closed too.
+        VillageManager.Instance.CloseAllMenus();
+        World.Until(() => false, 2);
+        VillageManager.Instance.CloseAllMenus();
+        World.Until(() => false, 2);
+    }
+
+    /// <summary>A new player's first fights are placement matches: the trainer team stands in for the opponent the server found.</summary>
+    [Theory]
+    [InlineData(false, "PVP_Trainer")]
+    [InlineData(true, "Rival")]
+    public void FightFindsTheOpponentAndOpensTheTeamSelect(bool placed, string expected)
+    {
+        World.Village();
+        LocalUser user = BlitzHelper.currentUser;
+        foreach (int key in DB.PvpDB.s_PlacementMatchkeys)
+            if (placed) user.keys[key] = 1; else user.keys.Remove(key);
+        try
+        {
+            Assert.True(Fight(Rival()));
+            Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpVersusMenu));
+            Assert.Equal(expected, BattleInitData.potentialOpponentsData.Single().username);
+            Assert.False(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Pvp));
+        }
+        finally
+        {
+            foreach (int key in DB.PvpDB.s_PlacementMatchkeys)
+                user.keys.Remove(key);
+            Done();
+        }
+    }
+
+    [Fact]
+    public void NoOpponentFoundShowsTheArenaIssueAndFightCanBePressedAgain()
+    {
+        Assert.True(Fight(null));
+        Assert.False(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpVersusMenu));
+        Assert.False(VillageManager.Instance.GetMenu<menu_Pvp>().isMatchmaking);
+        Popups().Last().m_RightButton.onClick.Invoke();
+        Done();
+    }
+
+    [Fact]
+    public void OpponentTeamPutsDefendersFirst()
+    {
+        pvpOppData opponent = Rival().ToObject<pvpOppData>();
+        Assert.Equal(new[] { 2, 1 }, menu_PvpMatchFound.GetOpponentTeam(opponent).Select(c => c.unitID));
+    }
+
+    [Theory]
+    [InlineData(0, 10)]
+    [InlineData(2, 30)]
+    [InlineData(-1, 10)]
+    public void EachNewOpponentOfTheWeekCostsMore(int refreshes, int cost)
+    {
+        World.Village();
+        Assert.Equal(cost, BrawlManager.CalculateNewOpponentCost(refreshes));
+    }
+
+    /// <summary>The battle logs from the server are listed from the PvP menu, and a row opens the battle's stats.</summary>
+    [Fact]
+    public void BattleLogsAreListedAndARowOpensItsStats()
+    {
+        World.Village();
+        JObject side = new JObject { { "userID", 1 }, { "trophies", 40 }, { "trophyChange", 12 } };
+        Server.Record.pending["pvp.getPVPLogs"] = new JObject { { "PVPLogs", new JArray(
+            new JObject { { "oppID", 900 }, { "username", "Rival" }, { "userlevel", 5 }, { "status", 1 }, { "endTime", Server.Now() - 60 }, { "player", side }, { "opponent", side } }) } };
+        VillageManager.Instance.ButtonPvp();
+        VillageManager.Instance.GetMenu<menu_Pvp>().ShowBattleLogs();
+        menu_PvpBattleLogs logs = VillageManager.Instance.GetMenu<menu_PvpBattleLogs>();
+        Assert.True(World.Until(() => logs.GetComponentsInChildren<listItem_PvpBattleLog>().Length == 1));
+        logs.GetComponentInChildren<listItem_PvpBattleLog>().OpenBattleStats();
+        Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpBattleStats));
+        Done();
+    }
+}
