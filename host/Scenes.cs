@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
     /// <summary>The class of the menu that VillageMenus holds for each menu type.</summary>
     public static readonly Dictionary<VillageManager.MenuType, Type> MENUS = new Dictionary<VillageManager.MenuType, Type>
@@ -55,8 +55,16 @@ public static class Scenes
         { VillageManager.MenuType.Menu_GuildGifts, typeof(menu_GuildGifts) },
     };
 
+    // Scene content kept in the other Scenes.*.cs files of host/.
+    static partial void RegisterHeroScreens();
+    static partial void RegisterSocialScreens();
+    static partial void RegisterEventScreens();
+
     public static void Register()
     {
+        RegisterHeroScreens();
+        RegisterSocialScreens();
+        RegisterEventScreens();
         Engine.RegisterPrefab("LoadingManager", g => g.AddComponent<LoadingManager>());
         Engine.RegisterPrefab("ELog", g => g.AddComponent<ca.melvario.analytics.ELog>());
         Engine.RegisterPrefab("AudioListener", g => g.AddComponent<AudioListener>());
