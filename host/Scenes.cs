@@ -119,6 +119,9 @@ public static partial class Scenes
                     f.SetValue(window, f.FieldType == typeof(GameObject) ? part : (object)(part.GetComponent(f.FieldType) ?? part.AddComponent(f.FieldType)));
                 }
             }
+            EventVillageContent(village);
+            SocialVillage(village);
+            HeroVillageContent(village);
             Popups();
         });
         Action villageMenus = () =>
@@ -131,10 +134,13 @@ public static partial class Scenes
                 child.AddComponent(menu.Value);
                 if (menu.Key == VillageManager.MenuType.Menu_Map)
                     Map(child.GetComponent<menu_Map>());
+                HeroMenuContent(child.GetComponent<GameMenu>());
+                EventMenuContent(child.GetComponent<GameMenu>());
             }
             // The options menu lists one language item per language, made from this prefab.
             typeof(menu_Options02).GetField("m_LanguageItemPrefab", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(menus.GetComponentInChildren<menu_Options02>(true), Prefab("LanguageItem"));
+            SocialMenus(menus);
         };
         Engine.RegisterScene("VillageMenus", villageMenus);
         Engine.RegisterScene("VillageMenus_Tutorial", villageMenus);

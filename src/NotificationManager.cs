@@ -322,8 +322,8 @@ public class NotificationManager : Singleton<NotificationManager>
     private void LeaveAppWithSummonKeys()
     {
         GSNotifications notif = GSStaticData<GSNotifications>.ByID("LeftAppWithKeys");
-        // The stored value is read as DateTime ticks, and "0" stands for no cooldown recorded yet.
-        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(NotificationType.LeaveAppWithKeys.ToString(), "0")));
+        // Each reminder keeps the DateTime ticks of its last queueing under its id; "0" means never.
+        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(notif.id, "0")));
 
         if (BlitzHelper.currentUser != null)
         {
@@ -334,7 +334,7 @@ public class NotificationManager : Singleton<NotificationManager>
                 if (lastCooldown < DateTime.Now.AddSeconds(notif.cooldown * -1) || notif.cooldown < 0)
                 {
                     QueueNotification(notif.id, notif.delaySeconds);
-                    PlayerPrefs.SetString("LeftAppWithKeys", DateTime.Now.AddSeconds(notif.cooldown).ToString());
+                    PlayerPrefs.SetString("LeftAppWithKeys", DateTime.Now.Ticks.ToString());
                 }
             }
         }
@@ -343,7 +343,7 @@ public class NotificationManager : Singleton<NotificationManager>
     private void LeaveAppWithUnclaimedGoals()
     {
         GSNotifications notif = GSStaticData<GSNotifications>.ByID("LeftAppWithUnclaimedGoals");
-        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(NotificationType.LeaveAppWithKeys.ToString(), "0")));
+        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(notif.id, "0")));
 
         if (BlitzHelper.currentUser != null)
         {
@@ -354,7 +354,7 @@ public class NotificationManager : Singleton<NotificationManager>
                     if (BlitzHelper.currentUser.activeQuests[i].progress >= 1.0f)
                     {
                         QueueNotification(notif.id, notif.delaySeconds);
-                        PlayerPrefs.SetString("LeftAppWithUnclaimedGoals", DateTime.Now.AddSeconds(notif.cooldown).ToString());
+                        PlayerPrefs.SetString("LeftAppWithUnclaimedGoals", DateTime.Now.Ticks.ToString());
                         break;
                     }
                 }
@@ -365,7 +365,7 @@ public class NotificationManager : Singleton<NotificationManager>
     private void DailyGoalExpireWarning()
     {
         GSNotifications notif = GSStaticData<GSNotifications>.ByID("DailyGoalsExpiring");
-        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(NotificationType.LeaveAppWithKeys.ToString(), "0")));
+        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(notif.id, "0")));
         float expireTime = -1f;
 
         if (BlitzHelper.currentUser != null)
@@ -389,7 +389,7 @@ public class NotificationManager : Singleton<NotificationManager>
                     if (expireTime > 0f)
                     {
                         QueueNotification(notif.id, notif.delaySeconds);
-                        PlayerPrefs.SetString("DailyGoalsExpiring", DateTime.Now.AddSeconds(notif.cooldown).ToString());
+                        PlayerPrefs.SetString("DailyGoalsExpiring", DateTime.Now.Ticks.ToString());
                     }
                 }
             }
@@ -399,7 +399,7 @@ public class NotificationManager : Singleton<NotificationManager>
     private void MysteryLetter()
     {
         GSNotifications notif = GSStaticData<GSNotifications>.ByID("MysteriousLetterUnread");
-        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(NotificationType.LeaveAppWithKeys.ToString(), "0")));
+        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(notif.id, "0")));
 
         // This reminder is queued only while the player holds summon keys and has an unread
         // mysterious letter.
@@ -432,7 +432,7 @@ public class NotificationManager : Singleton<NotificationManager>
                     if (secondsSinceCreation < (24 * 60 * 60))
                     {
                         QueueNotification(notif.id, ((24 * 60 * 60) - secondsSinceCreation));
-                        PlayerPrefs.SetString("MysteriousLetterUnread", DateTime.Now.AddSeconds(notif.cooldown).ToString());
+                        PlayerPrefs.SetString("MysteriousLetterUnread", DateTime.Now.Ticks.ToString());
                     }
                 }
             }
@@ -442,7 +442,7 @@ public class NotificationManager : Singleton<NotificationManager>
     private void QuestComplete()
     {
         GSNotifications notif = GSStaticData<GSNotifications>.ByID("LeftAppWithKeys");
-        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(NotificationType.LeaveAppWithKeys.ToString(), "0")));
+        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(notif.id, "0")));
 
         if (BlitzHelper.currentUser != null)
         {
@@ -459,7 +459,7 @@ public class NotificationManager : Singleton<NotificationManager>
                     if (questEndTS > 0)
                     {
                         QueueNotification(notif.id, questEndTS);
-                        PlayerPrefs.SetString("LeftAppWithKeys", DateTime.Now.AddSeconds(notif.cooldown).ToString());
+                        PlayerPrefs.SetString("LeftAppWithKeys", DateTime.Now.Ticks.ToString());
                     }
                 }
             }
@@ -469,7 +469,7 @@ public class NotificationManager : Singleton<NotificationManager>
     private void BrawlEnding()
     {
         GSNotifications notif = GSStaticData<GSNotifications>.ByID("BrawlWillEnd");
-        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(NotificationType.LeaveAppWithKeys.ToString(), "0")));
+        DateTime lastCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(notif.id, "0")));
 
         if (BlitzHelper.currentUser != null)
         {
@@ -492,7 +492,7 @@ public class NotificationManager : Singleton<NotificationManager>
                     if (matchkeyCount >= PvpDB.s_PlacementMatchkeys.Length)
                     {
                         QueueNotification(notif.id, (int)BrawlManager.Instance.GetBrawlCache().secondsUntilEnd);
-                        PlayerPrefs.SetString("BrawlWillEnd", DateTime.Now.AddSeconds(notif.cooldown).ToString());
+                        PlayerPrefs.SetString("BrawlWillEnd", DateTime.Now.Ticks.ToString());
                     }
                 }
             }

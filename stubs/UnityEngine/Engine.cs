@@ -444,26 +444,31 @@ namespace UnityEngine
             return (Object)Activator.CreateInstance(type, true);
         }
 
-        public static void FillPlaceholders(Component c) { Fill(c, 0); }
+        public static void FillPlaceholders(Component c) { Fill(c, c.GetType(), c.gameObject, 0); }
+        // Fields that the scene leaves empty (None in the inspector): no placeholder fills them.
+        static readonly HashSet<KeyValuePair<object, string>> leftEmpty = new HashSet<KeyValuePair<object, string>>();
+        public static void LeaveEmpty(Component c, string field) { leftEmpty.Add(new KeyValuePair<object, string>(c, field)); }
 
-        static void Fill(Component c, int depth)
+        // A [Serializable] nested class's own fields are filled too, as Unity deserializes them, with placeholders under the owner.
+        static void Fill(object target, Type type, GameObject owner, int depth)
         {
-            if (IsEngineType(c.GetType())) return;
-            foreach (FieldInfo f in SerializedFields(c.GetType()))
+            if (IsEngineType(type)) return;
+            foreach (FieldInfo f in SerializedFields(type))
             {
                 Type t = f.FieldType;
-                object v = f.GetValue(c);
+                object v = f.GetValue(target);
                 if (typeof(Object).IsAssignableFrom(t))
                 {
-                    if (v as Object) continue;
-                    Object p = Placeholder(t, f.Name, c.gameObject, depth);
-                    if (p != null) f.SetValue(c, p);
+                    if (v as Object || leftEmpty.Contains(new KeyValuePair<object, string>(target, f.Name))) continue;
+                    Object p = Placeholder(t, f.Name, owner, depth);
+                    if (p != null) f.SetValue(target, p);
+                    continue;
                 }
-                else if (v != null) continue;
-                else if (t == typeof(string)) f.SetValue(c, "");
-                else if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
-                else if (!t.IsAbstract && !t.IsInterface && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                    f.SetValue(c, Activator.CreateInstance(t, true));
+                if (v == null && t == typeof(string)) f.SetValue(target, "");
+                else if (v == null && t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                else if (v == null && !t.IsAbstract && !t.IsInterface && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    f.SetValue(target, v = Activator.CreateInstance(t, true));
+                if (v != null && t.IsClass && t != typeof(string) && !t.IsArray && depth < 2) Fill(v, t, owner, depth + 1);
             }
         }
 
@@ -481,7 +486,7 @@ namespace UnityEngine
                 if (t == typeof(GameObject)) return g;
                 if (typeof(Transform).IsAssignableFrom(t)) return g.transform;
                 Component c = g.AddComponent(t);
-                Fill(c, depth + 1);
+                Fill(c, t, g, depth + 1);
                 return c;
             }
             Object o = NewObject(t);

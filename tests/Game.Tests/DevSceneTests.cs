@@ -184,6 +184,7 @@ public class DevTestSceneTests : System.IDisposable
 			Assert.False(tester.m_TestButtonSample.transform.parent.gameObject.activeSelf);
 			Assert.Same(tester.m_Boss, intro.m_Boss);
 			Assert.False(IntroManager.IsFinished());
+			Assert.True(World.Until(() => Time.timeScale == 8f, 60)); // the heroes' walk-in plays fast, then back to normal time
 			Assert.True(World.Until(() => Time.timeScale == 1f, 600));
 			Assert.NotEqual(tester.m_TestCharacters[0].transform.position, tester.m_TestCharacters[2].transform.position);
 			RailManager map = tester.m_Map;

@@ -53,4 +53,86 @@ public class GuildTests
         Server.Record.guild = null;
         BlitzHelper.currentUser.guild = null;
     }
+    static void Leave()
+    {
+        VillageManager.Instance.CloseAllMenus();
+        World.Until(() => false, 2);
+        Server.Record.guild = null;
+        BlitzHelper.currentUser.guild = null;
+    }
+
+    /// <summary>Without a guild the village opens the hub; a guardian picked in the guardian menu and a name create the guild, and the guild menu opens.</summary>
+    [Fact]
+    public void HubCreatesAGuildWithTheGuardianChosenInTheGuardianMenu()
+    {
+        World.Village();
+        Leave();
+        long coins = BlitzHelper.currentUser.currency[(int)LocalUser.CurrencyEnum.coins];
+        BlitzHelper.currentUser.currency[(int)LocalUser.CurrencyEnum.coins] = 1000;
+        try
+        {
+            VillageManager.Instance.ButtonGuilds();
+            menu_GuildHub hub = VillageManager.Instance.GetMenu<menu_GuildHub>();
+            Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildHub));
+            hub.SwitchGod();
+            menu_GuildGods gods = VillageManager.Instance.GetMenu<menu_GuildGods>();
+            Assert.True(World.Until(() => gods.canvasGroup.alpha == 1f));
+            gods.godListItems[0].ButtonClick();
+            Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildGods)));
+            hub.guildNameInput.text = "Stone Wardens";
+            hub.GuildCreateClick();
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Guild)));
+            Assert.Equal(295, (int)Server.Record.guild["guildTitanID"]);
+            Assert.Equal("Stone Wardens", BlitzHelper.currentUser.guild.guildInfo.name);
+            Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildHub)));
+        }
+        finally
+        {
+            BlitzHelper.currentUser.currency[(int)LocalUser.CurrencyEnum.coins] = coins;
+            Leave();
+        }
+    }
+
+    /// <summary>Another member's message shows as a chat row of the guild menu and on the village's chat ticker.</summary>
+    [Fact]
+    public void ChatRowAndTickerShowAnotherMembersMessage()
+    {
+        InAGuild();
+        try
+        {
+            VillageManager.Instance.ButtonGuilds();
+            menu_Guild guild = VillageManager.Instance.GetMenu<menu_Guild>();
+            Assert.True(World.Until(() => guild.GetComponentsInChildren<GuildActivityLogItem>().Any(r => r.Itemtype == GuildActivityLogItem.GuildLogItemType.Chat && r.messageText.text == "hello guild")));
+            Assert.Equal("Ally", guild.GetComponentsInChildren<GuildActivityLogItem>().First(r => r.messageText.text == "hello guild").messagePlayerNameText.text);
+            ChatTicker ticker = VillageManager.Instance.GetComponentInChildren<ChatTicker>();
+            Assert.True(World.Until(() => ticker.GetComponentsInChildren<Text>(true).Any(t => t.text.Contains("hello guild"))));
+        }
+        finally
+        {
+            Leave();
+        }
+    }
+
+    /// <summary>The guild's gifts from the server are listed from the guild menu; claiming one shows its reward and drops it.</summary>
+    [Fact]
+    public void GiftIsListedAndClaimingItShowsItsReward()
+    {
+        InAGuild();
+        try
+        {
+            VillageManager.Instance.ButtonGuilds();
+            Server.Record.pending["guild.getGuildItems"] = new JObject { { "gGifts", new JArray(new JObject { { "guildGiftId", 31 }, { "giftId", "gift_chest" }, { "giverName", "Ally" } }) } };
+            VillageManager.Instance.GetMenu<menu_Guild>().OpenGuildItemMenu();
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildGifts)));
+            listItem_GuildGifts gift = VillageManager.Instance.GetMenu<menu_GuildGifts>().GetComponentInChildren<listItem_GuildGifts>();
+            Assert.Equal(31, gift.Gift.guildGiftId);
+            gift.ClaimGift();
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence)));
+            Assert.Equal(0, BlitzHelper.currentUser.GuildGiftsCount());
+        }
+        finally
+        {
+            Leave();
+        }
+    }
 }

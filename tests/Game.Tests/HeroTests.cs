@@ -8,30 +8,60 @@ using Xunit;
 
 public class HeroTests
 {
+    /// <summary>The village's hero button, the grid, a hero's profile: crystals level it up, a skill is upgraded, the hero ranks up.</summary>
     [Fact]
-    public void ExpCrystalsLevelTheHeroUpAndAreUsedUp()
+    public void HeroFromTheVillageGridLevelsUpUpgradesASkillAndRanksUp()
     {
-        Character knight = Reply.Hero("hero_knight", 9401);
-        BlitzHelper.currentUser.items[401] = 3;
-        Server.Record.items[401] = 3;
-        Character leveled = null;
-        Action<Character, string> listen = (c, s) => leveled = c;
-        UnitManager.OnUnitLevelUp += listen;
+        World.Village();
+        Assert.True(World.Until(() => !IntroTutorialManager.isTutorial));
+        Character knight = Reply.Hero("hero_knight", 9400);
+        LocalUser user = BlitzHelper.currentUser;
+        user.items[401] = Server.Record.items[401] = 3;
+        VillageManager village = VillageManager.Instance;
         try
         {
-            Reply.Decide("village.consumeUnitEXPItemsWithQuantities", new { unitExp = new[] { new Unit(9401, 1, 3, 450, 1, "", null) } });
-            Assert.True(Reply.To(cb => ServerManager.Instance.SendMSG_villageConsumeUnitEXPItems(9401, new Dictionary<int, int> { { 401, 2 } }, cb)).success);
+            village.ButtonHeroCollection();
+            // Owned heroes lead the grid; the knight is the only one owned.
+            village.GetMenu<menu_HeroGrid>().GetComponentsInChildren<listItem_Character>().First().Tapped();
+            menu_HeroCollections menu = village.GetMenu<menu_HeroCollections>();
+            Assert.Same(knight, menu.m_SelectedUnit);
+            Assert.False(village.IsMenuOpen(VillageManager.MenuType.Menu_HeroGrid));
+
+            menu.ButtonTemp_Exp();
+            Reply.Decide("village.consumeUnitEXPItemsWithQuantities", new { unitExp = new[] { new Unit(9400, 1, 3, 450, 1, "", null) } });
+            menu.GetComponentInChildren<menu_ExpItems>().GetComponentsInChildren<listItem_ExpCrystal>().Single().ButtonPressed();
+            Assert.True(World.Until(() => knight.level == 3));
+            Assert.Equal(2, Server.Record.items[401]);
+
+            menu.SetMenuState((int)menu_HeroCollections.MenuState.SKILLS);
+            menu.GetComponentInChildren<subMenu_HeroSkills>().GetLevelableSkillListItem().m_Button.onClick.Invoke();
+            GSSkillUpgrade next = GSSkillUpgrade.GetNextSkillUpgrade(knight);
+            user.items[next.gemItemID] = next.quantity;
+            user.currency[2] = 1000;
+            Reply.Decide("user.upgradeSkill", new { unitKeysAdded = new[] { new { unitID = 9400, keyID = next.addKeyID, quantity = 1 } }, cur = new Dictionary<int, long> { { 2, 500 } } });
+            menu.GetComponentInChildren<SkillInfoPopup>().ButtonUpgradeSkill();
+            Assert.True(World.Until(() => knight.awakenedLevel == 1));
+
+            menu.SetMenuState((int)menu_HeroCollections.MenuState.PROFILE);
+            user.items[201] = 12;
+            user.currency[2] = 1000;
+            Reply.Decide("village.rankUpUnit", new
+            {
+                unitData = new Dictionary<int, Unit> { { 9400, new Unit(9400, 1, 3, 450, 2, "", null) } },
+                cur = new Dictionary<int, long> { { 2, 0 } },
+                removedItems = new[] { new { itemID = 201, quantity = 10 } }
+            });
+            menu.Button_Rankup();
+            Assert.True(World.Until(() => knight.rank == 2 && UnityEngine.Object.FindObjectOfType<RankupCameraController>() != null));
+            Assert.Equal(2, user.items[201]);
+            Assert.Equal(0, user.currency[2]);
+            UnityEngine.Object.FindObjectOfType<RankupCameraController>().ButtonClose();
         }
         finally
         {
-            UnitManager.OnUnitLevelUp -= listen;
-            UnitManager.removeUnit(9401, "test");
+            village.CloseAllMenus();
+            UnitManager.removeUnit(9400, "test");
         }
-        Assert.Equal(3, knight.level);
-        Assert.Same(knight, leveled);
-        Assert.Equal(1, BlitzHelper.currentUser.items[401]);
-        Assert.Equal(1, Server.Record.items[401]);
-        Assert.Equal(450, BattleOverData.unitExpGained[9401]);
     }
 
     [Theory]
@@ -56,36 +86,6 @@ public class HeroTests
             UnityEngine.Object.Destroy(picker.gameObject);
             UnitManager.removeUnit(9405, "test");
         }
-    }
-
-    [Fact]
-    public void RankUpButtonSpendsCoinsAndTokensForTheNextRank()
-    {
-        Character knight = Reply.Hero("hero_knight", 9402);
-        LocalUser user = BlitzHelper.currentUser;
-        user.items[201] = 12;
-        user.currency[2] = 1000;
-        menu_HeroCollections menu = Reply.Screen<menu_HeroCollections>();
-        menu.SetSubmenusActive(menu_HeroCollections.MenuState.PROFILE);
-        menu.m_SelectedUnit = knight;
-        Reply.Decide("village.rankUpUnit", new
-        {
-            unitData = new Dictionary<int, Unit> { { 9402, new Unit(9402, 1, 1, 0, 2, "", null) } },
-            cur = new Dictionary<int, long> { { 2, 200 } },
-            removedItems = new[] { new { itemID = 201, quantity = 10 } }
-        });
-        try
-        {
-            menu.Button_Rankup();
-            Assert.True(World.Until(() => knight.rank == 2));
-        }
-        finally
-        {
-            UnityEngine.Object.Destroy(menu.gameObject);
-            UnitManager.removeUnit(9402, "test");
-        }
-        Assert.Equal(200, user.currency[2]);
-        Assert.Equal(2, user.items[201]);
     }
 
     [Fact]

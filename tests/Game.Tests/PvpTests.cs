@@ -129,4 +129,43 @@ public class PvpTests
         Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpBattleStats));
         Done();
     }
+    /// <summary>The world ranking from the server is listed, one row per player in rank order, from the PvP menu.</summary>
+    [Fact]
+    public void WorldLeaderboardListsTheServersRanking()
+    {
+        World.Village();
+        Server.Record.pending["pvp.getBigBrawlRankings"] = new JObject { { "users", new JArray(
+            new JObject { { "userID", 901 }, { "username", "Second" }, { "level", 4 }, { "rank", 2 } },
+            new JObject { { "userID", 900 }, { "username", "Rival" }, { "level", 5 }, { "rank", 1 } }) } };
+        VillageManager.Instance.ButtonPvp();
+        VillageManager.Instance.GetMenu<menu_Pvp>().ShowLeaderboard("world");
+        menu_PvpLeaderboard board = VillageManager.Instance.GetMenu<menu_PvpLeaderboard>();
+        Assert.True(World.Until(() => board.GetComponentsInChildren<listItem_PvpLeaderboard>().Length == 2));
+        Assert.Equal(new[] { "Rival", "Second" }, board.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).Where(t => t == "Rival" || t == "Second"));
+        Done();
+    }
+    /// <summary>A running tournament's badge opens its menu, which shows the player's standing that the server sends.</summary>
+    [Fact]
+    public void TournamentBadgeOpensTheEventWithThePlayersStandingFromTheServer()
+    {
+        World.Village();
+        System.DateTime now = DBTimeHelper.GetCurrentDBDateTime();
+        TournamentEvent tournament = TournamentEvent.FromStatic("tournament_1", new GSSchedule { event_type = GSSchedule.EventType.TournamentEvent, scheduleItemID = "tournament_1", start = now.AddHours(-1), end = now.AddHours(2) });
+        Server.Record.pending["tournament.getEventInfo"] = new JObject { { "tournamentEvent", new JObject { { "personalTrophies", 42 }, { "personalRank", 3 } } } };
+        try
+        {
+            Assert.True(tournament.BadgeVisible());
+            tournament.BadgeClicked();
+            Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_EventTournament));
+            menu_EventTournament menu = VillageManager.Instance.GetMenu<menu_EventTournament>();
+            Assert.True(World.Until(() => menu.GetComponentsInChildren<UnityEngine.UI.Text>(true).Any(t => t.text == "42")));
+            Assert.Equal(3, TournamentEvent.currentState.personalRank);
+            Assert.True(menu.GetComponentsInChildren<UnityEngine.UI.Button>(true).Any(b => b.name == "m_ButtonFight" && b.interactable));
+        }
+        finally
+        {
+            TournamentEvent.currentState = null;
+            Done();
+        }
+    }
 }

@@ -155,4 +155,39 @@ public class ShopTests
         Assert.False(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_OutOfCoins));
         restore();
     }
+    /// <summary>A daily hero card of the deals tab opens the hero confirm; buying there sends the server the hero's class and its token reaches the user.</summary>
+    [Fact]
+    public void DailyHeroTokenIsBoughtFromTheHeroConfirm()
+    {
+        World.Village();
+        VillageManager.Instance.CloseAllMenus();
+        System.Action restore = Keep();
+        LocalUser user = BlitzHelper.currentUser;
+        DailyShopHero daily = user.dailyShopHero;
+        System.Collections.Generic.Dictionary<int, Character> owned = user.units;
+        Character knight = Character.FromCharacter(GSCharacter.ByID("hero_knight"), 0, 1, 9501);
+        user.units = new System.Collections.Generic.Dictionary<int, Character> { { 9501, knight } };
+        user.dailyShopHero = new DailyShopHero { classID1 = knight.classID, classID2 = knight.classID, classID3 = knight.classID, resetTS = Server.Now() + 3600 };
+        SetCurrency(0, 100000);
+        int tokens = user.items.ContainsKey(knight.tokenItemID) ? user.items[knight.tokenItemID] : 0;
+        try
+        {
+            menu_Shop shop = VillageManager.Instance.OpenMenu<menu_Shop>(VillageManager.MenuType.Menu_Shop, m => m.Setup(menu_Shop.StoreCategory.deals, false, true));
+            // The cards play their intro for 1.3 s before they take a press.
+            World.Until(() => false, 45);
+            shop.GetComponentsInChildren<Shop_HeroDealItem>()[0].ButtonBuy();
+            menu_ShopBuyConfirmHeroes confirm = shop.GetComponentInChildren<menu_ShopBuyConfirmHeroes>();
+            Assert.Equal(knight.classID, confirm.GetSelectedClassID());
+            Server.Record.pending["store.buyDailyHero"] = new JObject { { "itemsAdded", new JArray(new JObject { { "itemID", knight.tokenItemID }, { "quantity", 1 } }) } };
+            confirm.ButtonBuyConfirm();
+            Assert.True(World.Until(() => !shop.IsWaitingForServer && user.items.ContainsKey(knight.tokenItemID) && user.items[knight.tokenItemID] == tokens + 1));
+        }
+        finally
+        {
+            user.dailyShopHero = daily;
+            user.units = owned;
+            VillageManager.Instance.CloseAllMenus();
+            restore();
+        }
+    }
 }

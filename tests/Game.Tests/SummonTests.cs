@@ -4,24 +4,55 @@ using Xunit;
 
 public class SummonTests
 {
+    /// <summary>The village's summon key alert and summoner: a key summons the server's hero, which the portal shows with its result.</summary>
     [Fact]
-    public void ABronzeKeySummonsTheServersHeroAndIsUsedUp()
+    public void ABronzeKeyFromTheSummonerSummonsTheServersHero()
     {
-        World.LogIn();
+        World.Village();
+        Assert.True(World.Until(() => !IntroTutorialManager.isTutorial));
+        VillageManager village = VillageManager.Instance;
         BlitzHelper.currentUser.items[301] = 2;
-        GSSummonKey key = GSSummonKey.ByItemID(301);
-        Reply.Decide("village.summon", new
-        {
-            unitsAdded = new Dictionary<int, Unit> { { 9501, new Unit(9501, 2, 1, 0, 1, "", null) } },
-            removedItems = new[] { new { itemID = 301, quantity = 1 } }
-        });
         try
         {
-            Assert.True(Reply.To(cb => ServerManager.Instance.SendMSG_villageSummon(key.id, 1, cb)).success);
+            Assert.True(World.Until(() => village.m_SummonAlertKey != null && village.m_SummonAlertKey.transform.GetChild(0).gameObject.activeSelf));
+            village.ButtonSummoner();
+            menu_HeroSummoner menu = village.GetMenu<menu_HeroSummoner>();
+            Assert.False(village.m_SummonAlertKey.transform.GetChild(0).gameObject.activeSelf);
+            Reply.Decide("village.summon", new
+            {
+                unitsAdded = new Dictionary<int, Unit> { { 9501, new Unit(9501, 2, 1, 0, 1, "", null) } },
+                removedItems = new[] { new { itemID = 301, quantity = 1 } }
+            });
+            menu.GetComponentsInChildren<expandListItem_SummonKey>().Single(k => k.GetItemWithQuantity() != null).ToggleState();
+            subMenu_SummonResult result = menu.GetComponentInChildren<subMenu_SummonResult>(true);
+            Assert.True(World.Until(() => result.gameObject.activeSelf));
             Assert.Equal("hero_druid", BlitzHelper.currentUser.units[9501].id);
             Assert.Equal(1, BlitzHelper.currentUser.items[301]);
+            World.Until(() => false, 150);
+            result.CloseMenu();
+            Assert.False(result.gameObject.activeSelf);
         }
-        finally { UnitManager.removeUnit(9501, "test"); }
+        finally
+        {
+            village.CloseAllMenus();
+            BlitzHelper.currentUser.items.Remove(301);
+            UnitManager.removeUnit(9501, "test");
+        }
+    }
+
+    [Theory]
+    [InlineData(0, false)]
+    [InlineData(1, true)]
+    public void VillageSummonKeyAlertShowsOnlyWhileAKeyIsHeld(int keys, bool shown)
+    {
+        World.Village();
+        VillageManager village = VillageManager.Instance;
+        BlitzHelper.currentUser.items[301] = keys;
+        try
+        {
+            Assert.True(World.Until(() => village.m_SummonAlertKey != null && village.m_SummonAlertKey.transform.GetChild(0).gameObject.activeSelf == shown));
+        }
+        finally { BlitzHelper.currentUser.items.Remove(301); }
     }
 
     [Theory]
