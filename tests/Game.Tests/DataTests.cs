@@ -65,13 +65,14 @@ public class DataTests
     public void PopupButtonClosesItAndFiresItsCallback()
     {
         World.LogIn();
+        bool othersOpen = PopupManager.Instance().IsPopupActive();
         string answer = null;
         GenericPopup popup = PopupManager.Instance().NewConfirmationPopup("t", "m", "L", "R", () => answer = "left", () => answer = "right");
         Assert.True(PopupManager.Instance().IsPopupActive());
         Assert.Equal("m", popup.m_MessageText.text);
         popup.m_RightButton.onClick.Invoke();
         Assert.Equal("right", answer);
-        Assert.False(PopupManager.Instance().IsPopupActive());
+        Assert.Equal(othersOpen, PopupManager.Instance().IsPopupActive());
         Engine.RunFrames(1);
         Assert.True(popup == null);
     }

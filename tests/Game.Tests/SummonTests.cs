@@ -1,3 +1,4 @@
+using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -30,7 +31,8 @@ public class SummonTests
             Assert.Equal(1, BlitzHelper.currentUser.items[301]);
             World.Until(() => false, 150);
             result.CloseMenu();
-            Assert.False(result.gameObject.activeSelf);
+            Engine.RunFrames(1);
+            Assert.True(result == null || !result.gameObject.activeSelf);
         }
         finally
         {
