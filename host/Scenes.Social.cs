@@ -12,6 +12,7 @@ public static partial class Scenes
     static partial void RegisterSocialScreens()
     {
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_PVPLEADERBOARD_RESOURCES_PATH, g => g.AddComponent<listItem_PvpLeaderboard>());
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_PVPLEADERBOARDEND_RESOURCES_PATH, g => g.AddComponent<listItem_PvpLeaderboardEnd>());
         Engine.RegisterPrefab("GuildListItem", g => g.AddComponent<GuildListItem>());
         Engine.RegisterPrefab("GuildFlagItem", g => g.AddComponent<GuildFlagItem>());
         Engine.RegisterPrefab("GuildLanguageItem", g => g.AddComponent<GuildLanguageItem>());
@@ -27,12 +28,15 @@ public static partial class Scenes
             village.guildGodCameras[i] = New<Camera>("GuildGodCamera" + i, village.transform);
     }
 
-    /// <summary>The guild hub's and guardian menu's guardian poses, list item prefabs, and the shop's daily hero cards.</summary>
+    /// <summary>The guild menus' guardian poses and list item prefabs, the PvP leaderboard's and tournament end's scroll boxes, the shop's daily hero cards.</summary>
     static void SocialMenus(MenuManager menus)
     {
         menu_GuildHub hub = menus.GetComponentInChildren<menu_GuildHub>(true);
         menu_GuildGods gods = menus.GetComponentInChildren<menu_GuildGods>(true);
+        menu_Guild guild = menus.GetComponentInChildren<menu_Guild>(true);
         int n = SOCIAL_GUARDIANS.Length;
+        guild.titanValues = new menu_Guild.PositionData[n];
+        guild.cameraValues = new menu_Guild.PositionData[n];
         hub.titanValues = new menu_GuildHub.PositionData[n];
         hub.cameraValues = new menu_GuildHub.PositionData[n];
         gods.titanValues = new menu_GuildGods.PositionData[n];
@@ -43,21 +47,14 @@ public static partial class Scenes
             int id = SOCIAL_GUARDIANS[i];
             hub.titanValues[i] = new menu_GuildHub.PositionData { id = id, rot = new Vector3(0f, 180f, 0f), size = 1f };
             hub.cameraValues[i] = new menu_GuildHub.PositionData { id = id, pos = new Vector3(0f, 1f, -5f), size = 2f };
+            guild.titanValues[i] = new menu_Guild.PositionData { id = id, rot = new Vector3(0f, 180f, 0f), size = 1f };
+            guild.cameraValues[i] = new menu_Guild.PositionData { id = id, pos = new Vector3(0f, 1f, -5f), size = 2f };
             gods.titanValues[i] = new menu_GuildGods.PositionData { id = id, rot = new Vector3(0f, 180f, 0f) };
             gods.rawImages[i] = Ui<RawImage>("God" + i, gods.transform);
             gods.rawImageRects[i] = gods.rawImages[i].rectTransform;
             GodListItem item = Ui<GodListItem>("GodListItem" + i, gods.rawImages[i].transform);
             Set(item, "m_TitanID", id);
             gods.godListItems.Add(item);
-        }
-        // The guild menu: its guardian's pose and camera.
-        menu_Guild guild = menus.GetComponentInChildren<menu_Guild>(true);
-        guild.titanValues = new menu_Guild.PositionData[n];
-        guild.cameraValues = new menu_Guild.PositionData[n];
-        for (int i = 0; i < n; i++)
-        {
-            guild.titanValues[i] = new menu_Guild.PositionData { id = SOCIAL_GUARDIANS[i], rot = new Vector3(0f, 180f, 0f), size = 1f };
-            guild.cameraValues[i] = new menu_Guild.PositionData { id = SOCIAL_GUARDIANS[i], pos = new Vector3(0f, 1f, -5f), size = 2f };
         }
         hub.guildListItemPrefab = Prefab("GuildListItem");
         hub.guildFlagItemPrefab = Prefab("GuildFlagItem");
@@ -68,6 +65,13 @@ public static partial class Scenes
         ScrollBox2 board = Ui<ScrollBox2>("ScrollBox", menus.GetComponentInChildren<menu_PvpLeaderboard>(true).transform);
         ((RectTransform)board.transform).sizeDelta = new Vector2(800f, 1000f);
         Set(menus.GetComponentInChildren<menu_PvpLeaderboard>(true), "m_ScrollBox", board);
+        // The PvP menu's tournament-end popup lists the final standings in a scroll box of the same size.
+        menu_Pvp pvp = menus.GetComponentInChildren<menu_Pvp>(true);
+        pvp.subMenuTournamentEnd = Ui<subMenu_TournamentEnd>("subMenu_TournamentEnd", pvp.transform);
+        ScrollBox2 standings = Ui<ScrollBox2>("ScrollBox", pvp.subMenuTournamentEnd.transform);
+        ((RectTransform)standings.transform).sizeDelta = new Vector2(800f, 1000f);
+        Set(pvp.subMenuTournamentEnd, "m_ScrollBox", standings);
+        pvp.subMenuTournamentEnd.gameObject.SetActive(false);
 
         menu_Shop shop = menus.GetComponentInChildren<menu_Shop>(true);
         Shop_HeroDealItem[] deals = new Shop_HeroDealItem[3];

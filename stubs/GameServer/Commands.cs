@@ -100,6 +100,26 @@ namespace GameServer
 							answer["msgs"] = new JArray(player.guildChat);
 					}
 					break;
+				case "pvp.getBrawl":
+					if (player.brawl != null)
+						answer["brawl"] = player.brawl;
+					break;
+				case "guild_list.browse":
+					answer["guildList"] = player.otherGuilds;
+					break;
+				case "guild.getOtherGuildInfo":
+				case "guild.joinOpenGuild":
+					foreach (JToken other in player.otherGuilds)
+						if ((int)other["guildID"] == (int)request["guildID"])
+						{
+							answer["guildInfo"] = other;
+							if (cmd == "guild.getOtherGuildInfo")
+								break;
+							player.guild = (JObject)other.DeepClone();
+							player.guildMembers = new JArray(new JObject { { "userID", player.userID }, { "username", player.username }, { "rank", (int)GuildRank.Scholar }, { "joinedTimestamp", now } });
+							answer["joinedGuildID"] = other["guildID"];
+						}
+					break;
 				case "guild.leave":
 					player.guild = null;
 					break;

@@ -28,6 +28,10 @@ namespace GameServer
 		public JObject guild;
 		public JArray guildMembers = new JArray();
 		public List<string> guildChat = new List<string>();
+		/// <summary>The other guilds the server holds (their GuildInfo fields): listed by browsing, joined when open.</summary>
+		public JArray otherGuilds = new JArray();
+		/// <summary>The player's PvP tournament of the week (a Brawl's fields), null when the server has none to send.</summary>
+		public JObject brawl;
 		/// <summary>The player's draft dungeon state (a DungeonInfo) that the dungeon commands answer with.</summary>
 		public JObject dungeonInfo;
 		/// <summary>The player's side quests (UserSideQuest rows).</summary>

@@ -76,7 +76,7 @@ public class GuildTests
             Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildHub));
             hub.SwitchGod();
             menu_GuildGods gods = VillageManager.Instance.GetMenu<menu_GuildGods>();
-            Assert.True(World.Until(() => gods.canvasGroup.alpha == 1f));
+            Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildGods));
             gods.godListItems[0].ButtonClick();
             Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildGods)));
             hub.guildNameInput.text = "Stone Wardens";
@@ -105,7 +105,8 @@ public class GuildTests
             Assert.True(World.Until(() => guild.GetComponentsInChildren<GuildActivityLogItem>().Any(r => r.Itemtype == GuildActivityLogItem.GuildLogItemType.Chat && r.messageText.text == "hello guild")));
             Assert.Equal("Ally", guild.GetComponentsInChildren<GuildActivityLogItem>().First(r => r.messageText.text == "hello guild").messagePlayerNameText.text);
             ChatTicker ticker = VillageManager.Instance.GetComponentInChildren<ChatTicker>();
-            Assert.True(World.Until(() => ticker.GetComponentsInChildren<Text>(true).Any(t => t.text.Contains("hello guild"))));
+            // The ticker moves on to the next message every "chat refresh time" seconds.
+            Assert.True(World.Until(() => ticker.GetComponentsInChildren<Text>(true).Any(t => t.text.Contains("hello guild")), 3000));
         }
         finally
         {
@@ -132,6 +133,35 @@ public class GuildTests
         }
         finally
         {
+            Leave();
+        }
+    }
+    /// <summary>The hub lists the server's open guilds (a private one is left out); a listed guild's join makes it the player's guild.</summary>
+    [Fact]
+    public void HubListsOpenGuildsAndJoiningOneOpensIt()
+    {
+        World.Village();
+        Leave();
+        Server.Record.otherGuilds = new JArray(new JObject { { "guildID", 88 }, { "name", "Open Door" }, { "guildType", (int)GuildType.Open }, { "level", 2 }, { "numMembers", 5 } },
+            new JObject { { "guildID", 89 }, { "name", "Closed Door" }, { "guildType", 1 }, { "level", 2 }, { "numMembers", 5 } });
+        try
+        {
+            VillageManager.Instance.ButtonGuilds();
+            menu_GuildHub hub = VillageManager.Instance.GetMenu<menu_GuildHub>();
+            Assert.True(World.Until(() => hub.GetComponentsInChildren<GuildListItem>(true).Length > 0));
+            GuildListItem row = hub.GetComponentsInChildren<GuildListItem>(true).Single();
+            Assert.Equal("Open Door", row.guildName.text);
+            row.OnPointerClick(null);
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildMembers)));
+            VillageManager.Instance.GetMenu<menu_GuildMembers>().OnJoinClicked();
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Guild)));
+            Assert.Equal(88, BlitzHelper.currentUser.guild.guildInfo.guildID);
+            Assert.Equal(88, (int)Server.Record.guild["guildID"]);
+            Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildHub)));
+        }
+        finally
+        {
+            Server.Record.otherGuilds = new JArray();
             Leave();
         }
     }

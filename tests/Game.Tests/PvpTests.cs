@@ -168,4 +168,38 @@ public class PvpTests
             Done();
         }
     }
+    /// <summary>Once the week's tournament has ended, the PvP menu shows its final standings; closing them shows what the player won.</summary>
+    [Fact]
+    public void EndedTournamentShowsItsStandingsAndClosingThemShowsTheRewards()
+    {
+        World.Village();
+        LocalUser user = BlitzHelper.currentUser;
+        foreach (int key in DB.PvpDB.s_PlacementMatchkeys)
+            user.keys[key] = 1;
+        bool dropped = false;
+        Singleton<BrawlManager>.Instance.GetEndedBrawl(r => dropped = true);
+        Assert.True(World.Until(() => dropped));
+        JObject brawl = new JObject { { "tier", 1 }, { "week", 3 }, { "end", Server.Now() - 60 }, { "users", new JArray(
+            new JObject { { "userID", user.ID }, { "username", "Me" }, { "rank", 2 }, { "trophies", 30 } },
+            new JObject { { "userID", 900 }, { "username", "Rival" }, { "rank", 1 }, { "trophies", 50 } }) } };
+        Server.Record.brawl = brawl;
+        Server.Record.pending["pvp.getEndedBrawl"] = new JObject { { "endedBrawl", brawl }, { "itemsAdded", new JArray(new JObject { { "itemID", 301 }, { "quantity", 1 } }) } };
+        try
+        {
+            VillageManager.Instance.ButtonPvp();
+            subMenu_TournamentEnd end = VillageManager.Instance.GetMenu<menu_Pvp>().subMenuTournamentEnd;
+            Assert.True(World.Until(() => end.GetComponentsInChildren<listItem_PvpLeaderboardEnd>().Length == 2));
+            Assert.Contains(end.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.name == "m_TxtRank" && t.text == "2");
+            end.CloseMenu();
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_ShowRewards)));
+        }
+        finally
+        {
+            foreach (int key in DB.PvpDB.s_PlacementMatchkeys)
+                user.keys.Remove(key);
+            Server.Record.brawl = null;
+            Singleton<BrawlManager>.Instance.GetEndedBrawl(null);
+            Done();
+        }
+    }
 }

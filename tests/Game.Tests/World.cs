@@ -22,6 +22,10 @@ public static class World
         Directory.CreateDirectory(dir);
         Application.persistentDataPath = dir;
         GameServer.Server.Start(0);
+        // The server's clock follows the engine's fixed-step time, so the game's server time never
+        // drifts from it however fast the frames run.
+        long startedAt = GameServer.Server.Now();
+        GameServer.Server.Now = () => startedAt + (long)Time.realtimeSinceStartup;
         Settings.endpointsAddress = GameServer.Server.EndpointsUrl;
         Settings.analyticsAddress = GameServer.Server.AnalyticsUrl;
         Settings.encryptRequests = false;
