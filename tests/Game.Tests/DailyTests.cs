@@ -42,7 +42,13 @@ public class DailyTests : System.IDisposable
             Assert.True(World.Until(() => user.items.ContainsKey(2) && user.items[2] == before + 1));
             menu_DailyRewards menu = MenuManager.GetMenu<menu_DailyRewards>(VillageManager.MenuType.Menu_DailyRewards);
             menu.OnEnterVillage();
-            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_DailyRewards) && ResetTimerManager.DaysClaimed() == 3));
+            // Menus that earlier village entries queued open first; they are closed as they come.
+            Assert.True(World.Until(() =>
+            {
+                if (!village.IsMenuOpen(VillageManager.MenuType.Menu_DailyRewards))
+                    village.CloseAllMenus();
+                return village.IsMenuOpen(VillageManager.MenuType.Menu_DailyRewards) && ResetTimerManager.DaysClaimed() == 3;
+            }));
             Assert.InRange(ResetTimerManager.GetSecsTillNextDailyReward(), 3 * 86400 - 3700, 3 * 86400 - 3500);
 
             // The first close plays the reward sequence; the menu closes after it.

@@ -29,10 +29,13 @@ public class SummonTests
             Assert.True(World.Until(() => result.gameObject.activeSelf));
             Assert.Equal("hero_druid", BlitzHelper.currentUser.units[9501].id);
             Assert.Equal(1, BlitzHelper.currentUser.items[301]);
-            World.Until(() => false, 150);
-            result.CloseMenu();
-            Engine.RunFrames(1);
-            Assert.True(result == null || !result.gameObject.activeSelf);
+            // A close while the portal still plays only skips the sequence; the next one closes.
+            Assert.True(World.Until(() =>
+            {
+                if (result != null && result.gameObject.activeSelf)
+                    result.CloseMenu();
+                return result == null || !result.gameObject.activeSelf;
+            }));
         }
         finally
         {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -11,7 +13,7 @@ using UnityEngine;
 /// </summary>
 public static class World
 {
-    static bool s_Started;
+    static bool s_Started, s_Loaded;
 
     public static void Start()
     {
@@ -32,23 +34,42 @@ public static class World
         Scenes.Register();
     }
 
-    /// <summary>Runs the start from real_start_scene until the login answer is applied.</summary>
+    /// <summary>The start has logged in; the tests share the world the whole start leaves.</summary>
     public static void LogIn()
     {
-        Start();
-        if (LoginManager.loggedIn && BlitzHelper.currentUser != null)
-            return;
-        Engine.LoadFirstScene("real_start_scene");
-        if (!Engine.RunUntil(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000))
-            throw new InvalidOperationException("the start did not log in");
+        Village();
     }
 
-    /// <summary>Runs the start on until the village is ready.</summary>
+    /// <summary>
+    /// Runs the start from real_start_scene, the first time, until the village is ready and the
+    /// intro is over; later, runs frames until the village is ready again (after a restart).
+    /// </summary>
     public static void Village()
     {
-        LogIn();
-        if (!Engine.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), Program.MAX_FRAMES))
+        Start();
+        if (!s_Loaded)
+        {
+            s_Loaded = true;
+            Engine.LoadFirstScene("real_start_scene");
+            if (!Engine.RunUntil(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000))
+                throw new InvalidOperationException("the start did not log in");
+        }
+        if (!Engine.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !IntroTutorialManager.isTutorial, Program.MAX_FRAMES))
             throw new InvalidOperationException("the start did not reach the village");
+        ClearPopups();
+    }
+
+    /// <summary>
+    /// Takes away the popups that earlier tests left open: their buttons would restart the game,
+    /// and an open popup holds the village's menu queue.
+    /// </summary>
+    static void ClearPopups()
+    {
+        List<GenericPopup> popups = (List<GenericPopup>)typeof(PopupManager).GetField("m_Popups", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PopupManager.Instance());
+        foreach (GenericPopup popup in popups)
+            if (popup != null)
+                UnityEngine.Object.Destroy(popup.gameObject);
+        popups.Clear();
     }
 
     /// <summary>Runs frames until the condition holds; false when it never does.</summary>
