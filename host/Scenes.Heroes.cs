@@ -11,6 +11,8 @@ public static partial class Scenes
         // The rank-up presentation that the profile plays once the server has ranked the hero up.
         Engine.RegisterPrefab("VillageAnims/RankupAnim", g => g.AddComponent<RankupCameraController>());
         // A summon key on the summoning stone: its key is drawn in colour while owned, in greyscale when not.
+        // A card on the tiered gacha's table.
+        Engine.RegisterPrefab("UI/ListItems/ListItem_Card", g => g.AddComponent<listItem_Card>());
         Engine.RegisterPrefab("UI/ListItems/ExpandListItem_SummonKey", g => Set(g.AddComponent<expandListItem_SummonKey>(), "m_GreyscaleStateMaterials", new[] { new Material { name = "KeyOwned" }, new Material { name = "KeyGreyscale" } }));
         // A summoning effect holds the placeholder key that the portal swaps for the summon key's model.
         for (int i = 1; i <= 5; i++)
@@ -55,6 +57,8 @@ public static partial class Scenes
             ((RectTransform)box.transform).sizeDelta = new Vector2(500f, 5000f);
             Set(menu, "m_ScrollBox", box);
         }
+        if (menu is Menu_TieredGacha)
+            Set(menu, "m_CardObject", Prefab("UI/ListItems/ListItem_Card"));
         if (menu is menu_HeroSummoner)
         {
             // The portal stands in the scene beside the menus (it hides itself once started; the summoner shows it):

@@ -134,6 +134,8 @@ public static partial class Scenes
                 child.AddComponent(menu.Value);
                 if (menu.Key == VillageManager.MenuType.Menu_Map)
                     Map(child.GetComponent<menu_Map>());
+                if (menu.Key == VillageManager.MenuType.Menu_UserLevelPopup)
+                    LevelUp(child.GetComponent<menu_UserLevelPopup>());
                 HeroMenuContent(child.GetComponent<GameMenu>());
                 EventMenuContent(child.GetComponent<GameMenu>());
             }
@@ -168,7 +170,8 @@ public static partial class Scenes
                 g.AddComponent<RailManager>().m_PlayerRail = rail;
             });
         Engine.RegisterPrefab("CharIndicator", g => g.AddComponent<CharIndicator>());
-        Engine.RegisterPrefab(ResourcePaths.LISTITEM_GENERIC_RESOURCES_PATH, g => { g.AddComponent<listItem_GenericItem>(); g.AddComponent<TooltipButton>(); });
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_GENERIC_RESOURCES_PATH, g => { g.AddComponent<RectTransform>(); ItemIcon(g.AddComponent<listItem_GenericItem>()); g.AddComponent<TooltipButton>(); });
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_GENERICNAMED_RESOURCES_PATH, g => { g.AddComponent<RectTransform>(); ItemIcon(g.AddComponent<listItem_GenericItemNamed>()); });
         Engine.RegisterScene("Battle", () =>
         {
             BattleManager battle = New<BattleManager>("BattleManager");
@@ -187,6 +190,7 @@ public static partial class Scenes
             ui.rewardSequencePVE.m_PlayerLevelProgressBar = New<UnityEngine.UI.Image>("PlayerLevelProgressBar", ui.rewardSequencePVE.transform);
             ui.rewardSequencePVE.m_PlayerLevelProgressBar.gameObject.AddComponent<UITintable>();
             ui.rewardSequencePVP = New<RewardSequencePVP2>("RewardSequencePVP", ui.transform);
+            PvpResults(ui.rewardSequencePVP);
             ui.playerCharacterUIHandlers = new DMCharacterUIHandler[4];
             ui.opponentCharacterUIHandlers = new DMCharacterUIHandler[6];
             for (int i = 0; i < ui.opponentCharacterUIHandlers.Length; i++)
@@ -247,6 +251,51 @@ public static partial class Scenes
         quickLoot.m_HeroPiecePanel = piece.gameObject;
         quickLoot.gameObject.SetActive(false);
         map.m_QuickLoot = quickLoot.gameObject;
+    }
+
+    /// <summary>The level-up popup's sequence: banner text, animation, and three reward and three unlock slots.</summary>
+    static void LevelUp(menu_UserLevelPopup popup)
+    {
+        LevelUpSequence sequence = Inactive<LevelUpSequence>("LevelUpSequence", popup.transform);
+        sequence.gameObject.AddComponent<RectTransform>();
+        sequence.gameObject.AddComponent<Canvas>();
+        sequence.sequenceNewGo = (RectTransform)Ui<CanvasGroup>("SequenceNew", sequence.transform).transform;
+        sequence.m_SkeletonAnimation = New<Spine.Unity.SkeletonAnimation>("Skeleton", sequence.transform);
+        sequence.m_TxtNewUserLvl = Ui<UnityEngine.UI.Text>("NewUserLevel", sequence.transform);
+        for (int i = 0; i < 3; i++)
+        {
+            sequence.m_RewardSlots.Add(Ui<CanvasGroup>("Reward" + i, sequence.sequenceNewGo).transform);
+            sequence.m_UnlockSlots.Add(Ui<CanvasGroup>("Unlock" + i, sequence.sequenceNewGo).transform);
+            sequence.m_UnlockSlots[i].gameObject.AddComponent<UITintFromSlot>();
+        }
+        Set(popup, "m_LevelUpPrefab", sequence);
+    }
+
+    /// <summary>The PvP results screen: a canvas, its texts, icons, arrows and sequences, and three reward slots.</summary>
+    static void PvpResults(RewardSequencePVP2 pvp)
+    {
+        pvp.gameObject.AddComponent<RectTransform>();
+        pvp.gameObject.AddComponent<Canvas>();
+        Engine.FillPlaceholders(pvp);
+        pvp.m_RewardSlot1 = PvpRewardSlot(pvp.transform);
+        pvp.m_RewardSlot2 = PvpRewardSlot(pvp.transform);
+        pvp.m_RewardSlot3 = PvpRewardSlot(pvp.transform);
+    }
+
+    static RewardSequencePVP2.RewardSlot PvpRewardSlot(Transform parent)
+    {
+        RewardSequencePVP2.RewardSlot slot = new RewardSequencePVP2.RewardSlot();
+        slot.m_RewardImage = Ui<UnityEngine.UI.Image>("RewardImage", parent).gameObject.AddComponent<SpriteSwapper>();
+        slot.m_QuantityText = Ui<UnityEngine.UI.Text>("Quantity", parent);
+        slot.m_RewardText = Ui<UnityEngine.UI.Text>("RewardText", parent);
+        return slot;
+    }
+
+    /// <summary>An item icon's image and quantity text.</summary>
+    static void ItemIcon(Component item)
+    {
+        Set(item, "m_Img", Ui<UnityEngine.UI.Image>("Img", item.transform).gameObject.AddComponent<SpriteSwapper>());
+        Set(item, "m_TxtQuantity", Ui<UnityEngine.UI.Text>("Quantity", item.transform));
     }
 
     static T Ui<T>(string name, Transform parent) where T : Component

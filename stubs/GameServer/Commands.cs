@@ -139,6 +139,9 @@ namespace GameServer
 					}
 					answer["removedItems"] = removed;
 					break;
+				case "village.getUserGachaItems":
+					answer["gachaItems"] = player.gachaItems;
+					break;
 				case "village.sellPetMulti":
 					foreach (JToken petID in request["petIDs"])
 						player.pets.Remove((int)petID);
@@ -163,6 +166,10 @@ namespace GameServer
 			{
 				player.pending.Remove(cmd);
 				answer.Merge(decided);
+				// A pull the server decided is kept in the record of pulled prizes.
+				string pulled = (string)answer.SelectToken("gacha.gachaItemListID");
+				if (pulled != null)
+					player.gachaItems[pulled] = new JObject { { "quantity", ((int?)player.gachaItems[pulled]?["quantity"] ?? 0) + 1 } };
 			}
 			return answer;
 		}

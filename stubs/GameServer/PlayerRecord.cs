@@ -36,6 +36,8 @@ namespace GameServer
 		public JObject dungeonInfo;
 		/// <summary>The player's side quests (UserSideQuest rows).</summary>
 		public List<JObject> sideQuests = new List<JObject>();
+		/// <summary>The prizes pulled from the gacha boxes: per gacha list row's id, a GachaItem ({ quantity }).</summary>
+		public JObject gachaItems = new JObject();
 		/// <summary>What the server decided for the next run of a command (by cmd), e.g. the units a summon gives: merged into that answer, then dropped.</summary>
 		public Dictionary<string, JObject> pending = new Dictionary<string, JObject>();
 	}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class SummonTests
@@ -42,6 +43,37 @@ public class SummonTests
             village.CloseAllMenus();
             BlitzHelper.currentUser.items.Remove(301);
             UnitManager.removeUnit(9501, "test");
+        }
+    }
+
+    /// <summary>The shop's card table (a tiered gacha) opens from its row; a card bought with a key spends it and its place reaches LocalUser.</summary>
+    [Fact]
+    public void ACardFromTheShopsCardTableIsBoughtAndItsPlaceReachesLocalUser()
+    {
+        World.Village();
+        VillageManager village = VillageManager.Instance;
+        village.CloseAllMenus();
+        BlitzHelper.currentUser.items[301] = 1;
+        try
+        {
+            menu_Shop shop = village.OpenMenu<menu_Shop>(VillageManager.MenuType.Menu_Shop, m => m.Setup(menu_Shop.StoreCategory.keys, false, true));
+            shop.GetComponentsInChildren<listItem_Shop>(true).Last(r => r.m_StoreObj != null && r.m_StoreObj.ID == 5).Button_buy();
+            listItem_Card card = village.GetMenu<Menu_TieredGacha>().GetComponentsInChildren<listItem_Card>().First();
+            int place = card.transform.GetSiblingIndex();
+            GameServer.Server.Record.pending["event.openTieredGacha"] = new JObject { { "positions", new JArray(place) }, { "num_completed", 0 },
+                { "removedItems", new JArray(new JObject { { "itemID", 301 }, { "quantity", 1 } }) } };
+            card.ClickPurchase();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence)));
+            village.CloseMenu(VillageManager.MenuType.Menu_RewardSequence);
+            Assert.True(World.Until(() => BlitzHelper.currentUser.m_TieredGachaProgress.ContainsKey("card_table")));
+            Assert.Equal(new[] { place }, BlitzHelper.currentUser.m_TieredGachaProgress["card_table"].positions);
+            Assert.False(BlitzHelper.currentUser.items.ContainsKey(301));
+        }
+        finally
+        {
+            village.CloseAllMenus();
+            BlitzHelper.currentUser.items.Remove(301);
+            BlitzHelper.currentUser.m_TieredGachaProgress.Remove("card_table");
         }
     }
 
