@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using System;
+using Facebook.Unity;
 using UnityEngine.SocialPlatforms;
 using Core;
 

@@ -1,17 +1,8 @@
-using Newtonsoft.Json;
-
 /// <summary>
 /// A scheduled experience event, built from its static GSExpEvent record.
 /// </summary>
 public class ExpEvent : GSExpEvent, ISchedulable
 {
-	public static ExpEvent FromStatic(string id, GSSchedule schedule)
-	{
-		ExpEvent e = JsonConvert.DeserializeObject<ExpEvent>(JsonConvert.SerializeObject(GSStaticData<GSExpEvent>.ByID(id)));
-		e.schedule = schedule;
-		return e;
-	}
-
 	public GSSchedule schedule { get; set; }
 	string ISchedulable.Title { get { return Title; } }
 	string ISchedulable.Desc { get { return Desc; } }

@@ -10,5 +10,6 @@ public enum HeroState
 	LimitedTime,
 	Locked,
 	InKeys,
-	Hidden
+	Hidden,
+	Owned
 }

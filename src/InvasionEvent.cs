@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-
 /// <summary>
 /// A scheduled invasion event, built from its static GSInvasionEvent record, with the player's
 /// progress that the last reply carried.
@@ -9,13 +7,6 @@ public class InvasionEvent : GSInvasionEvent, ISchedulable
 	InvasionEventProgress m_Progress;
 
 	public static InvasionEvent currentEvent { get { return GSSchedule.GetPhase<InvasionEvent>(ScheduleState.MainPhase); } }
-
-	public static InvasionEvent FromStatic(string id, GSSchedule schedule)
-	{
-		InvasionEvent e = JsonConvert.DeserializeObject<InvasionEvent>(JsonConvert.SerializeObject(GSStaticData<GSInvasionEvent>.ByID(id)));
-		e.schedule = schedule;
-		return e;
-	}
 
 	public GSSchedule schedule { get; set; }
 	string ISchedulable.Title { get { return Title; } }

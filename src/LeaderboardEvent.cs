@@ -11,13 +11,6 @@ public class LeaderboardEvent : GSLeaderboardEvent, ISchedulable
 {
 	static Dictionary<string, Dictionary<int, long>> s_Points = new Dictionary<string, Dictionary<int, long>>();
 
-	public static LeaderboardEvent FromStatic(string id, GSSchedule schedule)
-	{
-		LeaderboardEvent e = JsonConvert.DeserializeObject<LeaderboardEvent>(JsonConvert.SerializeObject(GSStaticData<GSLeaderboardEvent>.ByID(id)));
-		e.schedule = schedule;
-		return e;
-	}
-
 	public GSSchedule schedule { get; set; }
 	string ISchedulable.Title { get { return Title; } }
 	string ISchedulable.Desc { get { return Desc; } }

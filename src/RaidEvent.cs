@@ -1,4 +1,5 @@
 using ServerObjects;
+using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 

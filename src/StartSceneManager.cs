@@ -761,7 +761,7 @@ public class StartSceneManager : MonoBehaviour
         List<GameObject> destroyedObjects = new List<GameObject>();
         List<GameObject> singletonObjects = new List<GameObject>();
         GameObject[] allObjects = GameObject.FindObjectsOfType<GameObject>();
-        // Objects holding logging, push, IAP, analytics, personal event, shop or ABM components, or named for IAP,
+        // Objects holding logging, push, IAP, analytics, shop or ABM components, or named for IAP,
         // are kept alive across the restart.
         foreach (var iter in allObjects)
         {
@@ -786,10 +786,6 @@ public class StartSceneManager : MonoBehaviour
                 continue;
             }
             if (iter.GetComponent<Analytics_TALDAVIO>() != null)
-            {
-                continue;
-            }
-            if (iter.GetComponent<PersonalEventManager>() != null)
             {
                 continue;
             }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using ServerObjects;
 
 /// <summary>
@@ -11,13 +10,6 @@ public class TournamentEvent : GSTournamentEvent, ISchedulable
 	public static TournamentEventState currentState;
 
 	public static TournamentEvent currentEvent { get { return GSSchedule.GetPhase<TournamentEvent>(ScheduleState.MainPhase); } }
-
-	public static TournamentEvent FromStatic(string id, GSSchedule schedule)
-	{
-		TournamentEvent e = JsonConvert.DeserializeObject<TournamentEvent>(JsonConvert.SerializeObject(GSStaticData<GSTournamentEvent>.ByID(id)));
-		e.schedule = schedule;
-		return e;
-	}
 
 	public GSSchedule schedule { get; set; }
 	string ISchedulable.Title { get { return Title; } }

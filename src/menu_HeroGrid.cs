@@ -246,10 +246,10 @@ public class menu_HeroGrid : GameMenu, IGameMenu
             // stays visible to any other code reading that object.
             character.heroState = GSCharacterEvent.CharacterState(character.classID);
 
-            // This pass yields only unowned characters whose state is None (no event names them);
-            // the state check is the only thing that separates this pass
+            // This pass yields only characters whose event state reports Owned even though no
+            // owned unit covered them; the state check is the only thing that separates this pass
             // from GetUpcomingCharacters.
-            if (character.heroState == HeroState.None)
+            if (character.heroState == HeroState.Owned)
             {
                 yield return character;
             }
@@ -267,7 +267,7 @@ public class menu_HeroGrid : GameMenu, IGameMenu
 
             character.heroState = GSCharacterEvent.CharacterState(character.classID);
 
-            if (character.heroState != HeroState.None)
+            if (character.heroState != HeroState.Owned)
             {
                 yield return character;
             }

@@ -489,7 +489,7 @@ public class subMenu_HeroPicker : SubMenu
 
     public Dictionary<int, float> SetupOpponentProperties()
     {
-        Dictionary<int, float> ret = new Dictionary<int, float>();
+        Dictionary<int, float> ret = new();
         foreach (Image propertyImage in m_OpponentProperties)
         {
             propertyImage.material = m_DesaturateMaterial;
@@ -520,7 +520,7 @@ public class subMenu_HeroPicker : SubMenu
         return ret;
     }
 
-    private Dictionary<int, List<Character>> enemies = new Dictionary<int, List<Character>>();
+    private Dictionary<int, List<Character>> enemies = new();
     public void SetUp(Dictionary<int, List<Character>> enemies, Action fightPressed, Action backPressed, string useOnlyProperty = null)
     {
         // SetUp may run before Awake when it is called on an inactive object, so setup is done

@@ -145,7 +145,7 @@ namespace Core
 		{
 			Vector3[] corners = new Vector3[4];
 			rectTransform.GetWorldCorners(corners);
-			Camera camera = CanvasCamera(canvas);
+			Camera camera = canvas != null ? canvas.GetWorldCamera() : null;
 			Vector2 min = RectTransformUtility.WorldToScreenPoint(camera, corners[0]);
 			Vector2 max = RectTransformUtility.WorldToScreenPoint(camera, corners[2]);
 			return new Rect(min, max - min);
@@ -158,7 +158,7 @@ namespace Core
 		public static Vector3 ProjectOntoCanvas(Vector3 worldPoint, Canvas canvas, float depthOffset = 0f)
 		{
 			Vector3 screenPoint = Camera.main.WorldToScreenPoint(worldPoint);
-			Camera camera = CanvasCamera(canvas);
+			Camera camera = canvas != null ? canvas.GetWorldCamera() : null;
 			if (camera == null)
 			{
 				return new Vector3(screenPoint.x, screenPoint.y, 0f);
@@ -186,15 +186,6 @@ namespace Core
 				scaleX = scaleY;
 			}
 			rect.localScale = new Vector3(scaleX, scaleY, 1f);
-		}
-
-		private static Camera CanvasCamera(Canvas canvas)
-		{
-			if (canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay)
-			{
-				return null;
-			}
-			return canvas.worldCamera;
 		}
 	}
 }

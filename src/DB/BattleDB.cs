@@ -95,19 +95,14 @@ namespace DB {
             return GetAllBattles().Values.Where(x => x.zoneID == zoneID && x.difficulty == difficulty).OrderBy(x => x.ID).ToList();
         }
 
-        private static bool HasKey(int key) {
-            LocalUser user = BlitzHelper.currentUser;
-            return user != null && user.keys != null && user.keys.ContainsKey(key) && user.keys[key] > 0;
-        }
-
         public static bool BattleIsBeaten(int battleID) {
             BattleDBItem battle = GetBattleByID(battleID);
-            return battle != null && HasKey(battle.winKey);
+            return battle != null && BlitzHelper.currentUser != null && BlitzHelper.currentUser.HasKey(battle.winKey);
         }
 
         public static bool BattleIsUnlocked(int battleID) {
             BattleDBItem battle = GetBattleByID(battleID);
-            return battle != null && (battle.needKey <= 0 || HasKey(battle.needKey));
+            return battle != null && (battle.needKey <= 0 || (BlitzHelper.currentUser != null && BlitzHelper.currentUser.HasKey(battle.needKey)));
         }
 
         /// <summary>

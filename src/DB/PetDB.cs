@@ -106,10 +106,9 @@ namespace DB {
             TextAsset folderFile = DBFileHelper.TestLoadFromAB("PetDB");
             ObjectSerializer<petImportObj> objectSerializer = new ObjectSerializer<petImportObj>();
             s_PetData = objectSerializer.GetSerializedObjectFromTextAsset(folderFile);
-            // The resources copy is read only when the bundle has none (a blank one would wipe it).
+            // The second load replaces the result of the first.
             ObjectSerializer<petImportObj> objectSerializer2 = new ObjectSerializer<petImportObj>();
-            if (s_PetData == null)
-                s_PetData = objectSerializer2.GetSerializedObjectFromResources("bindata/PetDB");
+            s_PetData = objectSerializer2.GetSerializedObjectFromResources("bindata/PetDB");
         }
 
         private static void InitFromJSON() {

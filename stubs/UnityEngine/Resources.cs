@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (Resources, TextAsset, AssetBundle): blank placeholders, except a bundle's TextAsset is a file of its folder.
+// Stand-in for the Unity engine (Resources, TextAsset, AssetBundle): blank placeholders, except a bundle's TextAsset is a file of its folder,
+// and Resources serves bindata/* text from the data folder that holds the bundles.
 using System;
 using System.IO;
 using System.Text;
@@ -8,7 +9,12 @@ namespace UnityEngine
     public static class Resources
     {
         public static Object Load(string path) { return Load(path, typeof(GameObject)); }
-        public static Object Load(string path, Type systemTypeInstance) { return Engine.Asset(path, systemTypeInstance, null); }
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (systemTypeInstance == typeof(TextAsset) && path.StartsWith("bindata/"))
+                return AssetBundle.LoadFromFile(Path.Combine(AppContext.BaseDirectory, "Data", "bindata")).LoadAsset(path.Substring("bindata/".Length), typeof(TextAsset));
+            return Engine.Asset(path, systemTypeInstance, null);
+        }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
         public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest(() => Load(path, type)); }

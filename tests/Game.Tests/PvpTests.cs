@@ -150,7 +150,7 @@ public class PvpTests
     {
         World.Village();
         System.DateTime now = DBTimeHelper.GetCurrentDBDateTime();
-        TournamentEvent tournament = TournamentEvent.FromStatic("tournament_1", new GSSchedule { event_type = GSSchedule.EventType.TournamentEvent, scheduleItemID = "tournament_1", start = now.AddHours(-1), end = now.AddHours(2) });
+        TournamentEvent tournament = (TournamentEvent)GSSchedule.GetSchedulable(new GSSchedule { event_type = GSSchedule.EventType.TournamentEvent, scheduleItemID = "tournament_1", start = now.AddHours(-1), end = now.AddHours(2) });
         Server.Record.pending["tournament.getEventInfo"] = new JObject { { "tournamentEvent", new JObject { { "personalTrophies", 42 }, { "personalRank", 3 } } } };
         try
         {

@@ -5,6 +5,7 @@ using System.Reflection;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: World.FailOnGameException]
 
 /// <summary>
 /// The one running game that the tests share, started as the host starts it: the game-server
@@ -14,6 +15,19 @@ using UnityEngine;
 public static class World
 {
     static bool s_Started, s_Loaded;
+    static readonly List<string> s_Exceptions = new List<string>();
+
+    /// <summary>Fails the running test when the game logged an exception while it ran.</summary>
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Method)]
+    public class FailOnGameExceptionAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest) { s_Exceptions.Clear(); }
+        public override void After(MethodInfo methodUnderTest)
+        {
+            if (s_Exceptions.Count > 0)
+                throw new InvalidOperationException("the game logged " + s_Exceptions.Count + " exception(s):\n" + string.Join("\n", s_Exceptions));
+        }
+    }
 
     public static void Start()
     {
@@ -32,6 +46,11 @@ public static class World
         Settings.analyticsAddress = GameServer.Server.AnalyticsUrl;
         Settings.encryptRequests = false;
         Scenes.Register();
+        Application.logMessageReceived += (text, stackTrace, type) =>
+        {
+            if (type == LogType.Exception)
+                s_Exceptions.Add(text + "\n" + stackTrace);
+        };
     }
 
     /// <summary>The start has logged in; the tests share the world the whole start leaves.</summary>
