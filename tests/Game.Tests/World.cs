@@ -75,20 +75,6 @@ public static class World
         }
         if (!Engine.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !IntroTutorialManager.isTutorial, Program.MAX_FRAMES))
             throw new InvalidOperationException("the start did not reach the village");
-        ClearPopups();
-    }
-
-    /// <summary>
-    /// Takes away the popups that earlier tests left open: their buttons would restart the game,
-    /// and an open popup holds the village's menu queue.
-    /// </summary>
-    static void ClearPopups()
-    {
-        List<GenericPopup> popups = (List<GenericPopup>)typeof(PopupManager).GetField("m_Popups", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PopupManager.Instance());
-        foreach (GenericPopup popup in popups)
-            if (popup != null)
-                UnityEngine.Object.Destroy(popup.gameObject);
-        popups.Clear();
     }
 
     /// <summary>Runs frames until the condition holds; false when it never does.</summary>
