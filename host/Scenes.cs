@@ -59,12 +59,14 @@ public static partial class Scenes
     static partial void RegisterHeroScreens();
     static partial void RegisterSocialScreens();
     static partial void RegisterEventScreens();
+    static partial void RegisterDevScenes();
 
     public static void Register()
     {
         RegisterHeroScreens();
         RegisterSocialScreens();
         RegisterEventScreens();
+        RegisterDevScenes();
         Engine.RegisterPrefab("LoadingManager", g => g.AddComponent<LoadingManager>());
         Engine.RegisterPrefab("ELog", g => g.AddComponent<ca.melvario.analytics.ELog>());
         Engine.RegisterPrefab("AudioListener", g => g.AddComponent<AudioListener>());
@@ -96,7 +98,13 @@ public static partial class Scenes
         Engine.RegisterScene("CustomSettings", () => New<SettingsSceneManager>("SettingsSceneManager"));
         Engine.RegisterScene("PreBattleClear", () => { });
         Engine.RegisterScene("PostBattleClear", () => { });
-        Engine.RegisterScene("BattleTester", () => New<menu_BattleTester>("menu_BattleTester"));
+        Engine.RegisterScene("BattleTester", () =>
+        {
+            // The area dropdown shows the chosen map's name in its caption; the fight looks the map up by it.
+            menu_BattleTester tester = New<menu_BattleTester>("menu_BattleTester");
+            tester.areaDropdown = Ui<UnityEngine.UI.Dropdown>("AreaDropdown", tester.transform);
+            tester.areaDropdown.captionText = Ui<UnityEngine.UI.Text>("Label", tester.areaDropdown.transform);
+        });
         Engine.RegisterScene("Village", () =>
         {
             VillageManager village = New<VillageManager>("VillageManager");
@@ -169,8 +177,19 @@ public static partial class Scenes
                 rail.SetBossSegment(segments[segments.Length - 1]);
                 g.AddComponent<RailManager>().m_PlayerRail = rail;
             });
-        Engine.RegisterPrefab("CharIndicator", g => g.AddComponent<CharIndicator>());
+        // A fighter's ring: its billboard follows the fighter and faces the main camera, both found at run time.
+        // A skill row of the battle's bottom panel: its description carries the skill's effect tooltips.
+        Engine.RegisterPrefab("TeamPanelSkill", g => g.AddComponent<TeamPanelSkill>().description = Ui<UnityEngine.UI.Text>("Description", g.transform).gameObject.AddComponent<ContextualTooltip>().GetComponent<UnityEngine.UI.Text>());
+        Engine.RegisterPrefab("CharIndicator", g =>
+        {
+            g.AddComponent<CharIndicator>();
+            Billboard billboard = New<Billboard>("Billboard", g.transform);
+            Engine.LeaveEmpty(billboard, "m_Camera");
+            Engine.LeaveEmpty(billboard, "m_Origin");
+        });
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_GENERIC_RESOURCES_PATH, g => { g.AddComponent<RectTransform>(); ItemIcon(g.AddComponent<listItem_GenericItem>()); g.AddComponent<TooltipButton>(); });
+        // A hero-piece reward: its idle effect's skeleton takes the hero's affinity skin.
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_HERO_PIECE_RESOURCES_PATH, g => g.AddComponent<listItem_HeroPiece>().m_IdleFX = Ui<Spine.Unity.SkeletonGraphic>("IdleFX", g.transform).gameObject);
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_GENERICNAMED_RESOURCES_PATH, g => { g.AddComponent<RectTransform>(); ItemIcon(g.AddComponent<listItem_GenericItemNamed>()); });
         Engine.RegisterScene("Battle", () =>
         {
@@ -182,7 +201,13 @@ public static partial class Scenes
             ui.bm = battle;
             Set(battle, "battleUIManager", ui);
             New<UnityEngine.UI.CanvasScaler>("Canvas", ui.transform);
-            ui.lastEnemyTarget = Inactive<BattleCharacter>("lastEnemyTarget", ui.transform);
+            // The last enemy the player aimed at is set by the battle itself.
+            Engine.LeaveEmpty(ui, "lastEnemyTarget");
+            SkillPanel(ui);
+            // The bottom panel shows the chosen fighter: its status bar and one skill row per skill.
+            ui.bottomPanel = New<TeamPanel>("BottomPanel", ui.transform);
+            ui.bottomPanel.m_StatusBar = StatusBar(ui.bottomPanel.transform);
+            ui.bottomPanel.skillPrefab = Prefab("TeamPanelSkill");
             ui.battleOptionsMenu = New<menu_BattleOptions>("menu_BattleOptions");
             ui.battleOptionsMenu.m_BattleUIManager = ui;
             ui.rewardSequencePVE = New<RewardSequencePVE>("RewardSequencePVE", ui.transform);
@@ -207,6 +232,22 @@ public static partial class Scenes
             camera.AddComponent<CameraMovementController>();
             Popups();
         });
+    }
+
+    /// <summary>The battle's skill panel: one button per skill a hero holds, each with its icon and cooldown text.</summary>
+    static void SkillPanel(BattleUIManager ui)
+    {
+        SkillSelectionPanelBehaviour panel = ui.skillSelectionPanel = Ui<SkillSelectionPanelBehaviour>("SkillSelectionPanel", ui.transform);
+        const int buttons = 4;
+        panel.m_SkillButtons = new UnityEngine.UI.Button[buttons];
+        panel.m_SkillIcons = new SpriteSwapper[buttons];
+        panel.m_CooldownTexts = new UnityEngine.UI.Text[buttons];
+        for (int i = 0; i < buttons; i++)
+        {
+            panel.m_SkillButtons[i] = Ui<UnityEngine.UI.Button>("Skill" + i, panel.transform);
+            panel.m_SkillIcons[i] = Ui<UnityEngine.UI.Image>("Icon", panel.m_SkillButtons[i].transform).gameObject.AddComponent<SpriteSwapper>();
+            panel.m_CooldownTexts[i] = Ui<UnityEngine.UI.Text>("Cooldown", panel.m_SkillButtons[i].transform);
+        }
     }
 
     /// <summary>The tooltips and popups that a screen finds through their Get().</summary>
@@ -236,6 +277,10 @@ public static partial class Scenes
             picker.m_FriendIcons[i] = Ui<UnityEngine.UI.Image>("FriendIcon" + i, picker.transform);
             Ui<UnityEngine.UI.Text>("FriendLevel", picker.m_FriendIcons[i].transform);
         }
+        // The hero list's viewport is large enough to show every hero's panel at once.
+        ScrollBox2 heroes = Ui<ScrollBox2>("ScrollBox", picker.transform);
+        ((RectTransform)heroes.transform).sizeDelta = new Vector2(500f, 5000f);
+        Set(picker, "m_ScrollBox", heroes);
         picker.m_UnitPanelPrefab = Ui<MapHeroPanel>("UnitPanel", picker.transform);
         picker.m_UnitPanelPrefab.m_CharacterPortrait = Ui<SimpleCharacterPortrait>("Portrait", picker.m_UnitPanelPrefab.transform);
         picker.m_UnitPanelPrefab.m_CharacterPortrait.gameObject.AddComponent<UIDesaturater>();
@@ -310,14 +355,20 @@ public static partial class Scenes
         return Resources.Load<GameObject>(name);
     }
 
-    /// <summary>A fighter's overhead panel: its status bar lays its status icons out in a UILayout.</summary>
+    /// <summary>A fighter's overhead panel with its status bar.</summary>
     static DMCharacterUIHandler Overhead(string name, Transform parent)
     {
         DMCharacterUIHandler panel = New<DMCharacterUIHandler>(name, parent);
-        DMStatusBar bar = New<DMStatusBar>("StatusBar", panel.transform);
-        Set(bar, "m_StatusPanelParent", New<UILayout>("StatusPanels", bar.transform).transform);
-        Set(panel, "m_StatusBar", bar);
+        Set(panel, "m_StatusBar", StatusBar(panel.transform));
         return panel;
+    }
+
+    /// <summary>A status bar lays its status icons out in a UILayout.</summary>
+    static DMStatusBar StatusBar(Transform parent)
+    {
+        DMStatusBar bar = New<DMStatusBar>("StatusBar", parent);
+        Set(bar, "m_StatusPanelParent", New<UILayout>("StatusPanels", bar.transform).transform);
+        return bar;
     }
 
     /// <summary>A serialized private field that the scene fills.</summary>

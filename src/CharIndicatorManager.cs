@@ -133,7 +133,7 @@ public class CharIndicatorManager : MonoBehaviour
                 }
             }
             
-            Billboard billboard = targetIndicator.GetComponentInChildren<Billboard>();
+            Billboard billboard = targetIndicator.GetComponentInChildren<Billboard>(true);
             billboard.m_Origin = c.transform;
             targetIndicator.name = "Target Indicator (" + c.gameObject.name + ")";
 

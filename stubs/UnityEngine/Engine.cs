@@ -67,6 +67,9 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            // What was destroyed between frames (by the host or a test) is gone before this frame runs, as at the end of the frame it was asked in.
+            foreach (KeyValuePair<Object, float> d in destroyQueue.ToArray())
+                if (d.Value <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.Key); }
             Time.Advance(FrameStep);
             foreach (AsyncOperation op in operations.ToArray())
             {

@@ -1,47 +1,71 @@
-using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
 public class BattleTests
 {
-	/// <summary>Starts story battle 1 as menu_Map does (four heroes of the shipped data, auto battle on) and runs it to its end.</summary>
-	public static void RunStoryBattle(JObject serverResult)
+	/// <summary>Fights the map's mission with the player's heroes of these classes (as many as the team select takes when none is named), with auto battle, to its end (a won battle: to the server's answer).</summary>
+	internal static void RunStoryBattle(JObject serverResult, params int[] classIDs)
 	{
-		World.Village();
-		List<Character> heroes = new List<Character>();
-		for (int classID = 1; classID <= 4; classID++)
-		{
-			Character hero = Character.FromCharacter(GSCharacter.ByClassID(classID), 0, 1, 9000 + classID);
-			BlitzHelper.currentUser.units[hero.unitID] = hero;
-			heroes.Add(hero);
-		}
+		menu_Map map = MapTests.OpenMap();
 		GameServer.Server.Record.pending["battle.battleOver"] = serverResult;
-		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
-		BattleStart.StartBattle(1, heroes, GameMode.Story);
-		Assert.True(World.Until(() => BattleManager.IsBattleOver() && BattleUIManager.Instance().BattleOverResponseReceived, 6000));
+		MapTests.Fight(map, classIDs);
+		AutoBattle(true);
+		Assert.True(World.Until(() => BattleManager.IsBattleOver() && (BattleUIManager.Instance().BattleOverResponseReceived || !BattleManager.DidPlayerWin()), 6000));
+	}
+
+	/// <summary>Once the battle has begun, turns auto battle on or off with the battle options' button, as the player does.</summary>
+	internal static void AutoBattle(bool on)
+	{
+		Assert.True(World.Until(() => BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION || BattleManager.GetCurrentState() == BattleManager.BattleState.CPU_SKILL_SELECTION, 1200));
+		if (menu_BattleOptions.IsAutoBattleOn() != on)
+			menu_BattleOptions.Get().m_AutoBattleButton.onClick.Invoke();
+		Assert.Equal(on, menu_BattleOptions.IsAutoBattleOn());
 	}
 
 	/// <summary>Leaves the battle by the results screen's village button, as the player does.</summary>
-	public static void BackToVillage()
+	internal static void BackToVillage()
 	{
 		BattleUIManager.Instance().rewardSequencePVE.ButtonVillage();
 		Assert.True(World.Until(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && Singleton<PostBattleClearManager>.Instance.IsDone(), 3000));
-		foreach (int unitID in new[] { 9001, 9002, 9003, 9004 })
-			BlitzHelper.currentUser.units.Remove(unitID);
 	}
 
-	[Fact]
-	public void StoryBattleRunsFromBattleStartToItsResult()
+	/// <summary>Flees the battle through the battle options and the confirmation's quit button.</summary>
+	internal static void Flee()
 	{
-		RunStoryBattle(JObject.Parse("{'curAdded':[{'currencyType':2,'amount':60}]}"));
-		try
-		{
-			Assert.True(BattleManager.DidPlayerWin());
-			Assert.True(BattleInitData.lastBattleWon);
-			Assert.Equal(3, BattleManager.Instance().defeatedEnemies.Count);
-			Assert.Equal(60, BattleOverData.currencyGained[0].amount);
-		}
-		finally { BackToVillage(); }
+		menu_BattleOptions.Get().m_QuitButton.onClick.Invoke();
+		PopupManager.Instance().GetComponentsInChildren<GenericPopup>().Last().m_LeftButton.onClick.Invoke();
+		Assert.True(World.Until(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && Singleton<PostBattleClearManager>.Instance.IsDone(), 3000));
+	}
+
+	/// <summary>A hero's turn played by hand: the skill panel shows its skills, a tap on the selected one uses it on the default target; auto battle then wins the rest.</summary>
+	[Fact]
+	public void StoryBattleFromTheMapIsPlayedByHandThroughTheSkillPanelAndWon()
+	{
+		menu_Map map = MapTests.OpenMap();
+		GameServer.Server.Record.pending["battle.battleOver"] = JObject.Parse("{'curAdded':[{'currencyType':2,'amount':60}]}");
+		MapTests.Fight(map);
+		AutoBattle(false);
+		BattleManager battle = BattleManager.Instance();
+		SkillSelectionPanelBehaviour panel = BattleUIManager.Instance().skillSelectionPanel;
+		Assert.True(World.Until(() => BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION, 1200));
+		BattleCharacter hero = battle.characterTurnManager.activeCharacter, target = battle.skillManager.m_TargetedCharacter;
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.Equal(hero.activeSkills.Count, panel.m_SkillButtons.Count(b => b.gameObject.activeSelf));
+		Assert.False(target.isHeroTeam);
+
+		panel.m_SkillButtons[0].onClick.Invoke(); // the first skill is selected: a tap on it uses it
+		Assert.True(World.Until(() => battle.characterTurnManager.activeCharacter != hero, 600));
+		Assert.Same(hero.activeSkills[0], hero.lastUsedSkill.skill);
+		Assert.Same(target, hero.lastUsedSkill.primaryTarget);
+
+		AutoBattle(true);
+		Assert.True(World.Until(() => BattleManager.IsBattleOver() && BattleUIManager.Instance().BattleOverResponseReceived, 6000));
+		Assert.True(BattleManager.DidPlayerWin());
+		Assert.True(BattleInitData.lastBattleWon);
+		Assert.Equal(3, battle.defeatedEnemies.Count);
+		Assert.Equal(60, BattleOverData.currencyGained[0].amount);
+		BackToVillage();
 	}
 }

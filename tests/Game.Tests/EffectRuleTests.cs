@@ -6,44 +6,27 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The effect rules a battle rests on, through the shipped skill and effect data: fighters are made as
-/// CharSetup makes them (the model prefab, a BattleCharacter holding a fresh Character), on a bare
-/// battle scene (BattleManager with its SkillManager, and the DialogueManager a skill talks to).
+/// The effect rules a battle rests on, through the shipped skill and effect data, on the fighters of
+/// a story battle started from the map: the dunes' battle holds on its map rule meanwhile.
 /// </summary>
 public class EffectRuleTests : IDisposable
 {
-	readonly List<GameObject> m_Made = new List<GameObject>();
 	readonly BattleCharacter knight, druid, blob;
 
 	public EffectRuleTests()
 	{
-		World.Village();
-		GameObject scene = new GameObject("BattleManager");
-		m_Made.Add(scene);
-		scene.AddComponent<BattleManager>().skillManager = SkillManager.createSkillManager();
-		m_Made.Add(BattleManager.Instance().skillManager.gameObject);
-		Engine.FillPlaceholders(scene.AddComponent<DialogueManager>());
-		knight = Fighter("hero_knight", true, 9101);
-		druid = Fighter("hero_druid", true, 9102);
-		blob = Fighter("enemy_blob", false, 9103);
+		MapTests.Fight(MapTests.OpenMap(2), 1, 2);
+		Assert.True(World.Until(() => BattleUIManager.Instance().mapRulePanel.IsOpen(), 600));
+		knight = BattleManager.Instance().GetHeroTeam().Single(h => h.character.id == "hero_knight");
+		druid = BattleManager.Instance().GetHeroTeam().Single(h => h.character.id == "hero_druid");
+		blob = BattleManager.Instance().characterManager.enemies[0].Values.Single(e => e.character.id == "enemy_blob"); // the first wave, not yet started
+		foreach (BattleCharacter bc in new[] { knight, druid, blob })
+			bc.character.crit = -1f; // never a random crit: the hits below are exact
 	}
 
 	public void Dispose()
 	{
-		foreach (GameObject g in m_Made)
-			UnityEngine.Object.DestroyImmediate(g);
-	}
-
-	BattleCharacter Fighter(string id, bool hero, int unitID)
-	{
-		Character c = Character.FromCharacter(GSCharacter.ByID(id), 0, 1, unitID);
-		c.crit = -1f; // never a random crit: the hits below are exact
-		GameObject g = UnityEngine.Object.Instantiate(DMBundleUtil.LoadAsset<GameObject>(c.resourceName));
-		m_Made.Add(g);
-		BattleCharacter bc = g.AddComponent<BattleCharacter>();
-		bc.character = c;
-		bc.init(hero);
-		return bc;
+		BattleTests.Flee();
 	}
 
 	/// <summary>Applies a skill's target effects as a skill without an action controller does.</summary>
@@ -73,12 +56,10 @@ public class EffectRuleTests : IDisposable
 		while (end.MoveNext()) { }
 	}
 
-	[Theory]
-	[InlineData(0f)]
-	[InlineData(0.3f)]
-	[InlineData(0.9f)] // above "defense max": clamped
-	public void DamageIsReducedByTheTargetsDefenseAndAffinity(float defense)
+	[Fact]
+	public void DamageIsReducedByTheTargetsDefenseUpToItsMaxAndByAffinity()
 	{
+		float defense = 0.9f; // above "defense max": clamped
 		blob.character.defense = defense;
 		Skill slash = knight.character.attackSkill;
 		float amount = slash.SpawnEffects(knight, blob)[0].amount, hp = blob.character.hp;

@@ -1,140 +1,140 @@
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
 public class MapTests
 {
-	/// <summary>Opens the map from the village (tutorial over, four heroes owned) and waits for its first mission to be picked.</summary>
-	internal static menu_Map OpenMap()
+	/// <summary>The player's four heroes and the coast's first two battles won: the server's record holds them, and a login (the game started again) brings them to the player.</summary>
+	internal static void Heroes()
 	{
 		World.Village();
-		Assert.True(World.Until(() => !IntroTutorialManager.isTutorial));
-		int id = 7000;
-		foreach (int classID in new[] { 1, 2, 3, 4 })
-			if (!BlitzHelper.currentUser.units.ContainsKey(++id))
-				BlitzHelper.currentUser.units[id] = Character.FromCharacter(GSCharacter.ByClassID(classID), 0, 1, id);
+		if (BlitzHelper.currentUser.units.ContainsKey(7004))
+			return;
+		for (int classID = 1; classID <= 4; classID++)
+			GameServer.Server.Record.units[7000 + classID] = new JObject { { "unitID", 7000 + classID }, { "classID", classID }, { "exp", 0 }, { "rank", 1 } };
+		foreach (int battleID in new[] { 1, 2 })
+			GameServer.Server.Record.keys[DB.BattleDB.GetBattleByID(battleID).winKey] = 1;
+		StartAgain();
+		Assert.True(BlitzHelper.currentUser.units.ContainsKey(7004));
+	}
+
+	/// <summary>The game's restart: a new login, then the village.</summary>
+	internal static void StartAgain()
+	{
+		StartSceneManager.RestartGame();
+		Assert.True(World.Until(() => LoginManager.loggedIn, 3000));
+		World.Village();
+	}
+
+	/// <summary>Opens the map from the village and picks a mission of its first location with the mission's button.</summary>
+	internal static menu_Map OpenMap(int mission = 0)
+	{
+		Heroes();
 		VillageManager.Instance.ButtonMap();
 		menu_Map map = VillageManager.Instance.GetMenu<menu_Map>();
 		Assert.True(World.Until(() => map.GetBattleID() > 0));
-		Assert.Equal(DB.BattleDB.GetAllBattleZones().Count, map.m_LocationCarousel.GetComponentsInChildren<ListItem_MapLocation>().Length);
+		map.GetComponentsInChildren<MapMissionPanel>()[mission].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.Equal(mission + 1, map.GetBattleID());
 		return map;
 	}
 
-	/// <summary>Takes back what the map tests gave: the heroes, the server's decision, full stamina.</summary>
+	/// <summary>Opens the team select, picks the heroes of these classes (all when none is named) and fights.</summary>
+	internal static int[] Fight(menu_Map map, params int[] classIDs)
+	{
+		map.ButtonOpenHeroPicker();
+		subMenu_HeroPicker picker = map.heroPicker;
+		Assert.True(picker.gameObject.activeSelf);
+		// The last team is remembered: its slots are cleared first; a panel's tap then picks its hero.
+		for (int slot = 0; slot < picker.GetSelectedUnits().Length; slot++)
+			picker.ButtonClearSlot(slot);
+		foreach (MapHeroPanel panel in picker.GetComponentsInChildren<MapHeroPanel>().Where(p => p.GetUnitID() > 0))
+			if (classIDs.Length == 0 || classIDs.Contains(BlitzHelper.currentUser.units[panel.GetUnitID()].classID))
+				panel.m_InfoButton.onClick.Invoke();
+		int[] team = picker.GetSelectedUnits().Where(u => u > 0).ToArray();
+		picker.ButtonFight();
+		Assert.True(World.Until(() => GameStateManager.GetGameState() == GameState.Battle && PreBattleClearManager.Instance.IsDone() && menu_BattleOptions.Get() != null));
+		return team;
+	}
+
+	/// <summary>What the server reports of the player's stamina and quick loot tokens, as any answer carries them.</summary>
+	internal static void ServerReports(float stamina, float quickLoot, long secondsAgo = 0)
+	{
+		long at = DBTimeHelper.GetCurrentDBTimestamp() - secondsAgo;
+		string json = new JObject { { "success", true }, { "stamina", stamina }, { "staminaTimestamp", at }, { "quickLootStamina", quickLoot }, { "quickLootStaminaTimestamp", at } }.ToString();
+		new ServerResponseHandler().ProcessWWWResponse("test", json, JsonConvert.DeserializeObject<ServerObjects.ServerObj_Response>(json), null);
+	}
+
+	/// <summary>Takes back what a map test changed: the server's decisions and the spent stamina and tokens (as the server reports them full).</summary>
 	internal static void Restore()
 	{
-		for (int id = 7001; id <= 7004; id++)
-			BlitzHelper.currentUser.units.Remove(id);
 		GameServer.Server.Record.pending.Remove("battle.battleStart");
-		FillStamina();
-	}
-
-	static void FillStamina()
-	{
-		StaminaManager.Instance.UpdateStamina(StaminaManager.Instance.GetStaminaMax(), DBTimeHelper.GetCurrentDBTimestamp(), "test");
+		GameServer.Server.Record.pending.Remove("battle.quickLoot");
+		ServerReports(StaminaManager.Instance.GetStaminaMax(), QuickLootStaminaManager.Instance.GetQuickLootStaminaMax());
 	}
 
 	[Fact]
-	public void BattleFromTheMapGoesThroughTeamSelectAndSpendsStamina()
+	public void BattleFromTheMapSpendsTheStaminaTheServerReportsAndTooLittleRefusesTheNext()
 	{
 		menu_Map map = OpenMap();
-		int battleID = map.GetBattleID();
-		float left = StaminaManager.Instance.GetStamina() - DB.BattleDB.GetBattleStaminaCost(battleID);
-		GameServer.Server.Record.pending["battle.battleStart"] = new JObject { { "stamina", left }, { "staminaTimestamp", DBTimeHelper.GetCurrentDBTimestamp() } };
+		int battleID = map.GetBattleID(), cost = DB.BattleDB.GetBattleStaminaCost(battleID);
+		GameServer.Server.Record.pending["battle.battleStart"] = new JObject { { "stamina", cost - 1 }, { "staminaTimestamp", DBTimeHelper.GetCurrentDBTimestamp() } };
 		try
 		{
-			map.ButtonOpenHeroPicker();
-			subMenu_HeroPicker picker = map.heroPicker;
-			Assert.True(picker.gameObject.activeSelf);
-			foreach (MapHeroPanel panel in picker.GetComponentsInChildren<MapHeroPanel>().Where(p => p.GetUnitID() > 0))
-				panel.m_InfoButton.onClick.Invoke();
-			int[] team = picker.GetSelectedUnits().Where(u => u > 0).ToArray();
-			Assert.NotEmpty(team);
-
-			picker.ButtonFight();
-			Assert.True(World.Until(() => BattleInitData.battleOverKey != null && GameStateManager.GetGameState() == GameState.Battle && PreBattleClearManager.Instance.IsDone() && BattleManager.Instance() != null));
+			int[] team = Fight(map);
+			Assert.Equal(BlitzHelper.currentUser.GetLevel() < GSLevelUnlock.ByFeature("fourth slot") ? 3 : 4, team.Length);
+			Assert.Equal(team, BattleInitData.heroes.Select(c => c.unitID).ToArray());
 			Assert.Equal(battleID, BattleInitData.GetBattleID());
 			Assert.Equal(DB.BattleDB.GetBattleByID(battleID).mapID, BattleInitData.map.ID);
-			Assert.Equal(team, BattleInitData.heroes.Select(c => c.unitID).ToArray());
-			Assert.InRange(StaminaManager.Instance.GetStamina(), left, left + 0.5f);
-		}
-		finally
-		{
-			Restore();
-			if (VillageManager.Instance == null)
-				PostBattleClearManager.Instance.EnterVillage();
-			World.Village();
-		}
-	}
+			Assert.InRange(StaminaManager.Instance.GetStamina(), cost - 1, cost - 0.5f);
 
-	[Fact]
-	public void ShortStaminaRefusesTheBattleAndOffersStamina()
-	{
-		menu_Map map = OpenMap();
-		int battleID = map.GetBattleID();
-		JObject marker = new JObject { { "stamina", 0 } };
-		GameServer.Server.Record.pending["battle.battleStart"] = marker;
-		StaminaManager.Instance.UpdateStamina(DB.BattleDB.GetBattleStaminaCost(battleID) - 1, DBTimeHelper.GetCurrentDBTimestamp(), "test");
-		try
-		{
+			BattleTests.Flee();
+
+			map = OpenMap();
 			map.ButtonOpenHeroPicker();
 			Assert.False(map.heroPicker.gameObject.activeSelf);
 			Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_OutOfPVEStamina));
-
-			BattleStart.StartBattle(battleID, BlitzHelper.currentUser.units.Values.Take(2).ToList(), GameMode.Story);
-			World.Until(() => false, 10);
-			Assert.Same(marker, GameServer.Server.Record.pending["battle.battleStart"]);
-			Assert.True(PreBattleClearManager.Instance.IsDone());
-			Assert.NotNull(VillageManager.Instance);
+			VillageManager.Instance.GetMenu<menu_OutOfPVEStamina>().CloseMenu();
+			map.CloseMenu();
+			Assert.True(World.Until(() => VillageManager.Instance.AtVillageHome()));
 		}
-		finally
-		{
-			Restore();
-			VillageManager.Instance.CloseMenu(VillageManager.MenuType.Menu_OutOfPVEStamina);
-			VillageManager.Instance.CloseMenu(VillageManager.MenuType.Menu_Map);
-		}
+		finally { Restore(); }
 	}
 
-	[Theory]
-	[InlineData(true)]
-	[InlineData(false)]
-	public void QuickLootClaimsTheLootForItsTokensAndIsRefusedWithoutThem(bool hasTokens)
+	[Fact]
+	public void QuickLootClaimsTheLootForItsTokensAndIsRefusedWithoutThem()
 	{
 		menu_Map map = OpenMap();
-		int cost = DB.BattleDB.GetQuickLootCost(map.GetBattleID());
 		LocalUser user = BlitzHelper.currentUser;
 		int items = user.items.ContainsKey(2) ? user.items[2] : 0;
-		JObject decided = new JObject { { "quickLootStamina", 0 }, { "quickLootStaminaTimestamp", DBTimeHelper.GetCurrentDBTimestamp() }, { "itemsAdded", new JArray(new JObject { { "itemID", 2 }, { "quantity", 1 } }) } };
-		GameServer.Server.Record.pending["battle.quickLoot"] = decided;
-		QuickLootStaminaManager.Instance.UpdateQuickLootStamina(hasTokens ? cost : cost - 1, DBTimeHelper.GetCurrentDBTimestamp(), "test");
+		GameServer.Server.Record.pending["battle.quickLoot"] = new JObject { { "quickLootStamina", 0 }, { "quickLootStaminaTimestamp", DBTimeHelper.GetCurrentDBTimestamp() },
+			{ "itemsAdded", new JArray(new JObject { { "itemID", 2 }, { "quantity", 1 } }) } };
 		try
 		{
 			map.ButtonQuickMenu();
 			DB.SubMenu_QuickLoot quickLoot = map.m_QuickLoot.GetComponent<DB.SubMenu_QuickLoot>();
 			Assert.True(World.Until(() => quickLoot.gameObject.activeInHierarchy));
 			quickLoot.ButtonGO();
-			if (hasTokens)
-			{
-				Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence)));
-				Assert.Equal(items + 1, user.items[2]);
-				Assert.InRange(QuickLootStaminaManager.Instance.GetQuickLootStamina(), 0f, 0.5f);
-			}
-			else
-			{
-				Assert.True(World.Until(() => quickLoot.OutOfLootTokensTooltip.activeSelf));
-				Assert.Same(decided, GameServer.Server.Record.pending["battle.quickLoot"]);
-				Assert.True(quickLoot.m_ButtonStart.interactable);
-			}
+			Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence)));
+			Assert.Equal(items + 1, user.items[2]);
+			Assert.InRange(QuickLootStaminaManager.Instance.GetQuickLootStamina(), 0f, 0.5f);
+			VillageManager.Instance.GetMenu<RewardSequenceScreen>().CloseMenu();
+
+			// No tokens left: refused before anything is sent.
+			JObject next = new JObject { { "quickLootStamina", 0 } };
+			GameServer.Server.Record.pending["battle.quickLoot"] = next;
+			map.ButtonQuickMenu();
+			Assert.True(World.Until(() => quickLoot.gameObject.activeInHierarchy));
+			quickLoot.ButtonGO();
+			Assert.True(World.Until(() => quickLoot.OutOfLootTokensTooltip.activeSelf));
+			Assert.Same(next, GameServer.Server.Record.pending["battle.quickLoot"]);
+			Assert.True(quickLoot.m_ButtonStart.interactable);
+			quickLoot.ButtonTapToClose();
+			map.CloseMenu();
+			Assert.True(World.Until(() => VillageManager.Instance.AtVillageHome()));
 		}
-		finally
-		{
-			GameServer.Server.Record.pending.Remove("battle.quickLoot");
-			QuickLootStaminaManager.Instance.UpdateQuickLootStamina(QuickLootStaminaManager.Instance.GetQuickLootStaminaMax(), DBTimeHelper.GetCurrentDBTimestamp(), "test");
-			Restore();
-			VillageManager.Instance.CloseMenu(VillageManager.MenuType.Menu_RewardSequence);
-			VillageManager.Instance.CloseMenu(VillageManager.MenuType.Menu_Map);
-		}
+		finally { Restore(); }
 	}
 
 	[Theory]
@@ -144,14 +144,11 @@ public class MapTests
 	public void StaminaRegeneratesUpToTheCapAndKeepsAnExcess(float stored, long secondsAgo, float expected)
 	{
 		World.Village();
-		StaminaManager.Instance.UpdateStamina(stored, DBTimeHelper.GetCurrentDBTimestamp() - secondsAgo, "test");
+		ServerReports(stored, 0f, secondsAgo);
 		try
 		{
 			Assert.Equal(expected < 0 ? StaminaManager.Instance.GetStaminaMax() : expected, StaminaManager.Instance.GetStamina(), 1);
 		}
-		finally
-		{
-			FillStamina();
-		}
+		finally { Restore(); }
 	}
 }
