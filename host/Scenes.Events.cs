@@ -32,6 +32,27 @@ public static partial class Scenes
                 Ui<Image>("Image", button.transform);
                 Set(menu, tab, button);
             }
+        // The challenge's battle row (a button showing the battle's number) and the progression
+        // event's goal row (the reward's text and icon, and a collect button).
+        if (menu is menu_EventChallenge)
+        {
+            Button row = Ui<Button>("BattleRow", menu.transform);
+            Ui<Text>("Number", row.transform);
+            Set(menu, "m_BattleRowTemplate", row.gameObject);
+        }
+        if (menu is menu_EventProgression)
+        {
+            GameObject row = new GameObject("GoalRow", typeof(RectTransform));
+            row.transform.SetParent(menu.transform, false);
+            Ui<Text>("Reward", row.transform);
+            Ui<Image>("Icon", row.transform).gameObject.AddComponent<SpriteSwapper>();
+            Ui<Button>("Collect", row.transform);
+            Set(menu, "m_GoalRowTemplate", row);
+        }
+        if (menu is menu_DraftDungeon)
+            DraftDungeon((menu_DraftDungeon)menu);
+        if (menu is menu_SideQuests)
+            SideQuests((menu_SideQuests)menu);
         if (menu is menu_Mail)
         {
             NewsMenuEvent page = Ui<NewsMenuEvent>("EventPage", menu.transform);
@@ -41,5 +62,80 @@ public static partial class Scenes
             Set(page, "m_GoButton", go);
             Set(menu, "m_EventPage", page);
         }
+    }
+
+    /// <summary>
+    /// The dungeon's floor panel: its title and bars each under a part of their own (the panel
+    /// shows or hides those parts), one number per battle of the floor; the arena is the map fought on.
+    /// </summary>
+    static void DraftDungeon(menu_DraftDungeon menu)
+    {
+        listItem_DraftDungeonPanel panel = Ui<listItem_DraftDungeonPanel>("FloorPanel", menu.transform);
+        panel.m_FloorTitle = Ui<Text>("Title", Part("TitlePart", panel.transform));
+        panel.m_ProgressBarTop = Ui<Image>("Bar", Part("BarTop", panel.transform));
+        panel.m_ProgressBarBot = Ui<Image>("Bar", Part("BarBot", panel.transform));
+        for (int i = 0; i < panel.m_BattleNumbers.Length; i++)
+            panel.m_BattleNumbers[i] = Ui<Text>("Battle" + (i + 1), panel.transform);
+        panel.m_RewardIcon = Ui<SpriteSwapper>("RewardIcon", panel.transform);
+        Set(menu, "m_FloorPanelTemplate", panel);
+        Set(menu, "m_MapID", 113);
+    }
+
+    /// <summary>
+    /// The side quest board's row (a button with the quest's name) and its team select: a slot
+    /// per hero it may take and the list's hero panel, each with its portrait and its power under a part of its own.
+    /// </summary>
+    static void SideQuests(menu_SideQuests menu)
+    {
+        Button row = Ui<Button>("QuestRow", menu.transform);
+        Ui<Text>("Name", row.transform);
+        Set(menu, "m_QuestRowTemplate", row.gameObject);
+        submenu_sideQuestTeamSelect team = Ui<submenu_sideQuestTeamSelect>("TeamSelect", menu.transform);
+        team.m_UnitPanelPrefab = HeroPanel("UnitPanel", team.transform);
+        team.m_PlayerUnits = new MapHeroPanel[submenu_sideQuestTeamSelect.MAX_SELECTABLE_UNITS];
+        for (int i = 0; i < team.m_PlayerUnits.Length; i++)
+            team.m_PlayerUnits[i] = HeroPanel("Slot" + i, team.transform);
+        team.m_StartGameButton = Ui<Button>("Start", team.transform);
+        team.m_StartGameButton.gameObject.AddComponent<UIDesaturater>();
+        team.m_DraggableUnitTile = Portrait(team.transform);
+        Set(menu, "m_TeamSelect", team);
+    }
+
+    static MapHeroPanel HeroPanel(string name, Transform parent)
+    {
+        MapHeroPanel panel = Ui<MapHeroPanel>(name, parent);
+        panel.m_CharacterPortrait = Portrait(panel.transform);
+        panel.m_HeroPower = Ui<Text>("Power", Part("PowerPart", panel.transform));
+        return panel;
+    }
+
+    static SimpleCharacterPortrait Portrait(Transform parent)
+    {
+        SimpleCharacterPortrait portrait = Ui<SimpleCharacterPortrait>("Portrait", parent);
+        portrait.gameObject.AddComponent<UIDesaturater>();
+        return portrait;
+    }
+
+    static Transform Part(string name, Transform parent)
+    {
+        GameObject g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent, false);
+        return g.transform;
+    }
+
+    /// <summary>
+    /// The dungeon's screens in battle, hidden until shown: the pick (a choice shows the hero's name
+    /// and portrait), the screen after a battle won and the one at the run's end.
+    /// </summary>
+    static void DraftDungeonBattle(BattleUIManager ui)
+    {
+        menu_DraftDungeonBattleSelect pick = Inactive<menu_DraftDungeonBattleSelect>("DraftDungeonPick", ui.transform);
+        Button choice = Ui<Button>("Choice", pick.transform);
+        Ui<Text>("Name", choice.transform);
+        Ui<SpriteSwapper>("Portrait", choice.transform);
+        Set(pick, "m_ChoiceTemplate", choice.gameObject);
+        ui.draftDungeonMenu = pick;
+        ui.draftDungeonPostBattle = Inactive<menu_DraftDungeonPostBattle>("DraftDungeonPostBattle", ui.transform);
+        ui.draftDungeonPostRun = Inactive<menu_DraftDungeonPostRun>("DraftDungeonPostRun", ui.transform);
     }
 }

@@ -200,6 +200,7 @@ public static partial class Scenes
                 ui.opponentCharacterUIHandlers[i] = Overhead("Opponent" + i, ui.transform);
             }
             ui.bossCharacterUIHandler = Overhead("Boss", ui.transform);
+            DraftDungeonBattle(ui);
             New<DialogueManager>("DialogueManager");
             GameObject camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";

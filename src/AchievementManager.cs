@@ -111,6 +111,14 @@ public class AchievementManager : Singleton<AchievementManager>
         }
         else
         {
+            // The goals screen shows the achievement's quest, so it takes the progress too.
+            foreach (ActiveQuest quest in m_PlayerActiveAchievementQuests)
+            {
+                if (Str.Equals(quest.achievementID, recordedAchievement.id))
+                {
+                    quest.progress = recordedAchievement.percentProgress / 100f;
+                }
+            }
             Debug.Log("AchievementManager.RecordProgress: Recording progress " + recordedAchievement.percentProgress + "% for achievement \"" + recordedAchievement.name + "\" with ID \"" + recordedAchievement.id + "\".");
         }
 

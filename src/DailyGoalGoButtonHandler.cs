@@ -3,8 +3,6 @@
 /// </summary>
 public class DailyGoalGoButtonHandler
 {
-    const int GOAL_WIN_BATTLES = 1, GOAL_SUMMON = 2;
-
     public void OnGoButtonClicked(DB.QuestDB.QuestDaily questData)
     {
         VillageManager village = VillageManager.Instance;
@@ -13,7 +11,7 @@ public class DailyGoalGoButtonHandler
 
         switch (questData.goalType)
         {
-            case GOAL_SUMMON:
+            case QuestManager.GOAL_SUMMON:
                 village.ButtonSummoner();
                 break;
             case QuestManager.GOAL_JOIN_GUILD:

@@ -10,8 +10,11 @@ using ServerObjects;
 /// </summary>
 public class QuestManager
 {
-	/// <summary>Goal types counted on the client (QuestDaily.goalType / GSAchievement.goalType).</summary>
-	public const int GOAL_DEAL_DAMAGE = 10, GOAL_USE_POTIONS = 11, GOAL_QUICK_LOOT = 12, GOAL_JOIN_GUILD = 13, GOAL_COLLECT_GOALS = 14;
+	/// <summary>
+	/// Goal types (QuestDaily.goalType / GSAchievement.goalType). The server counts the daily goals
+	/// of battles won (1) and summons (2); the client counts the others, achievements included.
+	/// </summary>
+	public const int GOAL_SUMMON = 2, GOAL_DEAL_DAMAGE = 10, GOAL_USE_POTIONS = 11, GOAL_QUICK_LOOT = 12, GOAL_JOIN_GUILD = 13, GOAL_COLLECT_GOALS = 14;
 	const string SEEN_KEY = "SeenQuestIDs";
 
 	static QuestManager s_Instance;

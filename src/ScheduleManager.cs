@@ -48,8 +48,9 @@ public class ScheduleManager : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
 
-        FindNextStartingSchedulables();
-        FindNextEndingSchedulables();
+        DateTime currentTime = DBTimeHelper.GetCurrentDBDateTime();
+        FindNextStartingSchedulables(currentTime);
+        FindNextEndingSchedulables(currentTime);
     }
 
 	void Update()
@@ -70,7 +71,7 @@ public class ScheduleManager : MonoBehaviour
             {
                 OnEventsStarted(m_NextStartingSchedulables.ToArray());
             }
-            FindNextStartingSchedulables();
+            FindNextStartingSchedulables(now);
         }
 
         if (m_NextEndingSchedulables.Count > 0 && now >= m_NextEndingSchedulables[0].schedule.end)
@@ -79,20 +80,19 @@ public class ScheduleManager : MonoBehaviour
             {
                 OnEventsEnded(m_NextEndingSchedulables.ToArray());
             }
-            FindNextEndingSchedulables();
+            FindNextEndingSchedulables(now);
         }
     }
 
-    private void FindNextStartingSchedulables()
+    private void FindNextStartingSchedulables(DateTime currentTime)
     {
         m_NextStartingSchedulables.Clear();
         List<ISchedulable> schedulables = GSSchedule.GetSchedulablesForCurrentDate();
-        DateTime currentTime = DBTimeHelper.GetCurrentDBDateTime();
         for (int i = 0; i < schedulables.Count; i++)
         {
-            // Items that have already started are skipped, so an item is announced only once and
-            // the next scan moves on to later starts.
-            if (schedulables[i].schedule.start < currentTime)
+            // Items that have already started (by the time the last check looked ahead to) are
+            // skipped, so an item is announced only once and the next scan moves on to later starts.
+            if (schedulables[i].schedule.start <= currentTime)
             {
                 continue;
             }
@@ -111,14 +111,13 @@ public class ScheduleManager : MonoBehaviour
         }
     }
 
-    private void FindNextEndingSchedulables()
+    private void FindNextEndingSchedulables(DateTime currentTime)
     {
         m_NextEndingSchedulables.Clear();
         List<ISchedulable> schedulables = GSSchedule.GetSchedulablesForCurrentDate();
-        DateTime currentTime = DBTimeHelper.GetCurrentDBDateTime();
         for (int i = 0; i < schedulables.Count; i++)
         {
-            if (schedulables[i].schedule.end < currentTime)
+            if (schedulables[i].schedule.end <= currentTime)
             {
                 continue;
             }

@@ -96,6 +96,8 @@ public class menu_DraftDungeon : GameMenu, IGameMenu
                 heroes.Add(hero);
             }
         }
+        // The menu goes with the village when the battle starts.
+        ddm.RemoveDungeonChangedAction(Refresh);
         ddm.StartBattle();
         BattleStart.StartDraftDungeonBattle(heroes, ddm.GetEnemyGroups(), m_MapID);
     }

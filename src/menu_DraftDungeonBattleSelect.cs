@@ -43,6 +43,8 @@ public class menu_DraftDungeonBattleSelect : MonoBehaviour
             Destroy(choice);
         m_Choices.Clear();
         m_ChoiceTemplate.SetActive(false);
+        // Shown first: a choice's parts are found only while it is active.
+        gameObject.SetActive(true);
 
         foreach (Character c in draftList.OrderBy(x => Random.value).Take(m_ChoiceCount).ToList())
         {
@@ -61,6 +63,5 @@ public class menu_DraftDungeonBattleSelect : MonoBehaviour
             });
             m_Choices.Add(choice);
         }
-        gameObject.SetActive(true);
     }
 }

@@ -198,7 +198,7 @@ namespace GameServer
 				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }
 			};
 			JObject stats = new JObject { { "avatarClassID", p.avatarClassID }, { "strongestHeroClassID", p.strongestHeroClassID } };
-			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild } };
+			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild }, { "dungeonInfo", p.dungeonInfo } };
 		}
 
 		static JArray ResetTimers(PlayerRecord player)

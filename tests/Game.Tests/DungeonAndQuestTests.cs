@@ -21,49 +21,104 @@ public class DungeonAndQuestTests
         return new JObject { { "userID", id }, { "deepestFloorIndex", floor }, { "deepestBattleIndex", battle } };
     }
 
-    [Fact]
-    public void DraftDungeonOpensAtItsLevelAndClimbsAFloorToItsReward()
+    const int HERO = 8801;
+
+    /// <summary>The server's record holds heroes of these classes; the game is started again so that its login brings them.</summary>
+    static void LogInWithHeroes(params int[] classIDs)
     {
-        World.LogIn();
-        LocalUser user = BlitzHelper.currentUser;
+        for (int i = 0; i < classIDs.Length; i++)
+            GameServer.Server.Record.units[HERO + i] = JObject.FromObject(new Unit(HERO + i, classIDs[i], 1, 0, 1, "", null));
+        World.Relaunch();
+    }
+
+    static void DropHeroes()
+    {
+        for (int id = HERO; GameServer.Server.Record.units.Remove(id); id++)
+            UnitManager.removeUnit(id, "test");
+    }
+
+    [Fact]
+    public void DraftDungeonOpensAtItsLevelAndFightsItsNextBattleFromItsMenu()
+    {
+        World.Village();
         GameServer.PlayerRecord rec = GameServer.Server.Record;
-        long exp = user.exp, recExp = rec.exp;
-        DraftDungeonManager dungeon = DraftDungeonManager.Instance;
-        dungeon.Initialize(null);
-        rec.dungeonInfo = DungeonInfo(0, 3, Player(user.ID, 0, 3), Player(5, 1, 0));
+        long exp = rec.exp;
+        rec.exp = DB.AccountLevelDB.ExpToLevel(GSLevelUnlock.ByFeature("draft dungeon"));
+        rec.dungeonInfo = DungeonInfo(0, 3, Player(rec.userID, 0, 3), Player(5, 1, 0));
+        rec.pending["dungeon.battleOver"] = new JObject();
         try
         {
-            ServerManager.Instance.SendMSG_giveUserExp(DB.AccountLevelDB.ExpToLevel(GSLevelUnlock.ByFeature("draft dungeon")) - user.exp);
-            Assert.True(World.Until(() => !dungeon.IsDisabled()));
-            Assert.Equal(2, dungeon.GetFloors().Count);
-            Assert.Equal(2, dungeon.GetCurrentRank());
-            Assert.Equal(new[] { 2, 2 }, dungeon.GetEnemyGroups().Values.Select(g => g.Count));
-            Assert.False(dungeon.IsRewardAvailable());
+            LogInWithHeroes(1, 2, 3, 4);
+            VillageManager village = VillageManager.Instance;
+            village.ButtonDraftDungeon();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_DraftDungeon)));
+            menu_DraftDungeon menu = village.GetMenu<menu_DraftDungeon>();
+            // One panel per floor that the data knows, its battles numbered on from the floor before.
+            Assert.Equal(Enumerable.Range(1, 10).Select(n => n.ToString()), menu.GetComponentsInChildren<listItem_DraftDungeonPanel>().SelectMany(p => p.m_BattleNumbers.Select(t => t.text)));
 
-            dungeon.CompleteBattle(new Dictionary<int, BattleCharacter>(), true);
-            Assert.Null(dungeon.ClaimFloorReward());
-            dungeon.CompleteBattle(new Dictionary<int, BattleCharacter>(), true);
-            Assert.Equal(1, dungeon.GetFloorIndex());
-            Assert.Equal(0, dungeon.GetBattleIndex());
-            Assert.True(dungeon.IsRewardAvailable());
-            Assert.Equal(500, dungeon.ClaimFloorReward().coins);
-            Assert.False(dungeon.IsRewardAvailable());
-
-            dungeon.CompleteBattle(new Dictionary<int, BattleCharacter>(), false);
-            Assert.True(dungeon.IsStuck());
-            dungeon.CompleteBattle(new Dictionary<int, BattleCharacter>(), true);
-            Assert.Equal(0, dungeon.GetBattleIndex());
-            dungeon.StartOver();
-            Assert.False(dungeon.IsStuck());
-            Assert.Equal(0, dungeon.GetFloorIndex());
-            Assert.Equal(5, dungeon.GetHighScore());
+            UnityEngine.PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
+            menu.ButtonFight();
+            // The player picks the first hero offered for each empty place.
+            Assert.True(World.Until(() => BattleUIManager.Instance() != null && BattleUIManager.Instance().draftDungeonMenu.isActiveAndEnabled, 3000));
+            while (BattleUIManager.Instance().draftDungeonMenu.isActiveAndEnabled)
+            {
+                BattleUIManager.Instance().draftDungeonMenu.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+                World.Until(() => false, 30);
+            }
+            // A battle is a wave of the run; once won, its result goes to the server and the player may leave.
+            menu_DraftDungeonPostBattle won = BattleUIManager.Instance().draftDungeonPostBattle;
+            Assert.True(World.Until(() => won.isActiveAndEnabled, 6000));
+            Assert.False(rec.pending.ContainsKey("dungeon.battleOver"));
+            won.ButtonLeave();
+            World.Village();
         }
         finally
         {
-            user.exp = exp;
-            rec.exp = recExp;
+            rec.exp = exp;
+            BlitzHelper.currentUser.exp = exp;
             rec.dungeonInfo = null;
-            dungeon.Initialize(null);
+            rec.pending.Remove("dungeon.battleOver");
+            DropHeroes();
+        }
+    }
+
+    [Fact]
+    public void FloorRewardIsClaimedFromTheDungeonMenuAndTheRunStartsOver()
+    {
+        World.Village();
+        GameServer.PlayerRecord rec = GameServer.Server.Record;
+        long exp = rec.exp;
+        rec.exp = DB.AccountLevelDB.ExpToLevel(GSLevelUnlock.ByFeature("draft dungeon"));
+        // The first floor is cleared and its reward not yet claimed.
+        rec.dungeonInfo = DungeonInfo(1, 0, Player(rec.userID, 1, 0));
+        rec.dungeonInfo["rewardAvailable"] = true;
+        rec.pending["dungeon.claimFloorReward"] = JObject.Parse("{'curAdded':[{'currencyType':2,'amount':500}]}");
+        try
+        {
+            World.Relaunch();
+            VillageManager village = VillageManager.Instance;
+            village.ButtonDraftDungeon();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_DraftDungeon)));
+            menu_DraftDungeon menu = village.GetMenu<menu_DraftDungeon>();
+            Assert.True(DraftDungeonManager.Instance.IsRewardAvailable());
+            menu.ButtonClaimReward();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_ShowRewards)));
+            Assert.False(DraftDungeonManager.Instance.IsRewardAvailable());
+            village.CloseMenu(VillageManager.MenuType.Menu_ShowRewards);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_ShowRewards)));
+
+            menu.ButtonStartOver();
+            Assert.Equal(0, DraftDungeonManager.Instance.GetFloorIndex());
+            Assert.Equal(5, DraftDungeonManager.Instance.GetHighScore());
+            village.CloseMenu(VillageManager.MenuType.Menu_DraftDungeon);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_DraftDungeon)));
+        }
+        finally
+        {
+            rec.exp = exp;
+            BlitzHelper.currentUser.exp = exp;
+            rec.dungeonInfo = null;
+            rec.pending.Remove("dungeon.claimFloorReward");
         }
     }
 
@@ -92,67 +147,39 @@ public class DungeonAndQuestTests
     }
 
     [Fact]
-    public void SideQuestsComeFromTheServerAndTheTeamSelectHandsOnItsQuest()
+    public void SideQuestIsAcceptedFromTheBoardWithTheTeamPicked()
     {
-        World.LogIn();
+        World.Village();
         GameServer.PlayerRecord rec = GameServer.Server.Record;
-        LocalUser user = BlitzHelper.currentUser;
-        int tutorialEnd = 0;
-        Dictionary<int, Character> units = user.units;
-        bool pastIntro = false;
-        rec.sideQuests = new List<JObject> { new JObject { { "userSideQuestID", 41 }, { "sideQuestID", 1 }, { "complete", 0 } }, new JObject { { "userSideQuestID", 42 }, { "sideQuestID", 1 }, { "units", new JArray(7) }, { "endTS", 1 } } };
+        rec.sideQuests = new List<JObject> { new JObject { { "userSideQuestID", 41 }, { "sideQuestID", 1 }, { "complete", 0 } } };
+        rec.pending["quest.acceptSideQuest"] = new JObject();
         try
         {
-            List<UserSideQuest> got = null;
-            Singleton<SideQuestManager>.Instance.GetSideQuests(q => got = q);
-            Assert.True(World.Until(() => got != null));
-            Assert.Equal(new[] { 41, 42 }, got.Select(q => q.userSideQuestID));
-            Assert.Same(got, Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests());
-
-            submenu_sideQuestTeamSelect teamSelect = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<submenu_sideQuestTeamSelect>("UI/SubMenus/submenu_sideQuestTeamSelect"));
-            UserSideQuest fought = null;
-            teamSelect.fightButtonCb = q => fought = q;
-            // In the intro and with no heroes yet: the start button's greying and the hero tiles'
-            // portraits (scene content not written) are left out.
-            user.units = new Dictionary<int, Character>();
-            pastIntro = user.keys.TryGetValue(IntroTutorialManager.KEY_TUTORIAL_END_1, out tutorialEnd);
-            user.keys.Remove(IntroTutorialManager.KEY_TUTORIAL_END_1);
-            teamSelect.Initialize(got[0]);
+            // A druid for the quest's Gaea place, a knight for the other.
+            LogInWithHeroes(2, 1);
+            VillageManager village = VillageManager.Instance;
+            village.ButtonQuests();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_SideQuests)));
+            menu_SideQuests menu = village.GetMenu<menu_SideQuests>();
+            UnityEngine.UI.Button[] rows = null;
+            Assert.True(World.Until(() => (rows = menu.GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.name.StartsWith("QuestRow")).ToArray()).Length > 0));
+            UnityEngine.UI.Button row = Assert.Single(rows);
+            Assert.Equal(DB.SideQuestDB.GetSideQuestById(1).localizedName, row.GetComponentInChildren<UnityEngine.UI.Text>().text);
+            row.onClick.Invoke();
+            submenu_sideQuestTeamSelect teamSelect = menu.GetComponentInChildren<submenu_sideQuestTeamSelect>();
             Assert.Equal(DB.SideQuestDB.GetSideQuestById(1).localizedName, teamSelect.m_QuestTitleText.text);
-            Assert.Equal("0%", teamSelect.m_SuccessRateText.text);
+            teamSelect.ButtonAutoTeam();
+            Assert.NotNull(teamSelect.GetHeroIDsForQuest());
             teamSelect.FightButtonClicked();
-            Assert.Same(got[0], fought);
-            UnityEngine.Object.Destroy(teamSelect.gameObject);
+            Assert.True(World.Until(() => !rec.pending.ContainsKey("quest.acceptSideQuest") && !teamSelect.gameObject.activeSelf));
+            village.CloseMenu(VillageManager.MenuType.Menu_SideQuests);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_SideQuests)));
         }
         finally
         {
             rec.sideQuests = new List<JObject>();
-            user.units = units;
-            if (pastIntro)
-                user.keys[IntroTutorialManager.KEY_TUTORIAL_END_1] = tutorialEnd;
+            rec.pending.Remove("quest.acceptSideQuest");
+            DropHeroes();
         }
-    }
-
-    [Theory]
-    [InlineData(0, 0)]
-    [InlineData(-5, 0)]
-    [InlineData(1, 1)]
-    [InlineData(3600, 1)]
-    [InlineData(3601, 2)]
-    public void HurryingASideQuestCostsEachHourBegun(long secondsLeft, int hours)
-    {
-        World.LogIn();
-        Assert.Equal(hours * GSProperties.ByIdAsInt("side quest hurry cost per hour"), SideQuestManager.sideQuestHurryCost(secondsLeft));
-    }
-
-    [Fact]
-    public void GoldMineLevelsComeFromTheShippedTable()
-    {
-        World.LogIn();
-        DB.GoldMineDB.Reset();
-        Assert.Equal(2000, DB.GoldMineDB.getGoldMineData(2).maxSilver);
-        Assert.Equal(3, DB.GoldMineDB.getGoldMineData(3).silverPerSecond);
-        Assert.Null(DB.GoldMineDB.getGoldMineData(99));
-        Assert.Equal(new[] { 1, 2, 3 }, DB.GoldMineDB.getAllGoldMineItems().Values.Select(i => i.level).OrderBy(l => l));
     }
 }

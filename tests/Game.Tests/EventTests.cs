@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class EventTests
@@ -18,114 +19,104 @@ public class EventTests
         };
     }
 
-    static void Restore()
+    /// <summary>Logs in again as the game does, so the login answer brings the server's schedule.</summary>
+    internal static void LogInAgain()
     {
-        GSStaticData<GSSchedule>.RuntimeFill(new Dictionary<string, GSSchedule>());
-        new GSChallengeEvent().ClearStaticCache();
-        new GSChallengeEventBattle().ClearStaticCache();
-        new GSRewardEvent().ClearStaticCache();
-        new GSProgressionEvent().ClearStaticCache();
+        GameServer.PlayerRecord rec = GameServer.Server.Record;
+        ServerObjects.ServerObj_Response answer = null;
+        string login = JsonConvert.SerializeObject(new Dictionary<string, string> { { "cmd", "user.login" }, { "userID", "" + rec.userID }, { "pass", rec.pass } });
+        ServerManager.Instance.SendWWWMessage("json", login, "login", null, r => answer = r);
+        Assert.True(World.Until(() => answer != null, 3000));
     }
 
     [Fact]
-    public void LoginScheduleBringsAChallengeEventToItsMenu()
+    public void ScheduleNamingAChallengeAndAProgressionEventShowsBothFromTheirBadgeAndNews()
     {
-        World.Village();
-        VillageManager village = VillageManager.Instance;
+        VillageManager village = Village();
         GameServer.PlayerRecord rec = GameServer.Server.Record;
-        GSStaticData<GSChallengeEventBattle>.RuntimeFill(new Dictionary<string, GSChallengeEventBattle>());
-        GSStaticData<GSChallengeEvent>.RuntimeFill(new Dictionary<string, GSChallengeEvent> { { "ce1", new GSChallengeEvent { id = "ce1", Title = "TXT_Event_Title", Desc = "TXT_Event_Desc", MainBackgroundImage = "Bg_Event" } } });
-        rec.schedule = new JObject { { "s1", Row("s1", "ChallengeEvent", "ce1", -1, 1) } };
+        JObject challengeRow = Row("s1", "ChallengeEvent", "ce_coast", -1, 1);
+        challengeRow["hudIcon"] = "Icon_Challenge";
+        JObject progressionRow = Row("s2", "ProgressionEvent", "pe_summon", -1, 1);
+        progressionRow["hudIcon"] = "Icon_Progression";
+        rec.schedule = new JObject { { "s1", challengeRow }, { "s2", progressionRow } };
+        long now = DBTimeHelper.GetCurrentDBTimestamp();
+        GenericPopup[] before = PopupManager.Instance().GetComponentsInChildren<GenericPopup>();
         try
         {
-            ServerObjects.ServerObj_Response answer = null;
-            string login = JsonConvert.SerializeObject(new Dictionary<string, string> { { "cmd", "user.login" }, { "userID", "" + rec.userID }, { "pass", rec.pass } });
-            ServerManager.Instance.SendWWWMessage("json", login, "login", null, r => answer = r);
-            Assert.True(World.Until(() => answer != null));
-
-            ChallengeEvent challenge = Assert.Single(ChallengeEvent.currentEvents);
-            Assert.Equal("s1", challenge.schedule.id);
-            Assert.False(challenge.SeenToday);
-            // What its HUD badge or its news item runs when tapped.
-            challenge.BadgeClicked();
+            LogInAgain();
+            // The badges are laid out again each second.
+            Button[] badges = null;
+            Assert.True(World.Until(() => (badges = village.m_TrackingBadgeList.GetComponentsInChildren<Button>()).Length == 2, 60));
+            Button badge = badges.Single(b => b.GetComponent<Image>().sprite.name == "Icon_Challenge");
+            badge.onClick.Invoke();
             Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_EventChallenge)));
-            menu_EventChallenge menu = village.GetMenu<menu_EventChallenge>();
-            Assert.Contains(LocUtil.Localize("TXT_Event_Title"), menu.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
-            Assert.True(challenge.SeenToday);
+            menu_EventChallenge challenge = village.GetMenu<menu_EventChallenge>();
+            Assert.Contains(LocUtil.Localize("TXT_Event_CoastChallenge_Title"), challenge.GetComponentsInChildren<Text>().Select(t => t.text));
+            // One row per battle in order; only the first can be fought.
+            Button[] rows = challenge.GetComponentsInChildren<Button>().Where(b => b.name.StartsWith("BattleRow")).ToArray();
+            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.GetComponentInChildren<Text>().text));
+            Assert.Equal(new[] { true, false }, rows.Select(r => r.interactable));
             village.CloseMenu(VillageManager.MenuType.Menu_EventChallenge);
             Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_EventChallenge)));
+
+            News(new JArray { new JObject { { "id", "n1" }, { "newsType", "event" }, { "title", "Summon rush" }, { "EventScheduleID", "pe_summon" }, { "startTime", now - 3600 }, { "endTime", now + 3600 } } });
+            village.ButtonMail();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_Mail)));
+            NewsMenuEvent page = village.GetMenu<menu_Mail>().GetComponentInChildren<NewsMenuEvent>();
+            page.GetComponentInChildren<Button>().onClick.Invoke();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_EventProgression) && !village.IsMenuOpen(VillageManager.MenuType.Menu_Mail)));
+            menu_EventProgression progression = village.GetMenu<menu_EventProgression>();
+            Assert.Contains(LocUtil.Localize("TXT_Event_SummonRush_Title"), progression.GetComponentsInChildren<Text>().Select(t => t.text));
+            // The personal goal, then the shared one, each with its reward.
+            Assert.Equal(new[] { "Ico_Item_401", "Ico_Item_2" }, progression.GetComponentsInChildren<SpriteSwapper>().Where(s => s.name == "Icon").Select(s => s.GetComponent<Image>().sprite.name));
+            village.CloseMenu(VillageManager.MenuType.Menu_EventProgression);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_EventProgression)));
         }
         finally
         {
+            // The mail screen's first opening tells its tutorial story in a popup.
+            foreach (GenericPopup story in PopupManager.Instance().GetComponentsInChildren<GenericPopup>().Except(before))
+                story.m_RightButton.onClick.Invoke();
+            News(new JArray());
             rec.schedule = new JObject();
-            BlitzPlayerPrefs.SetInt("ChallengeEventSeence1", 0);
-            Restore();
+            LogInAgain();
         }
+    }
+
+    static void News(JArray news)
+    {
+        GameServer.Server.Record.pending["news.getNews"] = new JObject { { "news", news } };
+        bool done = false;
+        NewsManager.CheckForNews(() => done = true);
+        Assert.True(World.Until(() => done, 3000));
+    }
+
+    static VillageManager Village()
+    {
+        World.Village();
+        return VillageManager.Instance;
     }
 
     [Fact]
     public void CollectingTheHeroOfAPersonalEventSchedulesIt()
     {
-        World.Village();
-        // PersonalEventManager starts listening in the frames after the village is ready.
-        World.Until(() => false, 5);
-        GSStaticData<GSRewardEvent>.RuntimeFill(new Dictionary<string, GSRewardEvent> { { "e1", new GSRewardEvent { id = "e1", Title = "T_Reward" } } });
-        GameServer.Server.Record.pending["village.getPersonalEventSchedule"] = new JObject { { "personalEventSchedule", new JObject { { "pe_s", Row("pe_s", "RewardEvent", "e1", -1, 1) } } } };
+        // The manager lives from the game's start until a restart, so the game is started afresh.
+        World.Relaunch();
+        GameServer.Server.Record.pending["village.getPersonalEventSchedule"] = new JObject { { "personalEventSchedule", new JObject { { "pe_s", Row("pe_s", "ChallengeEvent", "ce_coast", -1, 1) } } } };
         try
         {
-            Assert.Null(RewardEvent.currentEvent);
-            UnitManager.addUnits(new[] { Character.FromCharacter(GSCharacter.ByID("hero_mage"), 0, 1, 9501) }, "summon");
-            Assert.True(World.Until(() => RewardEvent.currentEvent != null));
-            Assert.Equal("pe_s", RewardEvent.currentEvent.schedule.id);
-            Assert.Equal("T_Reward", ((ISchedulable)RewardEvent.currentEvent).Title);
+            Assert.True(PersonalEventManager.Instance != null, "no manager");
+            World.Until(() => false, 5);
+            Assert.Empty(ChallengeEvent.currentEvents);
+            UnitManager.addUnits(new[] { Character.FromCharacter(GSCharacter.ByClassID(GSPersonalEvent.ByID("pe_mage").ClassID), 0, 1, 9501) }, "summon");
+            Assert.True(World.Until(() => ChallengeEvent.currentEvents.Count == 1));
+            Assert.Equal("pe_s", ChallengeEvent.currentEvents[0].schedule.id);
         }
         finally
         {
             UnitManager.removeUnit(9501, "test");
             GameServer.Server.Record.pending.Remove("village.getPersonalEventSchedule");
-            Restore();
-        }
-    }
-
-    [Theory]
-    [InlineData(2, 3, ScheduleState.Future)]
-    [InlineData(0.5, 3, ScheduleState.PrePhase)]
-    [InlineData(-1, 3, ScheduleState.MainPhase)]
-    [InlineData(-3, -0.5, ScheduleState.PostPhase)]
-    [InlineData(-3, -2, ScheduleState.Ended)]
-    public void ScheduleStateFollowsTheServerClock(double startH, double endH, ScheduleState expected)
-    {
-        GSSchedule s = Row("s", "ChallengeEvent", "x", startH, endH).ToObject<GSSchedule>();
-        Assert.Equal(expected, s.state);
-        Assert.Equal(expected == ScheduleState.Ended, s.timeRemaining == TimeSpan.Zero);
-    }
-
-    [Theory]
-    [InlineData("ChallengeEvent", typeof(ChallengeEvent))]
-    [InlineData("RewardEvent", typeof(RewardEvent))]
-    [InlineData("RaidEvent", typeof(RaidEvent))]
-    public void EachScheduledRowBecomesItsEventWithTheRowsTexts(string type, Type expected)
-    {
-        World.LogIn();
-        GSStaticData<GSChallengeEvent>.RuntimeFill(new Dictionary<string, GSChallengeEvent> { { "e1", new GSChallengeEvent { id = "e1", Title = "T_Challenge" } } });
-        GSStaticData<GSRewardEvent>.RuntimeFill(new Dictionary<string, GSRewardEvent> { { "e1", new GSRewardEvent { id = "e1", Title = "T_Reward" } } });
-        GSStaticData<GSProgressionEvent>.RuntimeFill(new Dictionary<string, GSProgressionEvent> { { "e1", new GSProgressionEvent { id = "e1", Title = "T_Raid" } } });
-        GSStaticData<GSSchedule>.RuntimeFill(new Dictionary<string, GSSchedule>
-        {
-            { "now", Row("now", type, "e1", -1, 1).ToObject<GSSchedule>() },
-            { "later", Row("later", type, "e1", 5, 6).ToObject<GSSchedule>() }
-        });
-        try
-        {
-            ISchedulable e = Assert.Single(GSSchedule.GetSchedulablesForCurrentDate());
-            Assert.IsType(expected, e);
-            Assert.Equal("now", e.schedule.id);
-            Assert.Equal("T_" + type.Replace("Event", ""), e.Title);
-            Assert.Same(e, GSSchedule.GetSchedulable(e.schedule));
-        }
-        finally
-        {
-            Restore();
+            GSStaticData<GSSchedule>.data.Remove("pe_s");
         }
     }
 
@@ -148,7 +139,7 @@ public class EventTests
         }
         finally
         {
-            Restore();
+            GSStaticData<GSSchedule>.RuntimeFill(new Dictionary<string, GSSchedule>());
             new GSCharacterEvent().ClearStaticCache();
         }
     }

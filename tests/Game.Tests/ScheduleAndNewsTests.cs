@@ -17,58 +17,37 @@ public class ScheduleAndNewsTests
         return VillageManager.Instance;
     }
 
-    static void LogInAgain()
-    {
-        GameServer.PlayerRecord rec = GameServer.Server.Record;
-        ServerObjects.ServerObj_Response answer = null;
-        string login = JsonConvert.SerializeObject(new Dictionary<string, string> { { "cmd", "user.login" }, { "userID", "" + rec.userID }, { "pass", rec.pass } });
-        ServerManager.Instance.SendWWWMessage("json", login, "login", null, r => answer = r);
-        Assert.True(World.Until(() => answer != null, 3000));
-    }
-
     static JObject Row(string id, DateTime preStart, DateTime start, DateTime end)
     {
-        return new JObject { { "id", id }, { "event_type", "RewardEvent" }, { "scheduleItemID", "se1" }, { "preStart", preStart }, { "start", start }, { "end", end }, { "postEnd", end.AddHours(1) } };
+        return new JObject { { "id", id }, { "event_type", "ChallengeEvent" }, { "scheduleItemID", "ce_coast" }, { "preStart", preStart }, { "start", start }, { "end", end }, { "postEnd", end.AddHours(1) } };
     }
 
     [Fact]
-    public void EventOfTheLoginScheduleIsAnnouncedWhenItStartsAndWhenItEnds()
+    public void EventOfTheLoginScheduleIsAnnouncedOnceWhenItStartsAndOnceWhenItEnds()
     {
-        World.Village();
         GameServer.PlayerRecord rec = GameServer.Server.Record;
-        GSStaticData<GSRewardEvent>.RuntimeFill(new Dictionary<string, GSRewardEvent> { { "se1", new GSRewardEvent { id = "se1", Title = "T_Reward" } } });
-        // The login sets the game's clock to the server's.
         DateTime now = DBTimeHelper.ConvertToDateTime(GameServer.Server.Now());
-        rec.schedule = new JObject { { "soon", Row("soon", now.AddHours(-1), now.AddSeconds(2), now.AddSeconds(3)) }, { "past", Row("past", now.AddHours(-3), now.AddHours(-2), now.AddHours(1)) } };
-        ISchedulable[] started = null, ended = null;
-        Action<ISchedulable[]> onStart = s => started = s, onEnd = s => ended = s;
-        ScheduleManager manager = null;
+        rec.schedule = new JObject { { "soon", Row("soon", now.AddHours(-1), now.AddSeconds(90), now.AddSeconds(100)) }, { "past", Row("past", now.AddHours(-3), now.AddHours(-2), now.AddHours(1)) } };
+        List<string> started = new List<string>(), ended = new List<string>();
+        Action<ISchedulable[]> onStart = s => started.AddRange(s.Select(x => x.schedule.id)), onEnd = s => ended.AddRange(s.Select(x => x.schedule.id));
         try
         {
-            LogInAgain();
-            // As at the app's start, the manager is made by its first subscriber (GSStoreItems) before it scans.
-            UnityEngine.Object.Destroy(ScheduleManager.Instance.gameObject);
-            World.Until(() => false, 1);
-            typeof(GSStoreItems).GetMethod("InitializeOnLoad", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            manager = ScheduleManager.Instance;
-            manager.OnEventsStarted += onStart;
-            manager.OnEventsEnded += onEnd;
-            Assert.True(World.Until(() => started != null, 90));
-            Assert.Equal("soon", Assert.Single(started).schedule.id);
-            Assert.Null(ended);
-            Assert.True(World.Until(() => ended != null, 90));
-            Assert.Equal("soon", Assert.Single(ended).schedule.id);
+            // The manager is made at the game's start and scans the schedule that the login brings.
+            World.Relaunch();
+            ScheduleManager.Instance.OnEventsStarted += onStart;
+            ScheduleManager.Instance.OnEventsEnded += onEnd;
+            Assert.True(World.Until(() => started.Count > 0, 30 * 100));
+            Assert.True(World.Until(() => ended.Count > 0, 30 * 20));
+            World.Until(() => false, 30 * 5);
+            Assert.Equal(new[] { "soon" }, started);
+            Assert.Equal(new[] { "soon" }, ended);
         }
         finally
         {
-            if (manager != null)
-            {
-                manager.OnEventsStarted -= onStart;
-                manager.OnEventsEnded -= onEnd;
-            }
+            ScheduleManager.Instance.OnEventsStarted -= onStart;
+            ScheduleManager.Instance.OnEventsEnded -= onEnd;
             rec.schedule = new JObject();
-            GSStaticData<GSSchedule>.RuntimeFill(new Dictionary<string, GSSchedule>());
-            new GSRewardEvent().ClearStaticCache();
+            EventTests.LogInAgain();
         }
     }
 
@@ -158,78 +137,39 @@ public class ScheduleAndNewsTests
         }
     }
 
-    static void News(JArray news)
-    {
-        GameServer.Server.Record.pending["news.getNews"] = new JObject { { "news", news } };
-        bool done = false;
-        NewsManager.CheckForNews(() => done = true);
-        Assert.True(World.Until(() => done, 3000));
-    }
-
     [Fact]
-    public void GoOnTheNewsOfARunningEventTakesThePlayerToTheEvent()
+    public void QuickLootMovesTheShippedQuickLootAchievement()
     {
         VillageManager village = Village();
-        long now = DBTimeHelper.GetCurrentDBTimestamp();
-        ChallengeRunning();
-        GenericPopup[] before = PopupManager.Instance().GetComponentsInChildren<GenericPopup>();
-        News(new JArray { new JObject { { "id", "n1" }, { "newsType", "event" }, { "title", "Big event" }, { "EventScheduleID", "ce1" }, { "startTime", now - 3600 }, { "endTime", now + 3600 } } });
+        int looted = Mathf.RoundToInt(QuestManager.Instance.GetVisibleAchievements().Single(a => a.achievementID == "ach_quickloot_10").progress * 10);
+        GameServer.Server.Record.pending["battle.quickLoot"] = new JObject { { "quickLootStamina", 0 }, { "quickLootStaminaTimestamp", DBTimeHelper.GetCurrentDBTimestamp() } };
         try
         {
-            village.ButtonMail();
-            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_Mail)));
-            NewsMenuEvent page = village.GetMenu<menu_Mail>().GetComponentInChildren<NewsMenuEvent>(true);
-            Assert.True(page.gameObject.activeSelf);
-            page.GetComponentInChildren<UnityEngine.UI.Button>(true).onClick.Invoke();
-            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_EventChallenge) && !village.IsMenuOpen(VillageManager.MenuType.Menu_Mail)));
-            village.CloseMenu(VillageManager.MenuType.Menu_EventChallenge);
-            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_EventChallenge)));
+            village.ButtonMap();
+            menu_Map map = village.GetMenu<menu_Map>();
+            Assert.True(World.Until(() => map.GetBattleID() > 0));
+            map.ButtonQuickMenu();
+            DB.SubMenu_QuickLoot quickLoot = map.m_QuickLoot.GetComponent<DB.SubMenu_QuickLoot>();
+            Assert.True(World.Until(() => quickLoot.gameObject.activeInHierarchy));
+            quickLoot.ButtonGO();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence)));
+            village.CloseMenu(VillageManager.MenuType.Menu_RewardSequence);
+            village.CloseMenu(VillageManager.MenuType.Menu_Map);
+
+            village.ButtonDailyQusts();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_DailyQuests)));
+            menu_DailyGoalsAndAchievements menu = village.GetMenu<menu_DailyGoalsAndAchievements>();
+            menu.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "m_AchievementsTabButton").onClick.Invoke();
+            string name = LocUtil.Localize("ACH_QuickLoot_Name").ToUpper();
+            listItem_DailyQuest row = null;
+            Assert.True(World.Until(() => (row = menu.GetComponentInChildren<submenu_Achievements>().GetComponentsInChildren<listItem_DailyQuest>().FirstOrDefault(r => r.GetComponentInChildren<UnityEngine.UI.Text>().text == name)) != null, 60));
+            Assert.Contains((looted + 1) + "/10", row.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
+            village.CloseMenu(VillageManager.MenuType.Menu_DailyQuests);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_DailyQuests)));
         }
         finally
         {
-            // The mail screen's first opening tells its tutorial story in a popup.
-            foreach (GenericPopup story in PopupManager.Instance().GetComponentsInChildren<GenericPopup>().Except(before))
-                story.m_RightButton.onClick.Invoke();
-            News(new JArray());
-            NoChallenge();
+            GameServer.Server.Record.pending.Remove("battle.quickLoot");
         }
-    }
-
-    [Fact]
-    public void RunningEventHasAVillageBadgeWithItsIconThatOpensIt()
-    {
-        VillageManager village = Village();
-        ChallengeRunning();
-        try
-        {
-            village.m_TrackingBadgeList.UpdateBadges();
-            UnityEngine.UI.Button badge = Assert.Single(village.m_TrackingBadgeList.GetComponentsInChildren<UnityEngine.UI.Button>());
-            Assert.Equal("Icon_Challenge", badge.GetComponent<UnityEngine.UI.Image>().sprite.name);
-            badge.onClick.Invoke();
-            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_EventChallenge)));
-            village.CloseMenu(VillageManager.MenuType.Menu_EventChallenge);
-            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_EventChallenge)));
-        }
-        finally
-        {
-            NoChallenge();
-            village.m_TrackingBadgeList.UpdateBadges();
-        }
-    }
-
-    static void ChallengeRunning()
-    {
-        GSStaticData<GSChallengeEventBattle>.RuntimeFill(new Dictionary<string, GSChallengeEventBattle>());
-        GSStaticData<GSChallengeEvent>.RuntimeFill(new Dictionary<string, GSChallengeEvent> { { "ce1", new GSChallengeEvent { id = "ce1", Title = "TXT_Event_Title" } } });
-        DateTime at = DBTimeHelper.GetCurrentDBDateTime();
-        GSStaticData<GSSchedule>.RuntimeFill(new Dictionary<string, GSSchedule> { { "s1", new GSSchedule { id = "s1", event_type = GSSchedule.EventType.ChallengeEvent, scheduleItemID = "ce1", start = at.AddHours(-1), end = at.AddHours(1), hudIcon = "Icon_Challenge" } } });
-    }
-
-    static void NoChallenge()
-    {
-        BlitzPlayerPrefs.SetInt("ChallengeEventSeence1", 0);
-        GSStaticData<GSSchedule>.RuntimeFill(new Dictionary<string, GSSchedule>());
-        new GSChallengeEvent().ClearStaticCache();
-        new GSChallengeEventBattle().ClearStaticCache();
     }
 }

@@ -77,6 +77,22 @@ public static class World
             throw new InvalidOperationException("the start did not reach the village");
     }
 
+    /// <summary>
+    /// The player quits the game and starts it again: the game clears its objects and state as on a
+    /// restart, its scene gives way to the empty one it loads between scenes, and a frame lets what
+    /// it destroyed go; then the engine starts it as the host does (real_start_scene and the
+    /// load-time initializers).
+    /// </summary>
+    public static void Relaunch()
+    {
+        Village();
+        StartSceneManager.RestartGame();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("PreBattleClear");
+        Engine.RunFrames(1);
+        Engine.LoadFirstScene("real_start_scene");
+        Village();
+    }
+
     /// <summary>Runs frames until the condition holds; false when it never does.</summary>
     public static bool Until(Func<bool> condition, int maxFrames = 600)
     {
