@@ -17,6 +17,12 @@ public static partial class Scenes
         // A summoning effect holds the placeholder key that the portal swaps for the summon key's model.
         for (int i = 1; i <= 5; i++)
             Engine.RegisterPrefab("SummonFX/Rarity" + i, g => HeroPart("keyGold_B", g.transform));
+        // A shop row: its price sits in a cost panel, which a tiered gacha's row hides.
+        foreach (string shopRow in new[] { "UI/listItems/listItem_Shop", "UI/listItems/listItem_ShopPack" })
+            Engine.RegisterPrefab(shopRow, g => Set(g.AddComponent<listItem_Shop>(), "txtCost", Ui<Text>("TxtCost", HeroPart("Cost", g.transform))));
+        // A row of the pets tab (its new-pet alert below it), and a hero row of a player's profile (the row is its button).
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_COLLECTIONPET_RESOURCES_PATH, g => { g.AddComponent<listItem_CollectionPet>(); Ui<NotificationHandler>("Alert", g.transform); });
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_PLAYERPROFILECHARACTER_RESOURCES_PATH, g => { g.AddComponent<Button>(); g.AddComponent<listItem_PlayerProfileCharacter>(); });
         // A hero grid row: one badge sprite per hero state; the key icons and rank bar sit in rows of their own.
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_CHARACTER_RESOURCES_PATH, g =>
         {
@@ -76,6 +82,18 @@ public static partial class Scenes
             Set(result, "m_NewBanner", Ui<Spine.Unity.SkeletonAnimation>("NewBanner", result.transform).gameObject);
             result.m_NewHeroTextAnimationParent = Ui<Spine.Unity.SkeletonAnimation>("NewHeroText", result.transform).gameObject;
             Set(menu, "m_ResultMenu", result);
+            // The out-of-keys panel and its buy button; the summoner hands it itself when it opens.
+            submenu_SummonOutOfKeys outOfKeys = Ui<submenu_SummonOutOfKeys>("OutOfKeys", t);
+            outOfKeys.gameObject.SetActive(false);
+            Engine.LeaveEmpty(outOfKeys, "m_Summoner");
+            Set(outOfKeys, "buttBuyKey", Ui<Button>("ButtBuyKey", outOfKeys.transform).gameObject);
+            Set(menu, "m_OutOfKeysMenu", outOfKeys);
+        }
+        if (menu is Menu_Resupply)
+        {
+            // The buy and shop buttons each sit in a panel that Setup shows or hides.
+            Set(menu, "buttBuy", Ui<Button>("ButtBuy", HeroPart("BuyPanel", t)));
+            Set(menu, "buttGoShop", Ui<Button>("ButtGoShop", HeroPart("ShopPanel", t)));
         }
         menu_HeroCollections heroes = menu as menu_HeroCollections;
         if (heroes == null)
@@ -104,6 +122,14 @@ public static partial class Scenes
             skillItems[i] = Ui<listItem_Skill>("Skill" + i, skills.transform);
         Set(skills, "m_SkillListItems", skillItems);
         Set(heroes, "m_submenu_Skills", skills);
+        // The pets tab's list (its rows from their prefab), and the pet info beside the tabs: the pet bar opens it on the profile tab.
+        submenu_Pets pets = Ui<submenu_Pets>("Pets", t);
+        ScrollBox2 petList = Ui<ScrollBox2>("ScrollBox", pets.transform);
+        ((RectTransform)petList.transform).sizeDelta = new Vector2(500f, 5000f);
+        Set(pets, "m_ScrollBox", petList);
+        pets.petInfo = Ui<submenu_PetInfo>("PetInfo", t);
+        pets.petInfo.gameObject.SetActive(false);
+        Set(heroes, "m_submenu_Pets", pets);
         // One tab per state from PROFILE on.
         menu_HeroCollections.HeroCollectionTab[] tabs = new menu_HeroCollections.HeroCollectionTab[5];
         for (int i = 0; i < tabs.Length; i++)

@@ -73,8 +73,6 @@ public static partial class Scenes
         Engine.RegisterPrefab("LanguageSourceMain", g => g.AddComponent<I2.Loc.LanguageSource>());
         Engine.RegisterPrefab("listItem_DailyQuest", g => { g.AddComponent<RectTransform>(); g.AddComponent<listItem_DailyQuest>(); });
         Engine.RegisterPrefab("listItem_DailyRewards", g => { g.AddComponent<RectTransform>(); g.AddComponent<listItem_DailyRewards>(); });
-        foreach (string shopRow in new[] { "UI/listItems/listItem_Shop", "UI/listItems/listItem_ShopPack" })
-            Engine.RegisterPrefab(shopRow, g => g.AddComponent<listItem_Shop>());
         Engine.RegisterPrefab("LanguageItem", g => { g.AddComponent<LanguageItem>(); g.AddComponent<I2.Loc.SetLanguage>(); });
 
         Engine.RegisterScene("real_start_scene", () =>

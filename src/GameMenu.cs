@@ -50,14 +50,7 @@ public class GameMenu : MonoBehaviour
         }
 
         OnMenuClose();
-        if (DestroyOnClose())
-        {
-            Destroy(gameObject);
-        }
-        else
-        {
-            gameObject.SetActive(false);
-        }
+        gameObject.SetActive(false);
     }
 
     /// <summary>

@@ -4,6 +4,7 @@
 public static class ResourcePaths
 {
     public const string LISTITEM_CHARACTER_RESOURCES_PATH = "ListItems/listItem_Character";
+    public const string LISTITEM_COLLECTIONPET_RESOURCES_PATH = "ListItems/listItem_CollectionPet";
     public const string LISTITEM_DAILYQUEST_RESOURCES_PATH = "ListItems/listItem_DailyQuest";
     public const string LISTITEM_DAILYREWARDS_RESOURCES_PATH = "ListItems/listItem_DailyRewards";
     public const string LISTITEM_EVENTREWARD_RESOURCES_PATH = "ListItems/listItem_EventRewards";
@@ -16,6 +17,7 @@ public static class ResourcePaths
     public const string LISTITEM_NOTE_ITEM_RESOURCES_PATH = "ListItems/listItem_NoteItem";
     public const string LISTITEM_PETEGGS_RESOURCES_PATH = "ListItems/expandListItem_PetEggs";
     public const string LISTITEM_PET_RESOURCES_PATH = "ListItems/expandListItem_Pet";
+    public const string LISTITEM_PLAYERPROFILECHARACTER_RESOURCES_PATH = "ListItems/listItem_PlayerProfileCharacter";
     public const string LISTITEM_PVPBATTLELOG_RESOURCES_PATH = "ListItems/listItem_PvpBattleLog";
     public const string LISTITEM_PVPLEADERBOARDEND_RESOURCES_PATH = "ListItems/listItem_PvpLeaderboardEnd";
     public const string LISTITEM_PVPLEADERBOARDMINI_RESOURCES_PATH = "ListItems/listItem_PvpLeaderboardMini";

@@ -3,7 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Another player's profile as the server sends it: name, ID, trophies, guild, heroes and pets.
+/// Another player's profile as the server sends it: name, ID, trophies, guild, heroes (a row each,
+/// which opens the hero's info) and pets.
 /// </summary>
 public class menu_PlayerProfile : GameMenu, IGameMenu
 {
@@ -29,7 +30,8 @@ public class menu_PlayerProfile : GameMenu, IGameMenu
             {
                 GSCharacter hero = GSCharacter.ByClassID(unit.classID);
                 if (hero != null)
-                    listItem_GenericItem.InstantiateWithSprite(hero.image, true, false, unit.level).transform.SetParent(m_HeroList, false);
+                    Instantiate(Resources.Load<listItem_PlayerProfileCharacter>(ResourcePaths.LISTITEM_PLAYERPROFILECHARACTER_RESOURCES_PATH), m_HeroList, false)
+                        .Setup(Character.FromCharacter(hero, unit.exp, unit.rank, unit.unitID, unit.unitKeys));
             }
         }
 

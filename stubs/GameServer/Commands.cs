@@ -68,6 +68,7 @@ namespace GameServer
 					if ((int)request["targetUserID"] == player.userID)
 					{
 						answer["username"] = player.username;
+						answer["unitData"] = JObject.FromObject(player.units);
 						answer["pets"] = new JArray(player.pets.Values);
 					}
 					break;
@@ -195,7 +196,7 @@ namespace GameServer
 			{
 				{ "userID", p.userID }, { "username", p.username }, { "exp", p.exp }, { "creationTimestamp", p.creationTimestamp },
 				{ "currency", JObject.FromObject(p.currency) }, { "items", JObject.FromObject(p.items) }, { "keys", JObject.FromObject(p.keys) },
-				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }
+				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }, { "dailyShopHero", p.dailyShopHero }
 			};
 			JObject stats = new JObject { { "avatarClassID", p.avatarClassID }, { "strongestHeroClassID", p.strongestHeroClassID } };
 			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild } };

@@ -19,6 +19,8 @@ namespace GameServer
 		public Dictionary<int, int> keys = new Dictionary<int, int>();
 		public Dictionary<int, JObject> units = new Dictionary<int, JObject>();
 		public Dictionary<int, JObject> pets = new Dictionary<int, JObject>();
+		/// <summary>The shop's three daily heroes (a DailyShopHero), null while the server offers none.</summary>
+		public JObject dailyShopHero;
 		public Dictionary<int, long> resetTimers = new Dictionary<int, long>();
 		public List<JObject> mail = new List<JObject>();
 		/// <summary>The event schedule (GSSchedule rows by id) that the login answer carries.</summary>

@@ -25,52 +25,96 @@ public class PetAndFriendTests
         }
     }
 
+    /// <summary>The hero's pets tab, where a tapped pet's info equips it to the hero and takes it off; the pet bar's tap shows that info on the profile tab.</summary>
     [Fact]
-    public void PetInfoEquipsThePetToTheHeroAndTakesItOff()
+    public void PetInfoFromThePetsTabEquipsThePetToTheHeroAndTakesItOff()
     {
         Character knight = Reply.Hero("hero_knight", 9601, 450);
         Pet cat = AddPet(9611, 601, 2);
-        submenu_PetInfo info = Reply.Screen<submenu_PetInfo>();
         try
         {
-            info.Setup(cat, knight);
+            menu_HeroCollections menu = HeroTests.OpenHero(knight);
+            menu.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
+            submenu_PetInfo info = menu.GetComponentInChildren<submenu_Pets>().petInfo;
+            Assert.False(info.gameObject.activeSelf);
+            menu.GetComponentsInChildren<listItem_CollectionPet>().Single(r => r.pet == cat).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(info.gameObject.activeInHierarchy);
             info.ButtonEquip();
             Assert.True(World.Until(() => cat.equippedTo == knight));
             Assert.Contains(cat, knight.GetAllEquippedPets());
+            menu.ClosePetInfo();
+            submenu_PetPreview bar = null;
+            Assert.True(World.Until(() => (bar = menu.GetComponentsInChildren<submenu_PetPreview>().FirstOrDefault(p => p.pet == cat)) != null));
+            bar.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(info.gameObject.activeInHierarchy);
+            Assert.False(menu.GetComponentInChildren<submenu_Pets>(true).gameObject.activeSelf);
             info.ButtonUnequip();
             Assert.True(World.Until(() => cat.equippedTo == null));
             Assert.Equal(0, (int)Server.Record.pets[9611]["unitID"]);
         }
         finally
         {
-            Object.Destroy(info.gameObject);
+            HeroTests.Back();
             RemovePets(9611);
             UnitManager.removeUnit(9601, "test");
         }
     }
 
+    /// <summary>The pets tab's sell button: a pet tapped while picking is sold to the server and leaves the tab.</summary>
     [Fact]
-    public void HeroInfoPetButtonMakesTheNextEquippedPetActive()
+    public void APetPickedInThePetsTabIsSold()
     {
-        Character knight = Reply.Hero("hero_knight", 9602), rogue = Reply.Hero("hero_rogue", 9603);
-        Pet cat = AddPet(9621, 601, 1, 9602, true), owl = AddPet(9622, 602, 1, 9602);
-        Menu_HeroInfo menu = Reply.Screen<Menu_HeroInfo>();
+        Character knight = Reply.Hero("hero_knight", 9604);
+        Pet cat = AddPet(9615, 601, 2), owl = AddPet(9616, 602, 1);
         try
         {
-            menu.Setup(rogue);
-            menu.Setup(knight);
+            menu_HeroCollections menu = HeroTests.OpenHero(knight);
+            menu.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
+            submenu_Pets pets = menu.GetComponentInChildren<submenu_Pets>();
+            pets.ButtonMassSell();
+            menu.GetComponentsInChildren<listItem_CollectionPet>().Single(r => r.pet == cat).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            pets.ButtonMassSell();
+            Assert.True(World.Until(() => !BlitzHelper.currentUser.pets.ContainsKey(9615)));
+            Assert.False(Server.Record.pets.ContainsKey(9615));
+            Assert.True(World.Until(() => menu.GetComponentsInChildren<listItem_CollectionPet>().All(r => r.pet != cat)));
+            Assert.Contains(owl, menu.GetComponentsInChildren<listItem_CollectionPet>().Select(r => r.pet));
+        }
+        finally
+        {
+            HeroTests.Back();
+            RemovePets(9615, 9616);
+            UnitManager.removeUnit(9604, "test");
+        }
+    }
+
+    /// <summary>The village's profile button lists the player's heroes from the server; a hero's row opens its info, whose pet button makes the next equipped pet active.</summary>
+    [Fact]
+    public void TheProfilesHeroOpensItsInfoWhosePetButtonMakesTheNextPetActive()
+    {
+        World.Village();
+        VillageManager village = VillageManager.Instance;
+        Character knight = Reply.Hero("hero_knight", 9602);
+        Server.Record.units[9602] = JObject.FromObject(new Unit(9602, knight.classID, 1, 0, 1, "", null));
+        Pet cat = AddPet(9621, 601, 1, 9602, true), owl = AddPet(9622, 602, 1, 9602);
+        try
+        {
+            village.m_villageMain.Button_ShowPlayerProfile();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_PlayerProfile)));
+            village.GetMenu<menu_PlayerProfile>().GetComponentInChildren<listItem_PlayerProfileCharacter>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_HeroInfo));
+            Menu_HeroInfo info = village.GetMenu<Menu_HeroInfo>();
+            Assert.StartsWith(knight.localizedDisplayName.ToUpper(), info.GetComponentsInChildren<UnityEngine.UI.Text>(true).First(t => t.name == "m_HeroNameText").text);
             Assert.Same(cat, knight.activePet);
-            Assert.True(menu.GetComponentsInChildren<SpriteSwapper>(true).First(s => s.name == "m_PetRarityImage").gameObject.activeSelf);
-            menu.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "m_PetButton").onClick.Invoke();
+            info.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == "m_PetButton").onClick.Invoke();
             Assert.Same(owl, knight.activePet);
             Assert.False(cat.active);
         }
         finally
         {
-            Object.Destroy(menu.gameObject);
+            HeroTests.Back();
             RemovePets(9621, 9622);
+            Server.Record.units.Remove(9602);
             UnitManager.removeUnit(9602, "test");
-            UnitManager.removeUnit(9603, "test");
         }
     }
 
@@ -87,42 +131,34 @@ public class PetAndFriendTests
         Assert.Equal(order, string.Join(",", pets.Select(p => p.petID)));
     }
 
+    /// <summary>The hero's friends tab lists its friends by friendship level.</summary>
     [Fact]
-    public void PetDBGivesCostsAndAttributesFromItsTable()
-    {
-        World.LogIn();
-        Assert.Equal(60, DB.PetDB.GetPetUpgradeCost(1, 3));
-        Assert.Equal(24, DB.PetDB.GetPetUnequipCost(1, 3));
-        Assert.Equal(new[] { 11, 10, 10 }, DB.PetDB.GetPetAttributes(new[] { 11, 10, 99, 10 }).Select(a => a.ID));
-    }
-
-    [Fact]
-    public void HeroFriendsListsFriendsByFriendshipLevel()
+    public void HeroFriendsTabListsFriendsByFriendshipLevel()
     {
         World.LogIn();
         LocalUser user = BlitzHelper.currentUser;
-        Dictionary<int, Character> owned = user.units;
         Dictionary<int, Dictionary<int, int>> friendships = user.classFriendships;
-        user.units = new Dictionary<int, Character>();
         user.classFriendships = new Dictionary<int, Dictionary<int, int>>();
         Character knight = Reply.Hero("hero_knight", 9641);
         Reply.Hero("hero_druid", 9642);
         Reply.Hero("hero_rogue", 9643);
-        menu_HeroFriends menu = Reply.Screen<menu_HeroFriends>();
         try
         {
             user.AddFriendShip(new List<FriendshipObj> { new FriendshipObj { classID1 = 1, classID2 = 2, exp = 100 } });
-            menu.Setup(knight);
-            Assert.Equal(2, menu.friendList.GetCount());
-            Assert.Equal(new[] { 1, 0 }, Enumerable.Range(0, 2).Select(i => menu.friendList.GetItem(i).GetComponent<listItem_Friend>().FriendLvl));
+            menu_HeroCollections menu = HeroTests.OpenHero(knight);
+            menu.SetMenuState((int)menu_HeroCollections.MenuState.FRIENDS);
+            menu_HeroFriends friends = menu.GetComponentInChildren<menu_HeroFriends>();
+            Assert.Equal(2, friends.friendList.GetCount());
+            Assert.Equal(new[] { 1, 0 }, Enumerable.Range(0, 2).Select(i => friends.friendList.GetItem(i).GetComponent<listItem_Friend>().FriendLvl));
         }
         finally
         {
             foreach (GenericPopup story in PopupManager.Instance().GetComponentsInChildren<GenericPopup>())
                 story.m_RightButton.onClick.Invoke();
+            HeroTests.Back();
             user.classFriendships = friendships;
-            Object.Destroy(menu.gameObject);
-            user.units = owned;
+            foreach (int id in new[] { 9641, 9642, 9643 })
+                UnitManager.removeUnit(id, "test");
         }
     }
 

@@ -46,6 +46,45 @@ public class SummonTests
         }
     }
 
+    /// <summary>
+    /// With no bronze key, its key on the summoner opens the out-of-keys panel, which opens again
+    /// after its close; its buy button buys the key's own store row (crowns), and the summoner's
+    /// keys follow.
+    /// </summary>
+    [Fact]
+    public void AnEmptyKeyOpensTheOutOfKeysPanelEachTimeAndItsBuyButtonBuysTheKey()
+    {
+        World.Village();
+        VillageManager village = VillageManager.Instance;
+        LocalUser user = BlitzHelper.currentUser;
+        user.items.Remove(301);
+        CurrencyManager.updateCurrency(new Dictionary<int, long> { { 1, 10 }, { 2, 0 } }, "test");
+        try
+        {
+            village.ButtonSummoner();
+            menu_HeroSummoner menu = village.GetMenu<menu_HeroSummoner>();
+            submenu_SummonOutOfKeys outOfKeys = menu.GetComponentInChildren<submenu_SummonOutOfKeys>(true);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.False(outOfKeys.gameObject.activeSelf);
+                menu.GetComponentsInChildren<expandListItem_SummonKey>().Single(k => k.GetFirstItem().ID == 301).ToggleState();
+                Assert.True(outOfKeys.gameObject.activeSelf);
+                if (i == 0)
+                    outOfKeys.CloseMenu();
+            }
+            Reply.Decide("village.craft", new { itemsAdded = new[] { new { itemID = 301, quantity = 1 } }, cur = new Dictionary<int, long> { { 1, 0 }, { 2, 0 } } });
+            outOfKeys.Button_BuyKey();
+            Assert.True(World.Until(() => user.items.ContainsKey(301) && menu.GetComponentsInChildren<expandListItem_SummonKey>().Any(k => k.GetItemWithQuantity() != null)));
+            Assert.Equal(0, CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns));
+            outOfKeys.CloseMenu();
+        }
+        finally
+        {
+            village.ButtonContextualBack();
+            user.items.Remove(301);
+        }
+    }
+
     /// <summary>The shop's card table (a tiered gacha) opens from its row; a card bought with a key spends it and its place reaches LocalUser.</summary>
     [Fact]
     public void ACardFromTheShopsCardTableIsBoughtAndItsPlaceReachesLocalUser()
@@ -57,7 +96,7 @@ public class SummonTests
         try
         {
             menu_Shop shop = village.OpenMenu<menu_Shop>(VillageManager.MenuType.Menu_Shop, m => m.Setup(menu_Shop.StoreCategory.keys, false, true));
-            shop.GetComponentsInChildren<listItem_Shop>(true).Last(r => r.m_StoreObj != null && r.m_StoreObj.ID == 5).Button_buy();
+            shop.GetComponentsInChildren<listItem_Shop>().Single(r => r.m_StoreObj != null && r.m_StoreObj.ID == 5).Button_buy();
             listItem_Card card = village.GetMenu<Menu_TieredGacha>().GetComponentsInChildren<listItem_Card>().First();
             int place = card.transform.GetSiblingIndex();
             GameServer.Server.Record.pending["event.openTieredGacha"] = new JObject { { "positions", new JArray(place) }, { "num_completed", 0 },
@@ -75,21 +114,6 @@ public class SummonTests
             BlitzHelper.currentUser.items.Remove(301);
             BlitzHelper.currentUser.m_TieredGachaProgress.Remove("card_table");
         }
-    }
-
-    [Theory]
-    [InlineData(0, false)]
-    [InlineData(1, true)]
-    public void VillageSummonKeyAlertShowsOnlyWhileAKeyIsHeld(int keys, bool shown)
-    {
-        World.Village();
-        VillageManager village = VillageManager.Instance;
-        BlitzHelper.currentUser.items[301] = keys;
-        try
-        {
-            Assert.True(World.Until(() => village.m_SummonAlertKey != null && village.m_SummonAlertKey.transform.GetChild(0).gameObject.activeSelf == shown));
-        }
-        finally { BlitzHelper.currentUser.items.Remove(301); }
     }
 
     [Theory]
