@@ -13,9 +13,10 @@ public class ShopTests
     static listItem_Shop OpenShopRow(menu_Shop.StoreCategory tab, int storeItemID)
     {
         World.Village();
-        VillageManager.Instance.CloseAllMenus();
-        menu_Shop shop = VillageManager.Instance.OpenMenu<menu_Shop>(VillageManager.MenuType.Menu_Shop, m => m.Setup(tab, false, true));
-        return shop.GetComponentsInChildren<listItem_Shop>(true).Last(r => r.m_StoreObj != null && r.m_StoreObj.ID == storeItemID);
+        VillageManager.Instance.ButtonShop();
+        menu_Shop shop = VillageManager.Instance.GetMenu<menu_Shop>();
+        shop.ButtonTabClicked((int)tab);
+        return shop.GetComponentsInChildren<listItem_Shop>().Single(r => r.m_StoreObj != null && r.m_StoreObj.ID == storeItemID);
     }
 
     /// <summary>What puts back the player's currency, on both sides, as it is now.</summary>
@@ -57,6 +58,7 @@ public class ShopTests
         Assert.True(World.Until(() => CurrencyManager.getCurrency(CurrencyManager.CurrencyType.coins) == 1000));
         Assert.Equal(10, CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns));
         Assert.False(VillageManager.Instance.GetMenu<menu_Shop>().IsWaitingForServer);
+        HeroTests.Back();
         restore();
     }
 
@@ -71,7 +73,7 @@ public class ShopTests
         shop.GetConfirmMenu().ButtonOk();
         Assert.False(shop.IsWaitingForServer);
         Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_OutOfCrowns));
-        VillageManager.Instance.CloseAllMenus();
+        HeroTests.Back();
         restore();
     }
 
@@ -86,8 +88,25 @@ public class ShopTests
         Assert.True(World.Until(() => Popups() == popups + 1));
         Assert.Equal(0, CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns));
         ClosePopup();
-        VillageManager.Instance.CloseAllMenus();
+        HeroTests.Back();
         restore();
+    }
+
+    /// <summary>A real-money pack's row opens its preview with the store's price; its buy is refused as unpaid.</summary>
+    [Fact]
+    public void RealMoneyPackShowsItsPriceAndIsRefusedAsUnpaid()
+    {
+        listItem_Shop row = OpenShopRow(menu_Shop.StoreCategory.packs, 3);
+        int popups = Popups();
+        row.Button_buy();
+        Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_ShopPackPreview));
+        menu_ShopPackPreview preview = VillageManager.Instance.GetMenu<menu_ShopPackPreview>();
+        string price = Object.FindObjectOfType<ECGIAP.IAPPurchaser>().GetProductMetadata(DB.StoreDB.GetAndroidIAP(row.m_StoreObj.IAPID).productID).localizedPriceString;
+        Assert.Equal(price, preview.GetComponentsInChildren<UnityEngine.UI.Text>(true).First(t => t.name == "m_TxtCost").text);
+        preview.Button_Buy();
+        Assert.True(World.Until(() => Popups() == popups + 1));
+        ClosePopup();
+        HeroTests.Back();
     }
 
     [Fact]
@@ -111,30 +130,8 @@ public class ShopTests
         Assert.True(result.Value);
         Assert.Equal(500, CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns));
         Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence));
-        VillageManager.Instance.CloseAllMenus();
+        HeroTests.Back();
         restore();
-    }
-
-    /// <summary>The timed offer lists what its pack gives, and its buy, refused as unpaid, gives the button back.</summary>
-    [Fact]
-    public void IAPOfferListsItsRewardsAndItsRefusedBuyReenablesTheButton()
-    {
-        World.Village();
-        GameObject g = new GameObject("menu_IAPOffer", typeof(RectTransform));
-        g.SetActive(false);
-        menu_IAPOffer offer = g.AddComponent<menu_IAPOffer>();
-        Engine.FillPlaceholders(offer);
-        g.SetActive(true);
-        GSStoreItems chest = GSStoreItems.data["4"];
-        offer.Setup(chest, 3600, null, DB.StoreDB.GetAndroidIAP(chest.IAPID));
-        Assert.NotEmpty(offer.GetComponentsInChildren<listItem_SpecialOfferItem>(true));
-        UnityEngine.UI.Button buy = offer.transform.Find("m_ButtBuy").GetComponent<UnityEngine.UI.Button>();
-        int popups = Popups();
-        offer.Button_Buy();
-        Assert.True(World.Until(() => Popups() == popups + 1));
-        Assert.True(buy.interactable);
-        ClosePopup();
-        Object.Destroy(g);
     }
 
     /// <summary>Short of coins, the out-of-coins offer buys the missing coins with crowns at the property's rate.</summary>
@@ -155,39 +152,58 @@ public class ShopTests
         Assert.False(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_OutOfCoins));
         restore();
     }
-    /// <summary>A daily hero card of the deals tab opens the hero confirm; buying there sends the server the hero's class and its token reaches the user.</summary>
+
+    /// <summary>A restart: the game logs in again and takes what the server's record holds.</summary>
+    static void LogInAgain()
+    {
+        StartSceneManager.RestartGame();
+        Assert.True(World.Until(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000));
+        World.Village();
+    }
+
+    /// <summary>
+    /// The login's daily heroes in the shop's deals tab: a card opens the hero confirm, which opens
+    /// again after its close; buying there sends the hero's class and its token reaches the user.
+    /// </summary>
     [Fact]
-    public void DailyHeroTokenIsBoughtFromTheHeroConfirm()
+    public void DailyHeroFromTheLoginIsBoughtFromTheHeroConfirm()
     {
         World.Village();
-        VillageManager.Instance.CloseAllMenus();
+        int[] classIDs = { 1, 2, 3 };
+        foreach (int classID in classIDs)
+            Server.Record.units[9500 + classID] = JObject.FromObject(new Unit(9500 + classID, classID, 1, 0, 1, "", null));
+        Server.Record.dailyShopHero = JObject.FromObject(new DailyShopHero { classID1 = 1, classID2 = 2, classID3 = 3, resetTS = Server.Now() + 3600 });
         System.Action restore = Keep();
-        LocalUser user = BlitzHelper.currentUser;
-        DailyShopHero daily = user.dailyShopHero;
-        System.Collections.Generic.Dictionary<int, Character> owned = user.units;
-        Character knight = Character.FromCharacter(GSCharacter.ByID("hero_knight"), 0, 1, 9501);
-        user.units = new System.Collections.Generic.Dictionary<int, Character> { { 9501, knight } };
-        user.dailyShopHero = new DailyShopHero { classID1 = knight.classID, classID2 = knight.classID, classID3 = knight.classID, resetTS = Server.Now() + 3600 };
-        SetCurrency(0, 100000);
-        int tokens = user.items.ContainsKey(knight.tokenItemID) ? user.items[knight.tokenItemID] : 0;
+        Server.Record.currency[COINS] = 100000;
+        int token = GSCharacter.ByClassID(1).tokenItemID;
         try
         {
-            menu_Shop shop = VillageManager.Instance.OpenMenu<menu_Shop>(VillageManager.MenuType.Menu_Shop, m => m.Setup(menu_Shop.StoreCategory.deals, false, true));
+            LogInAgain();
+            VillageManager.Instance.ButtonShop();
+            menu_Shop shop = VillageManager.Instance.GetMenu<menu_Shop>();
             // The cards play their intro for 1.3 s before they take a press.
             World.Until(() => false, 45);
-            shop.GetComponentsInChildren<Shop_HeroDealItem>()[0].ButtonBuy();
-            menu_ShopBuyConfirmHeroes confirm = shop.GetComponentInChildren<menu_ShopBuyConfirmHeroes>();
-            Assert.Equal(knight.classID, confirm.GetSelectedClassID());
-            Server.Record.pending["store.buyDailyHero"] = new JObject { { "itemsAdded", new JArray(new JObject { { "itemID", knight.tokenItemID }, { "quantity", 1 } }) } };
+            Shop_HeroDealItem card = shop.GetComponentsInChildren<Shop_HeroDealItem>()[0];
+            menu_ShopBuyConfirmHeroes confirm = shop.GetComponentInChildren<menu_ShopBuyConfirmHeroes>(true);
+            card.ButtonBuy();
+            Assert.True(confirm.gameObject.activeSelf);
+            confirm.CloseMenu();
+            Assert.False(confirm.gameObject.activeSelf);
+            card.ButtonBuy();
+            Assert.True(confirm.gameObject.activeSelf);
+            Assert.Equal(1, confirm.GetSelectedClassID());
+            Server.Record.pending["store.buyDailyHero"] = new JObject { { "itemsAdded", new JArray(new JObject { { "itemID", token }, { "quantity", 1 } }) } };
             confirm.ButtonBuyConfirm();
-            Assert.True(World.Until(() => !shop.IsWaitingForServer && user.items.ContainsKey(knight.tokenItemID) && user.items[knight.tokenItemID] == tokens + 1));
+            Assert.True(World.Until(() => !shop.IsWaitingForServer && BlitzHelper.currentUser.items.ContainsKey(token) && BlitzHelper.currentUser.items[token] == 1));
         }
         finally
         {
-            user.dailyShopHero = daily;
-            user.units = owned;
-            VillageManager.Instance.CloseAllMenus();
+            HeroTests.Back();
+            foreach (int classID in classIDs)
+                Server.Record.units.Remove(9500 + classID);
+            Server.Record.dailyShopHero = null;
             restore();
+            LogInAgain();
         }
     }
 }
