@@ -21,7 +21,7 @@ public static class Program
         string serverUrl = GameServer.Server.Start(0);
         Debug.Log("host: game-server stand-in at " + serverUrl);
         Settings.endpointsAddress = GameServer.Server.EndpointsUrl;
-        Settings.analyticsAddress = GameServer.Server.AnalyticsUrl;
+        Settings.elogAddress = GameServer.Server.LogUrl;
         // The key that ServerManager holds is not a valid AES key length, so requests go plain.
         Settings.encryptRequests = false;
 

@@ -348,7 +348,7 @@ public class LoginManager : MonoBehaviour
                 string userName = logObj.userData.username;
 
                 BlitzHelper.currentUser = new LocalUser(
-                    BlitzPlayerPrefs.GetInt("userID"), userName, BlitzPlayerPrefs.GetString("pass"),
+                    BlitzPlayerPrefs.GetInt("userID"), userName, BlitzPlayerPrefs.GetString("userPass"),
                     bpExp, bpCurrencies, bpItems, bpUnits, bpKeys,
                     bpStamina, bpPets, bpPvPDefendingUnits, bpPvPNumTrophies, bpPvPDailyKills, bpPvPChestResetTS, bpQuests,
                     bpDailyShopHero, bpDailyHeroes, bpDailyHeroPiecesNew, bpAbGroups, bpCreationTime, logObj.allProgressionEventProgress, bpGuild,

@@ -1,13 +1,12 @@
 /// <summary>
 /// Addresses and options for this run. The server, bundle and json addresses come from the
-/// endpoint lookup; the lookup, log and analytics addresses are set by whoever starts the game.
+/// endpoint lookup; the lookup and log addresses are set by whoever starts the game.
 /// An empty address means that service is not contacted.
 /// </summary>
 public static class Settings
 {
     public static string endpointsAddress;
     public static string elogAddress;
-    public static string analyticsAddress;
     public static string serverAddress;
     public static string assetBundleAddress;
     public static string jsonAddress;

@@ -1,33 +1,36 @@
-using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using Amazon;
+using Amazon.CognitoIdentity;
+using Amazon.KinesisFirehose;
+using Amazon.KinesisFirehose.Model;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace ca.melvario.analytics
 {
     /// <summary>
     /// The studio's event stream: each event becomes a record (name, time, data, common metrics
-    /// and attributes) that is queued and posted in batches to Settings.analyticsAddress. With no
-    /// address the records stay queued, the oldest dropped past MAX_QUEUED.
+    /// and attributes) that is queued and put in batches on the Kinesis Firehose stream that init
+    /// names, with the Cognito identity pool's credentials. Before init the records stay queued,
+    /// the oldest dropped past MAX_QUEUED.
     /// </summary>
     public class Analytics_TALDAVIO : Singleton<Analytics_TALDAVIO>
     {
-        private const float FLUSH_INTERVAL = 30f;
+        private const float FLUSH_INTERVAL = 3f;
         private const int MAX_QUEUED = 1000;
 
         private readonly List<Dictionary<string, object>> m_Records = new List<Dictionary<string, object>>();
+        private AmazonKinesisFirehoseClient m_Client;
         private string m_StreamName;
         private string m_AppVersion;
         private float m_NextFlush;
         private bool m_Sending;
 
-        /// <summary>
-        /// The identity pool and region name the cloud account the stream was built for; records
-        /// go to the settings' address instead.
-        /// </summary>
         public void init(string identityPoolId, string region, string streamName, string appVersion)
         {
+            RegionEndpoint endpoint = RegionEndpoint.GetBySystemName(region);
+            m_Client = new AmazonKinesisFirehoseClient(new CognitoAWSCredentials(identityPoolId, endpoint), endpoint);
             m_StreamName = streamName;
             m_AppVersion = appVersion;
             DontDestroyOnLoad(gameObject);
@@ -54,7 +57,6 @@ namespace ca.melvario.analytics
             m_Records.Add(new Dictionary<string, object>
             {
                 { "event", eventName },
-                { "stream", m_StreamName },
                 { "app_version", m_AppVersion },
                 { "timestamp", DBTimeHelper.GetCurrentDBTimestamp() },
                 { "data", data },
@@ -69,29 +71,36 @@ namespace ca.melvario.analytics
 
         private void Update()
         {
-            if (m_Sending || m_Records.Count == 0 || Time.realtimeSinceStartup < m_NextFlush || string.IsNullOrEmpty(Settings.analyticsAddress))
+            if (m_Sending || m_Client == null || m_Records.Count == 0 || Time.realtimeSinceStartup < m_NextFlush)
             {
                 return;
             }
             m_NextFlush = Time.realtimeSinceStartup + FLUSH_INTERVAL;
-            StartCoroutine(Send(new List<Dictionary<string, object>>(m_Records)));
+            Send();
         }
 
         /// <summary>
-        /// The batch leaves the queue only once the post succeeded.
+        /// One JSON line per record; the batch leaves the queue only once the put succeeded.
         /// </summary>
-        private IEnumerator Send(List<Dictionary<string, object>> batch)
+        private void Send()
         {
-            m_Sending = true;
-            UnityWebRequest www = UnityWebRequest.Post(Settings.analyticsAddress, new Dictionary<string, string> { { "records", JsonConvert.SerializeObject(batch) } });
-            yield return www.Send();
-            m_Sending = false;
-            if (www.error != null)
+            int count = m_Records.Count;
+            PutRecordBatchRequest request = new PutRecordBatchRequest { DeliveryStreamName = m_StreamName };
+            foreach (Dictionary<string, object> record in m_Records)
             {
-                Debug.LogWarning("Analytics_TALDAVIO: batch of " + batch.Count + " not sent: " + www.error);
-                yield break;
+                request.Records.Add(new Record { Data = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(record) + "\n")) });
             }
-            m_Records.RemoveRange(0, Mathf.Min(batch.Count, m_Records.Count));
+            m_Sending = true;
+            m_Client.PutRecordBatchAsync(request, response =>
+            {
+                m_Sending = false;
+                if (response.Exception != null)
+                {
+                    Debug.LogWarning("Analytics_TALDAVIO: batch of " + count + " not sent: " + response.Exception.Message);
+                    return;
+                }
+                m_Records.RemoveRange(0, Mathf.Min(count, m_Records.Count));
+            });
         }
     }
 }

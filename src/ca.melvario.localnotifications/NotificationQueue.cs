@@ -6,8 +6,8 @@ namespace ca.melvario.localnotifications
 {
     /// <summary>
     /// Local notifications waiting to be shown, by ID. When the app goes to the background the
-    /// queue is rebuilt by the prepare callback (the reminders then due); when it comes back
-    /// they are dropped, since the player is in the game again.
+    /// prepare callback adds the reminders then due to those queued during play; when it comes
+    /// back they are all dropped, since the player is in the game again.
     /// </summary>
     public class NotificationQueue : MonoBehaviour
     {
@@ -65,8 +65,11 @@ namespace ca.melvario.localnotifications
 
         private void OnApplicationPause(bool paused)
         {
-            m_Queue.Clear();
-            if (paused && m_Prepare != null)
+            if (!paused)
+            {
+                m_Queue.Clear();
+            }
+            else if (m_Prepare != null)
             {
                 m_Prepare();
             }

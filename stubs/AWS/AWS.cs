@@ -9,9 +9,16 @@ namespace Amazon
 {
     public class RegionEndpoint
     {
-        public static readonly RegionEndpoint USEast1 = new RegionEndpoint("us-east-1");
+        static readonly Dictionary<string, RegionEndpoint> regions = new Dictionary<string, RegionEndpoint>();
+        public static readonly RegionEndpoint USEast1 = GetBySystemName("us-east-1");
         public readonly string SystemName;
         RegionEndpoint(string systemName) { SystemName = systemName; }
+        public static RegionEndpoint GetBySystemName(string systemName)
+        {
+            RegionEndpoint r;
+            if (!regions.TryGetValue(systemName, out r)) regions[systemName] = r = new RegionEndpoint(systemName);
+            return r;
+        }
     }
 
     public static class AWSConfigs
@@ -77,8 +84,8 @@ namespace Amazon.KinesisFirehose
 
     public class AmazonKinesisFirehoseClient
     {
-        // Each record delivered, as (delivery stream, bytes), in order.
-        public readonly List<KeyValuePair<string, byte[]>> Delivered = new List<KeyValuePair<string, byte[]>>();
+        // Each record that any client delivered, as (delivery stream, bytes), in order.
+        public static readonly List<KeyValuePair<string, byte[]>> Delivered = new List<KeyValuePair<string, byte[]>>();
         public AmazonKinesisFirehoseClient(AWSCredentials credentials, RegionEndpoint region) { }
 
         public void PutRecordBatchAsync(PutRecordBatchRequest request, AmazonServiceCallback<PutRecordBatchRequest, PutRecordBatchResponse> callback)

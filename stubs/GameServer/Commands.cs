@@ -12,8 +12,19 @@ namespace GameServer
 		{
 			if (cmd == "user.create")
 				return Create();
+			JObject decided = null;
+			if (Server.Record != null && Server.Record.pending.TryGetValue(cmd, out decided))
+				Server.Record.pending.Remove(cmd);
+			// A refusal that the server decided changes nothing in the record.
+			if (decided != null && (bool?)decided["success"] == false)
+				return decided;
 			if (cmd == "user.login")
-				return Login(request);
+			{
+				JObject login = Login(request);
+				if (decided != null)
+					login.Merge(decided);
+				return login;
+			}
 			JObject answer = new JObject { { "success", true } };
 			long now = Server.Now();
 			if (cmd == "village.getTime")
@@ -73,6 +84,16 @@ namespace GameServer
 					break;
 				case "user.changeAvatar":
 					player.avatarClassID = (int)request["classID"];
+					break;
+				case "battle.battleOver":
+					foreach (JToken f in request["friendship"] ?? new JArray())
+					{
+						JToken kept = player.friends.Find(k => (int)k["classID1"] == (int)f["classID1"] && (int)k["classID2"] == (int)f["classID2"]);
+						if (kept == null)
+							player.friends.Add(new JObject { { "classID1", f["classID1"] }, { "classID2", f["classID2"] }, { "exp", f["exp"] } });
+						else
+							kept["exp"] = (int)kept["exp"] + (int)f["exp"];
+					}
 					break;
 				case "battle.battleStart":
 					answer["battleOverKey"] = Guid.NewGuid().ToString("N");
@@ -161,10 +182,8 @@ namespace GameServer
 					}
 					break;
 			}
-			JObject decided;
-			if (player.pending.TryGetValue(cmd, out decided))
+			if (decided != null)
 			{
-				player.pending.Remove(cmd);
 				answer.Merge(decided);
 				// A pull the server decided is kept in the record of pulled prizes.
 				string pulled = (string)answer.SelectToken("gacha.gachaItemListID");
@@ -195,10 +214,11 @@ namespace GameServer
 			{
 				{ "userID", p.userID }, { "username", p.username }, { "exp", p.exp }, { "creationTimestamp", p.creationTimestamp },
 				{ "currency", JObject.FromObject(p.currency) }, { "items", JObject.FromObject(p.items) }, { "keys", JObject.FromObject(p.keys) },
-				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }
+				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }, { "friends", new JArray(p.friends) }, { "dailyShopHero", p.dailyShopHero }
 			};
 			JObject stats = new JObject { { "avatarClassID", p.avatarClassID }, { "strongestHeroClassID", p.strongestHeroClassID } };
-			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild } };
+			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild },
+				{ "guild_chat_update_time", p.guildChatUpdateTime }, { "guild_activity_log_update_time", p.guildActivityLogUpdateTime }, { "dungeonInfo", p.dungeonInfo } };
 		}
 
 		static JArray ResetTimers(PlayerRecord player)

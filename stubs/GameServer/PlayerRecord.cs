@@ -24,6 +24,12 @@ namespace GameServer
 		/// <summary>The event schedule (GSSchedule rows by id) that the login answer carries.</summary>
 		public JObject schedule = new JObject();
 		public List<JObject> mailsEx = new List<JObject>();
+		/// <summary>Friendship between hero classes, { classID1, classID2, exp } rows, grown by battle.battleOver.</summary>
+		public List<JObject> friends = new List<JObject>();
+		/// <summary>The shop's daily heroes (a DailyShopHero's fields), null when the server offers none.</summary>
+		public JObject dailyShopHero;
+		/// <summary>Seconds between the client's guild chat and activity log polls.</summary>
+		public int guildChatUpdateTime = 10, guildActivityLogUpdateTime = 60;
 		/// <summary>The player's guild (its GuildInfo fields), null when in none; its members and its chat, each message a JSON string.</summary>
 		public JObject guild;
 		public JArray guildMembers = new JArray();
@@ -38,7 +44,7 @@ namespace GameServer
 		public List<JObject> sideQuests = new List<JObject>();
 		/// <summary>The prizes pulled from the gacha boxes: per gacha list row's id, a GachaItem ({ quantity }).</summary>
 		public JObject gachaItems = new JObject();
-		/// <summary>What the server decided for the next run of a command (by cmd), e.g. the units a summon gives: merged into that answer, then dropped.</summary>
+		/// <summary>What the server decided for the next run of a command (by cmd), e.g. the units a summon gives: merged into that answer (user.login's too), then dropped; a refusal (success false) is the whole answer and changes nothing.</summary>
 		public Dictionary<string, JObject> pending = new Dictionary<string, JObject>();
 	}
 }

@@ -14,7 +14,7 @@ namespace GameServer
 	/// Reads each POST to the base URL: its "json" form field (decrypted with the game's own
 	/// ServerManager.BouncyCastleDecrypt when an ivBase64 header comes with it), runs its cmd against the record
 	/// and answers plain JSON. A GET, or the path "endpoints", gets the endpoint lookup; a POST to any other path
-	/// (AnalyticsUrl for the analytics and log senders) is taken and answered {}. No game rules: commands only
+	/// (LogUrl for the game's load-time log) is taken and answered {}. No game rules: commands only
 	/// read and write the record.
 	/// </summary>
 	public static class Server
@@ -24,7 +24,7 @@ namespace GameServer
 
 		public static string BaseUrl { get; private set; }
 		public static string EndpointsUrl { get { return BaseUrl + "endpoints"; } }
-		public static string AnalyticsUrl { get { return BaseUrl + "analytics"; } }
+		public static string LogUrl { get { return BaseUrl + "elog"; } }
 		public static string AssetBundleLocation = "";
 		public static string JsonLocation = "";
 		public static string Environment = "dev";
@@ -56,8 +56,9 @@ namespace GameServer
 					HttpListenerContext context;
 					try { context = listener.GetContext(); }
 					catch (Exception) { return; }
+					// Stop may close the listener while an answer is being written: that answer is dropped.
 					try { Serve(context); }
-					catch (HttpListenerException) { }
+					catch (Exception) { }
 				}
 			}) { IsBackground = true }.Start();
 			return BaseUrl;
@@ -125,7 +126,7 @@ namespace GameServer
 				{ "assetBundleLocation", AssetBundleLocation },
 				{ "jsonLocation", JsonLocation },
 				{ "enviroment", Environment },
-				{ "analyticsServer", AnalyticsUrl }
+				{ "analyticsServer", BaseUrl }
 			};
 		}
 	}

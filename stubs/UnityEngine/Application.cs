@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Application, RuntimePlatform, SystemLanguage): the host sets the paths.
+// Stand-in for the Unity engine (Application, RuntimePlatform, SystemLanguage): the Android player; the host sets the paths.
 using System;
 using System.Collections.Generic;
 
@@ -21,7 +21,7 @@ namespace UnityEngine
         public static string dataPath { get; set; } = AppContext.BaseDirectory;
         public static string version { get; set; } = "1.0.0";
         public static string identifier { get; set; } = "com.example.game";
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;

@@ -67,12 +67,18 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            // What the host destroyed between frames is gone before the next frame's scripts run.
+            RunDestroys();
             Time.Advance(FrameStep);
             foreach (AsyncOperation op in operations.ToArray())
             {
                 op.Poll();
                 if (op.isDone) operations.Remove(op);
             }
+            // A finished operation (a web exchange, a load) resumes its waiters before the frame's
+            // scripts, so what was sent in one frame is answered in the next.
+            foreach (Coroutine co in coroutines.ToArray())
+                if (!co.done && co.wait is AsyncOperation && ((AsyncOperation)co.wait).isDone) Advance(co);
             foreach (MonoBehaviour m in Behaviours())
                 if (!m.started && m.isActiveAndEnabled) { m.started = true; Call(m, "Start"); }
             foreach (MonoBehaviour m in Behaviours())
@@ -82,9 +88,25 @@ namespace UnityEngine
             foreach (MonoBehaviour m in Behaviours())
                 if (m.started && m.isActiveAndEnabled && !m.destroyed) Call(m, "LateUpdate");
             RunCoroutines(true);
+            RunDestroys();
+        }
+
+        static void RunDestroys()
+        {
             foreach (KeyValuePair<Object, float> d in destroyQueue.ToArray())
                 if (d.Value <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.Key); }
         }
+
+        /// <summary>The app leaves (paused) or comes back: the live behaviours get OnApplicationFocus and OnApplicationPause, in a phone's order.</summary>
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (string message in paused ? new[] { "OnApplicationFocus", "OnApplicationPause" } : new[] { "OnApplicationPause", "OnApplicationFocus" })
+                foreach (MonoBehaviour m in Behaviours())
+                    if (!m.destroyed) Call(m, message, message == "OnApplicationFocus" ? !paused : paused);
+        }
+
+        /// <summary>The user presses Done on the open on-screen keyboard, having typed text.</summary>
+        public static void KeyboardDone(string text) { TouchScreenKeyboard.Finish(text); }
 
         public static void Reset()
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Input, KeyCode, TouchScreenKeyboard): no device here, so no key, button or touch is down.
+// Stand-in for the Unity engine (Input, KeyCode, TouchScreenKeyboard): no device here, so no key, button or touch is down; the host may press the keyboard's Done.
 namespace UnityEngine
 {
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
@@ -23,8 +23,19 @@ namespace UnityEngine
         public bool wasCanceled { get; private set; }
         public TouchScreenKeyboardType type { get; private set; }
 
+        static TouchScreenKeyboard open;
+
         TouchScreenKeyboard(string text, TouchScreenKeyboardType type) { this.text = text; this.type = type; active = true; }
         public static TouchScreenKeyboard Open(string text) { return Open(text, TouchScreenKeyboardType.Default); }
-        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType) { return new TouchScreenKeyboard(text, keyboardType); }
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType) { return open = new TouchScreenKeyboard(text, keyboardType); }
+
+        // Done on the last keyboard opened: the text stays, the keyboard closes (Engine.KeyboardDone).
+        internal static void Finish(string text)
+        {
+            if (open == null || !open.active) return;
+            open.text = text;
+            open.done = true;
+            open.active = false;
+        }
     }
 }

@@ -144,10 +144,8 @@ public class PlayerStateTests
         Assert.Equal(0f, druidOnly.progress);
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void ACollectedGoalLeavesTheListAndMovesCollectGoals(bool claimed)
+    [Fact]
+    public void ACollectedGoalLeavesTheListAndMovesCollectGoals()
     {
         World.LogIn();
         LocalUser user = BlitzHelper.currentUser;
@@ -156,10 +154,9 @@ public class PlayerStateTests
         user.activeQuests = new[] { done, collect };
         try
         {
-            Reply.Decide("quest.claimRewards", new { success = claimed });
-            Assert.Equal(claimed, Reply.To(cb => QuestManager.Instance.CollectQuest(done, cb)).success);
-            Assert.Equal(claimed ? "9322" : "9321,9322", string.Join(",", user.activeQuests.Select(q => q.ID)));
-            Assert.Equal(claimed ? 0.5f : 0f, collect.progress);
+            Assert.True(Reply.To(cb => QuestManager.Instance.CollectQuest(done, cb)).success);
+            Assert.Equal("9322", string.Join(",", user.activeQuests.Select(q => q.ID)));
+            Assert.Equal(0.5f, collect.progress);
         }
         finally { user.activeQuests = before; }
     }

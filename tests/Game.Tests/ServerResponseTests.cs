@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using ServerObjects;
 using UnityEngine;
 using Xunit;
@@ -82,19 +83,31 @@ public class ServerResponseTests
         Assert.Equal(new[] { "garbage", "null" }, none);
     }
 
+    static GenericPopup Popup(string message)
+    {
+        foreach (GenericPopup p in Object.FindObjectsOfType<GenericPopup>())
+            if (p.m_MessageText.text == message)
+                return p;
+        return null;
+    }
+
     [Fact]
-    public void LoggedOutResponseShowsTheDisconnectedPopup()
+    public void LoggedOutAnswerAndSuspendedAccountEachShowTheirPopupWhoseOkayRestartsTheGame()
     {
         World.LogIn();
+        LocalUser user = BlitzHelper.currentUser;
+        GameServer.Server.Record.pending["user.login"] = JObject.FromObject(new
+        {
+            success = false, errorCode = (int)ServerError.ACCOUNT_SUSPENDED, userData = new { userID = user.ID, username = user.GetUsername(), exp = 0 }
+        });
         Apply("{\"success\":false,\"loggedOut\":true}", new List<string>());
-        GenericPopup popup = null;
-        foreach (GenericPopup p in Object.FindObjectsOfType<GenericPopup>())
-            if (p.m_TitleText.text == I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Disconnected)
-                popup = p;
-        Assert.NotNull(popup);
-        // Its OK restarts the game; the shared world keeps running, so the popup is only taken away.
-        ((List<GenericPopup>)typeof(PopupManager).GetField("m_Popups", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(PopupManager.Instance())).Remove(popup);
-        Object.Destroy(popup.gameObject);
-        LoadingManager.Instance.HideBigLoad();
+        Popup(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_YouHaveBeenDisconnected).m_RightButton.onClick.Invoke();
+        GenericPopup banned = null;
+        Assert.True(World.Until(() => (banned = Popup(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Banned)) != null, 3000));
+        Assert.False(LoginManager.loggedIn);
+        banned.m_LeftButton.onClick.Invoke();
+        Assert.True(World.Until(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000));
+        World.Village();
+        Assert.Null(Popup(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Banned));
     }
 }

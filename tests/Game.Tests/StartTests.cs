@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -8,8 +11,36 @@ public class StartTests
         World.Village();
         Assert.Equal(GameServer.Server.Record.userID, BlitzHelper.currentUser.ID);
         Assert.Equal(GameServer.Server.Record.userID, BlitzPlayerPrefs.GetInt("userID"));
+        Assert.Equal(GameServer.Server.Record.pass, BlitzHelper.currentUser.password);
         Assert.True(VillageManager.Instance.IsReady());
         Assert.NotNull(MenuManager.GetMenu<menu_Mail>(VillageManager.MenuType.Menu_Mail));
+    }
+
+    [Fact]
+    public void AfterARestartTheGuildIsPolledAtTheLoginsInterval()
+    {
+        World.Village();
+        List<int> polls = new List<int>();
+        Application.LogCallback log = (text, stackTrace, type) =>
+        {
+            if (text.Contains("\"guild.getGuildInfo\""))
+                polls.Add(Time.frameCount);
+        };
+        Application.logMessageReceived += log;
+        try
+        {
+            StartSceneManager.RestartGame();
+            Assert.True(World.Until(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000));
+            World.Village();
+            int interval = (int)Math.Round(GameServer.Server.Record.guildChatUpdateTime / Engine.FrameStep);
+            int seen = polls.Count;
+            Assert.True(World.Until(() => polls.Count >= seen + 2, 2 * interval + 30));
+            Assert.InRange(polls[polls.Count - 1] - polls[polls.Count - 2], interval - 1, interval + 1);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
     }
 }
 

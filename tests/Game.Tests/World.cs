@@ -43,7 +43,7 @@ public static class World
         long startedAt = GameServer.Server.Now();
         GameServer.Server.Now = () => startedAt + (long)Time.realtimeSinceStartup;
         Settings.endpointsAddress = GameServer.Server.EndpointsUrl;
-        Settings.analyticsAddress = GameServer.Server.AnalyticsUrl;
+        Settings.elogAddress = GameServer.Server.LogUrl;
         Settings.encryptRequests = false;
         Scenes.Register();
         Application.logMessageReceived += (text, stackTrace, type) =>
