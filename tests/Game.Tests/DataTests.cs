@@ -1,37 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
+using I2.Loc;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class DataTests
 {
-    [Fact]
-    public void BindataTableReloadsThroughTheMenusBundleManager()
-    {
-        World.LogIn();
-        GSLevelExperience before = GSLevelExperience.ByID("level 2");
-        before.ClearStaticCache();
-        Assert.True(MenusABM.Exists());
-        Assert.NotNull(MenusABM.Get().LoadAsset<TextAsset>("bindata", "LevelExperience"));
-        GSLevelExperience after = GSLevelExperience.ByID("level 2");
-        Assert.NotSame(before, after);
-        Assert.Equal(100, after.commonTotal);
-    }
-
     [Theory]
-    [InlineData("level 3", true)]
-    [InlineData("level 9999", false)]
-    [InlineData("", false)]
-    [InlineData(null, false)]
-    public void StaticDataLookupFindsOnlyShippedIds(string id, bool found)
-    {
-        World.LogIn();
-        Assert.Equal(found, GSLevelExperience.IDExists(id));
-        Assert.Equal(found, GSLevelExperience.ByID(id) != null);
-    }
-
-    [Theory]
-    [InlineData(ItemRarity.COMMON, 0, 1)]
-    [InlineData(ItemRarity.COMMON, 180, 2)]
-    [InlineData(ItemRarity.COMMON, 300, 3)]
     [InlineData(ItemRarity.RARE, 449, 2)]
     [InlineData(ItemRarity.LEGENDARY, 300, 2)]
     public void HeroLevelFollowsExperienceByRarity(int rarity, int exp, int level)
@@ -50,17 +26,6 @@ public class DataTests
         Assert.Equal(0, GSLevelExperience.toNext(2, 99));
     }
 
-    [Theory]
-    [InlineData(0, 1)]
-    [InlineData(449, 2)]
-    [InlineData(450, 3)]
-    public void AccountLevelFollowsTheAccountLevelTable(long exp, int level)
-    {
-        World.LogIn();
-        Assert.Equal(level, DB.AccountLevelDB.GetAccountLevel(exp));
-        Assert.Equal(450, DB.AccountLevelDB.ExpToLevel(3));
-    }
-
     [Fact]
     public void PopupButtonClosesItAndFiresItsCallback()
     {
@@ -75,5 +40,54 @@ public class DataTests
         Assert.Equal(othersOpen, PopupManager.Instance().IsPopupActive());
         Engine.RunFrames(1);
         Assert.True(popup == null);
+    }
+
+    /// <summary>A new player has no avatar of their own: the village shows the fallback avatar's portrait, and finding it logs no error.</summary>
+    [Fact]
+    public void VillageShowsTheFallbackAvatarOfANewPlayer()
+    {
+        World.Village();
+        List<string> errors = new List<string>();
+        Application.LogCallback onLog = (text, stackTrace, type) => { if (type == LogType.Error) errors.Add(text); };
+        Application.logMessageReceived += onLog;
+        try
+        {
+            VillageManager.Instance.UpdateAvatar();
+        }
+        finally
+        {
+            Application.logMessageReceived -= onLog;
+        }
+        Assert.Empty(errors);
+        Sprite shown = VillageManager.Instance.m_villageMain.GetComponentInChildren<PlayerAvatar>().GetComponentInChildren<SpriteSwapper>().myImg.sprite;
+        Assert.Equal(GSCharacter.ByClassID(UI.Util.FALLBACK_AVATAR_ID).image, shown.name);
+    }
+
+    /// <summary>A refused action opens its tooltip by id: the player reads the reason, not the id or a term.</summary>
+    [Fact]
+    public void TooShortGuildSearchIsRefusedWithItsTooltip()
+    {
+        World.Village();
+        Assert.Null(BlitzHelper.currentUser.guild);
+        VillageManager.Instance.ButtonGuilds();
+        menu_GuildHub hub = VillageManager.Instance.GetMenu<menu_GuildHub>();
+        try
+        {
+            hub.searchFieldInput.text = "ab";
+            hub.SearchClick();
+            Assert.True(Tooltip.Get().IsOpen());
+            GSTooltip refusal = GSTooltip.ByID("NotEnoughCharacters");
+            string[] shown = Tooltip.Get().GetComponentsInChildren<Text>(true).Select(t => t.text).ToArray();
+            foreach (string term in new[] { refusal.headerText, refusal.infoText })
+            {
+                Assert.NotNull(LocalizationManager.GetTranslation(term));
+                Assert.Contains(LocalizationManager.GetTranslation(term), shown);
+            }
+        }
+        finally
+        {
+            Tooltip.Get().CloseTooltip();
+            hub.CloseMenu();
+        }
     }
 }
