@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The alerts behind the badges (NotificationHandler): each is an associated ID (a unit, a quest, a
 /// mail, a shop tab...) with a type, a category and a quantity. Alerts live for the session; one
-/// cleared as seen is not raised again this session.
+/// cleared is raised again when its source still has it (an unread mail, a reward waiting).
 /// </summary>
 public class AlertManager : MonoBehaviour
 {
@@ -68,7 +68,6 @@ public class AlertManager : MonoBehaviour
     }
 
     static readonly List<Alert> s_Alerts = new List<Alert>();
-    static readonly HashSet<string> s_Seen = new HashSet<string>();
     static AlertManager s_Instance;
 
     public static AlertManager Get()
@@ -83,11 +82,6 @@ public class AlertManager : MonoBehaviour
             }
         }
         return s_Instance;
-    }
-
-    static string Key(int id, AlertType type, AlertCategory category)
-    {
-        return id + "/" + type + "/" + category;
     }
 
     public static void Notify(int associatedID, AlertType type, AlertCategory category)
@@ -105,10 +99,6 @@ public class AlertManager : MonoBehaviour
     /// </summary>
     public static void Notify(int associatedID, int uniqueID, int quantity, AlertType type, AlertCategory category)
     {
-        if (s_Seen.Contains(Key(associatedID, type, category)))
-        {
-            return;
-        }
         Alert alert = s_Alerts.Find(a => a.uniqueID == uniqueID && a.Matches(associatedID, type, category));
         if (quantity <= 0)
         {
@@ -134,15 +124,12 @@ public class AlertManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes the alert down; marked seen, it isn't raised again this session.
+    /// Takes the alert down. markSeen tells that the player has seen what it told of; whether it is
+    /// raised again is its source's to say (MailManager raises one for each mail still unread).
     /// </summary>
     public void ClearNotification(int associatedID, AlertType type, AlertCategory category, bool markSeen = false)
     {
         Unnotify(associatedID, type, category);
-        if (markSeen)
-        {
-            s_Seen.Add(Key(associatedID, type, category));
-        }
     }
 
     public void ClearNotifications(AlertType type, AlertCategory category, bool markSeen = false)
