@@ -1,5 +1,6 @@
 // Scene and prefab content of the social screens (guilds, the guild chat ticker, PvP leaderboard,
-// the shop's daily heroes): what their scenes and prefabs hold that the code reads.
+// team select and battle logs, the shop's daily heroes, options and the account name): what their
+// scenes and prefabs hold that the code reads.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,12 +18,19 @@ public static partial class Scenes
         Engine.RegisterPrefab("GuildFlagItem", g => g.AddComponent<GuildFlagItem>());
         Engine.RegisterPrefab("GuildLanguageItem", g => g.AddComponent<GuildLanguageItem>());
         Engine.RegisterPrefab("listItem_GuildGifts", g => g.AddComponent<listItem_GuildGifts>());
+        Engine.RegisterPrefab("GuildMemberItem", g => g.AddComponent<GuildMemberItem>());
+        // A battle log's hero card: its height follows the log row's; tapping it shows the hero.
+        Engine.RegisterPrefab(ResourcePaths.LISTITEM_UNITPVP_RESOURCES_PATH, g => { g.AddComponent<listItem_UnitPvp>(); g.AddComponent<LayoutElement>(); g.AddComponent<Button>(); });
     }
 
     /// <summary>The village's guild chat ticker (under the top bar) and the cameras that render the guardians.</summary>
     static void SocialVillage(VillageManager village)
     {
-        Ui<ChatTicker>("ChatTicker", village.GetComponentInChildren<menu_VillageTop>(true).transform);
+        // The ticker sits in the top bar's chat section; the options' guild chat switch shows or hides it.
+        menu_VillageTop top = village.GetComponentInChildren<menu_VillageTop>(true);
+        Transform chat = SocialRect("ChatSection", top.transform, 0f);
+        Set(top, "chatSection", chat.gameObject);
+        village.ChatObject = Ui<ChatTicker>("ChatTicker", chat).gameObject;
         village.guildGodCameras = new Camera[SOCIAL_GUARDIANS.Length];
         for (int i = 0; i < SOCIAL_GUARDIANS.Length; i++)
             village.guildGodCameras[i] = New<Camera>("GuildGodCamera" + i, village.transform);
@@ -83,6 +91,79 @@ public static partial class Scenes
         foreach (string sprites in new[] { "imageRefRarity", "m_RaritySprites", "m_AffinityTokenSprites" })
             Set(confirm, sprites, SocialSprites(sprites, sprites == "m_AffinityTokenSprites" ? GSCharacter.affinities.Count : 5));
         Set(shop, "menuConfrmHeroes", confirm);
+
+        // The guild's activity log scrolls its rows in a viewport; the members menu lists one row per member.
+        guild.activityLogScrollRect = SocialScroll("ActivityLog", guild.transform);
+        guild.activityLogTransform = guild.activityLogScrollRect.content;
+        menus.GetComponentInChildren<menu_GuildMembers>(true).guildMemberPrefab = Prefab("GuildMemberItem");
+        // The options' language list scrolls its language items in a viewport.
+        menu_Options02 options = menus.GetComponentInChildren<menu_Options02>(true);
+        ScrollRect languages = SocialScroll("LanguageList", options.transform);
+        Set(options, "m_LanguageScrollRect", languages);
+        Set(options, "m_LanguageTransform", languages.content);
+        // The account name field calls the menu as the player types and when the field is left.
+        menu_AccountName account = menus.GetComponentInChildren<menu_AccountName>(true);
+        account.txtInputName = Ui<AccountNameCustomInputField>("InputName", account.transform);
+        account.gameObject.AddComponent<AccountNameFieldEvents>().m_Menu = account;
+        // The PvP team select, in the versus menu and in the tournament menu.
+        menu_PvpVersusMenu versus = menus.GetComponentInChildren<menu_PvpVersusMenu>(true);
+        versus.m_TeamSelect = TeamSelect(versus.transform);
+        menu_EventTournament tournament = menus.GetComponentInChildren<menu_EventTournament>(true);
+        Set(tournament, "m_TeamSelect", TeamSelect(tournament.transform));
+    }
+
+    /// <summary>
+    /// A team select: five panels for the opponent's heroes, four slots for the player's with an
+    /// empty-slot marker each that bounces (ScaleBounce), the hero list's row, and the fight button,
+    /// greyed while no hero is in a slot.
+    /// </summary>
+    static SubMenu_PvpTeamSelect TeamSelect(Transform menu)
+    {
+        SubMenu_PvpTeamSelect select = Ui<SubMenu_PvpTeamSelect>("TeamSelect", menu);
+        select.m_EnemyPanels = new MapHeroPanel[5];
+        for (int i = 0; i < select.m_EnemyPanels.Length; i++)
+            select.m_EnemyPanels[i] = SocialHeroPanel("EnemyPanel" + i, select.transform);
+        select.m_SelectedPanels = new MapHeroPanel[SubMenu_PvpTeamSelect.MAX_SELECTABLE_UNITS];
+        Transform[] emptySlots = new Transform[select.m_SelectedPanels.Length];
+        for (int i = 0; i < select.m_SelectedPanels.Length; i++)
+        {
+            select.m_SelectedPanels[i] = SocialHeroPanel("SelectedPanel" + i, select.transform);
+            emptySlots[i] = SocialRect("EmptySlot", select.m_SelectedPanels[i].transform, 0f);
+        }
+        select.gameObject.AddComponent<ScaleBounce>().m_TargetTransforms = emptySlots;
+        // The row of the player's hero list (a template, hidden).
+        select.m_UnitPanelPrefab = SocialHeroPanel("UnitPanel", select.transform);
+        select.m_UnitPanelPrefab.gameObject.SetActive(false);
+        select.m_StartGameButton = Ui<Button>("StartGameButton", select.transform);
+        select.m_StartGameButton.gameObject.AddComponent<UIDesaturater>();
+        return select;
+    }
+
+    /// <summary>A hero panel: its portrait (greyed when the hero can't be picked), and its power inside a frame that is hidden with it.</summary>
+    static MapHeroPanel SocialHeroPanel(string name, Transform parent)
+    {
+        MapHeroPanel panel = Ui<MapHeroPanel>(name, parent);
+        panel.m_CharacterPortrait = Ui<SimpleCharacterPortrait>("Portrait", panel.transform);
+        panel.m_CharacterPortrait.gameObject.AddComponent<UIDesaturater>();
+        panel.m_HeroPower = Ui<Text>("Power", SocialRect("PowerFrame", panel.transform, 0f));
+        return panel;
+    }
+
+    /// <summary>A scroll view: a viewport 600 high and the content under it.</summary>
+    static ScrollRect SocialScroll(string name, Transform parent)
+    {
+        ScrollRect scroll = Ui<ScrollRect>(name, parent);
+        scroll.viewport = SocialRect("Viewport", scroll.transform, 600f);
+        scroll.content = SocialRect("Content", scroll.viewport, 0f);
+        return scroll;
+    }
+
+    static RectTransform SocialRect(string name, Transform parent, float height)
+    {
+        RectTransform rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
+        rect.SetParent(parent, false);
+        rect.sizeDelta = new Vector2(0f, height);
+        return rect;
     }
 
     static Sprite[] SocialSprites(string name, int count)
@@ -91,5 +172,20 @@ public static partial class Scenes
         for (int i = 0; i < count; i++)
             sprites[i] = Resources.Load<Sprite>(name + i);
         return sprites;
+    }
+}
+
+/// <summary>
+/// The account name field's events as menu_AccountName's scene sets them: each change calls
+/// InputChanged, leaving the field calls InputDone (on the menu's copy too, as Unity's scene events).
+/// </summary>
+public class AccountNameFieldEvents : MonoBehaviour
+{
+    public menu_AccountName m_Menu;
+
+    void Awake()
+    {
+        m_Menu.txtInputName.onValueChanged.AddListener(text => m_Menu.InputChanged());
+        m_Menu.txtInputName.onEndEdit.AddListener(text => m_Menu.InputDone());
     }
 }

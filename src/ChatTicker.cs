@@ -34,6 +34,11 @@ public class ChatTicker : MonoBehaviour
             m_ChatObject1.m_Elipse.SetActive(m_ChatObject1.m_MessageContainer.rect.width <= m_ChatObject1.m_Message.rectTransform.rect.width);
             m_FrameDeffered = false;
         }
+        // A restart drops the user in the frame before the village goes; the ticker waits for it.
+        if (BlitzHelper.currentUser == null)
+        {
+            return;
+        }
         // A change in guild membership or a chat refresh clears the top line, so the next message
         // or the guildless notice is shown.
         if (m_GuildState != !(BlitzHelper.currentUser.guild == null) || Singleton<GuildManager>.Instance.ChatRefreshed())

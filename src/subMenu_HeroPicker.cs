@@ -1091,7 +1091,8 @@ public class subMenu_HeroPicker : SubMenu
                     {
                         m_FriendIcons[i].transform.position = m_HeroObjects[i].transform.position + coll.bounds.size.y * Vector3.up + -2.0f * Vector3.forward;
                     }
-                    m_FriendIcons[i].GetComponentInChildren<Text>().text = BlitzHelper.currentUser.GetFriendshipLevel(BlitzHelper.currentUser.units[m_SelectedUnits[i]].classID, BlitzHelper.currentUser.units[m_SelectedUnits[selectionIndex]].classID).ToString();
+                    // The icon was hidden above, so its level text is found among inactive children.
+                    m_FriendIcons[i].GetComponentInChildren<Text>(true).text = BlitzHelper.currentUser.GetFriendshipLevel(BlitzHelper.currentUser.units[m_SelectedUnits[i]].classID, BlitzHelper.currentUser.units[m_SelectedUnits[selectionIndex]].classID).ToString();
                     m_FriendIcons[i].gameObject.SetActive(true);
                 }
             }

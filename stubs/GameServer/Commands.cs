@@ -7,6 +7,9 @@ namespace GameServer
 {
 	static class Commands
 	{
+		/// <summary>The last PvP match the server started.</summary>
+		static int s_LastMatchID;
+
 		/// <summary>success plus what the command's handler reads; commands not named here change nothing and just succeed.</summary>
 		public static JObject Answer(string cmd, JObject request)
 		{
@@ -74,6 +77,9 @@ namespace GameServer
 				case "user.changeAvatar":
 					player.avatarClassID = (int)request["classID"];
 					break;
+				case "pvp.startMatch":
+					answer["pvpID"] = ++s_LastMatchID;
+					break;
 				case "battle.battleStart":
 					answer["battleOverKey"] = Guid.NewGuid().ToString("N");
 					break;
@@ -114,7 +120,10 @@ namespace GameServer
 						{
 							answer["guildInfo"] = other;
 							if (cmd == "guild.getOtherGuildInfo")
+							{
+								answer["guildMembers"] = other["guildMembers"];
 								break;
+							}
 							player.guild = (JObject)other.DeepClone();
 							player.guildMembers = new JArray(new JObject { { "userID", player.userID }, { "username", player.username }, { "rank", (int)GuildRank.Scholar }, { "joinedTimestamp", now } });
 							answer["joinedGuildID"] = other["guildID"];

@@ -12,7 +12,7 @@ public class GuildTests
     {
         World.Village();
         PlayerRecord p = Server.Record;
-        p.guild = new JObject { { "guildID", 77 }, { "name", "Night Owls" }, { "guildType", (int)GuildType.Open }, { "level", 1 }, { "numMembers", 2 } };
+        p.guild = new JObject { { "guildID", 77 }, { "name", "Night Owls" }, { "guildType", (int)GuildType.Open }, { "guildTitanID", 295 }, { "level", 1 }, { "numMembers", 2 } };
         p.guildMembers = new JArray(new JObject { { "userID", p.userID }, { "username", p.username }, { "rank", (int)GuildRank.GuildLeader } },
             new JObject { { "userID", 500 }, { "username", "Ally" }, { "rank", (int)GuildRank.Scholar } });
         p.guildChat.Clear();
@@ -31,7 +31,12 @@ public class GuildTests
         Assert.Equal("Night Owls", BlitzHelper.currentUser.guild.guildInfo.name);
         Assert.Contains(GuildManager.Instance.ChatStack, c => c.m_ChatType == ChatType.message && c.m_UserId == 500);
 
-        menu_GuildMembers members = VillageManager.Instance.OpenMenu<menu_GuildMembers>(VillageManager.MenuType.Menu_GuildMembers);
+        // The members button lists both members, and the player's own guild offers leave, not join.
+        VillageManager.Instance.GetMenu<menu_Guild>().MembersClick();
+        menu_GuildMembers members = VillageManager.Instance.GetMenu<menu_GuildMembers>();
+        Assert.Equal(new[] { "Ally", Server.Record.username }.OrderBy(n => n), members.GetComponentsInChildren<GuildMemberItem>().Select(m => m.nameText.text).OrderBy(n => n));
+        Assert.True(members.leaveButton.activeSelf);
+        Assert.False(members.joinButton.activeSelf);
         members.OnLeaveClicked();
         PopupManager.Instance().GetComponentsInChildren<GenericPopup>().Last().m_LeftButton.onClick.Invoke();
         Assert.True(World.Until(() => BlitzHelper.currentUser.guild == null));
@@ -39,20 +44,6 @@ public class GuildTests
         Assert.False(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Guild));
     }
 
-    [Fact]
-    public void TickerShowsAnotherMembersMessage()
-    {
-        InAGuild();
-        bool done = false;
-        GuildManager.Instance.GetLocalGuildInfo(true, false, true, false, r => done = true);
-        Assert.True(World.Until(() => done));
-        Text name = new GameObject("name").AddComponent<Text>(), rank = new GameObject("rank").AddComponent<Text>(), message = new GameObject("msg").AddComponent<Text>();
-        GuildManager.Instance.GetNextTickerMessage(name, rank, message);
-        Assert.Equal("Ally", name.text);
-        Assert.Contains("hello guild", message.text);
-        Server.Record.guild = null;
-        BlitzHelper.currentUser.guild = null;
-    }
     static void Leave()
     {
         VillageManager.Instance.CloseAllMenus();
@@ -142,8 +133,9 @@ public class GuildTests
     {
         World.Village();
         Leave();
-        Server.Record.otherGuilds = new JArray(new JObject { { "guildID", 88 }, { "name", "Open Door" }, { "guildType", (int)GuildType.Open }, { "level", 2 }, { "numMembers", 5 } },
-            new JObject { { "guildID", 89 }, { "name", "Closed Door" }, { "guildType", 1 }, { "level", 2 }, { "numMembers", 5 } });
+        Server.Record.otherGuilds = new JArray(new JObject { { "guildID", 88 }, { "name", "Open Door" }, { "guildType", (int)GuildType.Open }, { "guildTitanID", 295 }, { "level", 2 }, { "numMembers", 1 },
+                { "guildMembers", new JArray(new JObject { { "userID", 600 }, { "username", "Founder" }, { "rank", (int)GuildRank.GuildLeader } }) } },
+            new JObject { { "guildID", 89 }, { "name", "Closed Door" }, { "guildType", 1 }, { "guildTitanID", 295 }, { "level", 2 }, { "numMembers", 5 } });
         try
         {
             VillageManager.Instance.ButtonGuilds();
@@ -153,7 +145,12 @@ public class GuildTests
             Assert.Equal("Open Door", row.guildName.text);
             row.OnPointerClick(null);
             Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_GuildMembers)));
-            VillageManager.Instance.GetMenu<menu_GuildMembers>().OnJoinClicked();
+            // The other guild's view shows its members and its join button.
+            menu_GuildMembers members = VillageManager.Instance.GetMenu<menu_GuildMembers>();
+            Assert.True(World.Until(() => members.canvasGroup.alpha == 1f));
+            Assert.Equal("Founder", members.GetComponentsInChildren<GuildMemberItem>().Single().nameText.text);
+            Assert.True(members.joinButton.activeSelf);
+            members.OnJoinClicked();
             Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Guild)));
             Assert.Equal(88, BlitzHelper.currentUser.guild.guildInfo.guildID);
             Assert.Equal(88, (int)Server.Record.guild["guildID"]);

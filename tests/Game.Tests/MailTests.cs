@@ -42,6 +42,38 @@ public class MailTests
         }
     }
 
+    /// <summary>Each unread mail keeps its alert through a second check and when the mail screen opens.</summary>
+    [Fact]
+    public void UnreadMailsKeepTheirAlerts()
+    {
+        World.Village();
+        LocalUser user = BlitzHelper.currentUser;
+        long exp = user.exp;
+        JObject[] mails = { new JObject { { "mailID", 903 }, { "userMailID", 9003 }, { "head", "" }, { "body", "" } },
+            new JObject { { "mailID", 904 }, { "userMailID", 9004 }, { "head", "" }, { "body", "" } } };
+        Server.Record.mail.AddRange(mails);
+        user.exp = 150;
+        System.Func<bool> alerted = () => AlertManager.Get().HasNotification(903, AlertManager.AlertType.New, AlertManager.AlertCategory.Mail)
+            && AlertManager.Get().HasNotification(904, AlertManager.AlertType.New, AlertManager.AlertCategory.Mail);
+        try
+        {
+            Assert.True(Checked());
+            Assert.True(alerted());
+            Assert.True(Checked());
+            Assert.True(alerted());
+            VillageManager.Instance.ButtonMail();
+            Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Mail));
+            Assert.True(alerted());
+            VillageManager.Instance.GetMenu<menu_Mail>().CloseMenu();
+        }
+        finally
+        {
+            user.exp = exp;
+            foreach (JObject mail in mails)
+                Server.Record.mail.Remove(mail);
+        }
+    }
+
     [Fact]
     public void BelowTheMailLevelNoMailIsFetched()
     {

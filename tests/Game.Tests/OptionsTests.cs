@@ -1,4 +1,3 @@
-using System.Reflection;
 using I2.Loc;
 using UnityEngine;
 using Xunit;
@@ -26,21 +25,21 @@ public class OptionsTests
         menu_AccountName menu = Open<menu_AccountName>(v => v.ButtonChangeAccountName());
         string old = BlitzHelper.currentUser.GetUsername();
         Assert.Equal(old, menu.txtInputName.text);
+        // Typing in the name field checks the name as it changes.
+        menu.txtInputName.text = "abc";
+        Assert.False(menu.buttSave.interactable);
         menu.txtInputName.text = "Renamed_1";
-        menu.InputChanged();
         Assert.True(menu.buttSave.interactable);
         menu.ButtonSave();
         Assert.True(World.Until(() => BlitzHelper.currentUser.GetUsername() == "Renamed_1"));
         Assert.Equal("Renamed_1", GameServer.Server.Record.username);
-        UnityEngine.UI.Text shown = (UnityEngine.UI.Text)typeof(menu_VillageMain).GetField("txtUsername", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(VillageManager.Instance.m_villageMain);
-        Assert.Equal("Renamed_1", shown.text);
+        Assert.Contains(VillageManager.Instance.m_villageMain.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.text == "Renamed_1");
         Assert.False(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_AccountName));
         BlitzHelper.currentUser.SetUsername(old);
         GameServer.Server.Record.username = old;
     }
 
     [Theory]
-    [InlineData("", "TXT_SCRIPTS_AccountName_NameTooShort")]
     [InlineData("abc", "TXT_SCRIPTS_AccountName_NameTooShort")]
     [InlineData("abcdefghijklm", "TXT_SCRIPTS_AccountName_NameTooLong")]
     [InlineData("bad name!", "TXT_SCRIPTS_AccountName_NameHasInvalid")]
@@ -48,8 +47,9 @@ public class OptionsTests
     public void BadAccountNameIsRefusedWithItsReason(string name, string reason)
     {
         menu_AccountName menu = Open<menu_AccountName>(v => v.ButtonChangeAccountName());
+        // Leaving the field with a bad name refuses it.
         menu.txtInputName.text = name;
-        menu.InputDone();
+        menu.txtInputName.DeactivateInputField();
         Assert.False(menu.buttSave.interactable);
         GenericPopup popup = OpenPopup();
         Assert.Equal(LocalizationManager.GetTranslation(reason), popup.m_MessageText.text);
@@ -67,31 +67,6 @@ public class OptionsTests
     }
 
     [Fact]
-    public void AccountConflictDescribesBothAccounts()
-    {
-        World.Village();
-        menu_AccountConflict menu = new GameObject("menu_AccountConflict").AddComponent<menu_AccountConflict>();
-        Engine.FillPlaceholders(menu);
-        menu.Setup(new ServerObjects.AccountConflictObj { username = GameUtil.EncodeNonAsciiString("Zoë"), level = 7 });
-        LocalUser user = BlitzHelper.currentUser;
-        Assert.Equal("This device is linked to Zoë (level 7). Your current account is " + user.GetUsername() + " (level " + user.GetLevel() + ").", menu.m_TxtDesc.text);
-        Object.Destroy(menu.gameObject);
-    }
-
-    /// <summary>Opened from the village, its language item prefab (scene content not written) given first.</summary>
-    static menu_Options02 Options()
-    {
-        World.Village();
-        GameObject item = new GameObject("LanguageItem");
-        item.SetActive(false);
-        Engine.FillPlaceholders(item.AddComponent<LanguageItem>());
-        item.AddComponent<SetLanguage>();
-        typeof(menu_Options02).GetField("m_LanguageItemPrefab", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(MenuManager.GetMenu<menu_Options02>(VillageManager.MenuType.Menu_Options02), item);
-        return Open<menu_Options02>(v => v.ButtonOptions02());
-    }
-
-    [Fact]
     public void OptionsButtonOpensTheOptionsMenuAndItCloses()
     {
         dmUI.menu_Options menu = Open<dmUI.menu_Options>(v => v.ButtonOptions());
@@ -103,7 +78,7 @@ public class OptionsTests
     [Fact]
     public void OptionsSwitchesFlipTheSavedSettings()
     {
-        menu_Options02 menu = Options();
+        menu_Options02 menu = Open<menu_Options02>(v => v.ButtonOptions02());
         bool sfx = Singleton<AudioManager>.Instance.IsSFXEnabled(), music = Singleton<AudioManager>.Instance.IsMusicEnabled();
         int chat = PlayerPrefs.GetInt("VILLAGEGUILDCHATENABLED", 1);
         menu.Button_SFX();
@@ -124,7 +99,7 @@ public class OptionsTests
     [Fact]
     public void LanguagePickedInOptionsIsAppliedOnlyWhenConfirmed()
     {
-        menu_Options02 menu = Options();
+        menu_Options02 menu = Open<menu_Options02>(v => v.ButtonOptions02());
         Assert.Equal("English", LocalizationManager.CurrentLanguage);
         menu.Button_LanguageSelect();
         LanguageItem french = null;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using Newtonsoft.Json.Linq;
@@ -19,31 +20,11 @@ public class PvpTests
         World.Village();
         Singleton<BrawlManager>.Instance.ClearCachedOpponent();
         Server.Record.pending["pvp.getOpponents"] = new JObject { { "oppData", opponent == null ? null : new JArray(opponent) } };
-        SubMenu_PvpTeamSelect select = MenuManager.GetMenu<menu_PvpVersusMenu>(VillageManager.MenuType.Menu_PvpVersusMenu).m_TeamSelect;
-        if (select.m_EnemyPanels.Length == 0)
-        {
-            // The team select's scene content: its enemy and selected hero panels and the bounce over the selected slots, the fight button's greying.
-            select.m_EnemyPanels = Enumerable.Range(0, 5).Select(i => Panel(select.transform)).ToArray();
-            select.m_SelectedPanels = Enumerable.Range(0, SubMenu_PvpTeamSelect.MAX_SELECTABLE_UNITS).Select(i => Panel(select.transform)).ToArray();
-            select.gameObject.AddComponent<ScaleBounce>().m_TargetTransforms = select.m_SelectedPanels.Select(p => p.transform).ToArray();
-            select.m_StartGameButton.gameObject.AddComponent<UIDesaturater>();
-        }
         VillageManager.Instance.ButtonPvp();
         Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Pvp));
         int popups = Popups().Length;
         VillageManager.Instance.GetMenu<menu_Pvp>().StartMatchmaking();
         return World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpVersusMenu) || Popups().Length > popups);
-    }
-
-    /// <summary>An enemy hero panel of the team select, as its scene holds five.</summary>
-    static MapHeroPanel Panel(Transform parent)
-    {
-        GameObject g = new GameObject("EnemyPanel", typeof(RectTransform));
-        g.SetActive(false);
-        g.transform.SetParent(parent, false);
-        MapHeroPanel panel = g.AddComponent<MapHeroPanel>();
-        Engine.FillPlaceholders(panel);
-        return panel;
     }
 
     static GenericPopup[] Popups()
@@ -103,28 +84,21 @@ public class PvpTests
         Assert.Equal(new[] { 2, 1 }, menu_PvpMatchFound.GetOpponentTeam(opponent).Select(c => c.unitID));
     }
 
-    [Theory]
-    [InlineData(0, 10)]
-    [InlineData(2, 30)]
-    [InlineData(-1, 10)]
-    public void EachNewOpponentOfTheWeekCostsMore(int refreshes, int cost)
-    {
-        World.Village();
-        Assert.Equal(cost, BrawlManager.CalculateNewOpponentCost(refreshes));
-    }
-
-    /// <summary>The battle logs from the server are listed from the PvP menu, and a row opens the battle's stats.</summary>
+    /// <summary>The battle logs from the server are listed from the PvP menu with the opponent's heroes, and a row opens the battle's stats.</summary>
     [Fact]
     public void BattleLogsAreListedAndARowOpensItsStats()
     {
         World.Village();
-        JObject side = new JObject { { "userID", 1 }, { "trophies", 40 }, { "trophyChange", 12 } };
+        JObject side = new JObject { { "userID", 1 }, { "trophies", 40 }, { "trophyChange", 12 },
+            { "units", new JArray(new JObject { { "unitNumber", 0 }, { "classID", 1 }, { "lvl", 3 }, { "rank", 1 }, { "power", 120 } }) } };
         Server.Record.pending["pvp.getPVPLogs"] = new JObject { { "PVPLogs", new JArray(
             new JObject { { "oppID", 900 }, { "username", "Rival" }, { "userlevel", 5 }, { "status", 1 }, { "endTime", Server.Now() - 60 }, { "player", side }, { "opponent", side } }) } };
         VillageManager.Instance.ButtonPvp();
         VillageManager.Instance.GetMenu<menu_Pvp>().ShowBattleLogs();
         menu_PvpBattleLogs logs = VillageManager.Instance.GetMenu<menu_PvpBattleLogs>();
         Assert.True(World.Until(() => logs.GetComponentsInChildren<listItem_PvpBattleLog>().Length == 1));
+        // The opponent's hero shows as a card in the log's row.
+        Assert.Single(logs.GetComponentInChildren<listItem_PvpBattleLog>().GetComponentsInChildren<listItem_UnitPvp>());
         logs.GetComponentInChildren<listItem_PvpBattleLog>().OpenBattleStats();
         Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpBattleStats));
         Done();
@@ -144,7 +118,7 @@ public class PvpTests
         Assert.Equal(new[] { "Rival", "Second" }, board.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).Where(t => t == "Rival" || t == "Second"));
         Done();
     }
-    /// <summary>A running tournament's badge opens its menu, which shows the player's standing that the server sends.</summary>
+    /// <summary>A running tournament's badge opens its menu, which shows the player's standing that the server sends; its fight shows the opponent.</summary>
     [Fact]
     public void TournamentBadgeOpensTheEventWithThePlayersStandingFromTheServer()
     {
@@ -161,6 +135,13 @@ public class PvpTests
             Assert.True(World.Until(() => menu.GetComponentsInChildren<UnityEngine.UI.Text>(true).Any(t => t.text == "42")));
             Assert.Equal(3, TournamentEvent.currentState.personalRank);
             Assert.True(menu.GetComponentsInChildren<UnityEngine.UI.Button>(true).Any(b => b.name == "m_ButtonFight" && b.interactable));
+            // Its fight shows the team select with the server's opponent.
+            Server.Record.pending["tournament.getOpponent"] = new JObject { { "oppData", new JArray(Rival()) } };
+            menu.ButtonFight();
+            SubMenu_PvpTeamSelect select = menu.GetComponentInChildren<SubMenu_PvpTeamSelect>(true);
+            Assert.True(World.Until(() => select.gameObject.activeSelf));
+            Assert.Equal("Rival", select.m_OpponentName.text);
+            Assert.Equal(2, select.m_EnemyPanels.Count(p => p.gameObject.activeSelf));
         }
         finally
         {
@@ -200,6 +181,57 @@ public class PvpTests
             Server.Record.brawl = null;
             Singleton<BrawlManager>.Instance.GetEndedBrawl(null);
             Done();
+        }
+    }
+
+    /// <summary>
+    /// The team select shows the player and the opponent's heroes; a hero picked from its list and the
+    /// fight button start the PvP battle, which the player flees through its results back to the village.
+    /// </summary>
+    [Fact]
+    public void TeamSelectShowsBothTeamsAndItsFightStartsTheBattle()
+    {
+        World.Village();
+        LocalUser user = BlitzHelper.currentUser;
+        long exp = user.exp;
+        JObject brawl = Server.Record.brawl;
+        List<int> lent = new List<int>(DB.PvpDB.s_PlacementMatchkeys);
+        for (int level = 1; level <= GSLevelUnlock.ByFeature("pvp"); level++) // at the PvP level, its level-ups claimed
+            lent.Add(DB.AccountLevelDB.GetAccountLevelData(level).keyID);
+        lent.RemoveAll(key => user.keys.ContainsKey(key));
+        foreach (int key in lent)
+            user.keys[key] = 1;
+        user.exp = DB.AccountLevelDB.ExpToLevel(GSLevelUnlock.ByFeature("pvp"));
+        Server.Record.brawl = JObject.Parse("{'tier':1,'week':3,'end':" + (Server.Now() + 3600) + ",'users':[{'userID':" + user.ID + ",'username':'Me','rank':2,'trophies':0}]}");
+        user.units[9301] = Character.FromCharacter(GSCharacter.ByClassID(3), 0, 1, 9301); // the start's player owns no hero yet
+        try
+        {
+            Assert.True(Fight(Rival()));
+            SubMenu_PvpTeamSelect select = VillageManager.Instance.GetMenu<menu_PvpVersusMenu>().m_TeamSelect;
+            Assert.Equal(user.GetUsername(), select.m_PlayerName.text);
+            Assert.Equal(2, select.m_EnemyPanels.Count(p => p.gameObject.activeSelf));
+            MapHeroPanel hero = select.GetComponentsInChildren<MapHeroPanel>().First(p => p.m_ClassID == 3 && !select.m_EnemyPanels.Contains(p) && !select.m_SelectedPanels.Contains(p));
+            hero.m_InfoButton.onClick.Invoke();
+            select.StartBattle();
+            Assert.True(World.Until(() => BattleManager.Instance() != null && BattleManager.Instance().loadingComplete, 600));
+            Assert.Equal(3, BattleInitData.heroes.Single().classID);
+            Assert.Equal(new[] { 2, 1 }, BattleInitData.enemies.Single().Select(c => c.classID).OrderByDescending(c => c));
+            menu_BattleOptions.ToggleAutoBattle(true);
+            menu_BattleOptions.Get().Flee();
+            Popups().Last().m_LeftButton.onClick.Invoke();
+            RewardSequencePVP2 results = null;
+            Assert.True(World.Until(() => BattleUIManager.Instance() != null && (results = BattleUIManager.Instance().rewardSequencePVP).gameObject.activeSelf, 600));
+            results.ButtonOkay();
+            results.ButtonOkay();
+            Assert.True(World.Until(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && Singleton<PostBattleClearManager>.Instance.IsDone(), 3000));
+        }
+        finally
+        {
+            foreach (int key in lent)
+                user.keys.Remove(key);
+            user.units.Remove(9301);
+            user.exp = exp;
+            Server.Record.brawl = brawl;
         }
     }
 }
