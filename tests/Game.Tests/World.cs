@@ -73,7 +73,7 @@ public static class World
             if (!Engine.RunUntil(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000))
                 throw new InvalidOperationException("the start did not log in");
         }
-        if (!Engine.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !IntroTutorialManager.isTutorial, Program.MAX_FRAMES))
+        if (!Engine.RunUntil(() => LoginManager.loggedIn && BlitzHelper.currentUser != null && VillageManager.Instance != null && VillageManager.Instance.IsReady() && !IntroTutorialManager.isTutorial, Program.MAX_FRAMES))
             throw new InvalidOperationException("the start did not reach the village");
     }
 
