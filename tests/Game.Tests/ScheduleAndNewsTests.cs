@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ca.melvario.localnotifications;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -51,11 +50,6 @@ public class ScheduleAndNewsTests
         }
     }
 
-    static void Pause(NotificationQueue queue, bool paused)
-    {
-        typeof(NotificationQueue).GetMethod("OnApplicationPause", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(queue, new object[] { paused });
-    }
-
     [Fact]
     public void KeysReminderWaitsOutItsCooldownUnlessItHasNone()
     {
@@ -68,20 +62,20 @@ public class ScheduleAndNewsTests
         ItemManager.UpdateItems(new Dictionary<int, int> { { 301, 2 } }, "test");
         try
         {
-            Pause(queue, true);
+            Engine.ApplicationPause(true);
             Assert.True(queue.QueuedNotifications().ContainsKey(keys.id));
-            Pause(queue, false);
-            Pause(queue, true);
+            Engine.ApplicationPause(false);
+            Engine.ApplicationPause(true);
             Assert.False(queue.QueuedNotifications().ContainsKey(keys.id));
-            Pause(queue, false);
+            Engine.ApplicationPause(false);
             keys.cooldown = -1;
-            Pause(queue, true);
+            Engine.ApplicationPause(true);
             Assert.True(queue.QueuedNotifications().ContainsKey(keys.id));
         }
         finally
         {
             keys.cooldown = cooldown;
-            Pause(queue, false);
+            Engine.ApplicationPause(false);
             PlayerPrefs.DeleteKey(keys.id);
             ItemManager.UpdateItems(new Dictionary<int, int> { { 301, -2 } }, "test");
         }
