@@ -7,13 +7,27 @@ namespace GameServer
 {
 	static class Commands
 	{
+		/// <summary>The last PvP match the server started.</summary>
+		static int s_LastMatchID;
+
 		/// <summary>success plus what the command's handler reads; commands not named here change nothing and just succeed.</summary>
 		public static JObject Answer(string cmd, JObject request)
 		{
 			if (cmd == "user.create")
 				return Create();
+			JObject decided = null;
+			if (Server.Record != null && Server.Record.pending.TryGetValue(cmd, out decided))
+				Server.Record.pending.Remove(cmd);
+			// A refusal that the server decided changes nothing in the record.
+			if (decided != null && (bool?)decided["success"] == false)
+				return decided;
 			if (cmd == "user.login")
-				return Login(request);
+			{
+				JObject login = Login(request);
+				if (decided != null)
+					login.Merge(decided);
+				return login;
+			}
 			JObject answer = new JObject { { "success", true } };
 			long now = Server.Now();
 			if (cmd == "village.getTime")
@@ -68,11 +82,25 @@ namespace GameServer
 					if ((int)request["targetUserID"] == player.userID)
 					{
 						answer["username"] = player.username;
+						answer["unitData"] = JObject.FromObject(player.units);
 						answer["pets"] = new JArray(player.pets.Values);
 					}
 					break;
 				case "user.changeAvatar":
 					player.avatarClassID = (int)request["classID"];
+					break;
+				case "battle.battleOver":
+					foreach (JToken f in request["friendship"] ?? new JArray())
+					{
+						JToken kept = player.friends.Find(k => (int)k["classID1"] == (int)f["classID1"] && (int)k["classID2"] == (int)f["classID2"]);
+						if (kept == null)
+							player.friends.Add(new JObject { { "classID1", f["classID1"] }, { "classID2", f["classID2"] }, { "exp", f["exp"] } });
+						else
+							kept["exp"] = (int)kept["exp"] + (int)f["exp"];
+					}
+					break;
+				case "pvp.startMatch":
+					answer["pvpID"] = ++s_LastMatchID;
 					break;
 				case "battle.battleStart":
 					answer["battleOverKey"] = Guid.NewGuid().ToString("N");
@@ -114,7 +142,10 @@ namespace GameServer
 						{
 							answer["guildInfo"] = other;
 							if (cmd == "guild.getOtherGuildInfo")
+							{
+								answer["guildMembers"] = other["guildMembers"];
 								break;
+							}
 							player.guild = (JObject)other.DeepClone();
 							player.guildMembers = new JArray(new JObject { { "userID", player.userID }, { "username", player.username }, { "rank", (int)GuildRank.Scholar }, { "joinedTimestamp", now } });
 							answer["joinedGuildID"] = other["guildID"];
@@ -161,10 +192,8 @@ namespace GameServer
 					}
 					break;
 			}
-			JObject decided;
-			if (player.pending.TryGetValue(cmd, out decided))
+			if (decided != null)
 			{
-				player.pending.Remove(cmd);
 				answer.Merge(decided);
 				// A pull the server decided is kept in the record of pulled prizes.
 				string pulled = (string)answer.SelectToken("gacha.gachaItemListID");
@@ -195,10 +224,11 @@ namespace GameServer
 			{
 				{ "userID", p.userID }, { "username", p.username }, { "exp", p.exp }, { "creationTimestamp", p.creationTimestamp },
 				{ "currency", JObject.FromObject(p.currency) }, { "items", JObject.FromObject(p.items) }, { "keys", JObject.FromObject(p.keys) },
-				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }
+				{ "units", JObject.FromObject(p.units) }, { "pets", JObject.FromObject(p.pets) }, { "friends", new JArray(p.friends) }, { "dailyShopHero", p.dailyShopHero }
 			};
 			JObject stats = new JObject { { "avatarClassID", p.avatarClassID }, { "strongestHeroClassID", p.strongestHeroClassID } };
-			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild } };
+			return new JObject { { "success", true }, { "DBTime", Server.Now() }, { "userData", user }, { "stats", stats }, { "schedule", p.schedule }, { "guildInfo", p.guild },
+				{ "guild_chat_update_time", p.guildChatUpdateTime }, { "guild_activity_log_update_time", p.guildActivityLogUpdateTime }, { "dungeonInfo", p.dungeonInfo } };
 		}
 
 		static JArray ResetTimers(PlayerRecord player)

@@ -32,6 +32,7 @@ public class BattleResultTests
 		Assert.Equal("hero_knight", piece.m_CachedCharacter.id);
 		Assert.Equal("x3", piece.m_Quantity.text);
 		BattleTests.BackToVillage();
+		MapTests.Restore();
 	}
 
 	[Fact]
@@ -55,6 +56,7 @@ public class BattleResultTests
 		Assert.Equal(coins, BlitzHelper.currentUser.currency[2]);
 		defeat.m_ContinueButton.onClick.Invoke();
 		Assert.True(World.Until(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && Singleton<PostBattleClearManager>.Instance.IsDone(), 3000));
+		MapTests.Restore();
 	}
 
 	[Fact]
@@ -83,37 +85,36 @@ public class BattleResultTests
 		finally
 		{
 			GameServer.Server.Record.pending.Remove("village.craft");
-			user.keys.Remove(next.keyID);
-			user.exp = exp;
-			user.currency[2] = coins;
 			IntroTutorialManager.isShowingLevelUp = false;
+			MapTests.Restore();
 		}
 	}
 	[Fact]
 	public void PvpWinShowsTheServersTrophiesAndBattleEndRewards()
 	{
-		MapTests.Heroes();
-		LocalUser user = BlitzHelper.currentUser;
-		long exp = user.exp;
-		int trophies = user.pvpTrophies, pvpLevel = GSLevelUnlock.ByFeature("pvp");
-		JObject brawl = GameServer.Server.Record.brawl;
+		World.Village();
+		GameServer.PlayerRecord record = GameServer.Server.Record;
+		long exp = record.exp;
+		int pvpLevel = GSLevelUnlock.ByFeature("pvp");
+		JObject brawl = record.brawl;
 		List<int> lent = new List<int>();
 		for (int level = 1; level <= pvpLevel; level++) // at the PvP level, its level-ups claimed
 		{
 			int key = DB.AccountLevelDB.GetAccountLevelData(level).keyID;
-			if (!user.keys.ContainsKey(key)) { user.keys[key] = 1; lent.Add(key); }
+			if (!record.keys.ContainsKey(key)) { record.keys[key] = 1; lent.Add(key); }
 		}
-		user.exp = DB.AccountLevelDB.ExpToLevel(pvpLevel);
-		GameServer.Server.Record.brawl = JObject.Parse("{'tier':1,'week':3,'end':" + (GameServer.Server.Now() + 3600) + ",'users':[{'userID':" + user.ID + ",'username':'Me','rank':2,'trophies':" + (trophies + 25) + "},{'userID':900,'username':'Rival','rank':1,'trophies':40}]}");
-		GameServer.Server.Record.pending["pvp.matchOver"] = JObject.Parse("{'numTrophies':" + (trophies + 25) + ",'pvpDayKills':1,'itemsAdded':[{'itemID':1,'quantity':3}]}");
+		record.exp = DB.AccountLevelDB.ExpToLevel(pvpLevel);
+		MapTests.Heroes();
+		LocalUser user = BlitzHelper.currentUser;
+		int trophies = user.pvpTrophies;
+		record.brawl = JObject.Parse("{'tier':1,'week':3,'end':" + (GameServer.Server.Now() + 3600) + ",'users':[{'userID':" + user.ID + ",'username':'Me','rank':2,'trophies':" + (trophies + 25) + "},{'userID':900,'username':'Rival','rank':1,'trophies':40}]}");
+		record.pending["pvp.matchOver"] = JObject.Parse("{'numTrophies':" + (trophies + 25) + ",'pvpDayKills':1,'itemsAdded':[{'itemID':1,'quantity':3}]}");
 		List<Character> heroes = user.units.Values.ToList();
-		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
 		BattleStart.StartMultBattle(heroes, new List<Character> { Character.FromCharacter(GSCharacter.ByClassID(2), 0, 1, 9101) }, new Dictionary<int, int>(), 7,
 			new ServerObjects.pvpOppData { userID = 900, username = "Rival", numTrophies = 40 });
 		try
 		{
-			Assert.True(World.Until(() => menu_BattleOptions.Get() != null, 600));
-			menu_BattleOptions.ToggleAutoBattle(true); // PvP does not keep the saved auto battle: the player presses it
+			BattleTests.AutoBattle(true); // PvP does not keep the saved auto battle: the player presses it
 			RewardSequencePVP2 pvp = null;
 			Assert.True(World.Until(() => BattleUIManager.Instance() != null && (pvp = BattleUIManager.Instance().rewardSequencePVP).gameObject.activeSelf, 6000));
 			Assert.True(BattleManager.DidPlayerWin());
@@ -129,13 +130,12 @@ public class BattleResultTests
 		}
 		finally
 		{
-			GameServer.Server.Record.brawl = brawl;
-			GameServer.Server.Record.pending.Remove("pvp.matchOver");
+			record.brawl = brawl;
+			record.pending.Remove("pvp.matchOver");
 			foreach (int key in lent)
-				user.keys.Remove(key);
-			user.exp = exp;
-			user.pvpTrophies = trophies;
-			user.items.Remove(1);
+				record.keys.Remove(key);
+			record.exp = exp;
+			MapTests.Restore();
 		}
 	}
 }

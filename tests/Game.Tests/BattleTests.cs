@@ -67,5 +67,6 @@ public class BattleTests
 		Assert.Equal(3, battle.defeatedEnemies.Count);
 		Assert.Equal(60, BattleOverData.currencyGained[0].amount);
 		BackToVillage();
+		MapTests.Restore();
 	}
 }

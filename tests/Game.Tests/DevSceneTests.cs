@@ -32,6 +32,7 @@ public class DevSceneTests
 	[Fact]
 	public void BattleTesterFightsATestBattleAndReturnsToItsScene()
 	{
+		World.Relaunch(); // a developer opens the tester in a fresh game, no other battle's data behind it
 		menu_BattleTester tester = Open<menu_BattleTester>("BattleTester");
 		tester.Setup();
 		tester.playerTeam1.dropdown.value = 1;
@@ -46,7 +47,8 @@ public class DevSceneTests
 		Assert.Equal("Beach", BattleInitData.map.name);
 		Assert.Equal(new[] { 1, 2, 3 }, BattleInitData.heroes.Select(c => c.classID));
 		Assert.True(World.Until(() => SceneManager.GetActiveScene().name == "BattleTester" && (tester = Object.FindObjectOfType<menu_BattleTester>()) != null, 600));
-		MapTests.StartAgain(); // nothing in BattleTester leads to the village: the game starts again
+		StartSceneManager.RestartGame(); // nothing in BattleTester leads to the village: the game starts again
+		World.Village();
 	}
 
 	[Fact]

@@ -27,6 +27,7 @@ public class EffectRuleTests : IDisposable
 	public void Dispose()
 	{
 		BattleTests.Flee();
+		MapTests.Restore();
 	}
 
 	/// <summary>Applies a skill's target effects as a skill without an action controller does.</summary>

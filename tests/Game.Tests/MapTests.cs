@@ -6,7 +6,7 @@ using Xunit;
 
 public class MapTests
 {
-	/// <summary>The player's four heroes and the coast's first two battles won: the server's record holds them, and a login (the game started again) brings them to the player.</summary>
+	/// <summary>The player's four heroes and the coast's first two battles won: the server's record holds them, and a login (the game launched again) brings them to the player.</summary>
 	internal static void Heroes()
 	{
 		World.Village();
@@ -16,16 +16,8 @@ public class MapTests
 			GameServer.Server.Record.units[7000 + classID] = new JObject { { "unitID", 7000 + classID }, { "classID", classID }, { "exp", 0 }, { "rank", 1 } };
 		foreach (int battleID in new[] { 1, 2 })
 			GameServer.Server.Record.keys[DB.BattleDB.GetBattleByID(battleID).winKey] = 1;
-		StartAgain();
+		World.Relaunch();
 		Assert.True(BlitzHelper.currentUser.units.ContainsKey(7004));
-	}
-
-	/// <summary>The game's restart: a new login, then the village.</summary>
-	internal static void StartAgain()
-	{
-		StartSceneManager.RestartGame();
-		Assert.True(World.Until(() => LoginManager.loggedIn, 3000));
-		World.Village();
 	}
 
 	/// <summary>Opens the map from the village and picks a mission of its first location with the mission's button.</summary>
@@ -66,11 +58,19 @@ public class MapTests
 		new ServerResponseHandler().ProcessWWWResponse("test", json, JsonConvert.DeserializeObject<ServerObjects.ServerObj_Response>(json), null);
 	}
 
-	/// <summary>Takes back what a map test changed: the server's decisions and the spent stamina and tokens (as the server reports them full).</summary>
+	/// <summary>Takes back what a map or battle test changed: the server's decisions, the heroes and won battles its record was given (the game launched again without them), the spent stamina and tokens (as the server reports them full).</summary>
 	internal static void Restore()
 	{
-		GameServer.Server.Record.pending.Remove("battle.battleStart");
-		GameServer.Server.Record.pending.Remove("battle.quickLoot");
+		GameServer.PlayerRecord record = GameServer.Server.Record;
+		foreach (string cmd in new[] { "battle.battleStart", "battle.quickLoot", "battle.battleOver" })
+			record.pending.Remove(cmd);
+		if (record.units.Remove(7001) | record.units.Remove(7002) | record.units.Remove(7003) | record.units.Remove(7004))
+		{
+			foreach (int battleID in new[] { 1, 2 })
+				record.keys.Remove(DB.BattleDB.GetBattleByID(battleID).winKey);
+			World.Relaunch();
+		}
+		World.Village();
 		ServerReports(StaminaManager.Instance.GetStaminaMax(), QuickLootStaminaManager.Instance.GetQuickLootStaminaMax());
 	}
 
@@ -97,7 +97,7 @@ public class MapTests
 			Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_OutOfPVEStamina));
 			VillageManager.Instance.GetMenu<menu_OutOfPVEStamina>().CloseMenu();
 			map.CloseMenu();
-			Assert.True(World.Until(() => VillageManager.Instance.AtVillageHome()));
+			Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Map)));
 		}
 		finally { Restore(); }
 	}
@@ -132,7 +132,7 @@ public class MapTests
 			Assert.True(quickLoot.m_ButtonStart.interactable);
 			quickLoot.ButtonTapToClose();
 			map.CloseMenu();
-			Assert.True(World.Until(() => VillageManager.Instance.AtVillageHome()));
+			Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Map)));
 		}
 		finally { Restore(); }
 	}

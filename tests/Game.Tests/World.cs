@@ -43,7 +43,7 @@ public static class World
         long startedAt = GameServer.Server.Now();
         GameServer.Server.Now = () => startedAt + (long)Time.realtimeSinceStartup;
         Settings.endpointsAddress = GameServer.Server.EndpointsUrl;
-        Settings.analyticsAddress = GameServer.Server.AnalyticsUrl;
+        Settings.elogAddress = GameServer.Server.LogUrl;
         Settings.encryptRequests = false;
         Scenes.Register();
         Application.logMessageReceived += (text, stackTrace, type) =>
@@ -73,8 +73,24 @@ public static class World
             if (!Engine.RunUntil(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000))
                 throw new InvalidOperationException("the start did not log in");
         }
-        if (!Engine.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !IntroTutorialManager.isTutorial, Program.MAX_FRAMES))
+        if (!Engine.RunUntil(() => LoginManager.loggedIn && BlitzHelper.currentUser != null && VillageManager.Instance != null && VillageManager.Instance.IsReady() && !IntroTutorialManager.isTutorial, Program.MAX_FRAMES))
             throw new InvalidOperationException("the start did not reach the village");
+    }
+
+    /// <summary>
+    /// The player quits the game and starts it again: the game clears its objects and state as on a
+    /// restart, its scene gives way to the empty one it loads between scenes, and a frame lets what
+    /// it destroyed go; then the engine starts it as the host does (real_start_scene and the
+    /// load-time initializers).
+    /// </summary>
+    public static void Relaunch()
+    {
+        Village();
+        StartSceneManager.RestartGame();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("PreBattleClear");
+        Engine.RunFrames(1);
+        Engine.LoadFirstScene("real_start_scene");
+        Village();
     }
 
     /// <summary>Runs frames until the condition holds; false when it never does.</summary>
