@@ -6,9 +6,6 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    /// <summary>The developer scenes that the host can start by name.</summary>
-    public static readonly string[] DEV_SCENES = { "FormationTester", "StatusEffectTester", "MovementTester", "IntroTestManager", "TestActionSceneManager", "UIAnimatorTest" };
-
     static partial void RegisterDevScenes()
     {
         // A map with its rail and the camera that follows it; a formation of four placements over it.

@@ -175,9 +175,14 @@ public static partial class Scenes
                 rail.SetBossSegment(segments[segments.Length - 1]);
                 g.AddComponent<RailManager>().m_PlayerRail = rail;
             });
-        // A fighter's ring: its billboard follows the fighter and faces the main camera, both found at run time.
         // A skill row of the battle's bottom panel: its description carries the skill's effect tooltips.
-        Engine.RegisterPrefab("TeamPanelSkill", g => g.AddComponent<TeamPanelSkill>().description = Ui<UnityEngine.UI.Text>("Description", g.transform).gameObject.AddComponent<ContextualTooltip>().GetComponent<UnityEngine.UI.Text>());
+        Engine.RegisterPrefab("TeamPanelSkill", g =>
+        {
+            UnityEngine.UI.Text description = Ui<UnityEngine.UI.Text>("Description", g.transform);
+            description.gameObject.AddComponent<ContextualTooltip>();
+            g.AddComponent<TeamPanelSkill>().description = description;
+        });
+        // A fighter's ring: its billboard follows the fighter and faces the main camera, both found at run time.
         Engine.RegisterPrefab("CharIndicator", g =>
         {
             g.AddComponent<CharIndicator>();
