@@ -31,6 +31,9 @@ public class menu_SideQuests : GameMenu, IGameMenu
 
     void Fill(List<UserSideQuest> quests)
     {
+        // The board may have been closed before the answer came.
+        if (this == null)
+            return;
         foreach (Transform row in m_QuestList)
         {
             if (row.gameObject != m_QuestRowTemplate)

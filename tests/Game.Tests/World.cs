@@ -6,6 +6,7 @@ using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 [assembly: World.FailOnGameException]
+[assembly: Xunit.TestCollectionOrderer("World+ByName", "Game.Tests")]
 
 /// <summary>
 /// The one running game that the tests share, started as the host starts it: the game-server
@@ -16,6 +17,27 @@ public static class World
 {
     static bool s_Started, s_Loaded;
     static readonly List<string> s_Exceptions = new List<string>();
+
+    /// <summary>The test classes run in the order of their names, so that every run repeats exactly; TEST_SEED shuffles them.</summary>
+    public class ByName : Xunit.ITestCollectionOrderer
+    {
+        public IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(IEnumerable<Xunit.Abstractions.ITestCollection> collections)
+        {
+            List<Xunit.Abstractions.ITestCollection> list = new List<Xunit.Abstractions.ITestCollection>(collections);
+            list.Sort((a, b) => string.CompareOrdinal(a.DisplayName, b.DisplayName));
+            string seed = Environment.GetEnvironmentVariable("TEST_SEED");
+            if (!string.IsNullOrEmpty(seed))
+            {
+                System.Random random = new System.Random(int.Parse(seed));
+                for (int i = list.Count - 1; i > 0; i--)
+                {
+                    int j = random.Next(i + 1);
+                    Xunit.Abstractions.ITestCollection t = list[i]; list[i] = list[j]; list[j] = t;
+                }
+            }
+            return list;
+        }
+    }
 
     /// <summary>Fails the running test when the game logged an exception while it ran.</summary>
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Method)]
@@ -66,6 +88,8 @@ public static class World
     public static void Village()
     {
         Start();
+        // A frame lets what the last test closed go (a destroyed menu's OnDisable runs at the end of the frame).
+        Engine.RunFrames(1);
         if (!s_Loaded)
         {
             s_Loaded = true;
