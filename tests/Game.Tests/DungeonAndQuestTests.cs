@@ -67,8 +67,7 @@ public class DungeonAndQuestTests
             }
             // A battle is a wave of the run; once won, its result goes to the server and the player may leave.
             menu_DraftDungeonPostBattle won = BattleUIManager.Instance().draftDungeonPostBattle;
-            Assert.True(World.Until(() => won.isActiveAndEnabled, 6000));
-            Assert.False(rec.pending.ContainsKey("dungeon.battleOver"));
+            Assert.True(World.Until(() => won.isActiveAndEnabled && !rec.pending.ContainsKey("dungeon.battleOver"), 6000));
             won.ButtonLeave();
             World.Village();
         }

@@ -192,18 +192,21 @@ public class PvpTests
     public void TeamSelectShowsBothTeamsAndItsFightStartsTheBattle()
     {
         World.Village();
-        LocalUser user = BlitzHelper.currentUser;
-        long exp = user.exp;
-        JObject brawl = Server.Record.brawl;
+        GameServer.PlayerRecord rec = Server.Record;
+        long exp = rec.exp;
+        JObject brawl = rec.brawl;
+        // The server's record holds the PvP level with its level-ups claimed and a rogue; a login brings them.
         List<int> lent = new List<int>(DB.PvpDB.s_PlacementMatchkeys);
-        for (int level = 1; level <= GSLevelUnlock.ByFeature("pvp"); level++) // at the PvP level, its level-ups claimed
+        for (int level = 1; level <= GSLevelUnlock.ByFeature("pvp"); level++)
             lent.Add(DB.AccountLevelDB.GetAccountLevelData(level).keyID);
-        lent.RemoveAll(key => user.keys.ContainsKey(key));
+        lent.RemoveAll(key => rec.keys.ContainsKey(key));
         foreach (int key in lent)
-            user.keys[key] = 1;
-        user.exp = DB.AccountLevelDB.ExpToLevel(GSLevelUnlock.ByFeature("pvp"));
-        Server.Record.brawl = JObject.Parse("{'tier':1,'week':3,'end':" + (Server.Now() + 3600) + ",'users':[{'userID':" + user.ID + ",'username':'Me','rank':2,'trophies':0}]}");
-        user.units[9301] = Character.FromCharacter(GSCharacter.ByClassID(3), 0, 1, 9301); // the start's player owns no hero yet
+            rec.keys[key] = 1;
+        rec.exp = DB.AccountLevelDB.ExpToLevel(GSLevelUnlock.ByFeature("pvp"));
+        rec.brawl = JObject.Parse("{'tier':1,'week':3,'end':" + (Server.Now() + 3600) + ",'users':[{'userID':" + rec.userID + ",'username':'Me','rank':2,'trophies':0}]}");
+        rec.units[9301] = JObject.FromObject(new Unit(9301, 3, 1, 0, 1, "", null));
+        World.Relaunch();
+        LocalUser user = BlitzHelper.currentUser;
         try
         {
             Assert.True(Fight(Rival()));
@@ -228,10 +231,11 @@ public class PvpTests
         finally
         {
             foreach (int key in lent)
-                user.keys.Remove(key);
-            user.units.Remove(9301);
-            user.exp = exp;
-            Server.Record.brawl = brawl;
+                rec.keys.Remove(key);
+            rec.units.Remove(9301);
+            rec.exp = exp;
+            rec.brawl = brawl;
+            World.Relaunch();
         }
     }
 }
