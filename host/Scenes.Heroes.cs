@@ -16,10 +16,10 @@ public static partial class Scenes
         Engine.RegisterPrefab("UI/ListItems/ExpandListItem_SummonKey", g => Set(g.AddComponent<expandListItem_SummonKey>(), "m_GreyscaleStateMaterials", new[] { new Material { name = "KeyOwned" }, new Material { name = "KeyGreyscale" } }));
         // A summoning effect holds the placeholder key that the portal swaps for the summon key's model.
         for (int i = 1; i <= 5; i++)
-            Engine.RegisterPrefab("SummonFX/Rarity" + i, g => HeroPart("keyGold_B", g.transform));
+            Engine.RegisterPrefab("SummonFX/Rarity" + i, g => Part("keyGold_B", g.transform));
         // A shop row: its price sits in a cost panel, which a tiered gacha's row hides.
         foreach (string shopRow in new[] { "UI/listItems/listItem_Shop", "UI/listItems/listItem_ShopPack" })
-            Engine.RegisterPrefab(shopRow, g => Set(g.AddComponent<listItem_Shop>(), "txtCost", Ui<Text>("TxtCost", HeroPart("Cost", g.transform))));
+            Engine.RegisterPrefab(shopRow, g => Set(g.AddComponent<listItem_Shop>(), "txtCost", Ui<Text>("TxtCost", Part("Cost", g.transform))));
         // A row of the pets tab (its new-pet alert below it), and a hero row of a player's profile (the row is its button).
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_COLLECTIONPET_RESOURCES_PATH, g => { g.AddComponent<listItem_CollectionPet>(); Ui<NotificationHandler>("Alert", g.transform); });
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_PLAYERPROFILECHARACTER_RESOURCES_PATH, g => { g.AddComponent<Button>(); g.AddComponent<listItem_PlayerProfileCharacter>(); });
@@ -28,9 +28,9 @@ public static partial class Scenes
         {
             listItem_Character row = g.AddComponent<listItem_Character>();
             row.m_NotificationFlagImages = HeroSprites("HeroState", 7);
-            row.m_ObtainFromKey = Ui<SpriteSwapper>("Key", HeroPart("Keys", g.transform)).gameObject;
-            row.rankProgressBar = Ui<ProgressBarBehaviour>("RankBar", HeroPart("Rank", g.transform));
-            row.m_LimitedTimeTimer = Ui<Text>("Timer", HeroPart("Limited", g.transform));
+            row.m_ObtainFromKey = Ui<SpriteSwapper>("Key", Part("Keys", g.transform)).gameObject;
+            row.rankProgressBar = Ui<ProgressBarBehaviour>("RankBar", Part("Rank", g.transform));
+            row.m_LimitedTimeTimer = Ui<Text>("Timer", Part("Limited", g.transform));
         });
     }
 
@@ -92,8 +92,8 @@ public static partial class Scenes
         if (menu is Menu_Resupply)
         {
             // The buy and shop buttons each sit in a panel that Setup shows or hides.
-            Set(menu, "buttBuy", Ui<Button>("ButtBuy", HeroPart("BuyPanel", t)));
-            Set(menu, "buttGoShop", Ui<Button>("ButtGoShop", HeroPart("ShopPanel", t)));
+            Set(menu, "buttBuy", Ui<Button>("ButtBuy", Part("BuyPanel", t)));
+            Set(menu, "buttGoShop", Ui<Button>("ButtGoShop", Part("ShopPanel", t)));
         }
         menu_HeroCollections heroes = menu as menu_HeroCollections;
         if (heroes == null)
@@ -139,13 +139,6 @@ public static partial class Scenes
                 m_BG = Ui<Image>("BG", button.transform), m_Txt = Ui<Text>("Text", button.transform), m_Canvas = button.gameObject.AddComponent<Canvas>() };
         }
         Set(heroes, "m_Tabs", tabs);
-    }
-
-    static Transform HeroPart(string name, Transform parent)
-    {
-        GameObject g = new GameObject(name, typeof(RectTransform));
-        g.transform.SetParent(parent, false);
-        return g.transform;
     }
 
     static Sprite[] HeroSprites(string name, int count)

@@ -89,7 +89,7 @@ public static partial class Scenes
         menu_ShopBuyConfirmHeroes confirm = Ui<menu_ShopBuyConfirmHeroes>("menu_ShopBuyConfirmHeroes", shop.transform);
         confirm.gameObject.SetActive(false);
         foreach (string sprites in new[] { "imageRefRarity", "m_RaritySprites", "m_AffinityTokenSprites" })
-            Set(confirm, sprites, SocialSprites(sprites, sprites == "m_AffinityTokenSprites" ? GSCharacter.affinities.Count : 5));
+            Set(confirm, sprites, HeroSprites(sprites, sprites == "m_AffinityTokenSprites" ? GSCharacter.affinities.Count : 5));
         Set(shop, "menuConfrmHeroes", confirm);
 
         // The guild's activity log scrolls its rows in a viewport; the members menu lists one row per member.
@@ -122,31 +122,21 @@ public static partial class Scenes
         SubMenu_PvpTeamSelect select = Ui<SubMenu_PvpTeamSelect>("TeamSelect", menu);
         select.m_EnemyPanels = new MapHeroPanel[5];
         for (int i = 0; i < select.m_EnemyPanels.Length; i++)
-            select.m_EnemyPanels[i] = SocialHeroPanel("EnemyPanel" + i, select.transform);
+            select.m_EnemyPanels[i] = HeroPanel("EnemyPanel" + i, select.transform);
         select.m_SelectedPanels = new MapHeroPanel[SubMenu_PvpTeamSelect.MAX_SELECTABLE_UNITS];
         Transform[] emptySlots = new Transform[select.m_SelectedPanels.Length];
         for (int i = 0; i < select.m_SelectedPanels.Length; i++)
         {
-            select.m_SelectedPanels[i] = SocialHeroPanel("SelectedPanel" + i, select.transform);
+            select.m_SelectedPanels[i] = HeroPanel("SelectedPanel" + i, select.transform);
             emptySlots[i] = SocialRect("EmptySlot", select.m_SelectedPanels[i].transform, 0f);
         }
         select.gameObject.AddComponent<ScaleBounce>().m_TargetTransforms = emptySlots;
         // The row of the player's hero list (a template, hidden).
-        select.m_UnitPanelPrefab = SocialHeroPanel("UnitPanel", select.transform);
+        select.m_UnitPanelPrefab = HeroPanel("UnitPanel", select.transform);
         select.m_UnitPanelPrefab.gameObject.SetActive(false);
         select.m_StartGameButton = Ui<Button>("StartGameButton", select.transform);
         select.m_StartGameButton.gameObject.AddComponent<UIDesaturater>();
         return select;
-    }
-
-    /// <summary>A hero panel: its portrait (greyed when the hero can't be picked), and its power inside a frame that is hidden with it.</summary>
-    static MapHeroPanel SocialHeroPanel(string name, Transform parent)
-    {
-        MapHeroPanel panel = Ui<MapHeroPanel>(name, parent);
-        panel.m_CharacterPortrait = Ui<SimpleCharacterPortrait>("Portrait", panel.transform);
-        panel.m_CharacterPortrait.gameObject.AddComponent<UIDesaturater>();
-        panel.m_HeroPower = Ui<Text>("Power", SocialRect("PowerFrame", panel.transform, 0f));
-        return panel;
     }
 
     /// <summary>A scroll view: a viewport 600 high and the content under it.</summary>
@@ -164,14 +154,6 @@ public static partial class Scenes
         rect.SetParent(parent, false);
         rect.sizeDelta = new Vector2(0f, height);
         return rect;
-    }
-
-    static Sprite[] SocialSprites(string name, int count)
-    {
-        Sprite[] sprites = new Sprite[count];
-        for (int i = 0; i < count; i++)
-            sprites[i] = Resources.Load<Sprite>(name + i);
-        return sprites;
     }
 }
 

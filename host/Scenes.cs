@@ -207,6 +207,8 @@ public static partial class Scenes
             // The last enemy the player aimed at is set by the battle itself.
             Engine.LeaveEmpty(ui, "lastEnemyTarget");
             SkillPanel(ui);
+            // The wave text sits in a panel of its own, which a boss wave hides.
+            ui.progressText = Ui<UnityEngine.UI.Text>("WaveText", Part("WavePanel", ui.transform));
             // The bottom panel shows the chosen fighter: its status bar and one skill row per skill.
             ui.bottomPanel = New<TeamPanel>("BottomPanel", ui.transform);
             ui.bottomPanel.m_StatusBar = StatusBar(ui.bottomPanel.transform);

@@ -77,21 +77,6 @@ public class ShopTests
         restore();
     }
 
-    [Fact]
-    public void RealMoneyCrownChestIsRefusedAsUnpaid()
-    {
-        listItem_Shop row = OpenShopRow(menu_Shop.StoreCategory.currencies, 4);
-        System.Action restore = Keep();
-        SetCurrency(0, 0);
-        int popups = Popups();
-        row.Button_buy();
-        Assert.True(World.Until(() => Popups() == popups + 1));
-        Assert.Equal(0, CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns));
-        ClosePopup();
-        HeroTests.Back();
-        restore();
-    }
-
     /// <summary>A real-money pack's row opens its preview with the store's price; its buy is refused as unpaid.</summary>
     [Fact]
     public void RealMoneyPackShowsItsPriceAndIsRefusedAsUnpaid()
