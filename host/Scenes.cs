@@ -219,7 +219,8 @@ public static partial class Scenes
             ui.rewardSequencePVE.m_BattleUI = ui.battleOptionsMenu;
             ui.rewardSequencePVE.m_PlayerLevelProgressBar = New<UnityEngine.UI.Image>("PlayerLevelProgressBar", ui.rewardSequencePVE.transform);
             ui.rewardSequencePVE.m_PlayerLevelProgressBar.gameObject.AddComponent<UITintable>();
-            ui.rewardSequencePVP = New<RewardSequencePVP2>("RewardSequencePVP", ui.transform);
+            // The PvP results play on top of the battle's UI, which fades out and is hidden under them.
+            ui.rewardSequencePVP = New<RewardSequencePVP2>("RewardSequencePVP");
             PvpResults(ui.rewardSequencePVP);
             ui.playerCharacterUIHandlers = new DMCharacterUIHandler[4];
             ui.opponentCharacterUIHandlers = new DMCharacterUIHandler[6];

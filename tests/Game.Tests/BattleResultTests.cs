@@ -117,6 +117,8 @@ public class BattleResultTests
 			BattleTests.AutoBattle(true); // PvP does not keep the saved auto battle: the player presses it
 			RewardSequencePVP2 pvp = null;
 			Assert.True(World.Until(() => BattleUIManager.Instance() != null && (pvp = BattleUIManager.Instance().rewardSequencePVP).gameObject.activeSelf, 6000));
+			World.Until(() => false, 30); // the battle's UI fades out under the results
+			Assert.True(pvp.gameObject.activeInHierarchy);
 			Assert.True(BattleManager.DidPlayerWin());
 			Assert.Equal(trophies + 25, user.pvpTrophies);
 			Assert.Equal("Rival", pvp.m_OpponentNameText.text);

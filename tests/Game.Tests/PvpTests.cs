@@ -118,37 +118,61 @@ public class PvpTests
         Assert.Equal(new[] { "Rival", "Second" }, board.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).Where(t => t == "Rival" || t == "Second"));
         Done();
     }
-    /// <summary>A running tournament's badge opens its menu, which shows the player's standing that the server sends; its fight shows the opponent.</summary>
+    /// <summary>
+    /// A tournament of the login's schedule shows its badge in the village; the badge opens its menu
+    /// with the player's standing from the server, and its fight goes through the team select to a
+    /// tournament battle whose result comes back on the PvP results screen and leads to the village.
+    /// </summary>
     [Fact]
-    public void TournamentBadgeOpensTheEventWithThePlayersStandingFromTheServer()
+    public void TournamentOfTheLoginScheduleIsFoughtFromItsBadge()
     {
         World.Village();
+        PlayerRecord rec = Server.Record;
         System.DateTime now = DBTimeHelper.GetCurrentDBDateTime();
-        TournamentEvent tournament = (TournamentEvent)GSSchedule.GetSchedulable(new GSSchedule { event_type = GSSchedule.EventType.TournamentEvent, scheduleItemID = "tournament_1", start = now.AddHours(-1), end = now.AddHours(2) });
-        Server.Record.pending["tournament.getEventInfo"] = new JObject { { "tournamentEvent", new JObject { { "personalTrophies", 42 }, { "personalRank", 3 } } } };
+        rec.schedule = new JObject { { "t1", new JObject { { "id", "t1" }, { "event_type", "TournamentEvent" }, { "scheduleItemID", "tournament_1" }, { "hudIcon", "Icon_Tournament" },
+            { "preStart", now.AddHours(-2) }, { "start", now.AddHours(-1) }, { "end", now.AddHours(2) }, { "postEnd", now.AddHours(3) } } } };
+        rec.units[9302] = JObject.FromObject(new Unit(9302, 3, 1, 0, 1, "", null));
+        rec.pending["tournament.getEventInfo"] = new JObject { { "tournamentEvent", new JObject { { "personalTrophies", 42 }, { "personalRank", 3 } } } };
+        rec.pending["tournament.getOpponent"] = new JObject { { "oppData", new JArray(Rival()) } };
+        rec.pending["tournament.endMatch"] = new JObject { { "tournamentEvent", new JObject { { "personalTrophies", 50 }, { "personalRank", 2 } } } };
         try
         {
-            Assert.True(tournament.BadgeVisible());
-            tournament.BadgeClicked();
-            Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_EventTournament));
-            menu_EventTournament menu = VillageManager.Instance.GetMenu<menu_EventTournament>();
+            World.Relaunch();
+            VillageManager village = VillageManager.Instance;
+            UnityEngine.UI.Button badge = null;
+            Assert.True(World.Until(() => (badge = village.m_TrackingBadgeList.GetComponentsInChildren<UnityEngine.UI.Button>().SingleOrDefault()) != null, 60));
+            badge.onClick.Invoke();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_EventTournament)));
+            menu_EventTournament menu = village.GetMenu<menu_EventTournament>();
             Assert.True(World.Until(() => menu.GetComponentsInChildren<UnityEngine.UI.Text>(true).Any(t => t.text == "42")));
-            Assert.Equal(3, TournamentEvent.currentState.personalRank);
-            Assert.True(menu.GetComponentsInChildren<UnityEngine.UI.Button>(true).Any(b => b.name == "m_ButtonFight" && b.interactable));
-            // Its fight shows the team select with the server's opponent.
-            Server.Record.pending["tournament.getOpponent"] = new JObject { { "oppData", new JArray(Rival()) } };
             menu.ButtonFight();
             SubMenu_PvpTeamSelect select = menu.GetComponentInChildren<SubMenu_PvpTeamSelect>(true);
             Assert.True(World.Until(() => select.gameObject.activeSelf));
             Assert.Equal("Rival", select.m_OpponentName.text);
-            Assert.Equal(2, select.m_EnemyPanels.Count(p => p.gameObject.activeSelf));
+            select.GetComponentsInChildren<MapHeroPanel>().First(p => p.m_ClassID == 3 && !select.m_EnemyPanels.Contains(p) && !select.m_SelectedPanels.Contains(p)).m_InfoButton.onClick.Invoke();
+            select.StartBattle();
+            Assert.True(World.Until(() => BattleManager.Instance() != null && BattleManager.Instance().loadingComplete, 600));
+            Assert.True(BattleInitData.tournament);
+            menu_BattleOptions.ToggleAutoBattle(true);
+            RewardSequencePVP2 results = null;
+            Assert.True(World.Until(() => (results = BattleUIManager.Instance().rewardSequencePVP).gameObject.activeInHierarchy && !rec.pending.ContainsKey("tournament.endMatch"), 6000));
+            results.UpdateValuesEvent(); // as its animation calls it
+            Assert.Equal("+8", results.m_PlayerTrophyChangeText.text);
+            results.ButtonOkay();
+            results.ButtonOkay();
+            Assert.True(World.Until(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && Singleton<PostBattleClearManager>.Instance.IsDone(), 3000));
         }
         finally
         {
+            rec.schedule = new JObject();
+            rec.units.Remove(9302);
+            foreach (string cmd in new[] { "tournament.getEventInfo", "tournament.getOpponent", "tournament.endMatch" })
+                rec.pending.Remove(cmd);
             TournamentEvent.currentState = null;
-            Done();
+            World.Relaunch();
         }
     }
+
     /// <summary>Once the week's tournament has ended, the PvP menu shows its final standings; closing them shows what the player won.</summary>
     [Fact]
     public void EndedTournamentShowsItsStandingsAndClosingThemShowsTheRewards()
