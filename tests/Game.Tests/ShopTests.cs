@@ -138,14 +138,6 @@ public class ShopTests
         restore();
     }
 
-    /// <summary>A restart: the game logs in again and takes what the server's record holds.</summary>
-    static void LogInAgain()
-    {
-        StartSceneManager.RestartGame();
-        Assert.True(World.Until(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000));
-        World.Village();
-    }
-
     /// <summary>
     /// The login's daily heroes in the shop's deals tab: a card opens the hero confirm, which opens
     /// again after its close; buying there sends the hero's class and its token reaches the user.
@@ -163,7 +155,7 @@ public class ShopTests
         int token = GSCharacter.ByClassID(1).tokenItemID;
         try
         {
-            LogInAgain();
+            World.Relaunch();
             VillageManager.Instance.ButtonShop();
             menu_Shop shop = VillageManager.Instance.GetMenu<menu_Shop>();
             // The cards play their intro for 1.3 s before they take a press.
@@ -188,7 +180,7 @@ public class ShopTests
                 Server.Record.units.Remove(9500 + classID);
             Server.Record.dailyShopHero = null;
             restore();
-            LogInAgain();
+            World.Relaunch();
         }
     }
 }
