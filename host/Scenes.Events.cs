@@ -22,7 +22,7 @@ public static partial class Scenes
         Set(village.m_TrackingBadgeList, "m_BadgeTemplate", badge);
     }
 
-    /// <summary>The goals menu's tab buttons, each with its image; the news event page's go button.</summary>
+    /// <summary>The goals menu's tab buttons, each with its image; the news event page's go button; the event menus' rows; the tournament's team select.</summary>
     static void EventMenuContent(GameMenu menu)
     {
         if (menu is menu_DailyGoalsAndAchievements)
@@ -49,6 +49,8 @@ public static partial class Scenes
             Ui<Button>("Collect", row.transform);
             Set(menu, "m_GoalRowTemplate", row);
         }
+        if (menu is menu_EventTournament)
+            Set(menu, "m_TeamSelect", TeamSelect(menu.transform));
         if (menu is menu_DraftDungeon)
             DraftDungeon((menu_DraftDungeon)menu);
         if (menu is menu_SideQuests)

@@ -17,9 +17,16 @@ public static partial class Scenes
         // A summoning effect holds the placeholder key that the portal swaps for the summon key's model.
         for (int i = 1; i <= 5; i++)
             Engine.RegisterPrefab("SummonFX/Rarity" + i, g => Part("keyGold_B", g.transform));
-        // A shop row: its price sits in a cost panel, which a tiered gacha's row hides.
+        // A shop row: its price sits in a cost panel, which a tiered gacha's row hides; its banners are images.
         foreach (string shopRow in new[] { "UI/listItems/listItem_Shop", "UI/listItems/listItem_ShopPack" })
-            Engine.RegisterPrefab(shopRow, g => Set(g.AddComponent<listItem_Shop>(), "txtCost", Ui<Text>("TxtCost", Part("Cost", g.transform))));
+            Engine.RegisterPrefab(shopRow, g =>
+            {
+                listItem_Shop row = g.AddComponent<listItem_Shop>();
+                Set(row, "txtCost", Ui<Text>("TxtCost", Part("Cost", g.transform)));
+                // A store event's bonus and timer banners take the event's colours.
+                Set(row, "bonusBanner", Ui<Image>("BonusBanner", g.transform).gameObject);
+                Set(row, "timeBanner", Ui<Image>("TimeBanner", g.transform).gameObject);
+            });
         // A row of the pets tab (its new-pet alert below it), and a hero row of a player's profile (the row is its button).
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_COLLECTIONPET_RESOURCES_PATH, g => { g.AddComponent<listItem_CollectionPet>(); Ui<NotificationHandler>("Alert", g.transform); });
         Engine.RegisterPrefab(ResourcePaths.LISTITEM_PLAYERPROFILECHARACTER_RESOURCES_PATH, g => { g.AddComponent<Button>(); g.AddComponent<listItem_PlayerProfileCharacter>(); });
@@ -62,6 +69,14 @@ public static partial class Scenes
             ScrollBox2 box = Ui<ScrollBox2>("ScrollBox", t);
             ((RectTransform)box.transform).sizeDelta = new Vector2(500f, 5000f);
             Set(menu, "m_ScrollBox", box);
+            // The new-heroes window lists a row (portrait and name) per hero of a character event.
+            SubMenu_NewHeroes newHeroes = Ui<SubMenu_NewHeroes>("NewHeroWindow", t);
+            Transform hero = Part("Hero", newHeroes.transform);
+            Ui<Image>("Portrait", hero).gameObject.AddComponent<SpriteSwapper>();
+            Ui<Text>("Name", hero);
+            Set(newHeroes, "m_HeroTemplate", hero.gameObject);
+            Set(newHeroes, "m_HeroList", Part("HeroList", newHeroes.transform));
+            Set(menu, "m_NewHeroWindow", newHeroes);
         }
         if (menu is Menu_TieredGacha)
             Set(menu, "m_CardObject", Prefab("UI/ListItems/ListItem_Card"));

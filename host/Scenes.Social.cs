@@ -105,11 +105,9 @@ public static partial class Scenes
         menu_AccountName account = menus.GetComponentInChildren<menu_AccountName>(true);
         account.txtInputName = Ui<AccountNameCustomInputField>("InputName", account.transform);
         account.gameObject.AddComponent<AccountNameFieldEvents>().m_Menu = account;
-        // The PvP team select, in the versus menu and in the tournament menu.
+        // The PvP team select, in the versus menu (the tournament menu's is in its prefab).
         menu_PvpVersusMenu versus = menus.GetComponentInChildren<menu_PvpVersusMenu>(true);
         versus.m_TeamSelect = TeamSelect(versus.transform);
-        menu_EventTournament tournament = menus.GetComponentInChildren<menu_EventTournament>(true);
-        Set(tournament, "m_TeamSelect", TeamSelect(tournament.transform));
     }
 
     /// <summary>

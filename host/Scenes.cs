@@ -26,7 +26,6 @@ public static partial class Scenes
         { VillageManager.MenuType.Menu_Mail, typeof(menu_Mail) },
         { VillageManager.MenuType.Menu_DailyQuests, typeof(menu_DailyGoalsAndAchievements) },
         { VillageManager.MenuType.Menu_AccountName, typeof(menu_AccountName) },
-        { VillageManager.MenuType.Menu_EventChallenge, typeof(menu_EventChallenge) },
         { VillageManager.MenuType.Menu_DailyRewards, typeof(menu_DailyRewards) },
         { VillageManager.MenuType.Menu_ReceiveRewards, typeof(menu_ReceiveRewards) },
         { VillageManager.MenuType.Menu_ShowRewards, typeof(menu_ShowRewards) },
@@ -49,10 +48,19 @@ public static partial class Scenes
         { VillageManager.MenuType.Menu_HeroInfo, typeof(Menu_HeroInfo) },
         { VillageManager.MenuType.Menu_DraftDungeon, typeof(menu_DraftDungeon) },
         { VillageManager.MenuType.Menu_EventTieredGacha, typeof(Menu_TieredGacha) },
-        { VillageManager.MenuType.Menu_EventProgression, typeof(menu_EventProgression) },
         { VillageManager.MenuType.Menu_Resupply, typeof(Menu_Resupply) },
-        { VillageManager.MenuType.Menu_EventTournament, typeof(menu_EventTournament) },
         { VillageManager.MenuType.Menu_GuildGifts, typeof(menu_GuildGifts) },
+    };
+
+    /// <summary>
+    /// The event menus: prefabs of the event menus bundle, which MenuManager loads for each
+    /// scheduled event whose type names them in the EventBundle table.
+    /// </summary>
+    public static readonly Dictionary<VillageManager.MenuType, Type> EVENT_MENUS = new Dictionary<VillageManager.MenuType, Type>
+    {
+        { VillageManager.MenuType.Menu_EventChallenge, typeof(menu_EventChallenge) },
+        { VillageManager.MenuType.Menu_EventProgression, typeof(menu_EventProgression) },
+        { VillageManager.MenuType.Menu_EventTournament, typeof(menu_EventTournament) },
     };
 
     // Scene content kept in the other Scenes.*.cs files of host/.
@@ -67,6 +75,8 @@ public static partial class Scenes
         RegisterSocialScreens();
         RegisterEventScreens();
         RegisterDevScenes();
+        foreach (KeyValuePair<VillageManager.MenuType, Type> menu in EVENT_MENUS)
+            Engine.RegisterPrefab(menu.Key.ToString(), g => EventMenuContent((GameMenu)g.AddComponent(menu.Value)));
         Engine.RegisterPrefab("LoadingManager", g => g.AddComponent<LoadingManager>());
         Engine.RegisterPrefab("ELog", g => g.AddComponent<ca.melvario.analytics.ELog>());
         Engine.RegisterPrefab("AudioListener", g => g.AddComponent<AudioListener>());
@@ -219,6 +229,8 @@ public static partial class Scenes
             ui.rewardSequencePVE.m_BattleUI = ui.battleOptionsMenu;
             ui.rewardSequencePVE.m_PlayerLevelProgressBar = New<UnityEngine.UI.Image>("PlayerLevelProgressBar", ui.rewardSequencePVE.transform);
             ui.rewardSequencePVE.m_PlayerLevelProgressBar.gameObject.AddComponent<UITintable>();
+            // The player's name sits in a profile panel of its own, which a win without player XP hides.
+            ui.rewardSequencePVE.m_PlayerProfileName = Ui<UnityEngine.UI.Text>("PlayerProfileName", Part("PlayerProfile", ui.rewardSequencePVE.transform));
             // The PvP results play on top of the battle's UI, which fades out and is hidden under them.
             ui.rewardSequencePVP = New<RewardSequencePVP2>("RewardSequencePVP");
             PvpResults(ui.rewardSequencePVP);

@@ -1,3 +1,5 @@
+using System.Linq;
+
 /// <summary>
 /// A scheduled experience event, built from its static GSExpEvent record.
 /// </summary>
@@ -12,6 +14,15 @@ public class ExpEvent : GSExpEvent, ISchedulable
 	string ISchedulable.RulesTitleText { get { return RulesTitleText; } }
 	string ISchedulable.RulesTooltipHeaderText { get { return RulesTooltipHeaderText; } }
 	string ISchedulable.RulesTooltipInfoText { get { return RulesTooltipInfoText; } }
+
+	/// <summary>
+	/// The period of this event running now (counted from its schedule's start), or null.
+	/// </summary>
+	public GSExpEventPeriod CurrentlyRunningPeriod()
+	{
+		double hours = (DBTimeHelper.GetCurrentDBDateTime() - schedule.start).TotalHours;
+		return GSStaticData<GSExpEventPeriod>.data.Values.FirstOrDefault(x => x.expEventID == id && x.IsRunning(hours));
+	}
 
 	public void BadgeClicked()
 	{

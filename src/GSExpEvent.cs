@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 /// <summary>
 /// An experience event: battles give BattleXP more experience during its periods.
@@ -12,14 +11,5 @@ public class GSExpEvent : GSEvent<GSExpEvent>
 	public static List<ExpEvent> GetSchedulablesForCurrentDate()
 	{
 		return GSSchedule.GetSchedulablesForCurrentDate<ExpEvent>();
-	}
-
-	/// <summary>
-	/// The period of this event running now, or null.
-	/// </summary>
-	public GSExpEventPeriod CurrentlyRunningPeriod()
-	{
-		System.DateTime now = DBTimeHelper.GetCurrentDBDateTime();
-		return GSStaticData<GSExpEventPeriod>.data.Values.FirstOrDefault(x => x.expEventID == id && x.IsRunning(now));
 	}
 }

@@ -1,17 +1,16 @@
-using System;
-
 /// <summary>
-/// A time window of an experience event in which its bonus runs.
+/// A time window of an experience event in which its bonus runs, in hours from the start of the
+/// event's schedule.
 /// </summary>
-[Serializable]
+[System.Serializable]
 public class GSExpEventPeriod : GSStaticData<GSExpEventPeriod>
 {
 	public string expEventID;
-	public DateTime start;
-	public DateTime end;
+	public int startHour;
+	public int endHour;
 
-	public bool IsRunning(DateTime now)
+	public bool IsRunning(double hoursSinceStart)
 	{
-		return now >= start && now < end;
+		return hoursSinceStart >= startHour && hoursSinceStart < endHour;
 	}
 }

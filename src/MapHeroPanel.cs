@@ -251,6 +251,9 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
                 AwayOnQuest(data.SideQuest);
                 SetSelected(data.Selected);
                 break;
+            case MapHeroPanelData.SetupFunction.Item:
+                SetupAsItem(data.Index, data.ItemID, data.ItemStringID, data.ItemCount, data.HeroPicker, data.UnitSelectedAction, data.UnitDragAction);
+                break;
             default:
                 Debug.LogWarningFormat("Unsupported setup type! {0}", data.SetupType);
                 break;

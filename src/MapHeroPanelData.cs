@@ -15,12 +15,13 @@ public class MapHeroPanelData : ScrollBox2DataSource
 
     /// <summary>
     /// The item constructor leaves Character null, so GetUnitID returns 0 and IsItem is true;
-    /// itemStringID is not stored and there is no hold action.
+    /// there is no hold action.
     /// </summary>
     public MapHeroPanelData(int index, int itemID, string itemStringID, int itemCount, subMenu_HeroPicker heroPicker, System.Action<Character, int> unitSelectedAction, System.Action<Character, int> unitDragAction)
     {
         Index = index;
         ItemID = itemID;
+        ItemStringID = itemStringID;
         ItemCount = itemCount;
         HeroPicker = heroPicker;
         UnitSelectedAction = unitSelectedAction;
@@ -51,6 +52,7 @@ public class MapHeroPanelData : ScrollBox2DataSource
     public bool Selected { get; set; }
     public bool IsLocked { get; private set; }
     public int ItemID { get; private set; }
+    public string ItemStringID { get; private set; }
     public int ItemCount { get; set; }
     public subMenu_HeroPicker HeroPicker { get; private set; }
     public bool OverridePowerLevels { get; private set; }

@@ -775,6 +775,7 @@ public class subMenu_HeroPicker : SubMenu
 
     private void ButtonUnitSelected(Character character, int unitIndex)
     {
+        if (character != null) unitIndex = GetHeroPanelIndex(character.unitID);
         if (tutorialFightLock || tutorialLock)
         {
             return;
@@ -891,6 +892,7 @@ public class subMenu_HeroPicker : SubMenu
 
     private void UnitDragStartEvent(Character character, int unitIndex)
     {
+        if (character != null) unitIndex = GetHeroPanelIndex(character.unitID);
         // A die with no stock cannot be dragged.
         if (m_HeroPanelData[unitIndex].IsItem() && m_HeroPanelData[unitIndex].GetItemCount() <= 0)
         {
@@ -1388,12 +1390,12 @@ public class subMenu_HeroPicker : SubMenu
         {
             // The dice panels are built after m_ScrollBox.AddItems and inserted at the front, so
             // gold ends at index 0 and white at index 1. Every hero index shifts up by two, which
-            // is why indices are looked up again through GetHeroPanelIndex and not kept from
+            // is why a hero's index is looked up again through GetHeroPanelIndex and not kept from
             // before.
-            MapHeroPanelData whiteData = new MapHeroPanelData(m_HeroPanelData.Count, WHITE_DICE_ID, m_DiceStringIDs[WHITE_DICE_ID], m_WhiteDice, this, ButtonUnitSelected, UnitDragStartEvent);
+            MapHeroPanelData whiteData = new MapHeroPanelData(1, WHITE_DICE_ID, m_DiceStringIDs[WHITE_DICE_ID], m_WhiteDice, this, ButtonUnitSelected, UnitDragStartEvent);
             whiteData.SetupType = MapHeroPanelData.SetupFunction.Item;
             m_HeroPanelData.Insert(0, whiteData);
-            MapHeroPanelData goldData = new MapHeroPanelData(m_HeroPanelData.Count, GOLD_DICE_ID, m_DiceStringIDs[GOLD_DICE_ID], m_GoldDice, this, ButtonUnitSelected, UnitDragStartEvent);
+            MapHeroPanelData goldData = new MapHeroPanelData(0, GOLD_DICE_ID, m_DiceStringIDs[GOLD_DICE_ID], m_GoldDice, this, ButtonUnitSelected, UnitDragStartEvent);
             goldData.SetupType = MapHeroPanelData.SetupFunction.Item;
             m_HeroPanelData.Insert(0, goldData);
             m_ScrollBox.InsertRange(0, new MapHeroPanelData[] { whiteData, goldData }, m_UnitPanelPrefab.gameObject);

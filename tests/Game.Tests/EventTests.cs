@@ -32,18 +32,18 @@ public class EventTests
     [Fact]
     public void ScheduleNamingAChallengeAndAProgressionEventShowsBothFromTheirBadgeAndNews()
     {
-        VillageManager village = Village();
-        GameServer.PlayerRecord rec = GameServer.Server.Record;
+        Village();
         JObject challengeRow = Row("s1", "ChallengeEvent", "ce_coast", -1, 1);
         challengeRow["hudIcon"] = "Icon_Challenge";
         JObject progressionRow = Row("s2", "ProgressionEvent", "pe_summon", -1, 1);
         progressionRow["hudIcon"] = "Icon_Progression";
-        rec.schedule = new JObject { { "s1", challengeRow }, { "s2", progressionRow } };
         long now = DBTimeHelper.GetCurrentDBTimestamp();
-        GenericPopup[] before = PopupManager.Instance().GetComponentsInChildren<GenericPopup>();
         try
         {
-            LogInAgain();
+            // The village loads the event menus of the login's schedule.
+            Schedule(challengeRow, progressionRow);
+            VillageManager village = VillageManager.Instance;
+            GenericPopup[] before = PopupManager.Instance().GetComponentsInChildren<GenericPopup>();
             // The badges are laid out again each second.
             Button[] badges = null;
             Assert.True(World.Until(() => (badges = village.m_TrackingBadgeList.GetComponentsInChildren<Button>()).Length == 2, 60));
@@ -71,16 +71,22 @@ public class EventTests
             Assert.Equal(new[] { "Ico_Item_401", "Ico_Item_2" }, progression.GetComponentsInChildren<SpriteSwapper>().Where(s => s.name == "Icon").Select(s => s.GetComponent<Image>().sprite.name));
             village.CloseMenu(VillageManager.MenuType.Menu_EventProgression);
             Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_EventProgression)));
-        }
-        finally
-        {
             // The mail screen's first opening tells its tutorial story in a popup.
             foreach (GenericPopup story in PopupManager.Instance().GetComponentsInChildren<GenericPopup>().Except(before))
                 story.m_RightButton.onClick.Invoke();
-            News(new JArray());
-            rec.schedule = new JObject();
-            LogInAgain();
         }
+        finally
+        {
+            News(new JArray());
+            Schedule();
+        }
+    }
+
+    /// <summary>The server's schedule holds these rows; the game is launched again, so that its login brings them and the village loads what they need.</summary>
+    static void Schedule(params JObject[] rows)
+    {
+        GameServer.Server.Record.schedule = new JObject(rows.Select(r => new JProperty((string)r["id"], r)));
+        World.Relaunch();
     }
 
     static void News(JArray news)
@@ -179,6 +185,99 @@ public class EventTests
             user.items = items;
             if (!pastIntro)
                 user.keys.Remove(IntroTutorialManager.KEY_TUTORIAL_END_1);
+        }
+    }
+
+    /// <summary>A store event's village badge opens the shop on the event's tab, where its item carries the event's bonus and timer.</summary>
+    [Fact]
+    public void StoreEventsBadgeOpensTheShopOnItsTabWithItsItemMarked()
+    {
+        Village();
+        JObject row = Row("se", "StoreEvent", "se_keys", -1, 1);
+        row["hudIcon"] = "Icon_KeySale";
+        try
+        {
+            Schedule(row);
+            VillageManager village = VillageManager.Instance;
+            Button badge = null;
+            Assert.True(World.Until(() => (badge = village.m_TrackingBadgeList.GetComponentsInChildren<Button>().SingleOrDefault()) != null, 60));
+            badge.onClick.Invoke();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_Shop)));
+            listItem_Shop[] rows = village.GetMenu<menu_Shop>().GetComponentsInChildren<listItem_Shop>();
+            Assert.All(rows, r => Assert.Equal((int)menu_Shop.StoreCategory.keys, r.m_StoreObj.tabID));
+            Assert.Equal(new[] { "+20% bonus" }, rows.Select(r => r.GetComponentsInChildren<Text>().Single(t => t.name == "txtBonusBanner").text).Where(t => !string.IsNullOrEmpty(t)));
+            Assert.Equal(1, rows.Single(r => r.GetComponentsInChildren<Text>().Any(t => t.text == "+20% bonus")).m_StoreObj.ID);
+            village.CloseMenu(VillageManager.MenuType.Menu_Shop);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_Shop)));
+        }
+        finally { Schedule(); }
+    }
+
+    /// <summary>While a hero's event runs, the hero grid shows the hero as there for a limited time.</summary>
+    [Fact]
+    public void CharacterEventsHeroShowsLimitedTimeInTheHeroGrid()
+    {
+        Village();
+        try
+        {
+            Schedule(Row("ch", "CharacterEvent", "hero_rogue", -1, 1));
+            VillageManager village = VillageManager.Instance;
+            village.ButtonHeroCollection();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_HeroGrid)));
+            Assert.Single(village.GetMenu<menu_HeroGrid>().GetComponentsInChildren<listItem_Character>(), r => r.m_NotificationText.text == LocUtil.Localize("TXT_SCRIPTS_ListItemCharacter_LimitedTime"));
+            village.CloseMenu(VillageManager.MenuType.Menu_HeroGrid);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_HeroGrid)));
+        }
+        finally { Schedule(); }
+    }
+
+    /// <summary>The team select shows the running exp event's bonus on its fight button and on a picked hero, and the dice event's dice with their multipliers.</summary>
+    [Fact]
+    public void TeamSelectShowsTheExpPeriodsBannerAndTheDiceBonuses()
+    {
+        MapTests.Heroes();
+        try
+        {
+            Schedule(Row("xp", "ExpEvent", "xp_double", -1, 1), Row("dice", "DiceEvent", "dice_1", -1, 1));
+            menu_Map map = MapTests.OpenMap();
+            map.ButtonOpenHeroPicker();
+            subMenu_HeroPicker picker = map.heroPicker;
+            for (int slot = 0; slot < picker.GetSelectedUnits().Length; slot++)
+                picker.ButtonClearSlot(slot);
+            picker.GetComponentsInChildren<MapHeroPanel>().First(p => !p.IsItem() && p.GetUnitID() > 0).m_InfoButton.onClick.Invoke();
+            Assert.Equal("+100 XP", picker.m_FightButtonEventText.text);
+            Assert.Equal("+100 XP", VillageManager.Instance.m_MapHeroWindows.m_Windows[0].m_EventText.text);
+            Assert.Equal(new[] { "x3 XP", "x10 XP" }, picker.GetComponentsInChildren<MapHeroPanel>().Where(p => p.GetItemID() > 0).Select(p => p.m_ItemMultiplierText.text));
+            picker.ButtonBack();
+            map.CloseMenu();
+            Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Map)));
+        }
+        finally
+        {
+            Schedule();
+            MapTests.Restore();
+        }
+    }
+
+    /// <summary>A battle won while an invasion runs leaves the note that the server's progress names among the rewards; tapping it reads it out.</summary>
+    [Fact]
+    public void InvasionsNoteShowsAfterAWonBattle()
+    {
+        MapTests.Heroes();
+        try
+        {
+            Schedule(Row("inv", "InvasionEvent", "inv_crabs", -1, 1));
+            BattleTests.RunStoryBattle(JObject.Parse("{'eventProgress':{'invasionEventProgress':[{'event_id':'inv_crabs','same_zone':true}]}}"));
+            RewardSequencePVE results = BattleUIManager.Instance().rewardSequencePVE;
+            Assert.True(World.Until(() => results.gameObject.activeSelf));
+            Assert.Single(results.GetComponentsInChildren<listItem_NoteItem>(true)).Click();
+            Assert.Contains(LocUtil.Localize("TXT_Note_CrabsClose_Title"), UnityEngine.Object.FindObjectOfType<NotePanel>().GetComponentsInChildren<Text>().Select(t => t.text));
+            BattleTests.BackToVillage();
+        }
+        finally
+        {
+            Schedule();
+            MapTests.Restore();
         }
     }
 }
