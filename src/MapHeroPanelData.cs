@@ -114,9 +114,9 @@ public class MapHeroPanelData : ScrollBox2DataSource
 
     public bool IsValidRandomSelection()
     {
-        // Eligible rows are unselected heroes already at max level; a null Character also passes
-        // this check, but IsItem already rejects it.
-        return !Selected && !IsItem() && (Character == null || !(Character.level < Character.maxLevel));
+        // Eligible rows are unselected heroes below max level, which can take a die's extra XP; a
+        // null Character also passes this check, but IsItem already rejects it.
+        return !Selected && !IsItem() && (Character == null || Character.level < Character.maxLevel);
     }
 
     public void ConsumeItem()

@@ -1070,7 +1070,7 @@ public class subMenu_HeroPicker : SubMenu
             battleChar.character.classID = classId;
             battleChar.isHeroTeam = true;
 
-            BattleChar realChar = battleChar.GetComponentInChildren<BattleChar>();
+            BattleChar realChar = battleChar.GetComponentInChildren<BattleChar>(true);
             // Height is at least 5.5, so short models are lowered by no less than that amount
             // under the anchor.
             float totalHeight = Mathf.Max(5.5f, realChar.fixedLowerHeight + realChar.fixedUpperHeight);

@@ -86,6 +86,17 @@ namespace GameServer
 						answer["pets"] = new JArray(player.pets.Values);
 					}
 					break;
+				case "event.diceRollHero":
+					// The die rolls the first of the player's heroes that the team doesn't hold, and is spent.
+					foreach (int unitID in player.units.Keys)
+						if (!request["selectedUnitIDs"].ToObject<List<int>>().Contains(unitID))
+						{
+							answer["unitID"] = unitID;
+							break;
+						}
+					if (player.items.ContainsKey((int)request["usedItemID"]))
+						player.items[(int)request["usedItemID"]]--;
+					break;
 				case "user.changeAvatar":
 					player.avatarClassID = (int)request["classID"];
 					break;
