@@ -81,6 +81,18 @@ public static partial class Scenes
             subMenu_SummonResult result = Ui<subMenu_SummonResult>("SummonResult", t);
             Set(result, "m_NewBanner", Ui<Spine.Unity.SkeletonAnimation>("NewBanner", result.transform).gameObject);
             result.m_NewHeroTextAnimationParent = Ui<Spine.Unity.SkeletonAnimation>("NewHeroText", result.transform).gameObject;
+            // Its three skill boxes, each with the skill's effect tooltips that a tap on the box shows.
+            SummonerSkillBox[] boxes = new SummonerSkillBox[3];
+            ContextualTooltip[] tooltips = new ContextualTooltip[boxes.Length];
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                boxes[i] = Ui<SummonerSkillBox>("SkillBox" + i, result.transform);
+                Set(boxes[i], "m_SkillImage", Ui<Image>("SkillImage", boxes[i].transform).gameObject.AddComponent<SpriteSwapper>());
+                tooltips[i] = boxes[i].gameObject.AddComponent<ContextualTooltip>();
+                SkillTooltips(boxes[i].gameObject, tooltips[i]);
+            }
+            Set(result, "m_SkillBoxes", boxes);
+            Set(result, "m_ContextualTooltips", tooltips);
             Set(menu, "m_ResultMenu", result);
             // The out-of-keys panel and its buy button; the summoner hands it itself when it opens.
             submenu_SummonOutOfKeys outOfKeys = Ui<submenu_SummonOutOfKeys>("OutOfKeys", t);

@@ -154,7 +154,7 @@ public static partial class Scenes
         Engine.RegisterScene("VillageMenus_Tutorial", villageMenus);
         // A battle's models and maps: a fighter's root holds BattleChar and DeathEffects2; a map's
         // RailManager has a player rail of one segment per wave, waypoints 15 units apart along +z.
-        foreach (string model in new[] { "Char_Knight", "Char_Druid", "Char_Mage", "Char_Rogue", "Char_Blob", "Char_Crab", "Char_SandGolem" })
+        foreach (string model in new[] { "Char_Knight", "Char_Druid", "Char_Mage", "Char_Rogue", "Char_Blob", "Char_Crab", "Char_SandGolem", "Char_Defeat", "Char_Avatar" })
             Engine.RegisterPrefab(model, g => { g.AddComponent<BattleChar>().characterCollider = g.AddComponent<CapsuleCollider>(); g.AddComponent<DeathEffects2>(); });
         foreach (string map in new[] { "Env_Beach", "Env_Dunes", "Env_Arena" })
             Engine.RegisterPrefab(map, g =>
@@ -175,13 +175,15 @@ public static partial class Scenes
                 rail.SetBossSegment(segments[segments.Length - 1]);
                 g.AddComponent<RailManager>().m_PlayerRail = rail;
             });
-        // A skill row of the battle's bottom panel: its description carries the skill's effect tooltips.
+        // A skill row of the battle's bottom panel: its description carries the skill's effect tooltips, which a tap on the row shows.
         Engine.RegisterPrefab("TeamPanelSkill", g =>
         {
             UnityEngine.UI.Text description = Ui<UnityEngine.UI.Text>("Description", g.transform);
-            description.gameObject.AddComponent<ContextualTooltip>();
+            SkillTooltips(g, description.gameObject.AddComponent<ContextualTooltip>());
             g.AddComponent<TeamPanelSkill>().description = description;
         });
+        // One effect's tooltip, as ContextualTooltip stacks them.
+        Engine.RegisterPrefab("MultiTip", g => g.AddComponent<MultiTip>().m_RectTransform = (RectTransform)g.transform);
         // A fighter's ring: its billboard follows the fighter and faces the main camera, both found at run time.
         Engine.RegisterPrefab("CharIndicator", g =>
         {
@@ -213,6 +215,8 @@ public static partial class Scenes
             ui.bottomPanel = New<TeamPanel>("BottomPanel", ui.transform);
             ui.bottomPanel.m_StatusBar = StatusBar(ui.bottomPanel.transform);
             ui.bottomPanel.skillPrefab = Prefab("TeamPanelSkill");
+            // The skill rows' tooltips stack in the panel's skill info popup.
+            ui.bottomPanel.skillInfoPopup = Part("SkillInfoPopup", ui.bottomPanel.transform).gameObject;
             ui.battleOptionsMenu = New<menu_BattleOptions>("menu_BattleOptions");
             ui.battleOptionsMenu.m_BattleUIManager = ui;
             ui.rewardSequencePVE = New<RewardSequencePVE>("RewardSequencePVE", ui.transform);
@@ -255,6 +259,15 @@ public static partial class Scenes
             panel.m_SkillIcons[i] = Ui<UnityEngine.UI.Image>("Icon", panel.m_SkillButtons[i].transform).gameObject.AddComponent<SpriteSwapper>();
             panel.m_CooldownTexts[i] = Ui<UnityEngine.UI.Text>("Cooldown", panel.m_SkillButtons[i].transform);
         }
+    }
+
+    /// <summary>A skill's effect tooltips: made of the tooltip prefab, shown by a tap on the skill.</summary>
+    static void SkillTooltips(GameObject skill, ContextualTooltip tooltips)
+    {
+        tooltips.m_TooltipToInstantiate = Prefab("MultiTip");
+        SkillTooltipTap tap = skill.AddComponent<SkillTooltipTap>();
+        tap.m_Button = skill.AddComponent<UnityEngine.UI.Button>();
+        tap.m_Tooltips = tooltips;
     }
 
     /// <summary>The tooltips and popups that a screen finds through their Get().</summary>
@@ -397,5 +410,20 @@ public static partial class Scenes
         if (parent != null)
             g.transform.SetParent(parent, false);
         return g.AddComponent<T>();
+    }
+}
+
+/// <summary>
+/// A skill's tap as its prefab sets it: the skill's button shows its effect tooltips (on each copy
+/// too, as a prefab's persistent call).
+/// </summary>
+public class SkillTooltipTap : MonoBehaviour
+{
+    public UnityEngine.UI.Button m_Button;
+    public ContextualTooltip m_Tooltips;
+
+    void Awake()
+    {
+        m_Button.onClick.AddListener(m_Tooltips.DisplayTooltipsSimultaneously);
     }
 }

@@ -105,6 +105,35 @@ public class GuildTests
         }
     }
 
+    /// <summary>The guild menu names its guardian's passive bonus at the guardian's level, and the guild's heroes fight a battle from the map with it.</summary>
+    [Fact]
+    public void GuildsHeroesFightWithTheirGuardiansPassiveBonus()
+    {
+        InAGuild();
+        Server.Record.guild["currentTitanLvl"] = 1;
+        try
+        {
+            VillageManager.Instance.ButtonGuilds();
+            menu_Guild guild = VillageManager.Instance.GetMenu<menu_Guild>();
+            Assert.True(World.Until(() => BlitzHelper.currentUser.guild.guildInfo.currentTitanLvl == 1 && guild.titanBonusText.text != ""));
+            Assert.Equal(GSSkill.BySkillID("skill_guardian_ward_1")[0].localizedDescription, guild.titanBonusText.text);
+            VillageManager.Instance.CloseAllMenus();
+            MapTests.Fight(MapTests.OpenMap());
+            BattleTests.AutoBattle(false);
+            foreach (BattleCharacter hero in BattleManager.Instance().GetHeroTeam())
+            {
+                Assert.Equal("skill_guardian_ward_1", hero.titanPassiveBonusSkill.id);
+                Assert.Contains(hero.character.GetAllEffects(true), e => e.sourceSkill == hero.titanPassiveBonusSkill);
+            }
+            BattleTests.Flee();
+        }
+        finally
+        {
+            Server.Record.guild = null;
+            MapTests.Restore();
+        }
+    }
+
     /// <summary>The guild's gifts from the server are listed from the guild menu; claiming one shows its reward and drops it.</summary>
     [Fact]
     public void GiftIsListedAndClaimingItShowsItsReward()

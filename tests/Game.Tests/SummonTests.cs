@@ -116,6 +116,42 @@ public class SummonTests
         }
     }
 
+    /// <summary>With no key, a card of the shop's card table opens the resupply, whose buy crafts the missing key with crowns; the card is then bought with it.</summary>
+    [Fact]
+    public void AMissingKeyIsBoughtFromTheCardTablesResupplyAndDrawsTheCard()
+    {
+        World.Village();
+        VillageManager village = VillageManager.Instance;
+        village.CloseAllMenus();
+        BlitzHelper.currentUser.items.Remove(301);
+        CurrencyManager.updateCurrency(new Dictionary<int, long> { { 1, 10 }, { 2, 0 } }, "test");
+        try
+        {
+            menu_Shop shop = village.OpenMenu<menu_Shop>(VillageManager.MenuType.Menu_Shop, m => m.Setup(menu_Shop.StoreCategory.keys, false, true));
+            shop.GetComponentsInChildren<listItem_Shop>().Single(r => r.m_StoreObj != null && r.m_StoreObj.ID == 5).Button_buy();
+            listItem_Card card = village.GetMenu<Menu_TieredGacha>().GetComponentsInChildren<listItem_Card>().First();
+            card.ClickPurchase();
+            Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_Resupply));
+            Menu_Resupply resupply = village.GetMenu<Menu_Resupply>();
+            Assert.Equal("10", resupply.m_TxtCost.text);
+            Reply.Decide("village.craft", new { itemsAdded = new[] { new { itemID = 301, quantity = 1 } }, cur = new Dictionary<int, long> { { 1, 0 }, { 2, 0 } } });
+            Reply.Decide("event.openTieredGacha", new { positions = new[] { card.transform.GetSiblingIndex() }, num_completed = 0, removedItems = new[] { new { itemID = 301, quantity = 1 } } });
+            resupply.Button_BuyItem();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence)));
+            Assert.False(village.IsMenuOpen(VillageManager.MenuType.Menu_Resupply));
+            Assert.Equal(0, CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns));
+            Assert.False(GameServer.Server.Record.pending.ContainsKey("event.openTieredGacha"));
+        }
+        finally
+        {
+            village.CloseAllMenus();
+            BlitzHelper.currentUser.items.Remove(301);
+            BlitzHelper.currentUser.m_TieredGachaProgress.Remove("card_table");
+            GameServer.Server.Record.pending.Remove("village.craft");
+            GameServer.Server.Record.pending.Remove("event.openTieredGacha");
+        }
+    }
+
     [Theory]
     [InlineData("hero_knight", "key_bronze")]
     [InlineData("hero_mage", "")]
