@@ -23,8 +23,10 @@ public static partial class Scenes
             {
                 listItem_Shop row = g.AddComponent<listItem_Shop>();
                 Set(row, "txtCost", Ui<Text>("TxtCost", Part("Cost", g.transform)));
-                // A store event's bonus and timer banners take the event's colours.
-                Set(row, "bonusBanner", Ui<Image>("BonusBanner", g.transform).gameObject);
+                // A store event's bonus and timer banners take the event's colours; the bonus banner starts hidden, shown only for an event item.
+                GameObject bonus = Ui<Image>("BonusBanner", g.transform).gameObject;
+                bonus.SetActive(false);
+                Set(row, "bonusBanner", bonus);
                 Set(row, "timeBanner", Ui<Image>("TimeBanner", g.transform).gameObject);
             });
         // A row of the pets tab (its new-pet alert below it), and a hero row of a player's profile (the row is its button).

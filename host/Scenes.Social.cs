@@ -80,6 +80,9 @@ public static partial class Scenes
         ((RectTransform)standings.transform).sizeDelta = new Vector2(800f, 1000f);
         Set(pvp.subMenuTournamentEnd, "m_ScrollBox", standings);
         pvp.subMenuTournamentEnd.gameObject.SetActive(false);
+        // Each chest's despawn animation calls its menu's reward screen when it ends, as the prefab's animation event does.
+        guild.gauntletChestDespawnAnimation = ChestDespawn(guild);
+        pvp.gauntletChestDespawnAnimation = ChestDespawn(pvp);
 
         menu_Shop shop = menus.GetComponentInChildren<menu_Shop>(true);
         Shop_HeroDealItem[] deals = new Shop_HeroDealItem[3];
@@ -108,6 +111,17 @@ public static partial class Scenes
         // The PvP team select, in the versus menu (the tournament menu's is in its prefab).
         menu_PvpVersusMenu versus = menus.GetComponentInChildren<menu_PvpVersusMenu>(true);
         versus.m_TeamSelect = TeamSelect(versus.transform);
+    }
+
+    /// <summary>A chest's despawn: one animation (a second long) whose end event calls the menu back.</summary>
+    static UIAnimationSequence ChestDespawn(GameMenu menu)
+    {
+        UIAnimationSequence sequence = Ui<UIAnimationSequence>("GauntletChestDespawnAnimation", menu.transform);
+        ChestDespawnEvent end = Ui<ChestDespawnEvent>("ChestDespawn", sequence.transform);
+        end.m_Animation = end.gameObject.AddComponent<UI.UIBaseAnimationHandler>();
+        end.m_Menu = menu;
+        Set(sequence, "m_Animations", new System.Collections.Generic.List<UI.UIBaseAnimationHandler> { end.m_Animation });
+        return sequence;
     }
 
     /// <summary>
@@ -167,5 +181,20 @@ public class AccountNameFieldEvents : MonoBehaviour
     {
         m_Menu.txtInputName.onValueChanged.AddListener(text => m_Menu.InputChanged());
         m_Menu.txtInputName.onEndEdit.AddListener(text => m_Menu.InputDone());
+    }
+}
+
+/// <summary>
+/// A chest's despawn animation event as its prefab sets it: when the animation ends, it calls the
+/// menu's InitializeRewardsSequenceEvent (on each copy too, as a prefab's animation event).
+/// </summary>
+public class ChestDespawnEvent : MonoBehaviour
+{
+    public UI.UIBaseAnimationHandler m_Animation;
+    public GameMenu m_Menu;
+
+    void Awake()
+    {
+        m_Animation.AddAnimationEvent(-1f, () => m_Menu.SendMessage("InitializeRewardsSequenceEvent"));
     }
 }

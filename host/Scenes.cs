@@ -227,6 +227,9 @@ public static partial class Scenes
             ui.bottomPanel.skillPrefab = Prefab("TeamPanelSkill");
             // The skill rows' tooltips stack in the panel's skill info popup.
             ui.bottomPanel.skillInfoPopup = Part("SkillInfoPopup", ui.bottomPanel.transform).gameObject;
+            // The popup's close catcher is shown only while the popup is open.
+            ui.bottomPanel.closeSkillInfoPopup = Part("CloseSkillInfoPopup", ui.bottomPanel.transform).gameObject;
+            ui.bottomPanel.closeSkillInfoPopup.SetActive(false);
             ui.battleOptionsMenu = New<menu_BattleOptions>("menu_BattleOptions");
             ui.battleOptionsMenu.m_BattleUIManager = ui;
             ui.rewardSequencePVE = New<RewardSequencePVE>("RewardSequencePVE", ui.transform);

@@ -120,10 +120,10 @@ public class BattleInitData
     public static int GetBattleID() { return battleID; }
     public static int GetLastBattleID() { return lastBattleID; }
     /// <summary>
-    /// Leaves difficulty, area, zone, battle type, trophies, ranks, guild info and eventStories
+    /// Leaves difficulty, area, zone, battle type, trophies, ranks and eventStories
     /// untouched, so those carry over between battles.
     /// </summary>
-    public static void Reset() { lastBattleID = 0; battleID = 0; pvpID = 0; pvpFaked = false; raidID = 0; map = null; heroes = null; enemies = null; lastBattleWon = false; pvpOpponentData = null; isBattleTest = false; fullAIOverride = false; battleOverKey = null; battleCanceled = false; friendshipCombosDone = 0; potentialOpponentsData = null; pvpOppenentRank = -1; gameMode = GameMode.None; stealTokenCounts = null; opponentGuildTitanInfo = null; waveHasEventBanner = new List<bool>(){ false, false, false }; eventID = null; returnToVillageHome = false; }
+    public static void Reset() { lastBattleID = 0; battleID = 0; pvpID = 0; pvpFaked = false; raidID = 0; map = null; heroes = null; enemies = null; lastBattleWon = false; pvpOpponentData = null; isBattleTest = false; fullAIOverride = false; battleOverKey = null; battleCanceled = false; friendshipCombosDone = 0; potentialOpponentsData = null; pvpOppenentRank = -1; gameMode = GameMode.None; stealTokenCounts = null; opponentGuildTitanInfo = null; playerGuildTitanInfo = null; waveHasEventBanner = new List<bool>(){ false, false, false }; eventID = null; returnToVillageHome = false; }
 
     public static List<bool> waveHasEventBanner = new List<bool>() { false, false, false };
 

@@ -189,8 +189,7 @@ public class Menu_Resupply : GameMenu
 
     public void UpdateQuantity()
     {
-        // Colours the cost from m_CurrentCost, not from the purchase key and total set in Setup.
-        m_TxtCost.color = BlitzHelper.currentUser.UserHasResources(m_CurrentCost.Key, m_CurrentCost.Value) ? Color.white : ColorConstants.outOfResources;
+        m_TxtCost.color = BlitzHelper.currentUser.UserHasResources(m_PurchaseKey, m_TotalCost) ? Color.white : ColorConstants.outOfResources;
 
         if (!BlitzHelper.currentUser.items.ContainsKey(m_SelectedItem.ID))
         {

@@ -1398,7 +1398,7 @@ public class subMenu_HeroPicker : SubMenu
             MapHeroPanelData goldData = new MapHeroPanelData(0, GOLD_DICE_ID, m_DiceStringIDs[GOLD_DICE_ID], m_GoldDice, this, ButtonUnitSelected, UnitDragStartEvent);
             goldData.SetupType = MapHeroPanelData.SetupFunction.Item;
             m_HeroPanelData.Insert(0, goldData);
-            m_ScrollBox.InsertRange(0, new MapHeroPanelData[] { whiteData, goldData }, m_UnitPanelPrefab.gameObject);
+            m_ScrollBox.InsertRange(0, new MapHeroPanelData[] { goldData, whiteData }, m_UnitPanelPrefab.gameObject);
         }
 
         if (DiceEvent.currentEvent != null && validHeroCount <= 0)

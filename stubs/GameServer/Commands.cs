@@ -125,7 +125,7 @@ namespace GameServer
 				case "guild.create":
 					player.guild = new JObject { { "guildID", 1000 + player.userID }, { "name", request["name"] }, { "guildType", request["guildType"] }, { "description", request["description"] },
 						{ "language", request["language"] }, { "flag", request["flag"] }, { "flagColour", request["flagColour"] }, { "minPlayerLevel", request["minPlayerLevel"] },
-						{ "guildTitanID", request["titanID"] }, { "level", 1 }, { "numMembers", 1 } };
+						{ "guildTitanID", request["titanID"] }, { "currentTitanLvl", 1 }, { "level", 1 }, { "numMembers", 1 } };
 					player.guildMembers = new JArray(new JObject { { "userID", player.userID }, { "username", player.username }, { "rank", (int)GuildRank.GuildLeader }, { "joinedTimestamp", now } });
 					player.guildChat.Clear();
 					answer["guildID"] = player.guild["guildID"];

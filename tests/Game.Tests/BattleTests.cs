@@ -54,6 +54,12 @@ public class BattleTests
 		Assert.True(panel.gameObject.activeSelf);
 		Assert.Equal(hero.activeSkills.Count, panel.m_SkillButtons.Count(b => b.gameObject.activeSelf));
 		Assert.False(target.isHeroTeam);
+		// The bottom panel's more info opens the skill info popup on the first tap; the next closes it.
+		TeamPanel info = BattleUIManager.Instance().bottomPanel;
+		info.ButtonShowMoreInfo();
+		Assert.True(World.Until(() => info.skillInfoPopup.activeSelf && info.closeSkillInfoPopup.activeSelf));
+		info.ButtonShowMoreInfo();
+		Assert.False(info.closeSkillInfoPopup.activeSelf);
 
 		panel.m_SkillButtons[0].onClick.Invoke(); // the first skill is selected: a tap on it uses it
 		Assert.True(World.Until(() => battle.characterTurnManager.activeCharacter != hero, 600));

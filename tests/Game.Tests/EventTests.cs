@@ -188,7 +188,7 @@ public class EventTests
         }
     }
 
-    /// <summary>A store event's village badge opens the shop on the event's tab, where its item carries the event's bonus and timer.</summary>
+    /// <summary>A store event's village badge opens the shop on the event's tab, where its item alone carries the event's bonus and timer banners.</summary>
     [Fact]
     public void StoreEventsBadgeOpensTheShopOnItsTabWithItsItemMarked()
     {
@@ -205,8 +205,11 @@ public class EventTests
             Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_Shop)));
             listItem_Shop[] rows = village.GetMenu<menu_Shop>().GetComponentsInChildren<listItem_Shop>();
             Assert.All(rows, r => Assert.Equal((int)menu_Shop.StoreCategory.keys, r.m_StoreObj.tabID));
-            Assert.Equal(new[] { "+20% bonus" }, rows.Select(r => r.GetComponentsInChildren<Text>().Single(t => t.name == "txtBonusBanner").text).Where(t => !string.IsNullOrEmpty(t)));
-            Assert.Equal(1, rows.Single(r => r.GetComponentsInChildren<Text>().Any(t => t.text == "+20% bonus")).m_StoreObj.ID);
+            // Only the event's item shows the bonus banner; both its banners take the event's colours.
+            listItem_Shop marked = rows.Single(r => r.transform.Find("BonusBanner").gameObject.activeSelf);
+            Assert.Equal(1, marked.m_StoreObj.ID);
+            Assert.Equal("+20% bonus", marked.GetComponentsInChildren<Text>().Single(t => t.name == "txtBonusBanner").text);
+            Assert.Equal(new[] { ColorConstants.FromHex("#FFC83C"), ColorConstants.FromHex("#D04040") }, new[] { "BonusBanner", "TimeBanner" }.Select(b => marked.transform.Find(b).GetComponent<Image>().color));
             village.CloseMenu(VillageManager.MenuType.Menu_Shop);
             Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_Shop)));
         }
@@ -231,11 +234,16 @@ public class EventTests
         finally { Schedule(); }
     }
 
-    /// <summary>The team select shows the running exp event's bonus on its fight button and on a picked hero, and the dice event's dice with their multipliers.</summary>
+    /// <summary>
+    /// The team select shows the running exp event's bonus on its fight button and on a picked hero, and the dice event's dice
+    /// with their multipliers; a tap on the white die rolls a hero into the next slot and spends that die alone.
+    /// </summary>
     [Fact]
-    public void TeamSelectShowsTheExpPeriodsBannerAndTheDiceBonuses()
+    public void TeamSelectShowsTheExpPeriodsBannerAndTheDiceBonusesAndRollsADie()
     {
         MapTests.Heroes();
+        GameServer.Server.Record.items[subMenu_HeroPicker.WHITE_DICE_ID] = 2;
+        GameServer.Server.Record.items[subMenu_HeroPicker.GOLD_DICE_ID] = 1;
         try
         {
             Schedule(Row("xp", "ExpEvent", "xp_double", -1, 1), Row("dice", "DiceEvent", "dice_1", -1, 1));
@@ -247,13 +255,19 @@ public class EventTests
             picker.GetComponentsInChildren<MapHeroPanel>().First(p => !p.IsItem() && p.GetUnitID() > 0).m_InfoButton.onClick.Invoke();
             Assert.Equal("+100 XP", picker.m_FightButtonEventText.text);
             Assert.Equal("+100 XP", VillageManager.Instance.m_MapHeroWindows.m_Windows[0].m_EventText.text);
-            Assert.Equal(new[] { "x3 XP", "x10 XP" }, picker.GetComponentsInChildren<MapHeroPanel>().Where(p => p.GetItemID() > 0).Select(p => p.m_ItemMultiplierText.text));
+            MapHeroPanel[] dice = picker.GetComponentsInChildren<MapHeroPanel>().Where(p => p.GetItemID() > 0).OrderBy(p => p.GetItemID()).ToArray();
+            Assert.Equal(new[] { "x3 XP", "x10 XP" }, dice.Select(p => p.m_ItemMultiplierText.text));
+            dice[0].m_InfoButton.onClick.Invoke();
+            Assert.True(World.Until(() => picker.GetSelectedUnits().Count(u => u > 0) == 2));
+            Assert.Equal(new[] { "x1", "x1" }, dice.Select(p => p.m_ItemCountText.text));
             picker.ButtonBack();
             map.CloseMenu();
             Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Map)));
         }
         finally
         {
+            GameServer.Server.Record.items.Remove(subMenu_HeroPicker.WHITE_DICE_ID);
+            GameServer.Server.Record.items.Remove(subMenu_HeroPicker.GOLD_DICE_ID);
             Schedule();
             MapTests.Restore();
         }

@@ -12,7 +12,7 @@ public class GuildTests
     {
         World.Village();
         PlayerRecord p = Server.Record;
-        p.guild = new JObject { { "guildID", 77 }, { "name", "Night Owls" }, { "guildType", (int)GuildType.Open }, { "guildTitanID", 295 }, { "level", 1 }, { "numMembers", 2 } };
+        p.guild = new JObject { { "guildID", 77 }, { "name", "Night Owls" }, { "guildType", (int)GuildType.Open }, { "guildTitanID", 295 }, { "currentTitanLvl", 1 }, { "level", 1 }, { "numMembers", 2 } };
         p.guildMembers = new JArray(new JObject { { "userID", p.userID }, { "username", p.username }, { "rank", (int)GuildRank.GuildLeader } },
             new JObject { { "userID", 500 }, { "username", "Ally" }, { "rank", (int)GuildRank.Scholar } });
         p.guildChat.Clear();
@@ -105,32 +105,67 @@ public class GuildTests
         }
     }
 
-    /// <summary>The guild menu names its guardian's passive bonus at the guardian's level, and the guild's heroes fight a battle from the map with it.</summary>
+    /// <summary>
+    /// The guild menu opens at the guardian's top level and names its passive bonus; the guild's heroes
+    /// fight a battle from the map with it (defense raised by the level's 20%), and without a guild the next battle has none.
+    /// </summary>
     [Fact]
-    public void GuildsHeroesFightWithTheirGuardiansPassiveBonus()
+    public void GuildsHeroesFightWithTheirGuardiansPassiveBonusUntilTheyLeave()
     {
         InAGuild();
-        Server.Record.guild["currentTitanLvl"] = 1;
+        Server.Record.guild["currentTitanLvl"] = 3;
+        Server.Record.guild["currentTitanExp"] = 2150;
         try
         {
             VillageManager.Instance.ButtonGuilds();
             menu_Guild guild = VillageManager.Instance.GetMenu<menu_Guild>();
-            Assert.True(World.Until(() => BlitzHelper.currentUser.guild.guildInfo.currentTitanLvl == 1 && guild.titanBonusText.text != ""));
-            Assert.Equal(GSSkill.BySkillID("skill_guardian_ward_1")[0].localizedDescription, guild.titanBonusText.text);
+            Assert.True(World.Until(() => BlitzHelper.currentUser.guild.guildInfo.currentTitanLvl == 3 && guild.titanBonusText.text != ""));
+            Assert.Equal(GSSkill.BySkillID("skill_guardian_ward_3")[0].localizedDescription, guild.titanBonusText.text);
+            // The donation bar counts inside the top level's chest of 300 points, from 2100.
+            Assert.Equal("50/300", guild.progressText.text);
             VillageManager.Instance.CloseAllMenus();
             MapTests.Fight(MapTests.OpenMap());
             BattleTests.AutoBattle(false);
             foreach (BattleCharacter hero in BattleManager.Instance().GetHeroTeam())
             {
-                Assert.Equal("skill_guardian_ward_1", hero.titanPassiveBonusSkill.id);
-                Assert.Contains(hero.character.GetAllEffects(true), e => e.sourceSkill == hero.titanPassiveBonusSkill);
+                Assert.Equal("skill_guardian_ward_3", hero.titanPassiveBonusSkill.id);
+                Assert.Equal(hero.character.GetStatValue(StatType.defenseUnbuffed) * 1.2f, hero.character.Defense, 3);
             }
+            BattleTests.Flee();
+            Leave();
+            MapTests.Fight(MapTests.OpenMap());
+            BattleTests.AutoBattle(false);
+            Assert.All(BattleManager.Instance().GetHeroTeam(), hero => Assert.Null(hero.titanPassiveBonusSkill));
             BattleTests.Flee();
         }
         finally
         {
             Server.Record.guild = null;
             MapTests.Restore();
+        }
+    }
+
+    /// <summary>A chest from the server waits in the guild menu; its button opens it, its despawn leads to the reward screen, and closing that uses the chest up.</summary>
+    [Fact]
+    public void ChestOpensItsRewardScreenAndClosingItUsesTheChestUp()
+    {
+        InAGuild();
+        Server.Record.pending["guild.getGuildInfo"] = new JObject { { "unopenedChests", new JArray(new JObject { { "titanID", 295 }, { "titanExp", 100 } }) } };
+        Server.Record.pending["guild.openChest"] = JObject.Parse("{'curAdded':[{'currencyType':2,'amount':400}]}");
+        try
+        {
+            VillageManager.Instance.ButtonGuilds();
+            menu_Guild guild = VillageManager.Instance.GetMenu<menu_Guild>();
+            Assert.True(World.Until(() => guild.gauntletChestButton.gameObject.activeSelf));
+            guild.TitanChestCollectButton();
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence), 300));
+            VillageManager.Instance.GetMenu<RewardSequenceScreen>().CloseMenu();
+            Assert.Null(GuildManager.Instance.NextChest);
+            Assert.True(World.Until(() => !guild.gauntletChestButton.gameObject.activeSelf && guild.donationArea.activeSelf));
+        }
+        finally
+        {
+            Leave();
         }
     }
 

@@ -230,6 +230,7 @@ public class PvpTests
         rec.brawl = JObject.Parse("{'tier':1,'week':3,'end':" + (Server.Now() + 3600) + ",'users':[{'userID':" + rec.userID + ",'username':'Me','rank':2,'trophies':0}]}");
         rec.units[9301] = JObject.FromObject(new Unit(9301, 3, 1, 0, 1, "", null));
         World.Relaunch();
+        rec.pending["pvp.matchOver"] = JObject.Parse("{'itemsAdded':[{'itemID':201,'quantity':3}]}");
         LocalUser user = BlitzHelper.currentUser;
         try
         {
@@ -251,6 +252,16 @@ public class PvpTests
             results.ButtonOkay();
             results.ButtonOkay();
             Assert.True(World.Until(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && Singleton<PostBattleClearManager>.Instance.IsDone(), 3000));
+            // The match's leftover rewards wait in the PvP menu's daily chest; its tap leads to the reward screen, which uses the chest up.
+            VillageManager.Instance.ButtonPvp();
+            menu_Pvp pvp = VillageManager.Instance.GetMenu<menu_Pvp>();
+            Assert.True(World.Until(() => pvp.gauntletChestButton.gameObject.activeSelf));
+            pvp.ButtonGauntletChest();
+            Assert.True(World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_RewardSequence), 300));
+            VillageManager.Instance.GetMenu<RewardSequenceScreen>().CloseMenu();
+            Assert.False(pvp.gauntletChestButton.gameObject.activeSelf);
+            Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString(menu_Pvp.UNCOLLECTED_REWARDS_JSON_KEY, null)));
+            Done();
         }
         finally
         {

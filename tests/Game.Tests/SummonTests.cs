@@ -124,7 +124,7 @@ public class SummonTests
         VillageManager village = VillageManager.Instance;
         village.CloseAllMenus();
         BlitzHelper.currentUser.items.Remove(301);
-        CurrencyManager.updateCurrency(new Dictionary<int, long> { { 1, 10 }, { 2, 0 } }, "test");
+        CurrencyManager.updateCurrency(new Dictionary<int, long> { { 1, 0 }, { 2, 0 } }, "test");
         try
         {
             menu_Shop shop = village.OpenMenu<menu_Shop>(VillageManager.MenuType.Menu_Shop, m => m.Setup(menu_Shop.StoreCategory.keys, false, true));
@@ -134,6 +134,10 @@ public class SummonTests
             Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_Resupply));
             Menu_Resupply resupply = village.GetMenu<Menu_Resupply>();
             Assert.Equal("10", resupply.m_TxtCost.text);
+            // The cost is red until the player has the crowns.
+            Assert.Equal(ColorConstants.outOfResources, resupply.m_TxtCost.color);
+            CurrencyManager.updateCurrency(new Dictionary<int, long> { { 1, 10 }, { 2, 0 } }, "test");
+            Assert.Equal(Color.white, resupply.m_TxtCost.color);
             Reply.Decide("village.craft", new { itemsAdded = new[] { new { itemID = 301, quantity = 1 } }, cur = new Dictionary<int, long> { { 1, 0 }, { 2, 0 } } });
             Reply.Decide("event.openTieredGacha", new { positions = new[] { card.transform.GetSiblingIndex() }, num_completed = 0, removedItems = new[] { new { itemID = 301, quantity = 1 } } });
             resupply.Button_BuyItem();
