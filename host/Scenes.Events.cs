@@ -11,7 +11,7 @@ public static partial class Scenes
         Engine.RegisterScene("ConnectionScene", () => New<LoginManager>("LoginManager"));
     }
 
-    /// <summary>The village's event badges: a template button showing the event's HUD icon and text.</summary>
+    /// <summary>The village's event badges: a template button showing the event's HUD icon and text; the top bar's event item readout.</summary>
     static void EventVillageContent(VillageManager village)
     {
         village.m_TrackingBadgeList = Ui<TrackingBadgeListController>("TrackingBadgeList", village.transform);
@@ -20,6 +20,12 @@ public static partial class Scenes
         badge.gameObject.AddComponent<SpriteSwapper>();
         Ui<Text>("Label", badge.transform);
         Set(village.m_TrackingBadgeList, "m_BadgeTemplate", badge);
+        // The top bar's readout of an event's item, beside the currencies: the item's icon and the player's count of it.
+        menu_VillageTop top = village.GetComponentInChildren<menu_VillageTop>(true);
+        Transform extra = Part("ExtraItems", top.transform);
+        Set(top, "extraItems", extra.gameObject);
+        Set(top, "m_ExtraItemIcon", Ui<SpriteSwapper>("Icon", extra));
+        Set(top, "m_TxtExtra", Ui<Text>("Count", extra));
     }
 
     /// <summary>The goals menu's tab buttons, each with its image; the news event page's go button; the event menus' rows; the tournament's team select.</summary>

@@ -117,7 +117,7 @@ public static partial class Scenes
         {
             VillageManager village = New<VillageManager>("VillageManager");
             village.m_villageMain = New<menu_VillageMain>("menu_VillageMain", village.transform);
-            New<menu_VillageTop>("menu_VillageTop", village.transform);
+            Set(village, "topBarMenu", New<menu_VillageTop>("menu_VillageTop", village.transform));
             // The village's UI sits under a canvas; the hero picker shows the team in four windows.
             village.gameObject.AddComponent<Canvas>();
             village.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();

@@ -97,6 +97,16 @@ namespace GameServer
 					if (player.items.ContainsKey((int)request["usedItemID"]))
 						player.items[(int)request["usedItemID"]]--;
 					break;
+				case "event.getLeaderboardRanking":
+					// The player is the only one the server scores: points on the board rank the player, and the player's guild, first.
+					int points;
+					if (player.eventPoints.TryGetValue((string)request["eventID"], out points) && points > 0)
+					{
+						answer["userRanking"] = new JObject { { "userID", player.userID }, { "username", player.username }, { "rank", 1 }, { "points", points } };
+						if (player.guild != null)
+							answer["guildRanking"] = new JObject { { "guildID", player.guild["guildID"] }, { "name", player.guild["name"] }, { "rank", 1 }, { "points", points } };
+					}
+					break;
 				case "user.changeAvatar":
 					player.avatarClassID = (int)request["classID"];
 					break;

@@ -44,6 +44,8 @@ namespace GameServer
 		public List<JObject> sideQuests = new List<JObject>();
 		/// <summary>The prizes pulled from the gacha boxes: per gacha list row's id, a GachaItem ({ quantity }).</summary>
 		public JObject gachaItems = new JObject();
+		/// <summary>The player's points on each leaderboard event (by the event's id); points put the player, and the player's guild, on that board.</summary>
+		public Dictionary<string, int> eventPoints = new Dictionary<string, int>();
 		/// <summary>What the server decided for the next run of a command (by cmd), e.g. the units a summon gives: merged into that answer (user.login's too), then dropped; a refusal (success false) is the whole answer and changes nothing.</summary>
 		public Dictionary<string, JObject> pending = new Dictionary<string, JObject>();
 	}

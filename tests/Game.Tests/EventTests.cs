@@ -280,4 +280,56 @@ public class EventTests
             MapTests.Restore();
         }
     }
+
+    /// <summary>A readout event shows its item's icon and the player's count of it beside the currencies, in the village's top bar and in the shop.</summary>
+    [Fact]
+    public void ReadoutEventShowsItsItemsCountInTheTopBarAndTheShop()
+    {
+        Village();
+        Dictionary<int, int> items = new Dictionary<int, int>(GameServer.Server.Record.items);
+        GameServer.Server.Record.items[401] = 7;
+        try
+        {
+            Schedule(Row("ro", "ReadoutEvent", "ro_crystals", -1, 1));
+            VillageManager village = VillageManager.Instance;
+            Transform extra = village.GetComponentInChildren<menu_VillageTop>(true).transform.Find("ExtraItems");
+            Assert.True(World.Until(() => extra.gameObject.activeInHierarchy));
+            Assert.Equal("7", extra.GetComponentInChildren<Text>().text);
+            Assert.Equal("Ico_ExpCrystal", extra.GetComponentInChildren<SpriteSwapper>().myImg.sprite.name);
+            village.ButtonShop();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_Shop)));
+            Assert.True(extra.gameObject.activeInHierarchy);
+            Assert.Equal("7", extra.GetComponentInChildren<Text>().text);
+            village.CloseMenu(VillageManager.MenuType.Menu_Shop);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_Shop)));
+        }
+        finally
+        {
+            GameServer.Server.Record.items = items;
+            Schedule();
+        }
+    }
+
+    /// <summary>An ended progression event asks for the ranking of the leaderboard that its schedule links to, and raises its alert when the player is ranked there.</summary>
+    [Fact]
+    public void EndedProgressionEventsAlertIsRaisedWhenThePlayerIsRankedOnItsLinkedBoard()
+    {
+        Village();
+        JObject progression = Row("pe", "ProgressionEvent", "pe_summon", -2, -0.5);
+        JObject board = Row("lb", "LeaderboardEvent", "lb_summon", -2, -0.5);
+        progression["linkingId"] = board["linkingId"] = "summon_week";
+        GameServer.Server.Record.eventPoints["lb_summon"] = 40;
+        int alert = Animator.StringToHash("pe_summon");
+        try
+        {
+            Schedule(progression, board);
+            Assert.True(World.Until(() => AlertManager.Get().HasNotification(alert, AlertManager.AlertType.ActionAvailable, AlertManager.AlertCategory.ProgressionEvent)));
+        }
+        finally
+        {
+            GameServer.Server.Record.eventPoints.Clear();
+            AlertManager.Unnotify(alert, AlertManager.AlertType.ActionAvailable, AlertManager.AlertCategory.ProgressionEvent);
+            Schedule();
+        }
+    }
 }

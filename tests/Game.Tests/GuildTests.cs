@@ -95,6 +95,8 @@ public class GuildTests
             menu_Guild guild = VillageManager.Instance.GetMenu<menu_Guild>();
             Assert.True(World.Until(() => guild.GetComponentsInChildren<GuildActivityLogItem>().Any(r => r.Itemtype == GuildActivityLogItem.GuildLogItemType.Chat && r.messageText.text == "hello guild")));
             Assert.Equal("Ally", guild.GetComponentsInChildren<GuildActivityLogItem>().First(r => r.messageText.text == "hello guild").messagePlayerNameText.text);
+            // The ticker sits in the village's top bar, which the guild menu hides.
+            VillageManager.Instance.CloseMenu(VillageManager.MenuType.Menu_Guild);
             ChatTicker ticker = VillageManager.Instance.GetComponentInChildren<ChatTicker>();
             // The ticker moves on to the next message every "chat refresh time" seconds.
             Assert.True(World.Until(() => ticker.GetComponentsInChildren<Text>(true).Any(t => t.text.Contains("hello guild")), 3000));
