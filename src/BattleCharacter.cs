@@ -78,7 +78,7 @@ public class BattleCharacter : MonoBehaviour, IComparable<BattleCharacter>
 
 	    // If same rarity, then sort heroes before enemies.
 	    if (other.isHeroTeam != isHeroTeam)
-	        return -other.isHeroTeam.CompareTo(isHeroTeam);
+	        return other.isHeroTeam.CompareTo(isHeroTeam);
 
 	    // Lastly, sort by highest power.
 	    return other.character.displayPower.CompareTo(character.displayPower);
