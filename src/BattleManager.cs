@@ -55,6 +55,7 @@ public class BattleManager : MonoBehaviour
     [NonSerialized] public List<BattleCharacter> charactersKilledThisTurn = new List<BattleCharacter>();
     [NonSerialized] public List<BattleCharacter> defeatedEnemies = new List<BattleCharacter>();
     private List<Effect> loopingFxEffects = new List<Effect>();
+    private int waveEndStoryWave = -1;
 
     //Player input
     private bool playingSelectAnimation = false;
@@ -272,6 +273,7 @@ public class BattleManager : MonoBehaviour
 
     private IEnumerator WaitForWaveEndStory()
     {
+        waveEndStoryWave = currentWave;
         bool hasStory = StoryDB.BattleWaveHasPreCutscene(BattleInitData.GetBattleID(), currentWave, 1);
         if (hasStory)
         {
@@ -840,7 +842,7 @@ public class BattleManager : MonoBehaviour
         Str.Add("PAT SAMPLE DEBUG - Check for battle end story.\n");
 
         //End battle story
-        if (win)
+        if (win && waveEndStoryWave != currentWave)
         {
             bool hasStory = StoryDB.BattleWaveHasPreCutscene(BattleInitData.GetBattleID(), currentWave, 1);
             if (hasStory)
