@@ -225,6 +225,7 @@ public class BattleTextManager : MonoBehaviour
 		}
 
 		s_Singleton.m_ShortTermQueues.Clear ();
+		s_Singleton.m_LongTermQueues.Clear ();
 
 		foreach (BattleText battleText in s_Singleton.m_ActiveText)
 		{
