@@ -200,13 +200,13 @@ public class BonusCharacterButton : MonoBehaviour
 			
 			if (i < m_BrawlTierRules.Count - 1)
 			{
-				// Every line uses m_Rule.Value, the first rule's value, shown as a multiplier by
+				// Every line uses that tier rule's own value, shown as a multiplier by
 				// adding 1: Value 0.5 reads as 1.5.
-				Str.AddLine(string.Format(lineFormat, tier.localizedNameToLower, m_Rule.Value + 1));
+				Str.AddLine(string.Format(lineFormat, tier.localizedNameToLower, m_BrawlTierRules[i].Value + 1));
 			}
 			else
 			{
-				Str.Add(string.Format(lineFormat, tier.localizedNameToLower, m_Rule.Value + 1));
+				Str.Add(string.Format(lineFormat, tier.localizedNameToLower, m_BrawlTierRules[i].Value + 1));
 			}
 		}
 		
