@@ -323,6 +323,12 @@ public class CarouselMenu : MonoBehaviour
         // Locking also ends any drag in progress, so no release fling follows.
         if (m_Locked)
         {
+            if (m_InDrag)
+            {
+                m_Velocity.Clear();
+                m_VelocityHistory.Clear();
+                m_Stopped = true;
+            }
             m_InDrag = false;
             return;
         }
