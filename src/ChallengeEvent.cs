@@ -78,8 +78,8 @@ public class ChallengeEvent : GSChallengeEvent, ISchedulable
                 else if (closestFutureStart < closestPastEnd)
                     _relevantEvents = future;
                     
-                // The past or future list may be empty, and in that case First throws.
-                if (_relevantEvents != null)
+                // The past or future list may be empty, and in that case no state is recorded.
+                if (_relevantEvents != null && _relevantEvents.Count() > 0)
                     _relevantEventState = _relevantEvents.First().schedule.state;
             }
 
