@@ -22,6 +22,8 @@ public class CharTurnManager : MonoBehaviour
     [System.NonSerialized]
     public int currentRound = -1;
 
+    private bool activeRemoved = false;
+
     /// <summary>
     /// Looks ahead for the next living character, wrapping around; it falls back to the active one
     /// if nobody else lives.
@@ -62,6 +64,7 @@ public class CharTurnManager : MonoBehaviour
         sortedCharacters = new List<BattleCharacter>(characters);
         sortedCharacters.Sort();
         activeCharacterIndex = -1;
+        activeRemoved = false;
         activeCharacter = sortedCharacters[0];
     }
 
@@ -70,7 +73,7 @@ public class CharTurnManager : MonoBehaviour
         // The scan stops before a full lap, so the active character alone alive ends the battle
         // too.
         int turnsToSkip = -1;
-        for (int i = 1; i < sortedCharacters.Count; ++i)
+        for (int i = activeRemoved ? 0 : 1; i < sortedCharacters.Count; ++i)
         {
             int index = (activeCharacterIndex + i) % sortedCharacters.Count;
             if (!sortedCharacters[index].character.isDead)
@@ -79,6 +82,8 @@ public class CharTurnManager : MonoBehaviour
                 break;
             }
         }
+
+        activeRemoved = false;
 
         if (turnsToSkip < 0)
         {
@@ -180,6 +185,10 @@ public class CharTurnManager : MonoBehaviour
                 if(i < activeCharacterIndex)
                 {
                     activeCharacterIndex--;
+                }
+                else if(i == activeCharacterIndex)
+                {
+                    activeRemoved = true;
                 }
                 sortedCharacters.RemoveAt(i);
                 break;
