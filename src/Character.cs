@@ -106,7 +106,7 @@ public class Character : GSCharacter
     }
     public string maxRarityIcon
     {
-        get { return "Ico_Rarity_" + System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(rarityNameWithRank).Replace(" ", string.Empty); }
+        get { return "Ico_Rarity_" + System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(rarityNameForMaxRank).Replace(" ", string.Empty); }
     }
     public string localizedDisplayRarity
     {
