@@ -59,7 +59,7 @@ public class ContextualTooltip : MonoBehaviour
 
     /// <summary>
     /// Each tip is offset by the summed heights of the tips above it. Tips beyond the current count
-    /// stay open from earlier calls.
+    /// are hidden.
     /// </summary>
     public void DisplayTooltipsSimultaneously()
     {
@@ -98,6 +98,11 @@ public class ContextualTooltip : MonoBehaviour
                 RectTransform rt = instance.m_RectTransform;
                 tooltipHeights.Add(rt.rect.height); //Keep a running list of the heights of all of the instantiated objects so far.
             }
+        }
+
+        for (int extra = tooltipsToDisplay.Count; extra < m_InstantiatedTooltips.Count; extra++)
+        {
+            m_InstantiatedTooltips[extra].gameObject.SetActive(false);
         }
     }
 }
