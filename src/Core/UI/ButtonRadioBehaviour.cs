@@ -21,8 +21,12 @@ namespace Core.UI
 			get { return m_SelectedIndex; }
 			set
 			{
-				// Only the upper bound is checked; negative values are not caught here.
-				if (value < m_RadioGroup.Length)
+				// -1 clears the selection; otherwise only the upper bound is checked.
+				if (value == -1)
+				{
+					DeSelect();
+				}
+				else if (value < m_RadioGroup.Length)
 				{
 					m_RadioGroup[value].FakePress();
 				}
