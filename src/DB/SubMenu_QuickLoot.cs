@@ -260,7 +260,9 @@ public class SubMenu_QuickLoot : MonoBehaviour
 
     void OnDisable()
     {
-        // Detaches rather than destroys; rows removed here stay in the scene without a parent.
+        // Destroys the rows and detaches them so the next Setup starts from an empty list.
+        foreach (Transform child in m_ScrollingPanelParent.transform)
+            Destroy(child.gameObject);
         m_ScrollingPanelParent.transform.DetachChildren();
         m_HeroPieces.Clear();
         m_MenuMap.m_LocationCarousel.Unlock();
@@ -341,10 +343,14 @@ public class SubMenu_QuickLoot : MonoBehaviour
         m_TapToClose.SetActive(false);
         m_QuickLootPopUp.SetActive(true);
         // Rebuilds the preview after a claim so it shows the battle's current loot and cost again.
+        foreach (Transform child in m_ScrollingPanelParent.transform)
+            Destroy(child.gameObject);
         m_ScrollingPanelParent.transform.DetachChildren();
         m_HeroPieces.Clear();
         Setup();
         m_ButtonStart.interactable = true;
+        foreach (Transform child in m_ItemRewardArea)
+            Destroy(child.gameObject);
         m_ItemRewardArea.DetachChildren();
         m_ItemRewardArea.gameObject.SetActive(false);
         m_HeroPieceRewardsItems.Clear();
