@@ -220,9 +220,10 @@ public class DMStatusBar : MonoBehaviour
 
 			List<Effect> statusEffects = statusPanel.GetStatusEffects();
 
-			// Contains compares the list instances, so a panel survives only if its list reference
-			// reappears. Any freshly built group counts as new.
-			bool shouldBeRemoved = statusEffectsToDisplay.Contains(statusEffects) == false;
+			// Groups are matched by the effects they hold, so a panel survives if a group with the
+			// same effects reappears.
+			List<Effect> matchingGroup = statusEffectsToDisplay.Find(x => x.SequenceEqual(statusEffects));
+			bool shouldBeRemoved = matchingGroup == null;
 			
 			if(shouldBeRemoved)
 			{
@@ -242,7 +243,7 @@ public class DMStatusBar : MonoBehaviour
 			}
 			else
 			{
-				statusEffectsToDisplay.Remove(statusEffects);
+				statusEffectsToDisplay.Remove(matchingGroup);
 			}
 		}
 
