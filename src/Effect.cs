@@ -1164,6 +1164,7 @@ public class Effect : GSEffect {
     private void ApplyDamageEffect(int hitNumber) {
         float damage = this.damagePreviewWithoutSequence;
         bool isCrit = false;
+        bool tutorialTrueStrike = IntroTutorialManager.tutorialTrueStrike;
         IntroTutorialManager.tutorialTrueStrike = false;
         if (!this.canCrit) {
             this.breakdown += "effect can't crit\n";
@@ -1171,7 +1172,7 @@ public class Effect : GSEffect {
             this.applyTo.character.RemoveEffect(EffectType.Mark, 1);
             isCrit = true;
             breakdown += "is crit because of Bullseye\n";
-        } else if (this.caster.character.HasEffect(EffectType.TrueStrike) || IntroTutorialManager.tutorialTrueStrike) {
+        } else if (this.caster.character.HasEffect(EffectType.TrueStrike) || tutorialTrueStrike) {
             isCrit = true;
             breakdown += "is crit because of TrueStrike\n";
         } else {
