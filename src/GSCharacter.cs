@@ -103,6 +103,7 @@ public class GSCharacter : GSStaticData<GSCharacter>
 	protected override void OnClearStaticCache()
 	{
 		idByClassID = null;
+		byTokenID = null;
 	}
 
 	public static GSCharacter ByClassID(int classID)
@@ -139,8 +140,8 @@ public class GSCharacter : GSStaticData<GSCharacter>
 		{
 			return null;
 		}
-		// Unlike idByClassID, this index is not reset by OnClearStaticCache, so it keeps pointing
-		// at the old objects after a reload.
+		// Like idByClassID, this index is reset by OnClearStaticCache, so it is rebuilt after the
+		// data reloads.
 		if(byTokenID == null)
 		{
 			var groups = data.Values.GroupBy(x => x.tokenItemID, x => x);
