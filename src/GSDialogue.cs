@@ -151,9 +151,8 @@ public class GSDialogue : GSStaticData<GSDialogue>, IEquatable<GSDialogue>
 
     public static bool DialogueIsAvailable(GSDialogue dialogueOption, BattleCharacter speakingCharacter)
     {
-        // A line with a required level is rejected once the speaker's level reaches that value, so
-        // it is only available below it.
-        if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel <= speakingCharacter.character.level)
+        // A line with a required level is rejected while the speaker's level is below that value.
+        if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel > speakingCharacter.character.level)
         {
             return false;
         }
@@ -200,7 +199,7 @@ public class GSDialogue : GSStaticData<GSDialogue>, IEquatable<GSDialogue>
     /// </summary>
     public static bool DialogueIsAvailable(GSDialogue dialogueOption, BattleCharacter speakingCharacter, BattleCharacter associatedCharacter)
     {
-        if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel <= speakingCharacter.character.level)
+        if (dialogueOption.m_RequiredHeroLevel > 0 && dialogueOption.m_RequiredHeroLevel > speakingCharacter.character.level)
         {
             return false;
         }
