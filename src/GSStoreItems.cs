@@ -234,7 +234,7 @@ public class GSStoreItems : GSStaticData<GSStoreItems>
 			droidIAP = DB.StoreDB.GetAndroidIAP(IAPID);
 			Debug.Assert(droidIAP != null, Core.Str.Build("GSStoreItems.GetIAPData() ", name, " could not find Android IAP ", IAPID.ToString()));
 
-			if (Core.Str.IsEmpty(droidIAP.productID))
+			if (droidIAP != null && Core.Str.IsEmpty(droidIAP.productID))
 			{
 				Debug.LogError(Core.Str.Build("GSStoreItems.GetIAPData() ", name, " Android IAP ", IAPID.ToString(), " has not product ID"));
 				droidIAP = null;
@@ -245,7 +245,7 @@ public class GSStoreItems : GSStaticData<GSStoreItems>
 			iosIAP = DB.StoreDB.GetIOSIAP(IAPID);
 			Debug.Assert(iosIAP != null, Core.Str.Build("GSStoreItems.GetIAPData() ", name, " could not find iOS IAP ", IAPID.ToString()));
 
-			if (Core.Str.IsEmpty(iosIAP.productID))
+			if (iosIAP != null && Core.Str.IsEmpty(iosIAP.productID))
 			{
 				Debug.LogError(Core.Str.Build("GSStoreItems.GetIAPData() ", name, " iOS IAP ", IAPID.ToString(), " has not product ID"));
 				iosIAP = null;
