@@ -37,13 +37,13 @@ public class GSStoreItemsprite : GSStaticData<GSStoreItemsprite>
 						{
 							return cur;
 						}
-						break;
+						continue;
 					case ItemCategory.GiveCurrency:
 						if (cur.currencyType == DB.ItemDB.CurrencyType(item.ID, false))
 						{
 							return cur;
 						}
-						break;
+						continue;
 				}
 
 				// Any fallback row in other categories matches immediately, so table order decides
