@@ -73,8 +73,12 @@ public class GSSummonGroup : GSStaticData<GSSummonGroup>
 			return null;
 		}
 
-		// If the group id has no rows this is null, and reading group.summonGroupID throws.
+		// If the group id has no rows this is null, and an empty list is returned.
 		GSSummonGroup group = GSSummonGroup.BySummonGroupID(summonKey.summonGroupID);
+		if (group == null)
+		{
+			return result;
+		}
 		foreach (GSSummonGroup cur in data.Values)
 		{
 			if (cur.summonGroupID == group.summonGroupID)
