@@ -295,7 +295,7 @@ public class GuildActivityLogItem : MonoBehaviour
 			{
 				messagePlayerRankText.text = menu_Guild.GetRankStringForRank(member.MemberRank);
 			}
-			else
+			else if (messagePlayerRankText != null)
 			{
 				messagePlayerRankText.text = string.Empty;
 			}
