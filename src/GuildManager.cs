@@ -465,7 +465,7 @@ public class GuildManager : Singleton<GuildManager>
 			chatEntry.m_ChatType = ChatType.join_request;
 			chatEntry.m_id = entry.Key;
 			//elapsedTime is seconds since the creation of the request... the timestamps are in different fomats so converting it here
-			chatEntry.m_ts = (long)TimeSpan.FromTicks(System.DateTime.Now.AddSeconds(entry.Value.elapsedTime).Ticks).TotalSeconds;
+			chatEntry.m_ts = DBTimeHelper.GetCurrentDBTimestamp() - entry.Value.elapsedTime;
 			chatEntry.m_UserId = entry.Value.userID;
 			m_ChatStack.Add(chatEntry);
 		}
