@@ -72,6 +72,10 @@ public class ListItem_DDLeaderboardPanel : MonoBehaviour, ScrollBox2ListItem<Dra
         m_BattlesWonText.text = m_Rank.m_Score.ToString();
 
         //Setup PlayerIcon here
+        foreach (Transform child in m_PlayerAvatarContainer)
+        {
+            Destroy(child.gameObject);
+        }
         PlayerAvatar myPlayerAvatar = PlayerAvatar.Instantiate(m_PlayerAvatarContainer);
         if (m_Player.userID == BlitzHelper.currentUser.ID)
         {
@@ -155,12 +159,12 @@ public class ListItem_DDLeaderboardPanel : MonoBehaviour, ScrollBox2ListItem<Dra
         // count check.
         if(m_ItemRewards[slot] != null && weekly.coins > 0)
         {
-            m_ItemRewards[slot].SetupCurrency((int)ItemCategory.GiveCrown,weekly.coins,weekly.coins);
+            m_ItemRewards[slot].SetupCurrency((int)CurrencyManager.CurrencyType.coins,weekly.coins,weekly.coins);
             slot++;
         }
         if (m_ItemRewards[slot] != null && weekly.crowns > 0)
         {
-            m_ItemRewards[slot].SetupCurrency((int)ItemCategory.GiveCurrency, weekly.crowns, weekly.crowns);
+            m_ItemRewards[slot].SetupCurrency((int)CurrencyManager.CurrencyType.crowns, weekly.crowns, weekly.crowns);
             slot++;
         }
 
