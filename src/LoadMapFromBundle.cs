@@ -38,8 +38,7 @@ public class LoadMapFromBundle : MonoBehaviour
 		// This disables RailManager on the loaded prefab asset itself before cloning, so the
 		// instantiated map starts with it disabled.
 		mapGO.gameObject.GetComponent<RailManager>().enabled = false;
-		// The position is rotated by this object's own rotation before use, so a rotated loader
-		// also moves where the map lands.
-		Instantiate(mapGO, transform.rotation * transform.position, transform.rotation);
+		// The map is placed at this object's own position and rotation.
+		Instantiate(mapGO, transform.position, transform.rotation);
 	}
 }
