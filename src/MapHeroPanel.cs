@@ -383,7 +383,7 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
         }
         else
         {
-            m_UnitSelectedAction = (character, itemId) => { Tooltip.Get().OpenTooltip("Item" + itemId + "TT"); };
+            m_UnitSelectedAction = (character, itemId) => { Tooltip.Get().OpenTooltip("Item" + m_ItemID + "TT"); };
             m_UnitDragAction = null;
             m_ItemHoldAction = itemId => { Tooltip.Get().OpenTooltip("Item" + itemId + "TT"); };
         }
@@ -620,6 +620,7 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
     public void AwayOnQuest(UserSideQuest userSideQuest)
     {
         currentUserSideQuest = userSideQuest;
+        stopUpdate = false;
 
         if (currentUserSideQuest != null)
         {
