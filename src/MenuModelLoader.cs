@@ -178,10 +178,12 @@ public class MenuModelLoader : Singleton<MenuModelLoader> {
         var thisBC = instance.GetComponent<BattleChar>();
 
         // Setup whatever scale is needed for the 3D model and center it if needed
-        if (!Array.Exists(DONT_REPOSITION_CLASSIDS, (x) => x == classID)) {
+        if (thisBC != null && !Array.Exists(DONT_REPOSITION_CLASSIDS, (x) => x == classID)) {
             thisBC.RepositionOverRoot();
         }
-        thisBC.characterCamera = characterCamera;
+        if (thisBC != null) {
+            thisBC.characterCamera = characterCamera;
+        }
 
         if (thisBC != null) {
             var sizeRating = thisBC.GetSizeRating();
