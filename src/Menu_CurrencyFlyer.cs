@@ -59,7 +59,7 @@ public class Menu_CurrencyFlyer : GameMenu, IGameMenu
                     SpriteFlyer.CreateFlyingCurrencySprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, parent, shopParent.flySpriteAnchorCrown, Mathf.RoundToInt(amount), servResponse.curAdded[iAdded].currencyType);
              }
         }
-        else if (servResponse.stamina >= 0)
+        else if (servResponse.stamina > 0)
         {
             SpriteFlyer.CreateStaminaFlyingSprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, parent, shopParent.flySpriteAnchorStamina, 5);
         }
