@@ -391,16 +391,13 @@ public class menu_GuildHub : GameMenu, IGameMenu
 
 		if (BlitzHelper.currentUser.guild != null)
 		{
-			if (BlitzHelper.currentUser.guild.Titan != null)
-			{
-				BlitzHelper.currentUser.guild.RefreshTitanData(id);
-			}
+			BlitzHelper.currentUser.guild.RefreshTitanData(id);
 			Debug.Log("Refreshing Titan Data on GuildHub in a guild");
-			if (titanProperty != null)
+			if (titanProperty != null && BlitzHelper.currentUser.guild.Titan != null)
 			{
 				titanProperty.SetSprite(BlitzHelper.currentUser.guild.Titan.affinityImage);
 			}
-			if (titanName != null)
+			if (titanName != null && BlitzHelper.currentUser.guild.Titan != null)
 			{
 				titanName.text = BlitzHelper.currentUser.guild.Titan.localizedDisplayName.ToUpper();
 			}
@@ -409,7 +406,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 				// Takes the level of this guardian from the guild's own list. Bonus text uses that
 				// level.
 				ServerObjects.TitanListData titan = BlitzHelper.currentUser.guild.guildInfo.titanList.Values.Where(x=>x.titanID == currentTitanId).FirstOrDefault();
-				menu_Guild.SetTitanBonusText(bonusTitanText, currentTitanId, titan.level);
+				menu_Guild.SetTitanBonusText(bonusTitanText, currentTitanId, titan != null ? titan.level : 1);
 			}
 
             buttonBrowse.SetActive(false);
@@ -564,7 +561,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 	/// </summary>
 	private void ChangeGuildEntries(ServerObjects.GuildInfo[] guilds)
 	{
-		if (allGuildsGO.Count <= 0)
+		if (allGuildsGO.Count <= 0 && guilds != null)
 		{
 			PopulateGuildList(guilds);
 		}
