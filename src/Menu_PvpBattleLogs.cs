@@ -26,6 +26,8 @@ public class menu_PvpBattleLogs : GameMenu, IGameMenu
             if (battleLogs == null)
             {
                 emptyListState.SetActive(true);
+                LoadingManager.Instance.HideSmallLoad(null);
+                StoryDB.DoTutorialStoryIfNotDone("PvP Battle Logs", null);
                 return;
             }
             for (int i = 0; i < battleLogs.Length; i++)
