@@ -129,6 +129,13 @@ public class Menu_TieredGacha : GameMenu, IGameMenu
                 }
             }
 
+            for (int i = m_Entries.Count - 1; i >= cnt; i--)
+            {
+                m_Entries[i].transform.SetParent(null);
+                Destroy(m_Entries[i].gameObject);
+                m_Entries.RemoveAt(i);
+            }
+
             int userCompleted = BlitzHelper.currentUser.m_TieredGachaProgress.ContainsKey(eventID) ? BlitzHelper.currentUser.m_TieredGachaProgress[eventID].num_completed : 0;
 
             // Same seed rule as Init so a rebuilt board matches the stored positions after a
