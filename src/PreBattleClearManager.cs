@@ -12,6 +12,8 @@ public class PreBattleClearManager : Singleton<PreBattleClearManager> {
     bool m_EnterBattle;
 
     Coroutine m_Transition;
+
+    Coroutine m_Load;
         
     /// <summary>
     /// Starts true so IsDone reports finished before any transition has been requested.
@@ -47,6 +49,9 @@ public class PreBattleClearManager : Singleton<PreBattleClearManager> {
         m_EnterBattle = false;
         if ( m_Done == false && m_Transition != null ) {
             StopCoroutine(m_Transition);
+            if ( m_Load != null ) {
+                StopCoroutine(m_Load);
+            }
         }
     }
 
@@ -89,9 +94,9 @@ public class PreBattleClearManager : Singleton<PreBattleClearManager> {
         }
             
         if ( ! IntroTutorialManager.isIntroBattle ) {
-            yield return StartCoroutine(DoNonIntroTutorialLoad());
+            yield return m_Load = StartCoroutine(DoNonIntroTutorialLoad());
         } else {
-            yield return StartCoroutine(DoIntroTutorialLoad());
+            yield return m_Load = StartCoroutine(DoIntroTutorialLoad());
         }        
     }
 
