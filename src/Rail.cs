@@ -39,7 +39,7 @@ public class Rail : MonoBehaviour
 	{
 		// On a boss rail the boss segment replaces the last regular segment rather than following
 		// it; with 3 segments, index 2 returns the boss segment.
-		if (mBossRail && mBossSegment != null && segmentIndex == mSegments.Length - 1) {
+		if (mBossRail && mBossSegment != null && segmentIndex == GetSegmentCount() - 1) {
 			return mBossSegment;
 		}
 		else if (0 <= segmentIndex && segmentIndex < mSegments.Length){
