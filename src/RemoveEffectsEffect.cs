@@ -62,7 +62,7 @@ public class RemoveEffectsEffect : ModifyEffectsEffect
                 {
                     hitNumber = -1;
                 }
-                effect.PlayRemovedText(effectType.localizedDisplayName, hitNumber);
+                effect.PlayRemovedText(effectType != null ? effectType.localizedDisplayName : string.Empty, hitNumber);
             }
         }
     }
