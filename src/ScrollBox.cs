@@ -126,6 +126,7 @@ public class ScrollBox : MonoBehaviour {
 	/// Callback for when the scroll view value has changed
 	/// </summary>
 	public void AddValueChangedListener(Action<Vector2> listener) {
+		Initialize();
 		m_ScrollRect.onValueChanged.AddListener(delegate(Vector2 vec) {
 			listener(vec);
 		});
@@ -145,13 +146,13 @@ public class ScrollBox : MonoBehaviour {
 			return;
 		}
 
-		// Index 0 maps to 1 and higher indexes approach 0; for example index 2 of 8 gives 0.75
+		// Index 0 maps to 0 and higher indexes approach 1; for example index 2 of 8 gives 0.25
 		// before the offset.
-		var pos = Mathf.Clamp(1.0f - (float)i / GetCount(), 0.0f, 1.0f);
+		var pos = Mathf.Clamp((float)i / GetCount(), 0.0f, 1.0f);
 		if(m_ScrollDirection == ScrollDirection.horizontal) {
-			// Add offset for the scrollbox size.
-			pos += GetComponent<RectTransform>().sizeDelta.x / m_ContentBox.sizeDelta.x * 0.5f;
-			m_ScrollRect.horizontalNormalizedPosition = pos;
+			// Apply offset for the scrollbox size.
+			pos -= GetComponent<RectTransform>().sizeDelta.x / m_ContentBox.sizeDelta.x * 0.5f;
+			m_ScrollRect.horizontalNormalizedPosition = Mathf.Clamp(pos, 0.0f, 1.0f);
 		} else if(m_ScrollDirection == ScrollDirection.vertical) {
 			float width = m_ContentBox.sizeDelta.y;
 			RectTransform target = contentList[i];
