@@ -120,12 +120,11 @@ public class ScrollBox2 : MonoBehaviour
                 int index = m_Data.IndexOf(dataSourceInternal);
 
                 // Spreads the fade-in start of items in the last batch from 0 to 1 by their index.
-                // The divisor uses m_LastCountAdded and the index comes from the whole m_Data
-                // list, so for a batch appended after existing items the value can go above 1.
-                // That only delays those items further.
-                float position = m_LastCountAdded > 1 ? (float)index / (float)(m_LastCountAdded - 1) : 0f;
+                // The index is taken relative to the start of the last batch appended to m_Data
+                // and clamped, so the value stays within 0 to 1.
+                float position = m_LastCountAdded > 1 ? Mathf.Clamp01((float)(index - (m_Data.Count - m_LastCountAdded)) / (float)(m_LastCountAdded - 1)) : 0f;
                 
-                float durationToFillInSeconds = m_DurationToFillPerElement * m_Data.Count;
+                float durationToFillInSeconds = m_DurationToFillPerElement * m_LastCountAdded;
                 // The exponent below 1 bunches the start times towards the front. With 10 items
                 // added and 0.04s per item, the fill window is 0.4s, and the last item starts 0.4s
                 // after being added.
@@ -249,6 +248,7 @@ public class ScrollBox2 : MonoBehaviour
             animated = animated
         };
 
+        m_VisibleIndices = new HashSet<int>(m_VisibleIndices.Select(v => v >= index ? v + 1 : v));
         m_Data.Insert(index, d);
         m_Prefabs[data.GetType()] = prefab;
         m_LastCountAdded = 1;
@@ -294,6 +294,7 @@ public class ScrollBox2 : MonoBehaviour
             count++;
         }
 
+        m_VisibleIndices = new HashSet<int>(m_VisibleIndices.Select(v => v >= index ? v + count : v));
         m_Data.InsertRange(index, inserts);
         m_LastCountAdded = count;
 
@@ -329,9 +330,9 @@ public class ScrollBox2 : MonoBehaviour
         {
             m_Data[index].CleanUp();
             m_Data.RemoveAt(index);
-            // The removed index is dropped from the visible set. Later indices shift down by one,
-            // but UpdateAndClearIndices below rebuilds the set from positions.
-            m_VisibleIndices.Remove(index);
+            // The removed index is dropped from the visible set and later indices shift down by
+            // one, so UpdateAndClearIndices below compares against the current entries.
+            m_VisibleIndices = new HashSet<int>(m_VisibleIndices.Where(v => v != index).Select(v => v > index ? v - 1 : v));
 
             CalculatePositionsAndContentSize();
             UpdateAndClearIndices();
@@ -341,6 +342,10 @@ public class ScrollBox2 : MonoBehaviour
 
     public void RemoveMultiple(IEnumerable<ScrollBox2DataSource> data)
     {
+        if (m_Sorting)
+        {
+            return;
+        }
         foreach (var datum in data)
         {
             int index = m_Data.FindIndex(match => match.externalData == datum);
@@ -348,7 +353,7 @@ public class ScrollBox2 : MonoBehaviour
             {
                 m_Data[index].CleanUp();
                 m_Data.RemoveAt(index);
-                m_VisibleIndices.Remove(index);
+                m_VisibleIndices = new HashSet<int>(m_VisibleIndices.Where(v => v != index).Select(v => v > index ? v - 1 : v));
             }
         }
 
@@ -416,6 +421,10 @@ public class ScrollBox2 : MonoBehaviour
 
     public void ApplyFilter(Func<ScrollBox2DataSource, bool> filter)
     {
+        if (m_Sorting)
+        {
+            return;
+        }
         m_FilterFunction = filter;
         CalculatePositionsAndContentSize();
         UpdateAndClearIndices();
@@ -439,20 +448,18 @@ public class ScrollBox2 : MonoBehaviour
             return;
         }
 
-        var actualIndex = 0;
-        // Counts the entries that pass the filter before index. That count is then used to index
-        // m_Data directly.
-        for (var i = 0; i < index; i++)
+        // The target entry's own position already accounts for the filter, so m_Data is indexed
+        // with index itself; an entry the filter hides has no position to scroll to.
+        if (!m_Data[index].position.HasValue)
         {
-            if (m_Data[i].position.HasValue)
-                actualIndex++;
+            return;
         }
         
         switch (m_LayoutType)
         {
             case LayoutType.Vertical:
             {
-                var altContentBoxSize = m_ContentBoxSize.y - m_Data[actualIndex].position.Value.y;
+                var altContentBoxSize = m_ContentBoxSize.y - m_Data[index].position.Value.y;
                 altContentBoxSize -= m_ContentSize.y;
                 var distFromBottom = Mathf.Abs(m_ScrollRect.content.GetDistanceFromBottom());
                 var distFromCentre = distFromBottom + m_RectTransform.rect.height * 0.5f;
@@ -635,9 +642,9 @@ public class ScrollBox2 : MonoBehaviour
         {
             try
             {
-                // The casts to T here fail for data sources, so the empty catch skips them.
-                // Entries that are not of type T are skipped silently in the same way.
-                T val = (T)(object)m_Data[i].externalData;
+                // Entries without a list item, or whose list item is not of type T, are skipped
+                // silently by the empty catch.
+                T val = (T)m_Data[i].listItem.externalListItem;
                 if (predicate.Invoke(val))
                 {
                     return i;
