@@ -175,8 +175,9 @@ public class ShopPurchaseManager: Singleton<ShopPurchaseManager> {
                     }
             });
             });
-            // storeMenu is not null-checked on this path.
-            storeMenu.Setup(storeMenu.CurrentMenuState, false, true, LocalUser.UserResoureType.none);
+            // storeMenu may be absent on this path.
+            if (storeMenu != null)
+                storeMenu.Setup(storeMenu.CurrentMenuState, false, true, LocalUser.UserResoureType.none);
         } else if (storeMenu != null && storeMenu.CurrentMenuState != menu_Shop.StoreCategory.currencies) {
             VillageManager.Instance.OpenMenu<RewardSequenceScreen>(VillageManager.MenuType.Menu_RewardSequence, (menu) => {
                 menu.Setup(resp, RewardSequenceScreen.Skintype.Treasure);
