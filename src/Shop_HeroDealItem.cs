@@ -125,6 +125,9 @@ public class Shop_HeroDealItem : MonoBehaviour
 
 		skeleAnimNewHero.gameObject.SetActive (false);
 		introAnimTimer = 0 - intoDelay;
+		introAnimDone = false;
+		avatarAnimDone = false;
+		endedAnim = false;
 
 		progressBar.SetCurrentFill (0f);
 		myCallBack = aCall;
@@ -135,6 +138,7 @@ public class Shop_HeroDealItem : MonoBehaviour
 
 		m_Character = c;
 		lockedGo.SetActive (false);
+		desaturator.SetGreyscaled(false);
 		txtName.text = c.localizedDisplayName.ToUpper () + " " +  c.localizedName.ToUpper ();
 		txtRarity.text = c.localizedDisplayRarity.ToUpper ();
 		txtRarity.color = c.rarityColor;
