@@ -214,9 +214,9 @@ public class Skill : GSSkill
 				}
 
 				_level = 1;
-				// Level is the highest a in 2..59 whose key is owned, defaulting to 1; a gap in
+				// Level is the highest a in 2..60 whose key is owned, defaulting to 1; a gap in
 				// keys does not lower the result.
-				for (int a=2; a<60; ++a)
+				for (int a=2; a<=60; ++a)
 				{
 					if (character.HasKey(unitkeyIDForLevel(a)))
 					{
