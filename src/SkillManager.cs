@@ -87,8 +87,8 @@ public class SkillManager : MonoBehaviour
 				continue;
 			}
 
-			// Read from the prefab, so the getHitTrigger fix on the instance has no effect here.
-			bool canDeliverHit = actionControllerPrefab.actionSetup.getHitTrigger == getHitTriggerType.getHit;
+			// Read from the instance, so a getHitTrigger forced during setup takes effect here.
+			bool canDeliverHit = actionController.actionSetup.getHitTrigger == getHitTriggerType.getHit;
 			actionController.processors[i].processEverything(battleCharacter, targetBattleCharacters[i], canDeliverHit);
 		}
 
@@ -148,7 +148,7 @@ public class SkillManager : MonoBehaviour
 		actionController.gameObject.SetActive(true);
 		actionController.autoStart = false;
 		// numTargets 0 means all targets, and that also counts as individual target actions.
-		actionController.actionSetup.individualTargetActions = skill.numTargets > 0;
+		actionController.actionSetup.individualTargetActions = skill.numTargets >= 0;
 	}
 
 	public static List<BattleCharacter> SetupActionController(Skill skill, BattleCharacter battleCharacter, BattleCharacter primaryTarget, ActionController actionController)
