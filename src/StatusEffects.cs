@@ -273,11 +273,15 @@ public class StatusEffects : MonoBehaviour
             return;
         }
         // Walks from the back so the reinserts, which go to the front, rebuild the same order on
-        // the target. Handles are kept by using the material ID as the handle.
+        // the target. Each held handle is carried over as is, so callers' handles stay valid.
         for (int i = 0; i < fromEffects.m_StatusEffectStack.Count; ++i)
         {
             int stackIndex = fromEffects.m_StatusEffectStack.Count - 1 - i;
-            toEffects.ApplyEffect(fromEffects.m_StatusEffectStack[stackIndex].GetMaterial(), fromEffects.m_StatusEffectStack[stackIndex].GetID());
+            EffectMaterial fromEffect = fromEffects.m_StatusEffectStack[stackIndex];
+            foreach (int handle in fromEffect.m_Handles.ToArray())
+            {
+                toEffects.ApplyEffect(fromEffect.GetMaterial(), handle);
+            }
         }
     }
 
