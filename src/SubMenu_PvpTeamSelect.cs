@@ -259,11 +259,12 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 			{
 				if (brawl == null)
 				{
+					m_NewEnemyButton.interactable = true;
 					return;
 				}
 				m_InYourBrawl.SetActive( brawl.users.Any(x => x.userID == m_CachedOppData[ 0 ].userID) );
-				// The button is re-enabled only after the brawl lookup returns a brawl; if it
-				// returns null the button stays disabled.
+				// The button is re-enabled once the brawl lookup returns, whether or not it
+				// returns a brawl.
 				m_NewEnemyButton.interactable = true;
 			} );
 		LoadingManager.Instance.DisableInputBlocker();
@@ -754,8 +755,8 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 				int rank = Mathf.Min(m_Tournament.GetRankForRarity(c.rarity), c.rank);
 				int maxExp = m_Tournament.GetExpForRarity(c.rarity);
 				hasMaxExp = c.GetExperience() >= maxExp;
-				// The copy has unitID -1, so with several heroes in a tournament
-				// m_HeroPanelData.Add meets a duplicate key.
+				// Passing -1 gives the copy its own temporary negative unitID, so the keys in
+				// m_HeroPanelData stay unique.
 				Character unitCopy = Character.FromCharacter(GSStaticData<GSCharacter>.ByID(c.id), Mathf.Min(c.GetExperience(), maxExp), rank, -1);
 
 				// Awakening keys are copied one per level, from 1 up to the hero's awakened level,
@@ -785,7 +786,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 			{
 				Debug.Log("Away in quest!!! " + heroID);
 				// get the usersidequest with the index
-				ServerObjects.UserSideQuest uSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units.Contains(heroID));
+				ServerObjects.UserSideQuest uSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && x.units.Contains(heroID));
 				if (uSideQuest != null)
 				{
 					data.SetSideQuest(uSideQuest);
