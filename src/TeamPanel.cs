@@ -151,20 +151,20 @@ public class TeamPanel : MonoBehaviour
 
     public void SetupPanel( BattleCharacter battleCharacter )
     {
-        // Marked before the early return so that Awake, if it runs later, does not hide a panel
+        // Marked first so that Awake, if it runs later, does not hide a panel
         // that was already set up.
         initialized = true;
 
         gameObject.SetActive(true);
 
-        // Re-selecting the same character skips the rebuild, so stats, skills and indicators are
-        // not refreshed by this call.
-        if( this.battleCharacter == battleCharacter )
-        {
-            return;
-        }
+        // Re-selecting the same character keeps the animation state but still refreshes stats,
+        // skills and indicators.
+        bool sameCharacter = this.battleCharacter == battleCharacter;
         
-        animationState = AnimationState.Small;
+        if( !sameCharacter )
+        {
+            animationState = AnimationState.Small;
+        }
 
         this.battleCharacter = battleCharacter;
         
