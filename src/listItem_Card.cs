@@ -149,6 +149,10 @@ public class listItem_Card : MonoBehaviour
                 });
             });
         }
+        else
+        {
+            LoadingManager.Instance.DisableInputBlocker();
+        }
     }
     public void SetBought(bool bought)
     {
