@@ -135,6 +135,7 @@ public class listItem_Character : MonoBehaviour, ScrollBox2ListItem<HeroGridData
         NotificationHandler.HideNotificationObjects(gameObject);
         
         m_StaticCharacter = gsCharacter;
+        m_Character = null;
         m_OnTapLocked = onTap;
         m_OnTapUnlocked = null;
 
