@@ -137,6 +137,7 @@ public class listItem_DailyQuest : MonoBehaviour, ScrollBox2ListItem<DailyQuestD
         m_QuestData = m_ActiveQuest.GetQuestData();
 
         // Reset animations
+        StopAllCoroutines();
         m_IsCollecting = false;
         m_CollectButton.interactable = true;
         m_NewQuestAnim.gameObject.SetActive(false);
@@ -208,7 +209,7 @@ public class listItem_DailyQuest : MonoBehaviour, ScrollBox2ListItem<DailyQuestD
     }
 
     /// <summary>
-    /// Slots are indexed against the flattened list but bounded by the unflattened count. Key
+    /// Slots are indexed against and bounded by the flattened list. Key
     /// rewards get no card, so their slot stays empty.
     /// </summary>
     void SetupRewards()
@@ -222,9 +223,9 @@ public class listItem_DailyQuest : MonoBehaviour, ScrollBox2ListItem<DailyQuestD
             listItem_DailyQuestReward rewardUi = m_Rewards[i];
 
             // If we have rewards to setup
-            if (i < rewardItems.Count)
+            if (i < flattenedRewardItems.Count)
             {
-                // Assumes flattening yields at least as many entries as there are reward items.
+                // One slot per flattened reward entry.
                 var item = (ItemCategory)flattenedRewardItems[i].item.category;
                 bool isKey = item == ItemCategory.Key;
 
