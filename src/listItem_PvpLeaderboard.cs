@@ -111,14 +111,15 @@ public class listItem_PvpLeaderboard : MonoBehaviour, ScrollBox2ListItem<Leaderb
         }
 
         // The parent menu's State chooses the prize source: "brawl" shows tournament prizes for
-        // the tier, "world" shows season prizes. Any other state leaves rewardList untouched. This
-        // needs a menu_PvpLeaderboard above the row in the hierarchy.
-        if (GetComponentInParent<menu_PvpLeaderboard>().State == "brawl")
+        // the tier, "world" shows season prizes. Any other state leaves rewardList untouched. With
+        // no menu_PvpLeaderboard above the row in the hierarchy, rewardList is also left untouched.
+        menu_PvpLeaderboard parentMenu = GetComponentInParent<menu_PvpLeaderboard>();
+        if (parentMenu != null && parentMenu.State == "brawl")
         {
             FillRewardList(m_User.rank, tier);
-        }else if (GetComponentInParent<menu_PvpLeaderboard>().State == "world")
+        }else if (parentMenu != null && parentMenu.State == "world")
         {
-            int seasonID = GetComponentInParent<menu_PvpLeaderboard>().GetLeaderboardSeasonID();
+            int seasonID = parentMenu.GetLeaderboardSeasonID();
             FillSeasonRewardList(m_User.rank, seasonID);
         }
 
