@@ -75,8 +75,12 @@ public class listItem_PvpLeaderboardEnd : MonoBehaviour, ScrollBox2ListItem<Lead
             }
         }
 
-        // A new avatar is created in the container each time Setup runs. The container is not
-        // cleared first.
+        // A new avatar is created in the container each time Setup runs. The previous avatar is
+        // destroyed first.
+        if (m_PlayerAvatar != null)
+        {
+            Destroy(m_PlayerAvatar.gameObject);
+        }
         m_PlayerAvatar = PlayerAvatar.Instantiate(m_PlayerAvatarContainer);
         if (m_PlayerAvatar != null)
         {
