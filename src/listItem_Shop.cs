@@ -81,7 +81,7 @@ public class listItem_Shop : MonoBehaviour
             }
         }
 
-        // All three banners are cleared and hidden first so a reused row never keeps text or
+        // All banners and quantity texts are reset first so a reused row never keeps text or
         // visibility from an earlier offer; later steps turn back on only what this offer needs.
         txtDescBanner.text = string.Empty;
         descBanner.SetActive(false);
@@ -91,6 +91,15 @@ public class listItem_Shop : MonoBehaviour
 
         txtTimeBanner.text = string.Empty;
         timeBanner.SetActive(false);
+
+        if (bonusBanner != null)
+            bonusBanner.SetActive(false);
+        if (txtQuantity != null)
+            txtQuantity.gameObject.SetActive(true);
+        if (txtQuantityOverrideSlashed != null)
+            txtQuantityOverrideSlashed.gameObject.SetActive(false);
+        if (txtQuantityOverride != null)
+            txtQuantityOverride.gameObject.SetActive(false);
 
         if (!string.IsNullOrEmpty(so.localizedBannerText))
         {
