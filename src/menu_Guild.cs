@@ -332,9 +332,11 @@ public class menu_Guild : GameMenu, IGameMenu
                     if (resp.guildInfo != null)
                     {
                         BlitzHelper.currentUser.guild.PopulateFromGuildInfo(resp.guildInfo);
-                        // guildMembers is copied into a new list. A null resp.guildMembers would
-                        // throw here, before the null check further down.
-                        BlitzHelper.currentUser.guild.guildInfo.guildMembers = new System.Collections.Generic.List<GuildMemberEntry>(resp.guildMembers);
+                        // guildMembers is copied into a new list when the response carries one.
+                        if (resp.guildMembers != null)
+                        {
+                            BlitzHelper.currentUser.guild.guildInfo.guildMembers = new System.Collections.Generic.List<GuildMemberEntry>(resp.guildMembers);
+                        }
                         PopupateGuildInfo();
                     }
                     if(resp.gGifts != null)
