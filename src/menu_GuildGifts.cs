@@ -36,6 +36,7 @@ public class menu_GuildGifts : GameMenu, IGameMenu
         // Stack indexes point into m_Entrys, so they are rebuilt each time the entries are
         // reassigned.
         stackedEntries.Clear();
+        activeObjects = 0;
 
         if (m_Entrys.Count > 0)
             startCount = 0;
@@ -54,10 +55,8 @@ public class menu_GuildGifts : GameMenu, IGameMenu
                     m_Entrys[stackedEntries[gift.giftId]].IncrementCounter();
                     continue;
                 }
-                // The index recorded is m_Entrys.Count, which matches the reused slot only when
-                // startCount equals m_Entrys.Count; while pooled entries are being reused it names
-                // the next new slot instead.
-                stackedEntries.Add(gift.giftId, m_Entrys.Count);
+                // The index recorded is the slot this gift is about to fill, pooled or new.
+                stackedEntries.Add(gift.giftId, (m_Entrys.Count > startCount && startCount >= 0) ? startCount : m_Entrys.Count);
             }
 
             // Pooled entries are filled in order; once they run out, new entries are instantiated
@@ -80,9 +79,13 @@ public class menu_GuildGifts : GameMenu, IGameMenu
                 newEntry.Init(gift, this, giftInfo);
 
                 m_Entrys.Add(newEntry);
+                startCount = m_Entrys.Count;
                 activeObjects++;
             }
         }
+        // Pooled entries left over from an earlier opening are hidden.
+        for (int i = Mathf.Max(startCount, 0); i < m_Entrys.Count; i++)
+            m_Entrys[i].gameObject.SetActive(false);
         // Shows the empty-state object when no entry was initialised.
         m_NoGifts.SetActive(activeObjects <= 0);
     }
