@@ -223,7 +223,7 @@ public class menu_GuildMembers : GameMenu, IGameMenu
 
         // Only affinities listed in titanSprites get a titan image. Other affinities keep it
         // hidden.
-        if (guildTitanImage != null && titanSprites.ContainsKey(guild.Titan.affinity))
+        if (guildTitanImage != null && guild.Titan != null && titanSprites.ContainsKey(guild.Titan.affinity))
         {
             guildTitanImage.gameObject.SetActive(true);
             guildTitanImage.SetSprite(titanSprites[guild.Titan.affinity]);
