@@ -275,7 +275,7 @@ public class menu_HeroCollections : GameMenu, IGameMenu
         });
 
         // MoveAnchor also subscribes to pet, unit and currency updates, so it is gated to run once
-        // through m_AnchorMoved.
+        // per enable through m_AnchorMoved.
         if (!m_AnchorMoved)
             MoveAnchor();
     }
@@ -834,6 +834,7 @@ public class menu_HeroCollections : GameMenu, IGameMenu
         PetManager.OnAnyUpdate -= PetsUpdated;
         UnitManager.OnUnitsUpdate -= UnitsUpdated;
         CurrencyManager.OnCurrencyUpdate -= CurrencyUpdated;
+        m_AnchorMoved = false;
         // Forces the index to be recomputed by HeroSelected on the next open.
         m_CurrentUnitIDListIndex = -1;
 
