@@ -229,8 +229,8 @@ public class menu_Mail : GameMenu,IGameMenu
 
     /// <summary>
     /// The counter names are swapped relative to what they count. oldMail counts the unread items
-    /// listed under newMail, and newMail counts the read ones. The no-mail text and the switch to
-    /// the Mail tab both look at oldMail, so viewing read mail always shows the no-mail text.
+    /// listed under newMail, and newMail counts the read ones. The no-mail text looks at both
+    /// counters, while the switch to the Mail tab looks only at oldMail.
     /// </summary>
     private void ShowMail(MailCategory mCat)
     {
@@ -253,7 +253,7 @@ public class menu_Mail : GameMenu,IGameMenu
 				m_MailScrollbox.AddItem (rectTrans);
 			}
 		}
-		if (oldMail > 0)
+		if (oldMail > 0 || newMail > 0)
 		{
 			m_NoMailText.gameObject.SetActive(false);
 		}
