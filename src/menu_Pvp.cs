@@ -206,10 +206,12 @@ public class menu_Pvp : GameMenu, IGameMenu
 			Singleton<LoadingManager>.Instance.EnableInputBlocker();
             Singleton<BrawlManager>.Instance.GetBrawl((brawl) =>
             {
-                // On a null brawl the input blocker stays enabled and the screen is never filled
-                // in.
+                // On a null brawl the input blocker is released and the periodic refresh in
+                // Update fetches again.
                 if (brawl == null)
                 {
+                    Singleton<LoadingManager>.Instance.DisableInputBlocker();
+                    refreshing = false;
                     return;
                 }
 				Singleton<LoadingManager>.Instance.DisableInputBlocker();
@@ -333,9 +335,9 @@ public class menu_Pvp : GameMenu, IGameMenu
 		nextRefresh = DBTimeHelper.GetCurrentDBTimestamp() + refreshInterval;
 		m_PvpSeasonButton.SetActive(false);
 
-		// A brawl with tier 0 or no users counts as not joined; the leaderboard button is disabled
-		// and no tier, rank or rewards are updated.
-		if (brawl != null && brawl.tier > 0 && brawl.users != null)
+		// A brawl with tier 0, no users or without the current user counts as not joined; the
+		// leaderboard button is disabled and no tier, rank or rewards are updated.
+		if (brawl != null && brawl.tier > 0 && brawl.users != null && brawl.UserByID(BlitzHelper.currentUser.ID) != null)
 		{
 			// Re-fetch the player.
 			BrawlUser player = brawl.UserByID(BlitzHelper.currentUser.ID);
@@ -458,7 +460,10 @@ public class menu_Pvp : GameMenu, IGameMenu
 			mainWindow.gameObject.SetActive(false);
 			ZoopAnimation.StartZoop(mainWindow.gameObject, true, () =>
 			{
-				FillMiniLeaderboard(brawl, animated);
+				if (brawl != null)
+				{
+					FillMiniLeaderboard(brawl, animated);
+				}
                 DB.StoryDB.DoTutorialStoryIfNotDone("PvP Main Screen");
 			});
 		}
@@ -466,7 +471,10 @@ public class menu_Pvp : GameMenu, IGameMenu
 		{
 			Singleton<LoadingManager>.Instance.HideSmallLoad();
 			mainWindow.gameObject.SetActive(true);
-			FillMiniLeaderboard(brawl, animated);
+			if (brawl != null)
+			{
+				FillMiniLeaderboard(brawl, animated);
+			}
 
             DB.StoryDB.DoTutorialStoryIfNotDone("PvP Main Screen");
 		}
