@@ -62,6 +62,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 	Vector2 layoutGroupTopStartAnchorPos = Vector2.zero;
 	Vector3 layoutGroupTopStartLocalPos = Vector2.zero;
 	int m_CurrentLoadKey = -1;
+	int m_NextLoadKey = 0;
 
 	public override bool DestroyOnClose()
 	{
@@ -106,6 +107,20 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 
 		m_FoundClassId = 0;
 
+		// Clear current children
+		foreach (Transform child in layoutGroupTop.transform)
+		{
+			Destroy(child.gameObject);
+		}
+		foreach (Transform child in layoutGroupBottom.transform)
+		{
+			Destroy(child.gameObject);
+		}
+		foreach (Transform child in m_ScrollingList.transform)
+		{
+			Destroy(child.gameObject);
+		}
+
 		List<DB.CraftingDB.QuantityChanceItem> rewards = CraftingDB.FlattenCraftQC(storeObj.craftingID);
 		if (rewards != null && rewards.Count > 0)
 		{
@@ -114,6 +129,11 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 			foreach (var qci in rewards)
 			{
 				rewardString += "\n" + qci.item.name + "(" + qci.item.ID + ")";
+				if (qci.item.category == 26) // 26 = Multipurpose, counted by its expanded contents
+				{
+					itemCount += CountListItems(CraftingDB.FlattenMultipurposeQC(qci.item.name_id));
+					continue;
+				}
 				// Currency rewards (category 10) count the currency amount and not maxQuantity.
 				// This count must match the filter in SpawnListItems, or the row split will not
 				// line up.
@@ -126,20 +146,6 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 				itemCount++;
 			}
 			Debug.Log(rewardString);
-
-			// Clear current children
-			foreach (Transform child in layoutGroupTop.transform)
-			{
-				Destroy(child.gameObject);
-			}
-			foreach (Transform child in layoutGroupBottom.transform)
-			{
-				Destroy(child.gameObject);
-			}
-			foreach (Transform child in m_ScrollingList.transform)
-			{
-				Destroy(child.gameObject);
-			}
 
 			int initCount = 0;
 			// Rewards are grouped by item id only to control order; each entry in a group still
@@ -224,8 +230,8 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 
 	/// <summary>
 	/// Recursive. The itemCount passed in continues the numbering, so multipurpose items added on
-	/// the second pass still go into the correct row. totalCount is counted in Setup, which does
-	/// not expand multipurpose items, so rows are sized only by the direct rewards.
+	/// the second pass still go into the correct row. totalCount is counted in Setup, which
+	/// expands multipurpose items the same way, so rows are sized by all spawned items.
 	/// </summary>
 	void SpawnListItems(IEnumerable<IGrouping<string, CraftingDB.QuantityChanceItem>> groupedRewards, int itemCount, int totalCount)
 	{
@@ -331,6 +337,26 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 				obj.SetParent(layoutGroupTop.transform);
 			}
 		}
+	}
+
+	private int CountListItems(IEnumerable<CraftingDB.QuantityChanceItem> rewards)
+	{
+		int count = 0;
+		foreach (var qci in rewards)
+		{
+			if (qci.item.category == 26)
+			{
+				count += CountListItems(CraftingDB.FlattenMultipurposeQC(qci.item.name_id));
+				continue;
+			}
+			int qty = (qci.item.category == 10) ? (int)ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
+			if (qty <= 0 || qci.item.category == 5)
+			{
+				continue;
+			}
+			count++;
+		}
+		return count;
 	}
 
 	public void Button_Buy()
@@ -518,7 +544,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 		Debug.Log("[HERO WINDOW TEST] loading character: " + character.id);
 		// The key has to change before the unload and load calls, so that any callback still
 		// pending from a previous hero fails the check in OnHeroInstantiated.
-		m_CurrentLoadKey++;
+		m_CurrentLoadKey = m_NextLoadKey++;
 		if (m_HeroObject != null)
 		{
 			Destroy(m_HeroObject);
@@ -574,7 +600,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 			return;
 		}
 		// Setting the key to -1 marks that nothing is loading, and Update then hides the spinner.
-		// LoadHero increments from -1, so the next load gets key 0.
+		// LoadHero takes a fresh key from m_NextLoadKey, so keys are never reused.
 		m_CurrentLoadKey = -1;
 
 		m_HeroObject = heroObject;
