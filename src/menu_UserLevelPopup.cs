@@ -176,7 +176,7 @@ public class menu_UserLevelPopup : GameMenu, IGameMenu
         for (int i = 1; i <= BlitzHelper.currentUser.GetLevel(); i++)
         {
             DB.AccountLevelObj data = DB.AccountLevelDB.GetAccountLevelData(i);
-            if (data != null)
+            if (data != null && data.keyID > 0)
             {
                 if (!BlitzHelper.currentUser.keys.ContainsKey(data.keyID))
                 {
