@@ -155,12 +155,15 @@ public class subMenu_DraftDungeonLeaderBoard : GameMenu, IGameMenu
 
 	public void Update()
 	{
-		// Any release not handled by a panel this frame clears the selection and hides the menu;
-		// guildMemberModify must exist by then.
+		// Any release not handled by a panel this frame clears the selection and hides the menu
+		// once guildMemberModify exists.
 		if (Input.GetMouseButtonUp(0) && !m_tappedthisframe)
 		{
 			currentSelected = null;
-			ZoopAnimation.StartZoop(guildMemberModify.gameObject, false, null);
+			if (guildMemberModify != null)
+			{
+				ZoopAnimation.StartZoop(guildMemberModify.gameObject, false, null);
+			}
 		}
 		
 		m_tappedthisframe = false;
