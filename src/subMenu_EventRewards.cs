@@ -131,6 +131,11 @@ public class subMenu_EventRewards : GameMenu, IGameMenu
 				m_ButtonArrowDown.gameObject.SetActive(false);
 				m_ButtonArrowUp.gameObject.SetActive(false);
 			}
+			else
+			{
+				m_ButtonArrowDown.gameObject.SetActive(true);
+				m_ButtonArrowUp.gameObject.SetActive(true);
+			}
 		}
 		else
 		{
