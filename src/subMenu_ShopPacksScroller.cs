@@ -49,8 +49,8 @@ public class subMenu_ShopPacksScroller : MonoBehaviour
 		{
 			image.gameObject.SetActive(false);
 		}
-		// A null array skips the fallback and reaches the sorting branch below.
-		if (soArr != null && soArr.Length == 0)
+		// A null or empty array uses the fallback packs.
+		if (soArr == null || soArr.Length == 0)
 		{
 			Debug.Log("Missing store items or the user bought all the deals");
 			for (int i = 0; i < this.defaultStoreObjIds.Length; i++)
