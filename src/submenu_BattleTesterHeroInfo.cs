@@ -43,8 +43,12 @@ public class submenu_BattleTesterHeroInfo : MonoBehaviour {
 		character = c;
 		this.heroSelect = heroSelect;
 
-		// Text is assigned before the listeners are replaced, so setting it here does not run the
+		// Listeners are cleared before the text is assigned, so setting it here does not run the
 		// previous handlers against the new character.
+		powerOverride.input.onValueChanged.RemoveAllListeners();
+		level.input.onValueChanged.RemoveAllListeners();
+		rank.input.onValueChanged.RemoveAllListeners();
+		skillLevel.input.onValueChanged.RemoveAllListeners();
 		powerOverride.input.text = character == null ? null : character.powerOverride.ToString();
 		level.input.text = character == null ? null : character.level.ToString();
 		rank.input.text = character == null ? null : character.rank.ToString();
