@@ -73,7 +73,7 @@ public class submenu_HeroCollectionBottomBar : GameMenu, IGameMenu
 			}
 		}
 
-		m_SelectedPreview = m_PetPreviews[0];
+		m_SelectedPreview = GetPreviewAtIndex(0);
 		m_IsFirstSetup = false;
 	}
 
