@@ -111,9 +111,8 @@ public class submenu_sideQuestTeamSelect : SubMenu
 
         m_Init = false;
 
-        // The panel to deselect is found by the slot's class ID, not by the unit that was in the
-        // slot, so this only matches when the slot carries a class ID that some owned hero has.
-        MapHeroPanelData panelData = m_HeroPanelData.Find(match => match.Character.classID == m_PlayerUnits[slotIndex].m_ClassID);
+        // The panel to deselect is found by the unit that was in the slot.
+        MapHeroPanelData panelData = m_HeroPanelData[unitIndex];
         if (panelData != null)
         {
             panelData.SetSelected(false);
@@ -133,8 +132,8 @@ public class submenu_sideQuestTeamSelect : SubMenu
             {
                 int unitPower = Mathf.RoundToInt(BlitzHelper.currentUser.units[m_SelectedUnits[i]].displayPower);
                 powerForQuest += unitPower;
-                // This loop recounts every filled slot and adds each one onto the existing count,
-                // so m_SelectedUnitCount grows beyond the number of filled slots on every clear.
+                // This loop adds each filled slot onto the count; UpdateCount recounts the filled
+                // slots before the count is read.
                 m_SelectedUnitCount++;
             }
         }
@@ -174,6 +173,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
 
         // The start button needs at least MIN_UNITS selected and every required character present
         // for the quest.
+        m_SelectedUnitCount = m_SelectedUnits.Count(x => x != INVALID_ID);
         bool validUnitCountToStartMission = m_SelectedUnitCount >= MIN_UNITS;
         validUnitCountToStartMission &= menu_SideQuests.HasRequiredCharactersForTeamSelect(currentQuest);
         m_StartGameButton.enabled = validUnitCountToStartMission;
@@ -448,8 +448,8 @@ public class submenu_sideQuestTeamSelect : SubMenu
                 m_PlayerUnits[i].m_HeroPower.text = unitPower.ToString();
 
                 power += unitPower;
-                // Every filled slot adds to the count on each load without a reset, so
-                // m_SelectedUnitCount can exceed the real number of filled slots.
+                // Every filled slot adds to the count on each load; UpdateCount recounts the
+                // filled slots before the count is read.
                 m_SelectedUnitCount++;
             }
         }
@@ -683,7 +683,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
         Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
 
         // Build team
-        int maxGeneralHeroes = sideQuest.heroCount - sideQuest.reqs.Count;
+        int maxGeneralHeroes = sideQuest.heroCount - (sideQuest.reqs != null ? sideQuest.reqs.Count : 0);
 
         List<ServerObjects.UserSideQuest> userSideQuestList = Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests();
         List<int> heroesInSideQuests = userSideQuestList != null ? userSideQuestList.SelectMany(x => (x != null && x.units != null && x.complete == 0 && x.endTS - DBTimeHelper.GetCurrentDBTimestamp() > 0) ? x.units : new int[0]).ToList() : new List<int>();
@@ -696,7 +696,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
             .ToList();
 
         List<Character> teamList = new List<Character>();
-        foreach (DB.SideQuestDB.SideQuestRequirements req in sideQuest.reqs)
+        foreach (DB.SideQuestDB.SideQuestRequirements req in sideQuest.reqs ?? Enumerable.Empty<DB.SideQuestDB.SideQuestRequirements>())
         {
             Character char1 = null;
 
