@@ -77,7 +77,13 @@ public static partial class Scenes
         RegisterDevScenes();
         foreach (KeyValuePair<VillageManager.MenuType, Type> menu in EVENT_MENUS)
             Engine.RegisterPrefab(menu.Key.ToString(), g => EventMenuContent((GameMenu)g.AddComponent(menu.Value)));
-        Engine.RegisterPrefab("LoadingManager", g => g.AddComponent<LoadingManager>());
+        // The input blocker is hidden until a wait turns it on.
+        Engine.RegisterPrefab("LoadingManager", g =>
+        {
+            GameObject blocker = Part("InputBlocker", g.transform).gameObject;
+            blocker.SetActive(false);
+            g.AddComponent<LoadingManager>().m_InputBlocker = blocker;
+        });
         Engine.RegisterPrefab("ELog", g => g.AddComponent<ca.melvario.analytics.ELog>());
         Engine.RegisterPrefab("AudioListener", g => g.AddComponent<AudioListener>());
         Engine.RegisterPrefab("IntroTutorial", g => g.AddComponent<IntroTutorialManager>());

@@ -30,6 +30,11 @@ public class MailTests
             listItem_Mail item = VillageManager.Instance.GetMenu<menu_Mail>().GetComponentInChildren<listItem_Mail>();
             item.ButtonReadPresed();
             Assert.True(MailManager.GetMail().Find(m => m.userMailID == 9001).readTS > 0);
+            // The read tab lists it, so the no-mail text is hidden.
+            menu_Mail menu = VillageManager.Instance.GetMenu<menu_Mail>();
+            menu.ButtonShowOldMail();
+            Assert.NotNull(menu.GetComponentInChildren<listItem_Mail>());
+            Assert.False(menu.transform.Find("m_NoMailText").gameObject.activeSelf);
             Assert.True(World.Until(() => CurrencyManager.getCurrency(CurrencyManager.CurrencyType.coins) == coins + 250));
             Assert.True(Checked());
             Assert.DoesNotContain(MailManager.GetMail(), m => m.readTS <= 0);

@@ -22,6 +22,8 @@ public class PvpTests
         Server.Record.pending["pvp.getOpponents"] = new JObject { { "oppData", opponent == null ? null : new JArray(opponent) } };
         VillageManager.Instance.ButtonPvp();
         Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Pvp));
+        // The screen is free to press fight, also for a placed player whose brawl the server has not made yet.
+        Assert.True(World.Until(() => !LoadingManager.Instance.m_InputBlocker.activeSelf));
         int popups = Popups().Length;
         VillageManager.Instance.GetMenu<menu_Pvp>().StartMatchmaking();
         return World.Until(() => VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpVersusMenu) || Popups().Length > popups);

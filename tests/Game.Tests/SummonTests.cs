@@ -85,7 +85,7 @@ public class SummonTests
         }
     }
 
-    /// <summary>The shop's card table (a tiered gacha) opens from its row; a card bought with a key spends it and its place reaches LocalUser.</summary>
+    /// <summary>The shop's card table (a tiered gacha) opens from its row; a refused purchase frees the screen, and a card bought with a key spends it and its place reaches LocalUser.</summary>
     [Fact]
     public void ACardFromTheShopsCardTableIsBoughtAndItsPlaceReachesLocalUser()
     {
@@ -99,6 +99,11 @@ public class SummonTests
             shop.GetComponentsInChildren<listItem_Shop>().Single(r => r.m_StoreObj != null && r.m_StoreObj.ID == 5).Button_buy();
             listItem_Card card = village.GetMenu<Menu_TieredGacha>().GetComponentsInChildren<listItem_Card>().First();
             int place = card.transform.GetSiblingIndex();
+            // A refused purchase frees the screen again.
+            GameServer.Server.Record.pending["event.openTieredGacha"] = new JObject { { "success", false } };
+            card.ClickPurchase();
+            Assert.True(World.Until(() => !GameServer.Server.Record.pending.ContainsKey("event.openTieredGacha")));
+            Assert.True(World.Until(() => !LoadingManager.Instance.m_InputBlocker.activeSelf));
             GameServer.Server.Record.pending["event.openTieredGacha"] = new JObject { { "positions", new JArray(place) }, { "num_completed", 0 },
                 { "removedItems", new JArray(new JObject { { "itemID", 301 }, { "quantity", 1 } }) } };
             card.ClickPurchase();
