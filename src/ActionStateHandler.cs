@@ -592,7 +592,7 @@ public class ActionStateHandler : MonoBehaviour
 			return;
 		}
 
-		GameObject effect							= Object.Instantiate( effectPrefab ) as GameObject;
+		GameObject effect							= Object.Instantiate( effectPrefab );
 		effect.transform.position					= spawnOnTransform.position;
 		effect.transform.rotation					= spawnOnTransform.rotation;
 		// This runs before parenting, so the effect faces the character's camera from its first

@@ -656,7 +656,7 @@ public class BattleManager : MonoBehaviour
         //Set up Scene
         if (mapPrefab != null)
         {
-            GameObject mapObj = GameObject.Instantiate(mapPrefab) as GameObject;
+            GameObject mapObj = GameObject.Instantiate(mapPrefab);
             this.map = mapObj.GetComponent<RailManager>();
             this.map.m_MapID = BattleInitData.mapID;
         }

@@ -525,7 +525,7 @@ public class BattleTextManager : MonoBehaviour
 		{
 			// Each text is a clone of the sample under the same parent. Passing false keeps the
 			// sample's local layout rather than its world pose.
-			GameObject rootObject = GameObject.Instantiate (sample) as GameObject;
+			GameObject rootObject = GameObject.Instantiate (sample);
 			rootObject.name = text + " " + queueID;
 
 			rootObject.transform.SetParent (sample.transform.parent, false);

@@ -157,7 +157,7 @@ public class CharIndicatorManager : MonoBehaviour
     /// </summary>
     private void instantiateTargetIndicator()
     {
-        GameObject t = Instantiate(indicatorPrefab) as GameObject;
+        GameObject t = Instantiate(indicatorPrefab);
         t.name = "Test Target Indicator";
         t.SetActive(false);
         targetIndicators.Add(t);
@@ -172,7 +172,7 @@ public class CharIndicatorManager : MonoBehaviour
         {
             return;
         }
-        turnIndicator = Instantiate(indicatorPrefab) as GameObject;
+        turnIndicator = Instantiate(indicatorPrefab);
         turnIndicator.name = "Turn Indicator";
         turnIndicator.GetComponent<CharIndicator>().ShowHeroTurn(false);
     }

@@ -31,7 +31,7 @@ public class CharSetup
             }
         }
 
-        GameObject playerChar = Object.Instantiate(prefab) as GameObject;
+        GameObject playerChar = Object.Instantiate(prefab);
         BattleCharacter battleCharacter = playerChar.AddComponent<BattleCharacter>();
 
         // The drop shadow is shown only at quality level 0.
@@ -129,7 +129,7 @@ public class CharSetup
                 continue;
             }
 
-            GameObject enemyChar = Object.Instantiate(enemyPrefab) as GameObject;
+            GameObject enemyChar = Object.Instantiate(enemyPrefab);
             BattleCharacter enemy = enemyChar.AddComponent<BattleCharacter>();
             battleCharacters.Add(enemy);
 
@@ -315,7 +315,7 @@ public class CharSetup
     private UnityEngine.GameObject instantiateFromResources(int classID)
     {
         GameObject prefab = Resources.Load<GameObject>("classes/" + GSCharacter.ByClassID(classID).resourceName);
-        GameObject classPartsObject = Object.Instantiate(prefab) as GameObject;
+        GameObject classPartsObject = Object.Instantiate(prefab);
         BattleChar part = classPartsObject.GetComponentInChildren<BattleChar>();
         return classPartsObject;
     }

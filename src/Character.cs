@@ -1158,28 +1158,28 @@ public class Character : GSCharacter
         // Only enabled buffs whose property equals the race count; amounts are summed.
         return GetEffectsOfType(EffectType.Buff)
             .Where(x => x.statAffected == StatType.raceBonus && x.property == race && x.isEnabled)
-            .Sum(x => (float)x.setAmount);
+            .Sum(x => x.setAmount);
     }
 
     public float RaceDefenseAgainstRace(string race)
     {
         return GetEffectsOfType(EffectType.Buff)
             .Where(x => x.statAffected == StatType.raceDefense && x.property == race && x.isEnabled)
-            .Sum(x => (float)x.setAmount);
+            .Sum(x => x.setAmount);
     }
 
     public float AffinityBonusAgainstAffinity(string affinity)
     {
         return GetEffectsOfType(EffectType.Buff)
             .Where(x => x.statAffected == StatType.affinityBonus && x.property == affinity && x.isEnabled)
-            .Sum(x => (float)x.setAmount);
+            .Sum(x => x.setAmount);
     }
 
     public float AffinityDefenseAgainstAffinity(string affinity)
     {
         return GetEffectsOfType(EffectType.Buff)
             .Where(x => x.statAffected == StatType.affinityDefense && x.property == affinity && x.isEnabled)
-            .Sum(x => (float)x.setAmount);
+            .Sum(x => x.setAmount);
     }
 
     public float GetStatValue(StatType statType)

@@ -653,7 +653,7 @@ public class DraftDungeonManager : Singleton<DraftDungeonManager> {
             m_UsedCharacters.Add(dungeonUnit.unitID, dungeonUnit);
         }
         // Stored as a fraction of max health, from 0 to 1. The cast avoids integer division.
-        dungeonUnit.hpPct = (float)bc.character.hp / bc.character.maxHP;
+        dungeonUnit.hpPct = bc.character.hp / bc.character.maxHP;
         dungeonUnit.died = bc.character.isDead;
         if (dungeonUnit.skills == null) {
             dungeonUnit.skills = new Dictionary<string, int>(5);
