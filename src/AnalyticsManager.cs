@@ -188,8 +188,8 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 					Singleton<Analytics>.Instance.UpdateCommonMetric("pvp_league_rank", brawlUser.rank);
 			}
 			Singleton<Analytics>.Instance.UpdateCommonAttribute("ab_test", BlitzPlayerPrefs.GetString("abTest"));
-			Singleton<Analytics>.Instance.UpdateCommonMetric("crown_balance", BlitzHelper.currentUser.currency[1]);
-			Singleton<Analytics>.Instance.UpdateCommonMetric("coin_balance", BlitzHelper.currentUser.currency[2]);
+			Singleton<Analytics>.Instance.UpdateCommonMetric("crown_balance", BlitzHelper.currentUser.currency[(int)LocalUser.CurrencyEnum.crowns]);
+			Singleton<Analytics>.Instance.UpdateCommonMetric("coin_balance", BlitzHelper.currentUser.currency[(int)LocalUser.CurrencyEnum.coins]);
 			Singleton<Analytics>.Instance.UpdateCommonMetric("quick_loot_token_balance", Singleton<QuickLootStaminaManager>.Instance.GetQuickLootStamina());
 			Singleton<Analytics>.Instance.UpdateCommonMetric("energy_balance", Singleton<StaminaManager>.Instance.GetStamina());
 			if (Singleton<AppsFlyerManager>.Instance.conversionData != null)
@@ -334,9 +334,8 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 			if (coinChange < 0)
 				ServerManager.Instance.SendMSG_addKey(GSProperties.ByIdAsInt("analytics user key total_coins_spent"), Mathf.Abs((int)coinChange));
 		}
-		// Currency 2 is coins and 1 is crowns, the same split used in AddCommonData.
-		trackingEvent.Payload["balance_coins"] = CurrencyManager.getCurrency(2);
-		trackingEvent.Payload["balance_crowns"] = CurrencyManager.getCurrency(1);
+		trackingEvent.Payload["balance_coins"] = CurrencyManager.getCurrency(CurrencyManager.CurrencyType.coins);
+		trackingEvent.Payload["balance_crowns"] = CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns);
 		AddEvent(trackingEvent);
 	}
 
@@ -404,20 +403,18 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 				var item = DB.ItemDB.GetItem(kvp.Key);
 				if (item != null)
 				{
-					// Item categories 4, 13, 9 and 11 each have their own event; other categories
-					// get none here.
 					switch (item.category)
 					{
-						case 4:
+						case (int)ItemCategory.Key:
 							KeysUpdated(item, kvp.Value, source);
 						break;
-						case 13:
+						case (int)ItemCategory.Xp:
 							SkillGemsUpdated(item, kvp.Value, source);
 						break;
-						case 9:
+						case (int)ItemCategory.staminaItem:
 							PotionsUpdated(item, kvp.Value, source);
 						break;
-						case 11:
+						case (int)ItemCategory.HeroPiece:
 							HeroPiecesUpdated(item, kvp.Value, source);
 						break;
 						default:
@@ -1000,8 +997,8 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		if (BattleOverData.currencyGained != null)
 			foreach (var gainedAmount in BattleOverData.currencyGained)
 			{
-				// Currency type 2 is coins; if several coin entries exist, the last one wins.
-				if (gainedAmount.currencyType == 2)
+				// If several coin entries exist, the last one wins.
+				if (gainedAmount.currencyType == (int)CurrencyManager.CurrencyType.coins)
 					coinGain = gainedAmount.amount;
 			}
 		if (coinGain > 0)

@@ -311,9 +311,9 @@ public class Character : GSCharacter
 
             foreach (var req in cost)
             {
-                if (req.craftingReqType == 1)
+                if (req.craftingReqType == DB.CraftingDB.REQ_ITEM)
                 {
-                    // Only requirements of type 1, which are checked against the user's items, can
+                    // Only item requirements, which are checked against the user's items, can
                     // block awakening; other types are ignored here.
                     if (!BlitzHelper.currentUser.items.ContainsKey(req.reqKey) ||
                         BlitzHelper.currentUser.items[req.reqKey] < req.reqVal) return false;

@@ -198,9 +198,9 @@ public class GSCharacterEvent : GSEvent<GSCharacterEvent>
                                 printSize = flatPack[0].minQuantity;
                             }
 
-                            // Only items of category 3 are treated as heroes; the first
+                            // Only hero items are treated as heroes; the first
                             // attribute's val1 is read as the hero class ID.
-                            if (item.category == 3)
+                            if (item.category == (int)ItemCategory.Hero)
                             {
                                 List<GSItemAttributes> attribs = DB.ItemDB.GetItemAttributes(item.ID);
                                 GSCharacter character = (attribs.Count != 0) ? GSCharacter.ByClassID(attribs[0].val1): null;

@@ -169,9 +169,9 @@ public class SubMenu_QuickLoot : MonoBehaviour
 
         foreach (CraftingDB.QuantityChanceItem item in items)
         {
-            // Items with zero chance are never shown. Category 11 items get a hero piece panel
+            // Items with zero chance are never shown. Hero pieces get a hero piece panel
             // with an optional reset countdown.
-            if (item.item.category == 11 && item.chance > 0.0f)
+            if (item.item.category == (int)ItemCategory.HeroPiece && item.chance > 0.0f)
             {
                 bool timer = false;
                 int resetTime = BattleDB.GetBattlePieceResetTime(m_MenuMap.GetBattleID());
@@ -201,14 +201,14 @@ public class SubMenu_QuickLoot : MonoBehaviour
                 HeroP.GetComponent<listItem_HeroPiece>().Setup(item.item, quantityText, timer, timeTilReset, true, true);
                 m_HeroPieces.Add(HeroP);
             }
-            else if (item.item.category == 12 && item.chance > 0.0f)
+            else if (item.item.category == (int)ItemCategory.Pet && item.chance > 0.0f)
             {
                 GameObject Pet = GameObject.Instantiate(m_GenericItemPanel);
                 Pet.gameObject.transform.SetParent(m_ScrollingPanelParent.transform, false);
                 Pet.gameObject.SetActive(true);
                 Pet.GetComponent<listItem_GenericItem>().Setup(item.item, item.minQuantity, item.maxQuantity, false, true);
             }
-            else if (item.item.category == 13 && item.chance > 0.0f)
+            else if (item.item.category == (int)ItemCategory.Xp && item.chance > 0.0f)
             {
                 GameObject obj = GameObject.Instantiate(m_GenericItemPanel);
                 obj.gameObject.transform.SetParent(m_ScrollingPanelParent.transform, false);
