@@ -205,8 +205,7 @@ public class BattleCharacter : MonoBehaviour, IComparable<BattleCharacter>
 			{
 				var effects = skill.SpawnEffects(this, targets[i]);
 				if (onlyPermanent) { RemoveAllNonPermanentEffects(effects); }
-				var processor2 = new EffectProcessor(effects, true);
-				processors.Add(processor2);
+				processors.Add(new EffectProcessor(effects, true));
 			}
 
 			// Caster effects run before any target effects, and all target effect lists are

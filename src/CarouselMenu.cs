@@ -190,8 +190,7 @@ public class CarouselMenu : MonoBehaviour
 
     private float CalculateOffset(int index)
     {
-        float offset = (index - (m_WholeIndex + m_DeltaIndex));
-        return offset;
+        return index - (m_WholeIndex + m_DeltaIndex);
     }
 
     private void TouchStart()

@@ -846,8 +846,7 @@ public class Character : GSCharacter
     {
         get
         {
-            var wp = fractionWill * power;
-            return wp;
+            return fractionWill * power;
         }
     }
 
@@ -905,8 +904,7 @@ public class Character : GSCharacter
     {
         get
         {
-            var stat = ApplyStatAdjustments(StatType.speed, speed);
-            return stat;
+            return ApplyStatAdjustments(StatType.speed, speed);
         }
     }
 
@@ -1107,8 +1105,7 @@ public class Character : GSCharacter
         }
         else
         {
-            var p = new Pet[] { this.fakePet };
-            return p;
+            return new Pet[] { this.fakePet };
         }
     }
 

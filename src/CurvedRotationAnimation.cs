@@ -111,7 +111,6 @@ public class CurvedRotationAnimation
 
 		// The test is strictly greater than, so the animation ends on the first frame after the
 		// duration has passed.
-		bool finished				= timer > duration;
-		return finished;
+		return timer > duration;
 	}
 }

@@ -33,7 +33,6 @@ public class Effect : GSEffect {
     public static Effect FromStaticEffect(GSEffect staticEffect, Skill sourceSkill, BattleCharacter caster, BattleCharacter target, float effectFraction = 1) {
         Effect effect2;
         System.Type type;
-        object[] objArray;
         if (staticEffect == null) {
             UnityEngine.Debug.LogError(sourceSkill == null ? ("GSEffect.FromStaticEffect: Null skill on character with id " + caster.character.id + ".") : ("GSEffect.FromStaticEffect: Null effect on skill with ID " + sourceSkill.id + "."), caster.gameObject);
             return null;
@@ -44,7 +43,7 @@ public class Effect : GSEffect {
             if (type == null) {
                 type = typeof(Effect);
             }
-            effect2 = (Effect)type.GetConstructor(System.Type.EmptyTypes).Invoke(objArray = new object[0]);
+            effect2 = (Effect)type.GetConstructor(System.Type.EmptyTypes).Invoke(new object[0]);
             effect2.id = staticEffect.id;
             effect2.typeID = staticEffect.typeID;
             effect2.statAffectedTarget = staticEffect.statAffectedTarget;
@@ -260,12 +259,10 @@ public class Effect : GSEffect {
                 this.breakdown += "effect can't crit\n";
             } else if (IntroTutorialManager.tutorialTrueStrike) {
                 num2 *= this.caster.character.CritDamage;
-                string[] textArray7 = new string[] { this.breakdown, "guaranteed crit from tutorialTrueStrike: ", num2.ToString(), "\n" };
-                this.breakdown = string.Concat(textArray7);
+                this.breakdown = string.Concat(new string[] { this.breakdown, "guaranteed crit from tutorialTrueStrike: ", num2.ToString(), "\n" });
             } else if (flag) {
                 num2 *= this.caster.character.CritDamage;
-                string[] textArray8 = new string[] { this.breakdown, "guaranteed crit from Mark or TrueStrike: ", num2.ToString(), "\n" };
-                this.breakdown = string.Concat(textArray8);
+                this.breakdown = string.Concat(new string[] { this.breakdown, "guaranteed crit from Mark or TrueStrike: ", num2.ToString(), "\n" });
             }
             // overrideFactors skips defense and affinity completely and returns the crit-adjusted
             // base.
@@ -279,15 +276,12 @@ public class Effect : GSEffect {
                     // Defense is clamped to the configured min and max before being turned into a
                     // reduction. For example, a defense of 0.3 inside the range gives a factor of
                     // 0.7, so 100 damage becomes 70.
-                    float num4 = 1f - UnityEngine.Mathf.Clamp(defense, GSProperties.ByIdAsFloat("defense min"), GSProperties.ByIdAsFloat("defense max"));
-                    num2 *= num4;
-                    string[] textArray9 = new string[] { this.breakdown, "target's defense(", defense.ToString("0.00000"), ") applied: ", num2.ToString(), "\n" };
-                    this.breakdown = string.Concat(textArray9);
+                    num2 *= 1f - UnityEngine.Mathf.Clamp(defense, GSProperties.ByIdAsFloat("defense min"), GSProperties.ByIdAsFloat("defense max"));
+                    this.breakdown = string.Concat(new string[] { this.breakdown, "target's defense(", defense.ToString("0.00000"), ") applied: ", num2.ToString(), "\n" });
                 }
                 // Affinity is applied even when defense was pierced.
                 num2 *= f;
-                string[] textArray10 = new string[] { this.breakdown, "target's affinity bonus/detriment: ", num2.ToString(), "\n" };
-                this.breakdown = string.Concat(textArray10);
+                this.breakdown = string.Concat(new string[] { this.breakdown, "target's affinity bonus/detriment: ", num2.ToString(), "\n" });
                 num = num2;
             }
             return num;
@@ -352,7 +346,6 @@ public class Effect : GSEffect {
         get {
             BattleCharacter caster;
             float num3 = 0f;
-            string str12;
             caster = null;
             // None, PreviousEffect and Caster all read from the caster. Only Target reads from the
             // target. Any other value leaves the source null, and the power falls through as 0
@@ -457,14 +450,12 @@ public class Effect : GSEffect {
                     case StatType.maxHp:
                         {
                             float num8;
-                            string str3;
                             if (effectType != null && effectType.useUnscaledBossHp) {
                                 num8 = caster.character.maxHPUnscaled;
                                 breakdown += (caster.character.isBoss ? "boss unscaled " : string.Empty) + "maxHP: " + num8 + "\n";
                             } else {
                                 num8 = caster.character.maxHP;
-                                str3 = this.breakdown;
-                                breakdown = str3 + (caster.character.isBoss ? "boss scaled " : string.Empty) + "maxHP: " + num8 + "\n";
+                                breakdown += (caster.character.isBoss ? "boss scaled " : string.Empty) + "maxHP: " + num8 + "\n";
                             }
                             if (this.isHeal) {
                                 num3 = num8 / GSProperties.ByIdAsFloat("heal weight");
@@ -591,15 +582,13 @@ public class Effect : GSEffect {
             if (this.sourceSkill != caster.character.attackSkill && !this.sourceSkill.isPassive) {
                 string str2 = "cooldown " + this.sourceSkill.cooldown + " multiplier";
                 if (GSStaticData<GSProperties>.data.ContainsKey(str2)) {
-                    float num6 = GSProperties.ByIdAsFloat(str2);
-                    num3 *= num6;
+                    num3 *= GSProperties.ByIdAsFloat(str2);
                     breakdown += "cooldown multiplier: " + num3 + "\n";
                 } else {
                     UnityEngine.Debug.LogError("While determining effect " + this.id + "'s power, encountered a cooldown multiplier not listed in Properties: " + this.sourceSkill.cooldown, null);
                 }
             } else {
-                str12 = this.breakdown;
-                breakdown = str12 + "cooldown multiplier doesn't apply: " + num3 + "\n";
+                breakdown += "cooldown multiplier doesn't apply: " + num3 + "\n";
             }
             num3 *= 1f + caster.RaceBonusAgainst(this.applyTo);
             breakdown += "race bonus against " + this.applyTo.character.race + ": " + num3 + "\n";
@@ -888,8 +877,7 @@ public class Effect : GSEffect {
             } else if (this.caster.titanPassiveBonusSkill == null) {
                 result = false;
             } else {
-                Skill titanPassiveBonusSkill = this.caster.titanPassiveBonusSkill;
-                result = (this.sourceSkill.id == titanPassiveBonusSkill.id);
+                result = (this.sourceSkill.id == this.caster.titanPassiveBonusSkill.id);
             }
             return result;
         }
@@ -1146,8 +1134,7 @@ public class Effect : GSEffect {
         battleCharacter.SetValueUpdateRequired();
         // Every applied heal is at least 1.
         heal = UnityEngine.Mathf.Max(1f, heal);
-        string[] textArray = new string[] { this.breakdown, "minimum heal 1: ", heal.ToString(), "\n" };
-        this.breakdown = string.Concat(textArray);
+        this.breakdown = string.Concat(new string[] { this.breakdown, "minimum heal 1: ", heal.ToString(), "\n" });
         string color = "heal";
         string text = "+" + UnityEngine.Mathf.RoundToInt(heal);
         if (this.DoFX) {
@@ -1180,19 +1167,16 @@ public class Effect : GSEffect {
             isCrit = value <= (this.caster.character.Crit);
             if (isCrit) {
                 damage *= this.caster.character.CritDamage;
-                string[] textArray2 = new string[] { this.breakdown, "crit occurred ", value.ToString(), " < ", (this.caster.character.Crit).ToString(), ".  crit damage multiplied on: ", damage.ToString(), "\n" };
-                this.breakdown = string.Concat(textArray2);
+                this.breakdown = string.Concat(new string[] { this.breakdown, "crit occurred ", value.ToString(), " < ", (this.caster.character.Crit).ToString(), ".  crit damage multiplied on: ", damage.ToString(), "\n" });
             }
         }
         if (isCrit) {
             // Crits deal at least 2 and non-crits at least 1, so a hit never shows 0.
             damage = UnityEngine.Mathf.Max(2f, damage);
-            string[] textArray3 = new string[] { this.breakdown, "minimum damage 2 for crit: ", damage.ToString(), "\n" };
-            this.breakdown = string.Concat(textArray3);
+            this.breakdown = string.Concat(new string[] { this.breakdown, "minimum damage 2 for crit: ", damage.ToString(), "\n" });
         } else {
             damage = UnityEngine.Mathf.Max(1f, damage);
-            string[] textArray4 = new string[] { this.breakdown, "minimum damage 1 for non-crit: ", damage.ToString(), "\n" };
-            this.breakdown = string.Concat(textArray4);
+            this.breakdown = string.Concat(new string[] { this.breakdown, "minimum damage 1 for non-crit: ", damage.ToString(), "\n" });
         }
         this.ApplyDamage(this.applyTo, damage, false, isCrit, true, hitNumber);
     }

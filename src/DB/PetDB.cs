@@ -161,8 +161,7 @@ namespace DB {
             PetDB.petObj pet = PetDB.GetPetInfo(pID);
             // 20% of costModifier plus petMod for each star above one. For example costModifier
             // 100, petMod 10 and stars 3 give round(0.2 × 120) = 24.
-            int costModifier =  Mathf.RoundToInt( 0.2f * (pet.costModifier + pet.petMod *(stars - 1)) );
-            return costModifier;
+            return Mathf.RoundToInt( 0.2f * (pet.costModifier + pet.petMod *(stars - 1)) );
 		}
         
         /// shards needed to upgrade a pet to the next star level
@@ -170,8 +169,7 @@ namespace DB {
             PetDB.petObj pet = PetDB.GetPetInfo(pID);
             // Same base as the unequip cost at 50%. For example costModifier 100, petMod 10 and
             // stars 3 give round(0.5 × 120) = 60.
-            int costModifier =  Mathf.RoundToInt( 0.5f * (pet.costModifier + pet.petMod *(stars - 1)) );
-            return costModifier;
+            return Mathf.RoundToInt( 0.5f * (pet.costModifier + pet.petMod *(stars - 1)) );
         }
     } 
 }
