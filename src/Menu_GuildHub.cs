@@ -693,7 +693,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 	public void GuildCreateClick()
 	{
 		// Passes true as the last argument, while HasEnoughCoins passes false for the same check.
-		if(!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, (int)GSProperties.ByIdAsInt("guild creation cost"), true))
+		if(!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, GSProperties.ByIdAsInt("guild creation cost"), true))
 		{
 			return;
 		}
@@ -963,7 +963,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 
 	public bool HasEnoughCoins()
 	{
-		return BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, (int)GSProperties.ByIdAsInt("guild creation cost"), false);
+		return BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, GSProperties.ByIdAsInt("guild creation cost"), false);
 	}
 
 	//OK FLAG BUTTON
