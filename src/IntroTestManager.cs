@@ -110,8 +110,7 @@ public class IntroTestManager : MonoBehaviour
 		Vector3 cameraPosition = waypointOrientation.GetPosition() + (waypointOrientation.GetRotation() * cameraPositionOffset);
 
 		Vector3 direction = (lookPoint - cameraPosition).normalized;
-		Core.SimpleTransform transform = new Core.SimpleTransform(cameraPosition, Quaternion.LookRotation(direction));
-		return transform;
+		return new Core.SimpleTransform(cameraPosition, Quaternion.LookRotation(direction));
 	}
 
 	private IEnumerator PlayIntro()

@@ -169,15 +169,13 @@ public class LevelUpSequence : MonoBehaviour
 		// fades it in. Otherwise slot 0 goes back to the origin with its tint on.
 		if(m_UnlockCount == 1)
 		{
-			Vector3 pos = new Vector3(.75f,0.0f,0.0f);
-			m_UnlockSlots[0].localPosition = pos;
+			m_UnlockSlots[0].localPosition = new Vector3(.75f,0.0f,0.0f);
 			m_UnlockSlots[0].GetComponent<CanvasGroup>().alpha = 0.0f;
 			m_UnlockSlots[0].GetComponent<UITintFromSlot>().enabled = false;
 		}
 		else
 		{
-			Vector3 pos = Vector3.zero;
-			m_UnlockSlots[0].localPosition = pos;
+			m_UnlockSlots[0].localPosition = Vector3.zero;
 			m_UnlockSlots[0].GetComponent<UITintFromSlot>().enabled = true;
 		}
 

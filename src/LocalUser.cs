@@ -453,8 +453,7 @@ public class LocalUser
 
         int currentExp = GetFriendExp(class1, class2);
 
-        float pct = (float)currentExp / (float)expToNext;
-        return pct;
+        return (float)currentExp / (float)expToNext;
     }
 
     /// <summary>

@@ -369,8 +369,7 @@ public class LoginManager : MonoBehaviour
                                 BlitzHelper.currentUser.classFriendships[classID1][classID2] = exp;
                             }
                         } else {
-                            Dictionary<int, int> tempReadableFriendships = new Dictionary<int, int>() { { classID2, exp } };
-                            BlitzHelper.currentUser.classFriendships.Add(classID1, tempReadableFriendships);
+                            BlitzHelper.currentUser.classFriendships.Add(classID1, new Dictionary<int, int>() { { classID2, exp } });
                         }
                     }
                 }

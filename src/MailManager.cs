@@ -39,8 +39,7 @@ public class Mail
         if (mailEx.itemID != 0 && mailEx.itemQty > 0)
         {
             mail.items = new List<mailItem>();
-            mailItem item = new mailItem(mailEx.itemID, mailEx.itemQty);
-            mail.items.Add(item);
+            mail.items.Add(new mailItem(mailEx.itemID, mailEx.itemQty));
         }
         mail.currencies = new Dictionary<int, int>();
         if (mailEx.coins > 0)

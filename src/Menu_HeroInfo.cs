@@ -71,8 +71,7 @@ public class Menu_HeroInfo : GameMenu, IGameMenu
 
     public void SetupFromStatic(GSCharacter staticCharacter, bool isToken = false)
     {
-        Character c = GetOwnedOrDefault(staticCharacter);
-        Setup(c, isToken);
+        Setup(GetOwnedOrDefault(staticCharacter), isToken);
     }
 
     public void Setup(Character character, bool isToken = false)

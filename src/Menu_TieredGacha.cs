@@ -78,8 +78,7 @@ public class Menu_TieredGacha : GameMenu, IGameMenu
         // board is taken to cost the same resource.
         if (data.Count > 0)
         {
-            string icon = data[0].GetIcon();
-            m_ResourceSprite.SetSprite(icon);
+            m_ResourceSprite.SetSprite(data[0].GetIcon());
             m_ResourceID = data[0].item_required_id;
 
             if (m_TT != null)

@@ -79,8 +79,7 @@ public class NewsMenuShop : NewsMenuContent {
 			return;
 		}
 
-		var category = shopContent.category;
-		switch(category) {
+		switch(shopContent.category) {
 		case ItemDataCategory.Item:
 			// Find the hero for the sprite
 			var attribs = DB.ItemDB.GetItemAttributes(shopContent.ID);

@@ -103,8 +103,7 @@ public class ProgressionEvent : GSProgressionEvent, ISchedulable
 	/// </summary>
 	public bool SeenToday()
 	{
-		var lastSeen = BlitzPlayerPrefs.GetInt(PROGRESSION_EVENT_SEEN_PREFKEY + this.id, 0);
-		var lastSeenTimestamp = lastSeen;
+		var lastSeenTimestamp = BlitzPlayerPrefs.GetInt(PROGRESSION_EVENT_SEEN_PREFKEY + this.id, 0);
 		return (DBTimeHelper.GetCurrentDBTimestamp() - lastSeenTimestamp) < 86400;
 	}
 	public void MarkSeen()

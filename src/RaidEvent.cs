@@ -17,8 +17,7 @@ public class RaidEvent : GSProgressionEvent, ISchedulable
 	#region notification
 	public bool SeenToday()
 	{
-		var lastSeen = BlitzPlayerPrefs.GetInt(RAID_EVENT_SEEN_PREFKEY + this.id, 0);
-		var lastSeenTimestamp = lastSeen;
+		var lastSeenTimestamp = BlitzPlayerPrefs.GetInt(RAID_EVENT_SEEN_PREFKEY + this.id, 0);
 		// Seen means within the last 86400 seconds, not the current calendar day.
 		return (DBTimeHelper.GetCurrentDBTimestamp() - lastSeenTimestamp) < 86400;
 	}

@@ -52,8 +52,7 @@ public class ReadoutEvent : GSReadoutEvent, ISchedulable
 	{
 		get
 		{
-			var lastSeen = BlitzPlayerPrefs.GetInt("ReadoutEventSeen" + this.id, 0);
-			var lastSeenTimestamp = lastSeen;
+			var lastSeenTimestamp = BlitzPlayerPrefs.GetInt("ReadoutEventSeen" + this.id, 0);
 			return (DBTimeHelper.GetCurrentDBTimestamp() - lastSeenTimestamp) < 86400;
 		}
 	}

@@ -8,8 +8,7 @@ public class ReflectEffect : Effect
 
     public float GetReflectedAmount(float damageAmount)
     {
-        float fraction = statSourceFraction;
-        float reflectedDamage = (damageAmount * fraction);
+        float reflectedDamage = (damageAmount * statSourceFraction);
 
         // Reflected damage is never below 1. For example, 10 damage at a fraction of 0.05 gives
         // 0.5, which becomes 1.

@@ -479,14 +479,11 @@ public class RewardSequencePVE : MonoBehaviour
 			m_PlayerProfileName.text = BlitzHelper.currentUser.GetUsername();
 			// The values saved before the battle let the bar start from the old state. If nothing
 			// was saved, the current state is the fallback.
-			int @int = PlayerPrefs.GetInt(AccountLevelDB.S_PlayerLevelTextBeforeBattle, BlitzHelper.currentUser.GetLevel());
-			m_PlayerProfileLevel.text = LocUtil.Localize("Text_LVL_Abreviated", @int);
+			m_PlayerProfileLevel.text = LocUtil.Localize("Text_LVL_Abreviated", PlayerPrefs.GetInt(AccountLevelDB.S_PlayerLevelTextBeforeBattle, BlitzHelper.currentUser.GetLevel()));
 			Vector2 anchorMax = m_PlayerLevelProgressBar.rectTransform.anchorMax;
-			float @float = PlayerPrefs.GetFloat(AccountLevelDB.S_PlayerPctToLevelBeforeBattle, AccountLevelDB.GetExpPctToNextLevel());
-			anchorMax.x = @float;
+			anchorMax.x = PlayerPrefs.GetFloat(AccountLevelDB.S_PlayerPctToLevelBeforeBattle, AccountLevelDB.GetExpPctToNextLevel());
 			m_PlayerLevelProgressBar.rectTransform.anchorMax = anchorMax;
-			string @string = PlayerPrefs.GetString(AccountLevelDB.S_PlayerTextToLevelBeforeBattle, AccountLevelDB.GetExpTextToNextLevel());
-			m_PlayerProfileXP.text = @string;
+			m_PlayerProfileXP.text = PlayerPrefs.GetString(AccountLevelDB.S_PlayerTextToLevelBeforeBattle, AccountLevelDB.GetExpTextToNextLevel());
 			Util.SetPlayerAvatarSprite(m_PlayerProfileImage);
 			m_PlayerLevelProgressBar.GetComponent<UITintable>().SetTint(ColorConstants.FromHex("#562EA4FF"));
 		}
