@@ -44,7 +44,7 @@ public class GuildListItem : MonoBehaviour, IPointerClickHandler
 			
 		}
 		
-		guildType.text = info.guildType == 0 ? ScriptLocalization.TXT_SCRIPTS_GuildMembers_Public : ScriptLocalization.TXT_SCRIPTS_GuildMembers_Private;
+		guildType.text = info.guildType == (int)GuildType.Open ? ScriptLocalization.TXT_SCRIPTS_GuildMembers_Public : ScriptLocalization.TXT_SCRIPTS_GuildMembers_Private;
 		// A guild counts as full at 50 members or more.
 		guildOpen.text = info.numMembers < 50 ? ScriptLocalization.TXT_SCRIPTS_GuildListItem_Open : ScriptLocalization.TXT_SCRIPTS_GuildListItem_Full;
 	}

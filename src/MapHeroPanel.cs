@@ -339,7 +339,7 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             m_MaxLevel.gameObject.SetActive(result != null && result.level >= result.maxLevel);
             // Rarity above 4 uses the legendary gradient; 5 is the top value the level tooltip
             // lists.
-            m_MaxLevel.SetSprite(result != null && result.rarity > 4 ? "legendary_gradient" : "regular_gradient");
+            m_MaxLevel.SetSprite(result != null && result.rarity > ItemRarity.EPIC ? "legendary_gradient" : "regular_gradient");
         }
         if (m_LevelText != null)
         {
@@ -439,7 +439,7 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             m_LevelText.SetActive(true);
             if (m_Gradient != null)
             {
-                m_Gradient.SetSprite(rarity > 4 ? "legendary_gradient" : "regular_gradient");
+                m_Gradient.SetSprite(rarity > ItemRarity.EPIC ? "legendary_gradient" : "regular_gradient");
             }
             if (m_Level != null)
             {

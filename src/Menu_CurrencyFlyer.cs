@@ -51,11 +51,11 @@ public class Menu_CurrencyFlyer : GameMenu, IGameMenu
                 // Sprite count is a thirtieth of the amount, held to 5..20, so 60 gives 5 (2
                 // clamped up) and 450 gives 15.
                 float amount = Mathf.Clamp((float) servResponse.curAdded[iAdded].amount / 30f, 5f,20f);               
-                // Only currency types 2 and 1 get sprites, each flying to its own shop anchor; any
+                // Only coins and crowns get sprites, each flying to its own shop anchor; any
                 // other type is skipped.
-                if (servResponse.curAdded[iAdded].currencyType == 2)
+                if (servResponse.curAdded[iAdded].currencyType == (int)CurrencyManager.CurrencyType.coins)
                     SpriteFlyer.CreateFlyingCurrencySprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, parent, shopParent.flySpriteAnchorCoin, Mathf.RoundToInt(amount), servResponse.curAdded[iAdded].currencyType);
-                if (servResponse.curAdded[iAdded].currencyType == 1)
+                if (servResponse.curAdded[iAdded].currencyType == (int)CurrencyManager.CurrencyType.crowns)
                     SpriteFlyer.CreateFlyingCurrencySprite(SpriteFlyer.FlyerAnimType.BurstAndFlyToPoint, parent, shopParent.flySpriteAnchorCrown, Mathf.RoundToInt(amount), servResponse.curAdded[iAdded].currencyType);
              }
         }

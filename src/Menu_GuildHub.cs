@@ -163,7 +163,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 		// Overwritten just below by the localized text. This line still throws if guildType is
 		// outside 0..1.
 		guildTypeText.text = this.guildTypes[BlitzHelper.currentUser.guild.guildInfo.guildType];
-		if (currentGuildType == 0)
+		if (currentGuildType == (int)GuildType.Open)
 		{
 			guildTypeText.text = LocUtil.Localize(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Guilds_Create_AnyoneCanJoin);
 		}
@@ -474,7 +474,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 		for (int i = 0; i<guilds.Length; i++)
 		{
 			//if they're not browseable we don't show them!  Doesn't mean they can't be found with search though.
-			if (guilds[i].guildType == 1)
+			if (guilds[i].guildType == (int)GuildType.Closed)
 			{
 				continue;
 			}
@@ -782,14 +782,14 @@ public class menu_GuildHub : GameMenu, IGameMenu
 	/// </summary>
 	public void GuildTypeLeftClick()
 	{
-		if (currentGuildType == 0)
+		if (currentGuildType == (int)GuildType.Open)
 		{
-			currentGuildType = 1;
+			currentGuildType = (int)GuildType.Closed;
 			guildTypeText.text = LocUtil.Localize(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Guilds_Create_Private);
 		}
 		else
 		{
-			currentGuildType = 0;
+			currentGuildType = (int)GuildType.Open;
 			guildTypeText.text = LocUtil.Localize(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Guilds_Create_AnyoneCanJoin);
 		}
         OnEndEdit();

@@ -103,13 +103,12 @@ public class Menu_Resupply : GameMenu
                 m_TxtCost.text = m_TotalCost.ToString();
                 m_TxtCost.color = BlitzHelper.currentUser.UserHasResources(m_PurchaseKey, m_TotalCost) ? Color.white : ColorConstants.outOfResources;
 
-                // Key 1 shows the crowns icon and key 2 the coin icon; any other key leaves the
-                // icon as it was.
-                if (m_PurchaseKey == 1)
+                // Any other key leaves the icon as it was.
+                if (m_PurchaseKey == (int)CurrencyManager.CurrencyType.crowns)
                 {
                     m_ImgCurrency.SetSprite("UI_Eco_Crowns", false);
                 }
-                else if (m_PurchaseKey == 2)
+                else if (m_PurchaseKey == (int)CurrencyManager.CurrencyType.coins)
                 {
                     m_ImgCurrency.SetSprite("UI_Eco_Coin", false);
                 }

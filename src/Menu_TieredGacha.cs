@@ -177,7 +177,7 @@ public class Menu_TieredGacha : GameMenu, IGameMenu
         {
             menu.Setup(DB.ItemDB.GetItem(m_ResourceID), menu_Shop.StoreCategory.currencies, dif, true, this, true, callback);
         });
-        else if (currency == 1)
+        else if (currency == (int)CurrencyManager.CurrencyType.crowns)
             VillageManager.Instance.OpenMenu<menu_OutOfCrowns>(VillageManager.MenuType.Menu_OutOfCrowns, (menu_OutOfCrowns menu) =>
             {
                 menu.Setup(dif);

@@ -327,7 +327,7 @@ public class NotificationManager : Singleton<NotificationManager>
 
         if (BlitzHelper.currentUser != null)
         {
-            if (BlitzHelper.currentUser.GetItemCategoryCount(4) > 0)
+            if (BlitzHelper.currentUser.GetItemCategoryCount((int)ItemCategories.SummonKeys) > 0)
             {
                 // A negative cooldown turns off cooldown gating, so the reminder is queued on
                 // every rebuild.

@@ -387,12 +387,12 @@ public class RewardSequencePVE : MonoBehaviour
 		}
 		if (BattleOverData.itemsGained != null)
 		{
-			// Hero shards (category 11) are placed first so they lead the row. The second loop
+			// Hero shards are placed first so they lead the row. The second loop
 			// adds every other category, so each item is placed exactly once.
 			foreach (int key4 in BattleOverData.itemsGained.Keys)
 			{
 				GSItem item = ItemDB.GetItem(key4);
-				if (item.category != 11)
+				if (item.category != (int)ItemCategory.HeroPiece)
 				{
 					continue;
 				}
@@ -411,7 +411,7 @@ public class RewardSequencePVE : MonoBehaviour
 			foreach (int key5 in BattleOverData.itemsGained.Keys)
 			{
 				GSItem item2 = ItemDB.GetItem(key5);
-				if (item2.category == 11)
+				if (item2.category == (int)ItemCategory.HeroPiece)
 				{
 					continue;
 				}
