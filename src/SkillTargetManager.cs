@@ -182,7 +182,7 @@ public class SkillTargetManager
                 BattleCharacter character = current.GetCharacter();
                 // Integer truncation: 49 of 100 hp gives 49%, and 1 of 3 hp gives 33%. A maxHP of
                 // zero would divide by zero here.
-                int healthPercent = (int)(character.character.hp * 100f / (float)character.character.maxHP);
+                int healthPercent = (int)(character.character.hp * 100f / character.character.maxHP);
                 int addedPoints = (int)(((float)val1 - (float)healthPercent) * modifier);
                 UnityEngine.Debug.Log("add pts: " + addedPoints);
                 current.m_Points += addedPoints;
@@ -212,7 +212,7 @@ public class SkillTargetManager
         foreach (SkillTargetManager.SkillTarget current in targets)
         {
             BattleCharacter character = current.GetCharacter();
-            int healthPercent = (int)(character.character.hp * 100f / (float)character.character.maxHP);
+            int healthPercent = (int)(character.character.hp * 100f / character.character.maxHP);
             if (preferAbove && healthPercent >= percent)
             {
                 current.m_Points = (int)((float)current.m_Points * modifier);
