@@ -102,8 +102,7 @@ public class RewardSequencePVP2 : MonoBehaviour
         {
             if (m_BattleEndItems == null)
             {
-                string item = GSProperties.ByIdAsString("pvp battle end items");
-                m_BattleEndItems = JsonConvert.DeserializeObject<int[]>(item);
+                m_BattleEndItems = JsonConvert.DeserializeObject<int[]>(GSProperties.ByIdAsString("pvp battle end items"));
             }
             return m_BattleEndItems;
         }
