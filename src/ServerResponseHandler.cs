@@ -281,7 +281,7 @@ public class ServerResponseHandler {
 		if( respObj.guildActivityLog != null ) {  GuildManager.Instance.SetActivityLogs( respObj.guildActivityLog );  }
 		if( respObj.joinRequests != null ) {  GuildManager.Instance.SetJoinRequests( respObj.joinRequests );  }
 		if( respObj.unopenedChests != null ) {  GuildManager.Instance.SetChests( respObj.unopenedChests );
-			AlertManager.Notify( 20, respObj.unopenedChests.Length, AlertManager.AlertType.ActionAvailable, AlertManager.AlertCategory.GuildChest );
+			AlertManager.Notify( (int)AlertManager.AlertType.GuildChestReady, respObj.unopenedChests.Length, AlertManager.AlertType.ActionAvailable, AlertManager.AlertCategory.GuildChest );
 		}
 
 		// The chat stack is rebuilt on every reply, even when no guild data changed.

@@ -104,7 +104,7 @@ public class SimpleCharacterPortrait : MonoBehaviour
 				m_RarityImage.SetSprite(character.rarityIcon);
 			}
 			// Rarity 5 uses the legendary skin, any other rarity the general one.
-			var isLegendary = character.rarity == 5;
+			var isLegendary = character.rarity == GSRarity.Legendary;
 
 			foreach(var skinObject in m_GeneralSkin)
 			{

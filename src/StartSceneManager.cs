@@ -302,7 +302,7 @@ public class StartSceneManager : MonoBehaviour
                     foreach (var battleItem in DB.BattleDB.GetAllBattles().Values)
                     {
                         // Increment this if we add more stages to the intro
-                        if (battleItem.mapID == 2000)
+                        if (battleItem.mapID == IntroTutorialManager.INTRO_MAP_ID)
                         {
                             winKeys.Add(battleItem.winKey);
                         }

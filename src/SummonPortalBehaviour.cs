@@ -358,23 +358,19 @@ public class SummonPortalBehaviour : MonoBehaviour, IGameMenu {
 
 
         // Audio
-        if(m_Rarity >= 5) {
-            // Legendary
+        if(m_Rarity >= GSRarity.Legendary) {
             Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_summoning_summon_legendary");
             Singleton<AudioManager>.Instance.PlaySoundAndForget("vo_summon_legendary");
         }
-        else if(m_Rarity == 4) {
-            // Epic
+        else if(m_Rarity == GSRarity.Epic) {
             Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_summoning_summon_epic");
             Singleton<AudioManager>.Instance.PlaySoundAndForget("vo_summon_epic");
         }
-        else if(m_Rarity == 3) {
-            // Very Rare
+        else if(m_Rarity == GSRarity.VeryRare) {
             Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_summoning_summon_epic");
             Singleton<AudioManager>.Instance.PlaySoundAndForget("vo_summon_very_rare");
         }
-        else if(m_Rarity == 2) {
-            //Rare 
+        else if(m_Rarity == GSRarity.Rare) {
             Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_summoning_summon");
             Singleton<AudioManager>.Instance.PlaySoundAndForget("vo_summon_rare");
         }
@@ -385,7 +381,7 @@ public class SummonPortalBehaviour : MonoBehaviour, IGameMenu {
         // Skip Sequence check
         if(m_SkipSequence) {
             m_SkipSequence = false;
-            if(m_Rarity < 4) {
+            if(m_Rarity < GSRarity.Epic) {
                 SkipSequenceInternal();
             }
         }
@@ -424,7 +420,7 @@ public class SummonPortalBehaviour : MonoBehaviour, IGameMenu {
             SkipSequenceInternal();
             return;
         }
-        if(m_Rarity < 4) {
+        if(m_Rarity < GSRarity.Epic) {
             if(m_WaitingForHero) {
                 m_SkipSequence = true;
             }

@@ -134,7 +134,7 @@ namespace UI
         /// </summary>
         public static string GetCharacterSpriteForItem(GSItem item)
         {
-            if (item.category != 3)     // aren't a Hero Unlock? no image to provide!
+            if (item.category != (int)ItemCategory.Hero)     // aren't a Hero Unlock? no image to provide!
             {
                 return Core.Str.EMPTY;
             }
@@ -157,7 +157,7 @@ namespace UI
         /// </summary>
         public static string GetCurrencySpriteForItem(GSItem item)
         {
-            if (item.category != 10)     // aren't a currency item? no image to provide!
+            if (item.category != (int)ItemCategory.Currency)     // aren't a currency item? no image to provide!
             {
                 return Core.Str.EMPTY;
             }
