@@ -478,7 +478,7 @@ public class VillageManager : MonoBehaviour {
                 {
                     // Destroy-on-close menus are opened as copies of the MenuManager menu, so
                     // destroying them on close leaves that menu untouched.
-                    menu = Object.Instantiate(menu) as T;
+                    menu = Object.Instantiate(menu);
                 }
                 menu.m_MenuType = menuType;
                 m_GameMenus[(int)menuType] = menu;

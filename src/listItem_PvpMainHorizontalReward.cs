@@ -185,7 +185,7 @@ public class listItem_PvpMainHorizontalReward : MonoBehaviour
 	private static listItem_PvpMainHorizontalReward Instantiate()
 	{
 		listItem_PvpMainHorizontalReward prefab = Resources.Load<listItem_PvpMainHorizontalReward>(ResourcePaths.LISTITEM_PVPMAINHORIZONTALREWARD_RESOURCES_PATH);
-		return GameObject.Instantiate (prefab) as listItem_PvpMainHorizontalReward;
+		return GameObject.Instantiate (prefab);
 	}
 
 	public void SetupAsGeneric(string spriteName, int quantity)

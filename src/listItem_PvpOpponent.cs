@@ -40,7 +40,7 @@ public class listItem_PvpOpponent : MonoBehaviour
 	public static listItem_PvpOpponent Instantiate(ServerObjects.pvpOppData opponent, menu_PvpMatchFound matchFoundMenu, int index=0)
 	{
 		listItem_PvpOpponent prefab = Resources.Load<listItem_PvpOpponent>(ResourcePaths.LISTITEM_PVPOPPONENT_RESOURCES_PATH);
-		listItem_PvpOpponent newPiece = GameObject.Instantiate(prefab) as listItem_PvpOpponent;
+		listItem_PvpOpponent newPiece = GameObject.Instantiate(prefab);
 		newPiece.matchFoundMenu = matchFoundMenu;
 		newPiece.opponent = opponent;
 		// Update the UI

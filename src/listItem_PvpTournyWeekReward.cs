@@ -24,7 +24,7 @@ public class listItem_PvpTournyWeekReward : MonoBehaviour
     public static listItem_PvpTournyWeekReward Instantiate(int minRank, int maxRank, DB.PvpDB.pvpTournyRewardItem[] rewardItems, bool isPlayersRank, bool lightenBG, int tier)
 	{
 		listItem_PvpTournyWeekReward prefab = Resources.Load<listItem_PvpTournyWeekReward>(ResourcePaths.LISTITEM_PVPTOURNYREWARD_RESOURCES_PATH);
-		listItem_PvpTournyWeekReward newPiece = GameObject.Instantiate(prefab) as listItem_PvpTournyWeekReward;
+		listItem_PvpTournyWeekReward newPiece = GameObject.Instantiate(prefab);
 		// Update the UI
 		newPiece.Setup(minRank, maxRank, rewardItems, isPlayersRank, lightenBG, tier);
 		return newPiece;

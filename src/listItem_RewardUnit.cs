@@ -110,7 +110,7 @@ public class listItem_RewardUnit : MonoBehaviour
         // Only show if at x2
         if (xpMultiplier > 0f && m_Character.level != m_Character.maxLevel)
         {
-            if (m_Character.rarity >= (int)GSRarity.Legendary)
+            if (m_Character.rarity >= GSRarity.Legendary)
             {
                 m_BonusLegendaryBanner.SetActive(true);
             }

@@ -63,7 +63,7 @@ public class listItem_TieredGachaRewardBundle : MonoBehaviour
             itemValues = CraftingDB.SortItemsByCategory(itemValues);
             foreach (CraftingDB.QuantityChanceItem kvp in itemValues)
             {
-                GameObject go = (GameObject)GameObject.Instantiate(m_ItemEntry);
+                GameObject go = GameObject.Instantiate(m_ItemEntry);
                 go.transform.SetParent(m_Container.transform);
                 go.transform.localScale = Vector3.one;
                 go.transform.localPosition = Vector3.zero;

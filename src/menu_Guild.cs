@@ -194,7 +194,7 @@ public class menu_Guild : GameMenu, IGameMenu
         progressBar.fillAmount = 0;
         progressText.text = string.Empty;
 
-        guildMemberModify = GameObject.Instantiate(guildMemberModifyPrefab) as GuildMemberModify;
+        guildMemberModify = GameObject.Instantiate(guildMemberModifyPrefab);
         guildMemberModify.transform.SetParent(frameParent, false);
         guildMemberModify.gameObject.SetActive(false);
 
@@ -647,7 +647,7 @@ public class menu_Guild : GameMenu, IGameMenu
                 return;
             }
         }
-        GuildActivityLogItem logItem = Instantiate(guildMessagePrefab) as GuildActivityLogItem;
+        GuildActivityLogItem logItem = Instantiate(guildMessagePrefab);
         logItem.gameObject.transform.SetParent(activityLogTransform, false);
         logItem.gameObject.transform.localScale = Vector3.one;
         if (filterState == LogFilterState.ShowAll ||
@@ -714,7 +714,7 @@ public class menu_Guild : GameMenu, IGameMenu
 
     void PopulateJoinRequests( JoinRequest request )
     {
-        GuildActivityLogItem logItem = Instantiate(guildJoinRequestPrefab) as GuildActivityLogItem;
+        GuildActivityLogItem logItem = Instantiate(guildJoinRequestPrefab);
         logItem.gameObject.transform.SetParent(activityLogTransform, false);
         logItem.gameObject.transform.localScale = Vector3.one;
         logItem.gameObject.SetActive(filterState == LogFilterState.ShowAll);
@@ -740,11 +740,11 @@ public class menu_Guild : GameMenu, IGameMenu
 
             if (message.userID == BlitzHelper.currentUser.ID)
             {
-                logItem = Instantiate(guildOwnChatMessagePrefab) as GuildActivityLogItem;
+                logItem = Instantiate(guildOwnChatMessagePrefab);
             }
             else
             {
-                logItem = Instantiate(guildChatMessagePrefab) as GuildActivityLogItem;
+                logItem = Instantiate(guildChatMessagePrefab);
             }
             if (logItem != null)
             {
@@ -1223,7 +1223,7 @@ public class menu_Guild : GameMenu, IGameMenu
         // 1750 gives a fill of 120/250 = 0.48 and the text "120/250".
         float xpRequiredPerChest = GetDonationXPCeiling(currentPoints);
         float xpOfCurrentChest = GetDonationXPFloor(currentPoints);
-        float percent = (float)(currentPoints - xpOfCurrentChest) / (float)(xpRequiredPerChest - xpOfCurrentChest);
+        float percent = (currentPoints - xpOfCurrentChest) / (xpRequiredPerChest - xpOfCurrentChest);
         progressBar.fillAmount = percent;
         progressText.text = (currentPoints-xpOfCurrentChest).ToString() + "/" + (xpRequiredPerChest - xpOfCurrentChest).ToString();
     }
@@ -1337,7 +1337,7 @@ public class menu_Guild : GameMenu, IGameMenu
 
                 Debug.Log("titan currentXP = " + currentXP);
 
-                float percent = (float)((float)currentXP / ((float)nextLevelData.exp_required - (float)levelData.exp_required));
+                float percent = (float)currentXP / ((float)nextLevelData.exp_required - (float)levelData.exp_required);
 
 
                 // Maps the 0..1 fraction onto the part of the fill image that is actually visible.

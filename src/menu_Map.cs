@@ -541,7 +541,7 @@ public class menu_Map : GameMenu, IGameMenu
 	private void OnEnable()
 	{
 		// A fresh hero picker is instantiated on every enable and starts hidden.
-		m_HeroPicker = Instantiate(m_HeroPickerPrefab) as subMenu_HeroPicker;
+		m_HeroPicker = Instantiate(m_HeroPickerPrefab);
 		m_HeroPicker.transform.SetParent(transform, false);
 		m_HeroPicker.gameObject.SetActive(false);
 		
@@ -926,7 +926,7 @@ public class menu_Map : GameMenu, IGameMenu
 		{
 			m_Index = index;
 			GameObject itemPrefab = Resources.Load<GameObject>("UI/ListItems/ListItem_MapLocation");
-			GameObject itemObj = GameObject.Instantiate(itemPrefab) as GameObject;
+			GameObject itemObj = GameObject.Instantiate(itemPrefab);
 			m_ListItem = itemObj.GetComponent<ListItem_MapLocation>();
 			m_ListItem.Setup(this);
 			RectTransform itemRT = m_ListItem.GetComponent<RectTransform>();

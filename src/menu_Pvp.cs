@@ -570,7 +570,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 		{
 			// A summed fill weight of zero, meaning no chests or all-zero requirements, makes this
 			// a float division by zero.
-			progressBar.m_FillAmount = (float)(((float)BlitzHelper.currentUser.pvpDailyKills) / (float)(progressBar.GetSummedFillWeight()));
+			progressBar.m_FillAmount = ((float)BlitzHelper.currentUser.pvpDailyKills) / progressBar.GetSummedFillWeight();
 		}
 		PlayerPrefs.SetInt(PREVIOUS_KILLS_FOR_DAILY_CHEST, BlitzHelper.currentUser.pvpDailyKills);
 
@@ -925,7 +925,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 			if (m_PvpSeasonRewardsMenu == null)
 			{
 				// The submenu is created once and reused on later opens.
-				GameObject seasonRewardMenu = GameObject.Instantiate(m_PvpSeasonRewardMenuPrefab, m_PvpSeasonRewardMenuParent, false) as GameObject;
+				GameObject seasonRewardMenu = GameObject.Instantiate(m_PvpSeasonRewardMenuPrefab, m_PvpSeasonRewardMenuParent, false);
 				m_PvpSeasonRewardsMenu = seasonRewardMenu.GetComponent<submenu_PvpSeasonRewards>();
 				m_PvpSeasonRewardsMenu.Setup(this);
 			}

@@ -143,7 +143,7 @@ public class menu_Shop : GameMenu, IGameMenu
 
 		if (BlitzHelper.currentUser.dailyShopHero != null)
 		{
-			float ts = (float)DBTimeHelper.SecondsUntilTimestamp((int)BlitzHelper.currentUser.dailyShopHero.resetTS);
+			float ts = DBTimeHelper.SecondsUntilTimestamp((int)BlitzHelper.currentUser.dailyShopHero.resetTS);
 			heroResetSecondsRemaining = ts;
 		}
 		AlertManager.Get().ClearNotification(AlertManager.Alert.DEFAULT_ASSOCIATED_ID, AlertManager.AlertType.New, AlertManager.AlertCategory.ShopEventItems);
@@ -510,7 +510,7 @@ public class menu_Shop : GameMenu, IGameMenu
 	public void ButtonTabClicked(int category)
 	{
 		// Compares against currentTab, not prevSelectedTab. Both are set by SetMenuState.
-		if (dailyHeroAnimMenuLockTime > 0f || currentTab == (int)category)
+		if (dailyHeroAnimMenuLockTime > 0f || currentTab == category)
 			return;
 		Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.TABSWITCH);
 		SetMenuState((StoreCategory)category);

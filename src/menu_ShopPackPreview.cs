@@ -137,7 +137,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 				// Currency rewards (category 10) count the currency amount and not maxQuantity.
 				// This count must match the filter in SpawnListItems, or the row split will not
 				// line up.
-				int qty = (qci.item.category == 10) ? (int)ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
+				int qty = (qci.item.category == 10) ? ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
 				if (qty <= 0 || qci.item.category == 5) // 5 = Ultra rare item type. Skip quantity. It's a roll for highlight.
 				{
 					continue;
@@ -247,7 +247,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 					multipurposeRewards.AddRange(CraftingDB.FlattenMultipurposeQC(qcItem.item.name_id));
 					continue;
 				}
-				int qty = (qcItem.item.category == 10) ? (int)ItemDB.CurrencyAmount(qcItem.item.ID) : qcItem.maxQuantity;
+				int qty = (qcItem.item.category == 10) ? ItemDB.CurrencyAmount(qcItem.item.ID) : qcItem.maxQuantity;
 				if (qty <= 0 || qcItem.item.category == 5) // 5 = Ultra rare item type. Skip quantity. It's a roll for highlight.
 				{
 					continue;
@@ -349,7 +349,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 				count += CountListItems(CraftingDB.FlattenMultipurposeQC(qci.item.name_id));
 				continue;
 			}
-			int qty = (qci.item.category == 10) ? (int)ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
+			int qty = (qci.item.category == 10) ? ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
 			if (qty <= 0 || qci.item.category == 5)
 			{
 				continue;

@@ -59,7 +59,7 @@ public class RankupCameraController : MonoBehaviour {
 		m_UIShakeUIOrigAnchoredPosition = m_UIShakeUIElement.anchoredPosition;
 		
 		m_Char = c;
-		m_Go = Instantiate(aGo) as GameObject;
+		m_Go = Instantiate(aGo);
 		m_Go.transform.parent = gameObject.transform;
 		m_Go.transform.localPosition = Vector3.zero;
 		m_Go.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
@@ -93,7 +93,7 @@ public class RankupCameraController : MonoBehaviour {
 		}
 
 		// The rank value is shifted by one for display, so rank 0 shows one star out of six.
-		m_Stars.SetStars((int)c.rank + 1, 6, false);
+		m_Stars.SetStars(c.rank + 1, 6, false);
 	}
 
 	public void ButtonClose()

@@ -74,7 +74,7 @@ public class submenu_ShopPotentialSummons : SubMenu, IGameMenu
 		List<RectTransform> noOwningCond = new List<RectTransform>();
 		foreach (GSCharacter character in possibleSummons) 
 		{
-			RectTransform rectTransform = (Instantiate(Resources.Load("UI/ListItems/listItem_PossibleSummon") as GameObject) as GameObject).GetComponent<RectTransform>();
+			RectTransform rectTransform = Instantiate(Resources.Load("UI/ListItems/listItem_PossibleSummon") as GameObject).GetComponent<RectTransform>();
 
 			listItem_PossibleSummon li = rectTransform.GetComponent<listItem_PossibleSummon>();
 			li.Setup(character.classID);

@@ -703,7 +703,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
             switch (req.type)
             {
                 case "classID":
-                    int classID = (int)req.valueAsInt;
+                    int classID = req.valueAsInt;
                     if (classID > 0)
                     {
                         char1 = availableHeroes.FirstOrDefault(x => x.classID == classID);
