@@ -138,9 +138,7 @@ public class listItem_DailyQuestReward : MonoBehaviour
 
         if(m_CachedCharacterReference != null)
         {
-            string path = m_CachedCharacterReference.image;
-
-            m_HeroTokenImage.SetSprite(path);
+            m_HeroTokenImage.SetSprite(m_CachedCharacterReference.image);
 
             m_HeroTokenMask.enabled = true;
             m_HeroTokenBG.enabled = true;

@@ -54,8 +54,7 @@ public class listItem_HeroPiece : MonoBehaviour
 		if( c != null )
 		{
 			m_CachedCharacter = c;
-			string img = c.image;
-			m_Hero.SetSprite(img);
+			m_Hero.SetSprite(c.image);
 		}
 
 		if( showQ )
@@ -97,8 +96,7 @@ public class listItem_HeroPiece : MonoBehaviour
 
 			// ByTokenID's result is used without a null check here.
 			m_CachedCharacter = GSCharacter.ByTokenID(c.ID);
-			string img = m_CachedCharacter.image;
-			m_Hero.SetSprite(img); 
+			m_Hero.SetSprite(m_CachedCharacter.image); 
 		}
 
 		if( showQ )

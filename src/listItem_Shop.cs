@@ -284,8 +284,7 @@ public class listItem_Shop : MonoBehaviour
             {
                 this.limitTime -= Time.deltaTime;
                 // Truncation to int drops fractions, so 59.9 seconds shows as 59.
-                var t = TimeStringConverter.SecToString((int)limitTime, TimeStringConverter.timeFormat.dayHourMinSec_Letters);
-                txtTimeBanner.text = t;
+                txtTimeBanner.text = TimeStringConverter.SecToString((int)limitTime, TimeStringConverter.timeFormat.dayHourMinSec_Letters);
             }
             if (this.limitTime <= 0)
             {

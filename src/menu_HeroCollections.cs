@@ -1301,8 +1301,7 @@ public class menu_HeroCollections : GameMenu, IGameMenu
         var unitList = new List<Character>(units);
         unitList.Sort(menu_HeroGrid.CompareTo);
 
-        var unitIDList = unitList.ConvertAll(character => character.unitID);
-        return unitIDList;
+        return unitList.ConvertAll(character => character.unitID);
     }
 
     public void ChangeTopConfig()

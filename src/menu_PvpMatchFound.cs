@@ -103,8 +103,7 @@ public class menu_PvpMatchFound : GameMenu, IGameMenu
                     {
                         continue;
                     }
-                    int enemyExp = unit.exp;
-                    Character enemyChar = Character.FromCharacter(enemy, enemyExp, unit.rank, unit.unitID, null, -1, BattleInitChar.BossType.NotBoss);
+                    Character enemyChar = Character.FromCharacter(enemy, unit.exp, unit.rank, unit.unitID, null, -1, BattleInitChar.BossType.NotBoss);
                     enemyChar.multiplier = GSProperties.ByIdAsFloat("pvp opponent power multiplier");
                     if (unit.unitKeys != null)
                     {
@@ -136,8 +135,7 @@ public class menu_PvpMatchFound : GameMenu, IGameMenu
                 pvpUnitObj unit = opponent.units[unitId];
                 GSCharacter enemy = GSCharacter.ByClassID(unit.classID);
                 if (enemy == null) { continue; }
-                int enemyExp = unit.exp;
-                Character enemyChar = Character.FromCharacter(enemy, enemyExp, 0, unit.unitID);
+                Character enemyChar = Character.FromCharacter(enemy, unit.exp, 0, unit.unitID);
                 enemies.Add(enemyChar);
             }
         }

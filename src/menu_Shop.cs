@@ -143,8 +143,7 @@ public class menu_Shop : GameMenu, IGameMenu
 
 		if (BlitzHelper.currentUser.dailyShopHero != null)
 		{
-			float ts = DBTimeHelper.SecondsUntilTimestamp((int)BlitzHelper.currentUser.dailyShopHero.resetTS);
-			heroResetSecondsRemaining = ts;
+			heroResetSecondsRemaining = DBTimeHelper.SecondsUntilTimestamp((int)BlitzHelper.currentUser.dailyShopHero.resetTS);
 		}
 		AlertManager.Get().ClearNotification(AlertManager.Alert.DEFAULT_ASSOCIATED_ID, AlertManager.AlertType.New, AlertManager.AlertCategory.ShopEventItems);
 		Singleton<LoadingManager>.Instance.HideSmallLoad();

@@ -1139,8 +1139,7 @@ public class subMenu_HeroPicker : SubMenu
         // Range(int, int) excludes its upper bound, so the last candidate is never picked. The
         // value returned is a position in potentialHeros, not a unit ID, and 0 is also returned
         // when there are no candidates.
-        int index = UnityEngine.Random.Range(0, potentialHeros.Count - 1);
-        return index;
+        return UnityEngine.Random.Range(0, potentialHeros.Count - 1);
     }
 
     private void HandleItemDrop(int dieID, int slot, List<int> currentHeroes, int selectedUnitIndex)
