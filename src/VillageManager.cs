@@ -815,7 +815,7 @@ public class VillageManager : MonoBehaviour {
 
     private void CurrencyUpdated(long crownChange, long coinChange, string source)
     {
-        m_villageMain.CurrencyUpdated(CurrencyManager.getCurrency(1), CurrencyManager.getCurrency(2));        
+        m_villageMain.CurrencyUpdated(CurrencyManager.getCurrency(CurrencyManager.CurrencyType.crowns), CurrencyManager.getCurrency(CurrencyManager.CurrencyType.coins));        
     }
 
     private void lvlUpdated(bool isNew)

@@ -17,7 +17,7 @@ public class expandListItem_PetEggs : ExpandableListItem
         item.m_Index = index;
         item.m_Resp = resp;
         // The count is read once at creation and is not refreshed while the item is alive.
-        item.m_TxtEggCount.text = "<color=#55FFEBFF>" + BlitzHelper.currentUser.GetItemCategoryCount(14) +" </color> eggs waiting";
+        item.m_TxtEggCount.text = "<color=#55FFEBFF>" + BlitzHelper.currentUser.GetItemCategoryCount((int)ItemCategory.PetEgg) +" </color> eggs waiting";
         return item;
     }
 

@@ -198,7 +198,7 @@ public class listItem_DailyQuest : MonoBehaviour, ScrollBox2ListItem<DailyQuestD
         bool isComplete = m_ActiveQuest.IsComplete();
         // Quests with goal type 14 never get a Go button; they advance from other quests being
         // collected, see OnQuestCollected.
-        bool isEmblemQuest = m_ActiveQuest.GetQuestData().goalType == 14;
+        bool isEmblemQuest = m_ActiveQuest.GetQuestData().goalType == QuestManager.GOAL_COLLECT_GOALS;
         m_GoButton.gameObject.SetActive(!isComplete && !isEmblemQuest);
         m_CollectButtonContainer.gameObject.SetActive(isComplete);
 
@@ -327,7 +327,7 @@ public class listItem_DailyQuest : MonoBehaviour, ScrollBox2ListItem<DailyQuestD
         }
 
         // Goal type 14 quests track other collections, so progress and buttons are recomputed.
-        if (m_QuestData.goalType == 14)
+        if (m_QuestData.goalType == QuestManager.GOAL_COLLECT_GOALS)
         {
             SetupProgressInfo();
             SetupButtons();

@@ -98,13 +98,13 @@ public class listItem_GenericItem : MonoBehaviour
         // current sprite.
         switch (currID)
 		{
-            case 42:
+            case (int)Economy.CurrencyType.DAVE_COIN:
 				m_Img.SetSprite("UI_Eco_DaveCoin");
 				break;
-			case 2:
+			case (int)Economy.CurrencyType.GOLD:
 				m_Img.SetSprite("UI_Eco_Coin");
 				break;
-			case 1:
+			case (int)Economy.CurrencyType.CROWNS:
 				m_Img.SetSprite("UI_Eco_Crowns");
 				break;
 			default:
@@ -286,13 +286,13 @@ public class listItem_GenericItem : MonoBehaviour
 
         switch (currID)
         {
-            case 42:
+            case (int)Economy.CurrencyType.DAVE_COIN:
                 listItem.m_Img.SetSprite("UI_Eco_DaveCoin");
                 break;
-            case 2:
+            case (int)Economy.CurrencyType.GOLD:
                 listItem.m_Img.SetSprite("UI_Eco_Coin");
                 break;
-            case 1:
+            case (int)Economy.CurrencyType.CROWNS:
                 listItem.m_Img.SetSprite("UI_Eco_Crowns");
                 break;
             default:

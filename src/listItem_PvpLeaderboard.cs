@@ -201,7 +201,7 @@ public class listItem_PvpLeaderboard : MonoBehaviour, ScrollBox2ListItem<Leaderb
                         GSItem item = ItemDB.GetItem(rewdItem.itemID);
                         // Category 2 is a pack, which is expanded into its items. Each of those
                         // items is shown with quantity 1.
-                        if (item.category == 2) // Pack
+                        if (item.category == (int)ItemCategory.Pack)
                         {
                             // AddHeroReward is passed as a callback for each item in the pack, so
                             // the hero can be placed in front of the pack contents.

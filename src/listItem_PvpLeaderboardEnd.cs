@@ -142,7 +142,7 @@ public class listItem_PvpLeaderboardEnd : MonoBehaviour, ScrollBox2ListItem<Lead
                     foreach (PvpDB.pvpTournyRewardItem rewdItem in r.rewards)
                     {
                         GSItem item = DB.ItemDB.GetItem(rewdItem.itemID);
-                        if (item.category == 2) // Pack
+                        if (item.category == (int)ItemCategory.Pack)
                         {
                             foreach (GSItem packItem in DB.CraftingDB.FlattenPack(item.ID))
                             {

@@ -22,14 +22,14 @@ public class listItem_SpecialOfferItem : listItem_HorizontalReward
         // icon from item.img.
         switch (item.category)
         {
-            case 3:
+            case (int)ItemCategory.Hero:
                 // Uses the first attribute's val1 as the class ID; FirstOrDefault returns null
                 // when there are no attributes, so this line requires at least one.
                 return InstantiateAsHero(GSCharacter.ByClassID(DB.ItemDB.GetItemAttributes(item.ID).FirstOrDefault().val1), quantity, item);
-            case 10:
+            case (int)ItemCategory.Currency:
                 //special case to display currency icons with their respective amounts
                 return InstantiateAsGeneric(ItemDB.CurrencySpritePath(item.ID, false), ItemDB.CurrencyAmount(item.ID), item);
-            case 11:
+            case (int)ItemCategory.HeroPiece:
                 return InstantiateAsHeroPiece(GSCharacter.ByClassID(ClassDB.GetRankupItemClass(item.ID)), quantity);
             case 18:
                 return InstantiateAsEnergy(item);

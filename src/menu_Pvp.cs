@@ -823,7 +823,7 @@ public class menu_Pvp : GameMenu, IGameMenu
                 {
 					// Only reward items in category 10 get the bonus banner, and only while the
 					// big brawl is active.
-					if (items[i].m_RewardCategory == 10)
+					if (items[i].m_RewardCategory == (int)ItemCategory.Currency)
 					{
 						if (needsToAnimate)
 						{

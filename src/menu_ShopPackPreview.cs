@@ -129,7 +129,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 			foreach (var qci in rewards)
 			{
 				rewardString += "\n" + qci.item.name + "(" + qci.item.ID + ")";
-				if (qci.item.category == 26) // 26 = Multipurpose, counted by its expanded contents
+				if (qci.item.category == (int)ItemCategory.Multipurpose) // counted by its expanded contents
 				{
 					itemCount += CountListItems(CraftingDB.FlattenMultipurposeQC(qci.item.name_id));
 					continue;
@@ -137,8 +137,8 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 				// Currency rewards (category 10) count the currency amount and not maxQuantity.
 				// This count must match the filter in SpawnListItems, or the row split will not
 				// line up.
-				int qty = (qci.item.category == 10) ? ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
-				if (qty <= 0 || qci.item.category == 5) // 5 = Ultra rare item type. Skip quantity. It's a roll for highlight.
+				int qty = (qci.item.category == (int)ItemCategory.Currency) ? ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
+				if (qty <= 0 || qci.item.category == (int)ItemCategory.UltraRare) // Skip quantity. It's a roll for highlight.
 				{
 					continue;
 				}
@@ -242,20 +242,20 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 			{
 				// Multipurpose entries produce no view of their own. Their expanded contents are
 				// collected and spawned in one more pass after the loop.
-				if (qcItem.item.category == 26) // 26 = Multipurpose, split out
+				if (qcItem.item.category == (int)ItemCategory.Multipurpose) // split out
 				{
 					multipurposeRewards.AddRange(CraftingDB.FlattenMultipurposeQC(qcItem.item.name_id));
 					continue;
 				}
-				int qty = (qcItem.item.category == 10) ? ItemDB.CurrencyAmount(qcItem.item.ID) : qcItem.maxQuantity;
-				if (qty <= 0 || qcItem.item.category == 5) // 5 = Ultra rare item type. Skip quantity. It's a roll for highlight.
+				int qty = (qcItem.item.category == (int)ItemCategory.Currency) ? ItemDB.CurrencyAmount(qcItem.item.ID) : qcItem.maxQuantity;
+				if (qty <= 0 || qcItem.item.category == (int)ItemCategory.UltraRare) // Skip quantity. It's a roll for highlight.
 				{
 					continue;
 				}
 
 				// Only the first hero item (category 3) sets the class id. Setup reads it after
 				// this returns to pick between the 3D hero and the flat icon.
-				if (m_FoundClassId == 0 && qcItem.item.category == 3)
+				if (m_FoundClassId == 0 && qcItem.item.category == (int)ItemCategory.Hero)
 				{
 					var itemAttributes = ItemDB.GetItemAttributes(qcItem.item.ID);
 					if (itemAttributes != null) { m_FoundClassId = itemAttributes[0].val1; } // Should only be one, just hero
@@ -270,7 +270,7 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 					showGrayCounter = qcItem.maxQuantity;
 				}
 				// Hero items get quantity 0, so their list entry shows no count.
-				int defaultQuantity = qcItem.item.category == 3 ? 0 : qty;
+				int defaultQuantity = qcItem.item.category == (int)ItemCategory.Hero ? 0 : qty;
 
 				RectTransform itemView = null;
 				// Found virtual currency
@@ -344,13 +344,13 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 		int count = 0;
 		foreach (var qci in rewards)
 		{
-			if (qci.item.category == 26)
+			if (qci.item.category == (int)ItemCategory.Multipurpose)
 			{
 				count += CountListItems(CraftingDB.FlattenMultipurposeQC(qci.item.name_id));
 				continue;
 			}
-			int qty = (qci.item.category == 10) ? ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
-			if (qty <= 0 || qci.item.category == 5)
+			int qty = (qci.item.category == (int)ItemCategory.Currency) ? ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
+			if (qty <= 0 || qci.item.category == (int)ItemCategory.UltraRare)
 			{
 				continue;
 			}
@@ -455,8 +455,8 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 			for (int i = 0; i < servResponse.curAdded.Length; ++i)
 			{
 				//FIRST == RED (NORMAL), SECOND == MAGENTA (PREMIUM), CHEST KEY - crown sound.
-				if (servResponse.curAdded[i].currencyType == 1 ||
-					servResponse.curAdded[i].currencyType == 2)
+				if (servResponse.curAdded[i].currencyType == (int)CurrencyManager.CurrencyType.crowns ||
+					servResponse.curAdded[i].currencyType == (int)CurrencyManager.CurrencyType.coins)
 				{
 					rewardSoundPath = "ui_shop_newitems_crowns";
 				}

@@ -136,7 +136,7 @@ public class subMenu_PvpTournamentRewards : SubMenu
         {
             // Only the first category 3 item is used; the break below stops after it, even when
             // its character can't be found.
-            if (item.category == 3)
+            if (item.category == (int)ItemCategory.Hero)
             {
                 // The first attribute's val1 of this item holds the hero class ID.
                 int heroID = DB.ItemDB.GetItemAttributes(item.ID)[0].val1;

@@ -128,7 +128,7 @@ public class subMenu_SummonResult : SubMenu, IGameMenu
 
         // Across summons lastSummonedCharacter keeps the highest-rarity hero above 3, and its
         // rarity names the rating prompt title.
-        if (c.rarity > 3)
+        if (c.rarity > GSRarity.VeryRare)
         {
             if (lastSummonedCharacter == null)
             {

@@ -36,7 +36,7 @@ public class submenu_ShopPotentialSummons : SubMenu, IGameMenu
             {
                 // Only category 4 items with a nonzero chance count as summons; other crafting
                 // results are skipped.
-                if (ItemDB.GetItem(qcitemType.item.ID).category == 4 && qcitemType.chance>0)
+                if (ItemDB.GetItem(qcitemType.item.ID).category == (int)ItemCategory.Summon && qcitemType.chance>0)
                 {
                     possibleSummons.AddRange(GSSummonGroup.CharactersForItemID(qcitemType.item.ID));
                 }
