@@ -81,8 +81,7 @@ public class menu_DailyGoalsAndAchievements : GameMenu, IGameMenu
 	{
 		m_DailyGoalsTabButton.interactable = false;
 		m_AchievementsTabButton.interactable = false;
-		Button[] closeButtons = m_CloseButtons;
-		foreach (Button button in closeButtons)
+		foreach (Button button in m_CloseButtons)
 		{
 			if ((Object)button != (Object)null)
 			{

@@ -298,8 +298,7 @@ public class menu_Guild : GameMenu, IGameMenu
 
             if(character != null)
             {
-                string heroImage = character.image;
-                m_HeroImage.SetSprite(heroImage);
+                m_HeroImage.SetSprite(character.image);
                 m_TT.SetCustomTooltipWithHeroToken(LocUtil.Localize("Text_ToolTip_Bonus_Title"), LocUtil.Localize("Text_ToolTip_Bonus_Desc", character.localizedName), character.id, null);
             } else{
                 Debug.LogError($"Missing GSCharacter for itemID {m_DonationBonus.itemID}");
@@ -558,8 +557,7 @@ public class menu_Guild : GameMenu, IGameMenu
     {
         // Strips only leading and trailing newlines and carriage returns. Spaces and inner line
         // breaks are kept.
-        string result = raw.Trim( new char[] { '\n', '\r' } );
-        return result;
+        return raw.Trim( new char[] { '\n', '\r' } );
     }
 
     void SetChestReadyToOpen()

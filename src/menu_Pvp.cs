@@ -169,8 +169,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 		{
 			playerGuildText.text = BlitzHelper.currentUser.guild.guildInfo.name;
 			playerGuildImage.gameObject.SetActive(true);
-            int id = BlitzHelper.currentUser.guild.guildInfo.flag;
-			playerGuildImage.SetSprite(VillageManager.Instance.GetGuildFlag(id));
+			playerGuildImage.SetSprite(VillageManager.Instance.GetGuildFlag(BlitzHelper.currentUser.guild.guildInfo.flag));
             noGuildImage.SetActive(false);
         }
 		else
@@ -868,8 +867,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 
 	void OnPlayerAvatarClicked()
 	{
-		int userId = BlitzHelper.currentUser.ID;
-		VillageManager.Instance.OpenPlayerProfile(userId);
+		VillageManager.Instance.OpenPlayerProfile(BlitzHelper.currentUser.ID);
 	}
 
     bool CanShowSeasonRewardsForStartWeek()
