@@ -194,7 +194,7 @@ public class menu_Guild : GameMenu, IGameMenu
         progressBar.fillAmount = 0;
         progressText.text = string.Empty;
 
-        guildMemberModify = GameObject.Instantiate(guildMemberModifyPrefab) as GuildMemberModify;
+        guildMemberModify = GameObject.Instantiate(guildMemberModifyPrefab);
         guildMemberModify.transform.SetParent(frameParent, false);
         guildMemberModify.gameObject.SetActive(false);
 
@@ -298,8 +298,7 @@ public class menu_Guild : GameMenu, IGameMenu
 
             if(character != null)
             {
-                string heroImage = character.image;
-                m_HeroImage.SetSprite(heroImage);
+                m_HeroImage.SetSprite(character.image);
                 m_TT.SetCustomTooltipWithHeroToken(LocUtil.Localize("Text_ToolTip_Bonus_Title"), LocUtil.Localize("Text_ToolTip_Bonus_Desc", character.localizedName), character.id, null);
             } else{
                 Debug.LogError($"Missing GSCharacter for itemID {m_DonationBonus.itemID}");
@@ -558,8 +557,7 @@ public class menu_Guild : GameMenu, IGameMenu
     {
         // Strips only leading and trailing newlines and carriage returns. Spaces and inner line
         // breaks are kept.
-        string result = raw.Trim( new char[] { '\n', '\r' } );
-        return result;
+        return raw.Trim( new char[] { '\n', '\r' } );
     }
 
     void SetChestReadyToOpen()
@@ -647,7 +645,7 @@ public class menu_Guild : GameMenu, IGameMenu
                 return;
             }
         }
-        GuildActivityLogItem logItem = Instantiate(guildMessagePrefab) as GuildActivityLogItem;
+        GuildActivityLogItem logItem = Instantiate(guildMessagePrefab);
         logItem.gameObject.transform.SetParent(activityLogTransform, false);
         logItem.gameObject.transform.localScale = Vector3.one;
         if (filterState == LogFilterState.ShowAll ||
@@ -714,7 +712,7 @@ public class menu_Guild : GameMenu, IGameMenu
 
     void PopulateJoinRequests( JoinRequest request )
     {
-        GuildActivityLogItem logItem = Instantiate(guildJoinRequestPrefab) as GuildActivityLogItem;
+        GuildActivityLogItem logItem = Instantiate(guildJoinRequestPrefab);
         logItem.gameObject.transform.SetParent(activityLogTransform, false);
         logItem.gameObject.transform.localScale = Vector3.one;
         logItem.gameObject.SetActive(filterState == LogFilterState.ShowAll);
@@ -740,11 +738,11 @@ public class menu_Guild : GameMenu, IGameMenu
 
             if (message.userID == BlitzHelper.currentUser.ID)
             {
-                logItem = Instantiate(guildOwnChatMessagePrefab) as GuildActivityLogItem;
+                logItem = Instantiate(guildOwnChatMessagePrefab);
             }
             else
             {
-                logItem = Instantiate(guildChatMessagePrefab) as GuildActivityLogItem;
+                logItem = Instantiate(guildChatMessagePrefab);
             }
             if (logItem != null)
             {
@@ -1223,7 +1221,7 @@ public class menu_Guild : GameMenu, IGameMenu
         // 1750 gives a fill of 120/250 = 0.48 and the text "120/250".
         float xpRequiredPerChest = GetDonationXPCeiling(currentPoints);
         float xpOfCurrentChest = GetDonationXPFloor(currentPoints);
-        float percent = (float)(currentPoints - xpOfCurrentChest) / (float)(xpRequiredPerChest - xpOfCurrentChest);
+        float percent = (currentPoints - xpOfCurrentChest) / (xpRequiredPerChest - xpOfCurrentChest);
         progressBar.fillAmount = percent;
         progressText.text = (currentPoints-xpOfCurrentChest).ToString() + "/" + (xpRequiredPerChest - xpOfCurrentChest).ToString();
     }
@@ -1337,7 +1335,7 @@ public class menu_Guild : GameMenu, IGameMenu
 
                 Debug.Log("titan currentXP = " + currentXP);
 
-                float percent = (float)((float)currentXP / ((float)nextLevelData.exp_required - (float)levelData.exp_required));
+                float percent = (float)currentXP / ((float)nextLevelData.exp_required - (float)levelData.exp_required);
 
 
                 // Maps the 0..1 fraction onto the part of the fill image that is actually visible.

@@ -169,8 +169,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 		{
 			playerGuildText.text = BlitzHelper.currentUser.guild.guildInfo.name;
 			playerGuildImage.gameObject.SetActive(true);
-            int id = BlitzHelper.currentUser.guild.guildInfo.flag;
-			playerGuildImage.SetSprite(VillageManager.Instance.GetGuildFlag(id));
+			playerGuildImage.SetSprite(VillageManager.Instance.GetGuildFlag(BlitzHelper.currentUser.guild.guildInfo.flag));
             noGuildImage.SetActive(false);
         }
 		else
@@ -570,7 +569,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 		{
 			// A summed fill weight of zero, meaning no chests or all-zero requirements, makes this
 			// a float division by zero.
-			progressBar.m_FillAmount = (float)(((float)BlitzHelper.currentUser.pvpDailyKills) / (float)(progressBar.GetSummedFillWeight()));
+			progressBar.m_FillAmount = ((float)BlitzHelper.currentUser.pvpDailyKills) / progressBar.GetSummedFillWeight();
 		}
 		PlayerPrefs.SetInt(PREVIOUS_KILLS_FOR_DAILY_CHEST, BlitzHelper.currentUser.pvpDailyKills);
 
@@ -823,7 +822,7 @@ public class menu_Pvp : GameMenu, IGameMenu
                 {
 					// Only reward items in category 10 get the bonus banner, and only while the
 					// big brawl is active.
-					if (items[i].m_RewardCategory == 10)
+					if (items[i].m_RewardCategory == (int)ItemCategory.Currency)
 					{
 						if (needsToAnimate)
 						{
@@ -868,8 +867,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 
 	void OnPlayerAvatarClicked()
 	{
-		int userId = BlitzHelper.currentUser.ID;
-		VillageManager.Instance.OpenPlayerProfile(userId);
+		VillageManager.Instance.OpenPlayerProfile(BlitzHelper.currentUser.ID);
 	}
 
     bool CanShowSeasonRewardsForStartWeek()
@@ -925,7 +923,7 @@ public class menu_Pvp : GameMenu, IGameMenu
 			if (m_PvpSeasonRewardsMenu == null)
 			{
 				// The submenu is created once and reused on later opens.
-				GameObject seasonRewardMenu = GameObject.Instantiate(m_PvpSeasonRewardMenuPrefab, m_PvpSeasonRewardMenuParent, false) as GameObject;
+				GameObject seasonRewardMenu = GameObject.Instantiate(m_PvpSeasonRewardMenuPrefab, m_PvpSeasonRewardMenuParent, false);
 				m_PvpSeasonRewardsMenu = seasonRewardMenu.GetComponent<submenu_PvpSeasonRewards>();
 				m_PvpSeasonRewardsMenu.Setup(this);
 			}

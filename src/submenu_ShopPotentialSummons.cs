@@ -36,7 +36,7 @@ public class submenu_ShopPotentialSummons : SubMenu, IGameMenu
             {
                 // Only category 4 items with a nonzero chance count as summons; other crafting
                 // results are skipped.
-                if (ItemDB.GetItem(qcitemType.item.ID).category == 4 && qcitemType.chance>0)
+                if (ItemDB.GetItem(qcitemType.item.ID).category == (int)ItemCategory.Summon && qcitemType.chance>0)
                 {
                     possibleSummons.AddRange(GSSummonGroup.CharactersForItemID(qcitemType.item.ID));
                 }
@@ -74,7 +74,7 @@ public class submenu_ShopPotentialSummons : SubMenu, IGameMenu
 		List<RectTransform> noOwningCond = new List<RectTransform>();
 		foreach (GSCharacter character in possibleSummons) 
 		{
-			RectTransform rectTransform = (Instantiate(Resources.Load("UI/ListItems/listItem_PossibleSummon") as GameObject) as GameObject).GetComponent<RectTransform>();
+			RectTransform rectTransform = Instantiate(Resources.Load("UI/ListItems/listItem_PossibleSummon") as GameObject).GetComponent<RectTransform>();
 
 			listItem_PossibleSummon li = rectTransform.GetComponent<listItem_PossibleSummon>();
 			li.Setup(character.classID);
