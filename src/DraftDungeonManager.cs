@@ -652,7 +652,7 @@ public class DraftDungeonManager : Singleton<DraftDungeonManager> {
             dungeonUnit.discarded = false;
             m_UsedCharacters.Add(dungeonUnit.unitID, dungeonUnit);
         }
-        // Stored as a fraction of max health, from 0 to 1. The cast avoids integer division.
+        // Stored as a fraction of max health, from 0 to 1.
         dungeonUnit.hpPct = bc.character.hp / bc.character.maxHP;
         dungeonUnit.died = bc.character.isDead;
         if (dungeonUnit.skills == null) {
