@@ -31,7 +31,7 @@ public class Effect : GSEffect {
     /// returns null, so callers must handle null.
     /// </summary>
     public static Effect FromStaticEffect(GSEffect staticEffect, Skill sourceSkill, BattleCharacter caster, BattleCharacter target, float effectFraction = 1) {
-        Effect effect2;
+        Effect effect;
         System.Type type;
         if (staticEffect == null) {
             UnityEngine.Debug.LogError(sourceSkill == null ? ("GSEffect.FromStaticEffect: Null skill on character with id " + caster.character.id + ".") : ("GSEffect.FromStaticEffect: Null effect on skill with ID " + sourceSkill.id + "."), caster.gameObject);
@@ -43,37 +43,37 @@ public class Effect : GSEffect {
             if (type == null) {
                 type = typeof(Effect);
             }
-            effect2 = (Effect)type.GetConstructor(System.Type.EmptyTypes).Invoke(new object[0]);
-            effect2.id = staticEffect.id;
-            effect2.typeID = staticEffect.typeID;
-            effect2.statAffectedTarget = staticEffect.statAffectedTarget;
-            effect2.statAffected = staticEffect.statAffected;
-            effect2.statSourceTarget = staticEffect.statSourceTarget;
-            effect2.statSource = staticEffect.statSource;
-            effect2.statSourceFraction = staticEffect.statSourceFraction;
-            effect2.chance = staticEffect.chance;
-            effect2.duration = staticEffect.duration;
-            effect2.sequenceID = staticEffect.sequenceID;
-            effect2.effectID = staticEffect.effectID;
-            effect2.sequenceFraction = staticEffect.sequenceFraction;
-            effect2.stacksRequired = staticEffect.stacksRequired;
-            effect2.resistanceType = staticEffect.resistanceType;
-            effect2.chanceToResist = staticEffect.chanceToResist;
-            effect2.isVisible = staticEffect.isVisible;
-            effect2.property = staticEffect.property;
-            effect2.elseSequenceID = staticEffect.elseSequenceID;
-            effect2.overrideFactors = staticEffect.overrideFactors;
-            effect2.sourceSkill = sourceSkill;
-            effect2.caster = caster;
-            effect2.target = target;
+            effect = (Effect)type.GetConstructor(System.Type.EmptyTypes).Invoke(new object[0]);
+            effect.id = staticEffect.id;
+            effect.typeID = staticEffect.typeID;
+            effect.statAffectedTarget = staticEffect.statAffectedTarget;
+            effect.statAffected = staticEffect.statAffected;
+            effect.statSourceTarget = staticEffect.statSourceTarget;
+            effect.statSource = staticEffect.statSource;
+            effect.statSourceFraction = staticEffect.statSourceFraction;
+            effect.chance = staticEffect.chance;
+            effect.duration = staticEffect.duration;
+            effect.sequenceID = staticEffect.sequenceID;
+            effect.effectID = staticEffect.effectID;
+            effect.sequenceFraction = staticEffect.sequenceFraction;
+            effect.stacksRequired = staticEffect.stacksRequired;
+            effect.resistanceType = staticEffect.resistanceType;
+            effect.chanceToResist = staticEffect.chanceToResist;
+            effect.isVisible = staticEffect.isVisible;
+            effect.property = staticEffect.property;
+            effect.elseSequenceID = staticEffect.elseSequenceID;
+            effect.overrideFactors = staticEffect.overrideFactors;
+            effect.sourceSkill = sourceSkill;
+            effect.caster = caster;
+            effect.target = target;
             // The countdown starts at the full static duration. ShouldBeRemoved compares it
             // against zero.
-            effect2.durationRemaining = effect2.duration;
-            effect2.effectFraction = effectFraction;
+            effect.durationRemaining = effect.duration;
+            effect.effectFraction = effectFraction;
             // Runs the subclass's own validation. The result is ignored, so a failed check still
             // returns the effect.
-            effect2.SanityCheck();
-            return effect2;
+            effect.SanityCheck();
+            return effect;
         }
     }
 
@@ -83,10 +83,10 @@ public class Effect : GSEffect {
     /// instead of pointing at the original's follow-up effects.
     /// </summary>
     public static Effect FromEffect(Effect effect) {
-        Effect effect2;
-        effect2 = (Effect)effect.MemberwiseClone();
-        effect2.ClearCache();
-        return effect2;
+        Effect copy;
+        copy = (Effect)effect.MemberwiseClone();
+        copy.ClearCache();
+        return copy;
     }
 
     public bool isCleanedUp {
@@ -201,18 +201,18 @@ public class Effect : GSEffect {
     /// </summary>
     public virtual Effect sequenceEffect {
         get {
-            Effect x;
+            Effect followUp;
             if (this._sequenceEffect == null && this.sequenceStaticEffect != null) {
                 this._sequenceEffect = FromStaticEffect(this.sequenceStaticEffect, this.sourceSkill, this.caster, this.target, 1f);
                 // The follow-up's "result" input is this effect's power. When that power is zero,
                 // this effect's own previousAmount passes through instead, so a chain of
                 // zero-power links still carries the first real value forward.
                 if (Core.Util.Approximately(this.effectPower, 0f)) {
-                    x = this._sequenceEffect;
-                    x.previousAmount = this.previousAmount;
+                    followUp = this._sequenceEffect;
+                    followUp.previousAmount = this.previousAmount;
                 } else {
-                    x = this._sequenceEffect;
-                    x.previousAmount = this.effectPower;
+                    followUp = this._sequenceEffect;
+                    followUp.previousAmount = this.effectPower;
                 }
             }
             return this._sequenceEffect;
