@@ -249,42 +249,42 @@ public class Effect : GSEffect {
     /// </summary>
     public float damagePreviewWithoutSequence {
         get {
-            float num;
-            float num2 = this.baseDamage;
-            bool flag = this.applyTo.character.HasEffect(EffectType.Mark) || this.caster.character.HasEffect(EffectType.TrueStrike);
-            bool flag2 = this.caster.character.HasEffect(EffectType.PierceDefense);
+            float result;
+            float damage = this.baseDamage;
+            bool guaranteedCrit = this.applyTo.character.HasEffect(EffectType.Mark) || this.caster.character.HasEffect(EffectType.TrueStrike);
+            bool piercesDefense = this.caster.character.HasEffect(EffectType.PierceDefense);
             float defense = this.applyTo.character.Defense;
-            float f = this.caster.character.GetAffinityDamageModifier(this.applyTo.character);
+            float affinityModifier = this.caster.character.GetAffinityDamageModifier(this.applyTo.character);
             if (!this.canCrit) {
                 this.breakdown += "effect can't crit\n";
             } else if (IntroTutorialManager.tutorialTrueStrike) {
-                num2 *= this.caster.character.CritDamage;
-                this.breakdown = string.Concat(new string[] { this.breakdown, "guaranteed crit from tutorialTrueStrike: ", num2.ToString(), "\n" });
-            } else if (flag) {
-                num2 *= this.caster.character.CritDamage;
-                this.breakdown = string.Concat(new string[] { this.breakdown, "guaranteed crit from Mark or TrueStrike: ", num2.ToString(), "\n" });
+                damage *= this.caster.character.CritDamage;
+                this.breakdown = string.Concat(new string[] { this.breakdown, "guaranteed crit from tutorialTrueStrike: ", damage.ToString(), "\n" });
+            } else if (guaranteedCrit) {
+                damage *= this.caster.character.CritDamage;
+                this.breakdown = string.Concat(new string[] { this.breakdown, "guaranteed crit from Mark or TrueStrike: ", damage.ToString(), "\n" });
             }
             // overrideFactors skips defense and affinity completely and returns the crit-adjusted
             // base.
             if (this.overrideFactors) {
                 this.breakdown += "factors overridden\n";
-                num = num2;
+                result = damage;
             } else {
-                if (flag2) {
+                if (piercesDefense) {
                     this.breakdown += "defense ignored from pierce defense\n";
                 } else {
                     // Defense is clamped to the configured min and max before being turned into a
                     // reduction. For example, a defense of 0.3 inside the range gives a factor of
                     // 0.7, so 100 damage becomes 70.
-                    num2 *= 1f - UnityEngine.Mathf.Clamp(defense, GSProperties.ByIdAsFloat("defense min"), GSProperties.ByIdAsFloat("defense max"));
-                    this.breakdown = string.Concat(new string[] { this.breakdown, "target's defense(", defense.ToString("0.00000"), ") applied: ", num2.ToString(), "\n" });
+                    damage *= 1f - UnityEngine.Mathf.Clamp(defense, GSProperties.ByIdAsFloat("defense min"), GSProperties.ByIdAsFloat("defense max"));
+                    this.breakdown = string.Concat(new string[] { this.breakdown, "target's defense(", defense.ToString("0.00000"), ") applied: ", damage.ToString(), "\n" });
                 }
                 // Affinity is applied even when defense was pierced.
-                num2 *= f;
-                this.breakdown = string.Concat(new string[] { this.breakdown, "target's affinity bonus/detriment: ", num2.ToString(), "\n" });
-                num = num2;
+                damage *= affinityModifier;
+                this.breakdown = string.Concat(new string[] { this.breakdown, "target's affinity bonus/detriment: ", damage.ToString(), "\n" });
+                result = damage;
             }
-            return num;
+            return result;
         }
     }
 
