@@ -344,72 +344,72 @@ public class Effect : GSEffect {
     /// </summary>
     public float effectPower {
         get {
-            BattleCharacter caster;
-            float num3 = 0f;
-            caster = null;
+            BattleCharacter statSourceCharacter;
+            float power = 0f;
+            statSourceCharacter = null;
             // None, PreviousEffect and Caster all read from the caster. Only Target reads from the
             // target. Any other value leaves the source null, and the power falls through as 0
             // times the fractions.
             if (statSourceTarget == EffectTargetType.None) {
-                caster = this.caster;
+                statSourceCharacter = this.caster;
             } else if (statSourceTarget == EffectTargetType.PreviousEffect) {
                 // PreviousEffect always behaves like "result". Other stat sources are logged, and
                 // the result value is used anyway.
                 if (this.statSource != StatType.result) {
                     UnityEngine.Debug.LogError("Effect " + this.id + " trying to use something from PreviousEffect that isn't \"result\".  This is not supported.  result will be used.", null);
                 }
-                caster = this.caster;
+                statSourceCharacter = this.caster;
             } else if (statSourceTarget == EffectTargetType.Caster) {
-                caster = this.caster;
+                statSourceCharacter = this.caster;
             } else if (statSourceTarget == EffectTargetType.Target) {
-                caster = this.target;
+                statSourceCharacter = this.target;
             } else {
                 UnityEngine.Debug.LogError("while looking at the effect " + this.id + "'s source, found an unimplemented EffectTargetType: " + this.statSourceTarget.ToString(), null);
             }
-            if (caster != null) {
+            if (statSourceCharacter != null) {
                 switch (this.statSource) {
                     case StatType.none:
                         // With no source stat, the power is 0 and every later factor is skipped.
                         return 0f;
                     case StatType.crit:
-                        num3 = caster.character.Crit;
-                        breakdown += "buffed crit: " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("crit weight");
-                        breakdown += "divided by crit weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.Crit;
+                        breakdown += "buffed crit: " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("crit weight");
+                        breakdown += "divided by crit weight: " + power + "\n";
                         break;
                     case StatType.critDamage:
-                        num3 = caster.character.CritDamage;
-                        breakdown += "buffed crit damage: " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("crit damage weight");
-                        breakdown += "divided by crit damage weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.CritDamage;
+                        breakdown += "buffed crit damage: " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("crit damage weight");
+                        breakdown += "divided by crit damage weight: " + power + "\n";
                         break;
                     case StatType.damage:
-                        num3 = caster.character.damageMultiplier;
-                        breakdown += "base damage multiplier: " + caster.character.baseDamageMultiplier + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("damage weight");
-                        breakdown += "divided by damage weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.damageMultiplier;
+                        breakdown += "base damage multiplier: " + statSourceCharacter.character.baseDamageMultiplier + "\n";
+                        power /= GSProperties.ByIdAsFloat("damage weight");
+                        breakdown += "divided by damage weight: " + power + "\n";
                         break;
                     case StatType.defense:
-                        num3 = caster.character.Defense;
-                        breakdown += "buffed defense: " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("defense weight");
-                        breakdown += "divided by defense weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.Defense;
+                        breakdown += "buffed defense: " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("defense weight");
+                        breakdown += "divided by defense weight: " + power + "\n";
                         break;
                     case StatType.defenseUnbuffed:
-                        num3 = caster.character.defense;
-                        breakdown += "unbuffed defense: " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("defense weight");
-                        breakdown += "divided by defense weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.defense;
+                        breakdown += "unbuffed defense: " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("defense weight");
+                        breakdown += "divided by defense weight: " + power + "\n";
                         break;
                     case StatType.defensePower:
-                        num3 = caster.character.defensePower;
-                        breakdown += "buffed defensePower: " + num3 + "\n";
+                        power = statSourceCharacter.character.defensePower;
+                        breakdown += "buffed defensePower: " + power + "\n";
                         break;
                     case StatType.defenseRating:
-                        num3 = caster.character.Defense;
-                        breakdown += "buffed defenseRating: " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("defense weight");
-                        breakdown += "divided by defense weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.Defense;
+                        breakdown += "buffed defenseRating: " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("defense weight");
+                        breakdown += "divided by defense weight: " + power + "\n";
                         break;
                     case StatType.hp:
                         {
@@ -417,10 +417,10 @@ public class Effect : GSEffect {
                             // Some effect types read the boss's unscaled hp instead of its scaled
                             // hp.
                             if (effectType != null && effectType.useUnscaledBossHp) {
-                                hp = caster.character.hpDescaled;
+                                hp = statSourceCharacter.character.hpDescaled;
                                 breakdown += "boss unscaled hp: " + hp + "\n";
                             } else {
-                                hp = caster.character.hp;
+                                hp = statSourceCharacter.character.hp;
                                 breakdown += "hp: " + hp + "\n";
                             }
                             // The same hp value is normalised by a different weight depending on
@@ -428,207 +428,207 @@ public class Effect : GSEffect {
                             // weight, and anything else uses the hp weight. amountForPower must
                             // pick the matching weight for the value to round-trip.
                             if (this.isHeal) {
-                                num3 = hp / GSProperties.ByIdAsFloat("heal weight");
-                                breakdown += "divided by heal weight: " + num3 + "\n";
+                                power = hp / GSProperties.ByIdAsFloat("heal weight");
+                                breakdown += "divided by heal weight: " + power + "\n";
                                 break;
                             } else if (this.doesDirectDamage) {
-                                num3 = hp / GSProperties.ByIdAsFloat("damage weight");
-                                breakdown += "divided by damage weight: " + num3 + "\n";
+                                power = hp / GSProperties.ByIdAsFloat("damage weight");
+                                breakdown += "divided by damage weight: " + power + "\n";
                                 break;
                             } else {
-                                num3 = hp / GSProperties.ByIdAsFloat("hp weight");
-                                breakdown += "divided by hp weight: " + num3 + "\n";
+                                power = hp / GSProperties.ByIdAsFloat("hp weight");
+                                breakdown += "divided by hp weight: " + power + "\n";
                                 break;
                             }
                         }
                     case StatType.level:
-                        num3 = caster.character.level;
-                        breakdown += "level: " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("level weight");
-                        breakdown += "divided by level weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.level;
+                        breakdown += "level: " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("level weight");
+                        breakdown += "divided by level weight: " + power + "\n";
                         break;
                     case StatType.maxHp:
                         {
-                            float num8;
+                            float maxHp;
                             if (effectType != null && effectType.useUnscaledBossHp) {
-                                num8 = caster.character.maxHPUnscaled;
-                                breakdown += (caster.character.isBoss ? "boss unscaled " : string.Empty) + "maxHP: " + num8 + "\n";
+                                maxHp = statSourceCharacter.character.maxHPUnscaled;
+                                breakdown += (statSourceCharacter.character.isBoss ? "boss unscaled " : string.Empty) + "maxHP: " + maxHp + "\n";
                             } else {
-                                num8 = caster.character.maxHP;
-                                breakdown += (caster.character.isBoss ? "boss scaled " : string.Empty) + "maxHP: " + num8 + "\n";
+                                maxHp = statSourceCharacter.character.maxHP;
+                                breakdown += (statSourceCharacter.character.isBoss ? "boss scaled " : string.Empty) + "maxHP: " + maxHp + "\n";
                             }
                             if (this.isHeal) {
-                                num3 = num8 / GSProperties.ByIdAsFloat("heal weight");
-                                breakdown += "divided by heal weight: " + num3 + "\n";
+                                power = maxHp / GSProperties.ByIdAsFloat("heal weight");
+                                breakdown += "divided by heal weight: " + power + "\n";
                                 break;
                             } else if (this.doesDirectDamage) {
-                                num3 = num8 / GSProperties.ByIdAsFloat("damage weight");
-                                breakdown += "divided by damage weight: " + num3 + "\n";
+                                power = maxHp / GSProperties.ByIdAsFloat("damage weight");
+                                breakdown += "divided by damage weight: " + power + "\n";
                                 break;
                             } else {
-                                num3 = num8 / GSProperties.ByIdAsFloat("hp weight");
-                                breakdown += "divided by hp weight: " + num3 + "\n";
+                                power = maxHp / GSProperties.ByIdAsFloat("hp weight");
+                                breakdown += "divided by hp weight: " + power + "\n";
                                 break;
                             }
                         }
                     // The result is already divided by the weight before it is logged, so the
                     // "unbuffed maxHp" line shows the normalised value.
                     case StatType.maxHpBase:
-                        num3 = caster.character.maxHPBase / GSProperties.ByIdAsFloat("hp weight");
-                        breakdown += "unbuffed maxHp: " + num3 + "\n";
+                        power = statSourceCharacter.character.maxHPBase / GSProperties.ByIdAsFloat("hp weight");
+                        breakdown += "unbuffed maxHp: " + power + "\n";
                         break;
                     case StatType.power:
-                        num3 = caster.character.power;
-                        breakdown += "buffed power: " + num3 + "\n";
+                        power = statSourceCharacter.character.power;
+                        breakdown += "buffed power: " + power + "\n";
                         break;
                     case StatType.speed:
-                        breakdown += "buffed speed: " + caster.character.speed + "\n";
-                        num3 = caster.character.Speed / GSProperties.ByIdAsFloat("speed weight");
-                        breakdown += "divided by speed weight: " + num3 + "\n";
+                        breakdown += "buffed speed: " + statSourceCharacter.character.speed + "\n";
+                        power = statSourceCharacter.character.Speed / GSProperties.ByIdAsFloat("speed weight");
+                        breakdown += "divided by speed weight: " + power + "\n";
                         break;
                     case StatType.shield:
-                        num3 = caster.character.shield;
-                        breakdown += "shield: " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("shield weight");
-                        breakdown += "divided by shield weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.shield;
+                        breakdown += "shield: " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("shield weight");
+                        breakdown += "divided by shield weight: " + power + "\n";
                         break;
                     case StatType.attackPower:
-                        num3 = caster.character.attackPower;
-                        breakdown += "buffed attackPower: " + num3 + "\n";
+                        power = statSourceCharacter.character.attackPower;
+                        breakdown += "buffed attackPower: " + power + "\n";
                         break;
                     case StatType.attackPowerUnbuffed:
-                        num3 = caster.character.attackPowerUnbuffed;
-                        breakdown += "unbuffed attackPower: " + num3 + "\n";
+                        power = statSourceCharacter.character.attackPowerUnbuffed;
+                        breakdown += "unbuffed attackPower: " + power + "\n";
                         break;
                     case StatType.willPower:
-                        num3 = caster.character.willPower;
-                        breakdown += "buffed willPower: " + num3 + "\n";
+                        power = statSourceCharacter.character.willPower;
+                        breakdown += "buffed willPower: " + power + "\n";
                         break;
                     case StatType.willPowerUnbuffed:
-                        num3 = caster.character.willPowerUnbuffed;
-                        breakdown += "unbuffed willPower: " + num3 + "\n";
+                        power = statSourceCharacter.character.willPowerUnbuffed;
+                        breakdown += "unbuffed willPower: " + power + "\n";
                         break;
                     case StatType.skillPower:
-                        num3 = caster.character.skillPower;
-                        breakdown += "buffed skillPower: " + num3 + "\n";
+                        power = statSourceCharacter.character.skillPower;
+                        breakdown += "buffed skillPower: " + power + "\n";
                         break;
                     case StatType.skillPowerUnbuffed:
-                        num3 = caster.character.skillPowerUnbuffed;
-                        breakdown += "unbuffed skillPower: " + num3 + "\n";
+                        power = statSourceCharacter.character.skillPowerUnbuffed;
+                        breakdown += "unbuffed skillPower: " + power + "\n";
                         break;
                     case StatType.raceBonus:
-                        num3 = caster.character.RaceBonusAgainstRace(property);
-                        breakdown += "total race bonus versus " + property + ": " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("race bonus weight");
-                        breakdown += "divided by race bonus weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.RaceBonusAgainstRace(property);
+                        breakdown += "total race bonus versus " + property + ": " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("race bonus weight");
+                        breakdown += "divided by race bonus weight: " + power + "\n";
                         break;
                     case StatType.raceDefense:
-                        num3 = caster.character.RaceDefenseAgainstRace(property);
-                        breakdown += "total race defense versus " + property + ": " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("race defense weight");
-                        breakdown += "divided by race defense weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.RaceDefenseAgainstRace(property);
+                        breakdown += "total race defense versus " + property + ": " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("race defense weight");
+                        breakdown += "divided by race defense weight: " + power + "\n";
                         break;
                     case StatType.affinityBonus:
-                        num3 = caster.character.AffinityBonusAgainstAffinity(property);
-                        breakdown += "total affinity bonus versus " + property + ": " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("affinity bonus weight");
-                        breakdown += "divided by affinity bonus weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.AffinityBonusAgainstAffinity(property);
+                        breakdown += "total affinity bonus versus " + property + ": " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("affinity bonus weight");
+                        breakdown += "divided by affinity bonus weight: " + power + "\n";
                         break;
                     case StatType.affinityDefense:
-                        num3 = caster.character.AffinityDefenseAgainstAffinity(property);
-                        breakdown += "total affinity defense versus " + property + ": " + num3 + "\n";
-                        num3 /= GSProperties.ByIdAsFloat("affinity defense weight");
-                        breakdown += "divided by affinity defense weight: " + num3 + "\n";
+                        power = statSourceCharacter.character.AffinityDefenseAgainstAffinity(property);
+                        breakdown += "total affinity defense versus " + property + ": " + power + "\n";
+                        power /= GSProperties.ByIdAsFloat("affinity defense weight");
+                        breakdown += "divided by affinity defense weight: " + power + "\n";
                         break;
                     case StatType.result:
                         // Chained effects take the previous link's output, already in normalised
                         // units. Sequence setup and the apply methods divide by the matching
                         // weight.
-                        num3 = this.previousAmount;
-                        breakdown += "previousAmount: " + num3 + "\n";
+                        power = this.previousAmount;
+                        breakdown += "previousAmount: " + power + "\n";
                         break;
                     // Flat and fraction sources contribute 1, so the final value is just the
                     // product of the fractions and multipliers. amountForPower passes flatValue
                     // through unweighted.
                     case StatType.flatValue:
-                        num3 = 1f;
-                        breakdown += "flatValue: " + num3 + "\n";
+                        power = 1f;
+                        breakdown += "flatValue: " + power + "\n";
                         break;
                     case StatType.fractionValue:
-                        num3 = 1f;
-                        breakdown += "fractionValue: " + num3 + "\n";
+                        power = 1f;
+                        breakdown += "fractionValue: " + power + "\n";
                         break;
                     default:
                         UnityEngine.Debug.LogError("while determining effect " + this.id + "'s power, found an unimplemented statSource StatType: " + this.statSource.ToString(), null);
-                        num3 = 0f;
-                        breakdown += "unimplemented statSource: " + num3 + "\n";
+                        power = 0f;
+                        breakdown += "unimplemented statSource: " + power + "\n";
                         break;
                 }
             }
-            num3 *= this.statSourceFraction;
-            breakdown += "stat source fraction: " + num3 + "\n";
+            power *= this.statSourceFraction;
+            breakdown += "stat source fraction: " + power + "\n";
             // overrideFactors keeps only statSourceFraction and ignores every multiplier below.
             if (this.overrideFactors) {
                 this.breakdown += "factors overridden\n";
-                return num3;
+                return power;
             }
-            num3 *= this.effectFraction;
-            breakdown += "effect fraction: " + num3 + "\n";
-            num3 *= this.sequenceFraction;
-            breakdown += "sequence fraction: " + num3 + "\n";
+            power *= this.effectFraction;
+            breakdown += "effect fraction: " + power + "\n";
+            power *= this.sequenceFraction;
+            breakdown += "sequence fraction: " + power + "\n";
             // The cooldown multiplier applies only to active non-basic skills, looked up as
             // "cooldown N multiplier". A missing key is logged, and the multiplier is skipped
             // rather than defaulting to anything.
-            if (this.sourceSkill != caster.character.attackSkill && !this.sourceSkill.isPassive) {
-                string str2 = "cooldown " + this.sourceSkill.cooldown + " multiplier";
-                if (GSStaticData<GSProperties>.data.ContainsKey(str2)) {
-                    num3 *= GSProperties.ByIdAsFloat(str2);
-                    breakdown += "cooldown multiplier: " + num3 + "\n";
+            if (this.sourceSkill != statSourceCharacter.character.attackSkill && !this.sourceSkill.isPassive) {
+                string cooldownMultiplierKey = "cooldown " + this.sourceSkill.cooldown + " multiplier";
+                if (GSStaticData<GSProperties>.data.ContainsKey(cooldownMultiplierKey)) {
+                    power *= GSProperties.ByIdAsFloat(cooldownMultiplierKey);
+                    breakdown += "cooldown multiplier: " + power + "\n";
                 } else {
                     UnityEngine.Debug.LogError("While determining effect " + this.id + "'s power, encountered a cooldown multiplier not listed in Properties: " + this.sourceSkill.cooldown, null);
                 }
             } else {
-                breakdown += "cooldown multiplier doesn't apply: " + num3 + "\n";
+                breakdown += "cooldown multiplier doesn't apply: " + power + "\n";
             }
-            num3 *= 1f + caster.RaceBonusAgainst(this.applyTo);
-            breakdown += "race bonus against " + this.applyTo.character.race + ": " + num3 + "\n";
+            power *= 1f + statSourceCharacter.RaceBonusAgainst(this.applyTo);
+            breakdown += "race bonus against " + this.applyTo.character.race + ": " + power + "\n";
             // Race and affinity defenses are floored at 0. A defense of 1 or more zeroes the power
             // instead of flipping its sign.
-            num3 *= UnityEngine.Mathf.Max(0f, 1f - this.applyTo.RaceDefenseAgainst(caster));
-            breakdown += "target's race defense against " + caster.character.race + ": " + num3 + "\n";
-            num3 *= 1f + caster.AffinityBonusAgainst(this.applyTo);
-            breakdown += "affinity bonus against " + this.applyTo.character.currentAffinity + ": " + num3 + "\n";
-            num3 *= UnityEngine.Mathf.Max(0f, 1f - this.applyTo.AffinityDefenseAgainst(caster));
-            breakdown += "target's affinity defense against " + caster.character.currentAffinity + ": " + num3 + "\n";
-            num3 *= this.effectPowerAOEMultiplier;
-            breakdown += "aoe multiplier: " + num3 + "\n";
+            power *= UnityEngine.Mathf.Max(0f, 1f - this.applyTo.RaceDefenseAgainst(statSourceCharacter));
+            breakdown += "target's race defense against " + statSourceCharacter.character.race + ": " + power + "\n";
+            power *= 1f + statSourceCharacter.AffinityBonusAgainst(this.applyTo);
+            breakdown += "affinity bonus against " + this.applyTo.character.currentAffinity + ": " + power + "\n";
+            power *= UnityEngine.Mathf.Max(0f, 1f - this.applyTo.AffinityDefenseAgainst(statSourceCharacter));
+            breakdown += "target's affinity defense against " + statSourceCharacter.character.currentAffinity + ": " + power + "\n";
+            power *= this.effectPowerAOEMultiplier;
+            breakdown += "aoe multiplier: " + power + "\n";
             // Lower-chance effects are stronger. The multiplier is 1 + (1/chance - 1) × bonus
             // fraction. For example, with a chance of 0.5 and a fraction of 0.2 it is 1 + 1 × 0.2
             // = 1.2. A chance of 1 gives exactly 1.
-            num3 *= (((1f / this.chance) - 1f) * GSProperties.ByIdAsFloat("low chance bonus fraction")) + 1f;
-            breakdown += "chance multiplier: " + num3 + "\n";
+            power *= (((1f / this.chance) - 1f) * GSProperties.ByIdAsFloat("low chance bonus fraction")) + 1f;
+            breakdown += "chance multiplier: " + power + "\n";
             if (this.sourceSkill.isChargeUpHit) {
-                num3 *= GSProperties.ByIdAsFloat("charge up hit multiplier");
-                breakdown += "charge up hit multiplier: " + num3 + "\n";
+                power *= GSProperties.ByIdAsFloat("charge up hit multiplier");
+                breakdown += "charge up hit multiplier: " + power + "\n";
             }
             if (this.sourceSkill.isPassive) {
-                num3 *= GSProperties.ByIdAsFloat("passive multiplier");
-                breakdown += "passive multiplier: " + num3 + "\n";
+                power *= GSProperties.ByIdAsFloat("passive multiplier");
+                breakdown += "passive multiplier: " + power + "\n";
             }
             if (this.sourceSkill.isFriendshipSkill) {
-                num3 *= GSProperties.ByIdAsFloat("friendship skill power scale");
-                breakdown += "friendship skill power scale: " + num3 + "\n";
+                power *= GSProperties.ByIdAsFloat("friendship skill power scale");
+                breakdown += "friendship skill power scale: " + power + "\n";
             }
             // Buff and debuff multipliers are applied last, after all other factors.
             if (this.type == EffectType.Buff) {
-                num3 *= GSProperties.ByIdAsFloat("buff multiplier");
-                breakdown += "buff multiplier: " + num3 + "\n";
+                power *= GSProperties.ByIdAsFloat("buff multiplier");
+                breakdown += "buff multiplier: " + power + "\n";
             }
             if (this.type == EffectType.Debuff) {
-                num3 *= GSProperties.ByIdAsFloat("debuff multiplier");
-                breakdown += "debuff multiplier: " + num3 + "\n";
+                power *= GSProperties.ByIdAsFloat("debuff multiplier");
+                breakdown += "debuff multiplier: " + power + "\n";
             }
-            return num3;
+            return power;
         }
     }
 
