@@ -661,128 +661,128 @@ public class Effect : GSEffect {
     /// weight. Unknown stats log an error and give 0.
     /// </summary>
     private float amountForPower(float power) {
-        float num;
+        float result;
         if (this.statSource == StatType.flatValue) {
             breakdown += "flatValue source pass-through:" + power + "\n";
-            num = power;
+            result = power;
         } else {
-            float num2;
+            float weighted;
             switch (this.statAffected) {
                 case StatType.crit:
-                    num2 = power * GSProperties.ByIdAsFloat("crit weight");
-                    breakdown += "times crit weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("crit weight");
+                    breakdown += "times crit weight:" + weighted + "\n";
                     break;
                 case StatType.critDamage:
-                    num2 = power * GSProperties.ByIdAsFloat("crit damage weight");
-                    breakdown += "times crit damage weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("crit damage weight");
+                    breakdown += "times crit damage weight:" + weighted + "\n";
                     break;
                 case StatType.damage:
-                    num2 = power * GSProperties.ByIdAsFloat("damage weight");
-                    breakdown += "times damage weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("damage weight");
+                    breakdown += "times damage weight:" + weighted + "\n";
                     break;
                 case StatType.defense:
-                    num2 = power * GSProperties.ByIdAsFloat("defense weight");
-                    breakdown += "times defense weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("defense weight");
+                    breakdown += "times defense weight:" + weighted + "\n";
                     break;
                 case StatType.defenseRating:
-                    num2 = power * GSProperties.ByIdAsFloat("defense weight");
-                    breakdown += "times defense weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("defense weight");
+                    breakdown += "times defense weight:" + weighted + "\n";
                     break;
                 // For hp and maxHp the weight depends on heal versus direct damage, mirroring
                 // effectPower's choice so that a value normalised there comes back unchanged.
                 case StatType.maxHp:
                     if (this.isHeal) {
-                        num2 = power * GSProperties.ByIdAsFloat("heal weight");
-                        breakdown += "times heal weight:" + num2 + "\n";
+                        weighted = power * GSProperties.ByIdAsFloat("heal weight");
+                        breakdown += "times heal weight:" + weighted + "\n";
                     } else if (this.doesDirectDamage) {
-                        num2 = power * GSProperties.ByIdAsFloat("damage weight");
-                        breakdown += "times damage weight:" + num2 + "\n";
+                        weighted = power * GSProperties.ByIdAsFloat("damage weight");
+                        breakdown += "times damage weight:" + weighted + "\n";
                     } else {
-                        num2 = power * GSProperties.ByIdAsFloat("hp weight");
-                        breakdown += "times hp weight:" + num2 + "\n";
+                        weighted = power * GSProperties.ByIdAsFloat("hp weight");
+                        breakdown += "times hp weight:" + weighted + "\n";
                     }
                     break;
                 case StatType.speed:
-                    num2 = power * GSProperties.ByIdAsFloat("speed weight");
-                    breakdown += "times speed weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("speed weight");
+                    breakdown += "times speed weight:" + weighted + "\n";
                     break;
                 case StatType.shield:
-                    num2 = power * GSProperties.ByIdAsFloat("shield weight");
-                    breakdown += "times shield weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("shield weight");
+                    breakdown += "times shield weight:" + weighted + "\n";
                     break;
                 case StatType.hp:
                     if (this.isHeal) {
-                        num2 = power * GSProperties.ByIdAsFloat("heal weight");
-                        breakdown += "times heal weight:" + num2 + "\n";
+                        weighted = power * GSProperties.ByIdAsFloat("heal weight");
+                        breakdown += "times heal weight:" + weighted + "\n";
                     } else if (this.doesDirectDamage) {
-                        num2 = power * GSProperties.ByIdAsFloat("damage weight");
-                        breakdown += "times damage weight:" + num2 + "\n";
+                        weighted = power * GSProperties.ByIdAsFloat("damage weight");
+                        breakdown += "times damage weight:" + weighted + "\n";
                     } else {
-                        num2 = power * GSProperties.ByIdAsFloat("hp weight");
-                        breakdown += "times hp weight:" + num2 + "\n";
+                        weighted = power * GSProperties.ByIdAsFloat("hp weight");
+                        breakdown += "times hp weight:" + weighted + "\n";
                     }
                     break;
                 case StatType.maxHpBase:
-                    num2 = power * GSProperties.ByIdAsFloat("hp weight");
-                    breakdown += "time hp weight: " + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("hp weight");
+                    breakdown += "time hp weight: " + weighted + "\n";
                     break;
                 case StatType.level:
-                    num2 = power * GSProperties.ByIdAsFloat("level weight");
-                    breakdown += "times level weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("level weight");
+                    breakdown += "times level weight:" + weighted + "\n";
                     break;
                 case StatType.attackPower:
-                    num2 = power;
-                    breakdown += "affecting a power, so no weight needed:" + num2 + "\n";
+                    weighted = power;
+                    breakdown += "affecting a power, so no weight needed:" + weighted + "\n";
                     break;
                 case StatType.defensePower:
-                    num2 = power;
-                    breakdown += "affecting a power, so no weight needed:" + num2 + "\n";
+                    weighted = power;
+                    breakdown += "affecting a power, so no weight needed:" + weighted + "\n";
                     break;
                 case StatType.willPower:
-                    num2 = power;
-                    breakdown += "affecting a power, so no weight needed:" + num2 + "\n";
+                    weighted = power;
+                    breakdown += "affecting a power, so no weight needed:" + weighted + "\n";
                     break;
                 case StatType.power:
-                    num2 = power;
-                    breakdown += "affecting a power, so no weight needed:" + num2 + "\n";
+                    weighted = power;
+                    breakdown += "affecting a power, so no weight needed:" + weighted + "\n";
                     break;
                 case StatType.skillPower:
-                    num2 = power;
-                    breakdown += "affecting a power, so no weight needed:" + num2 + "\n";
+                    weighted = power;
+                    breakdown += "affecting a power, so no weight needed:" + weighted + "\n";
                     break;
                 case StatType.raceBonus:
-                    num2 = power * GSProperties.ByIdAsFloat("race bonus weight");
-                    breakdown += "times race bonus weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("race bonus weight");
+                    breakdown += "times race bonus weight:" + weighted + "\n";
                     break;
                 case StatType.raceDefense:
-                    num2 = power * GSProperties.ByIdAsFloat("race defense weight");
-                    breakdown += "times defense weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("race defense weight");
+                    breakdown += "times defense weight:" + weighted + "\n";
                     break;
                 case StatType.affinityBonus:
-                    num2 = power * GSProperties.ByIdAsFloat("affinity bonus weight");
-                    breakdown += "times affinity bonus weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("affinity bonus weight");
+                    breakdown += "times affinity bonus weight:" + weighted + "\n";
                     break;
                 case StatType.affinityDefense:
-                    num2 = power * GSProperties.ByIdAsFloat("affinity defense weight");
-                    breakdown += "times affinity defense weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("affinity defense weight");
+                    breakdown += "times affinity defense weight:" + weighted + "\n";
                     break;
                 case StatType.evasion:
-                    num2 = power * GSProperties.ByIdAsFloat("evasion weight");
-                    breakdown += "times evasion weight:" + num2 + "\n";
+                    weighted = power * GSProperties.ByIdAsFloat("evasion weight");
+                    breakdown += "times evasion weight:" + weighted + "\n";
                     break;
                 case StatType.none:
-                    num2 = power;
-                    breakdown += "no stat affected:" + num2 + "\n";
+                    weighted = power;
+                    breakdown += "no stat affected:" + weighted + "\n";
                     break;
                 default:
                     UnityEngine.Debug.LogError("while determining effect's amount, found an unimplemented statAffected StatType: " + this.statAffected.ToString(), null);
-                    num2 = 0f;
-                    breakdown += "unimplemented stat affected:" + num2 + "\n";
+                    weighted = 0f;
+                    breakdown += "unimplemented stat affected:" + weighted + "\n";
                     break;
             }
-            num = num2;
+            result = weighted;
         }
-        return num;
+        return result;
     }
 
     /// <summary>
