@@ -1241,8 +1241,8 @@ public class Effect : GSEffect {
             }
             battleCharacter.ApplyDamage(this.caster, damage, triggerHit, this.breakdown);
         }
-        foreach (Effect effect3 in effectsToRemove) {
-            battleCharacter.character.RemoveEffect(effect3);
+        foreach (Effect effectToRemove in effectsToRemove) {
+            battleCharacter.character.RemoveEffect(effectToRemove);
         }
     }
 
@@ -1493,14 +1493,14 @@ public class Effect : GSEffect {
         } else if (!this.DoFX) {
             return 0f;
         } else {
-            float num = 0f;
+            float longestLifetime = 0f;
             UnityEngine.ParticleSystem[] componentsInChildren = this.effectFXGameObject.GetComponentsInChildren<UnityEngine.ParticleSystem>();
             for (int i = 0; i < componentsInChildren.Length; i++) {
                 UnityEngine.ParticleSystem particleSystem = componentsInChildren[i];
                 particleSystem.Play();
-                num = UnityEngine.Mathf.Max(num, particleSystem.startLifetime);
+                longestLifetime = UnityEngine.Mathf.Max(longestLifetime, particleSystem.startLifetime);
             }
-            return num * FX_WAIT_TIME_MULTIPLIER;
+            return longestLifetime * FX_WAIT_TIME_MULTIPLIER;
         }
     }
 
@@ -1510,7 +1510,7 @@ public class Effect : GSEffect {
 
     protected virtual void PlayTextWhenApplied(string text = null, int hitNumber = -1) {
         BattleChar battleChar = this.applyTo.GetComponent<BattleChar>();
-        UnityEngine.Vector3 vector = battleChar.GetFixedMidPoint(0f);
+        UnityEngine.Vector3 midPoint = battleChar.GetFixedMidPoint(0f);
         string category = "status";
         if (text == null) {
             text = this.effectType.localizedDisplayName;
@@ -1519,20 +1519,20 @@ public class Effect : GSEffect {
         // character's text stream.
         int id = (this.reflectedFromTarget == null) ? this.applyTo.GetBattleTextQueueID(hitNumber) : this.reflectedFromTarget.GetBattleTextQueueID(hitNumber);
         if (hitNumber < 0) {
-            BattleTextManager.StartWorldText(vector, category, text, id, hitNumber, this.effectType.iconImage, 1f);
+            BattleTextManager.StartWorldText(midPoint, category, text, id, hitNumber, this.effectType.iconImage, 1f);
         } else {
-            BattleTextManager.QueueWorldText(vector, category, text, id, hitNumber, this.effectType.iconImage, 1f);
+            BattleTextManager.QueueWorldText(midPoint, category, text, id, hitNumber, this.effectType.iconImage, 1f);
         }
     }
 
     public void PlayRemovedText(string text, int hitNumber = -1) {
         BattleChar battleChar = this.applyTo.GetComponent<BattleChar>();
-        UnityEngine.Vector3 vector = battleChar.GetFixedMidPoint(0f);
+        UnityEngine.Vector3 midPoint = battleChar.GetFixedMidPoint(0f);
         string category = "status";
         if (hitNumber < 0) {
-            BattleTextManager.StartWorldText(vector, category, text, this.applyTo.GetBattleTextQueueID(hitNumber), hitNumber, this.effectType.iconImage, 1f);
+            BattleTextManager.StartWorldText(midPoint, category, text, this.applyTo.GetBattleTextQueueID(hitNumber), hitNumber, this.effectType.iconImage, 1f);
         } else {
-            BattleTextManager.QueueWorldText(vector, category, text, this.applyTo.GetBattleTextQueueID(hitNumber), hitNumber, this.effectType.iconImage, 1f);
+            BattleTextManager.QueueWorldText(midPoint, category, text, this.applyTo.GetBattleTextQueueID(hitNumber), hitNumber, this.effectType.iconImage, 1f);
         }
     }
 
