@@ -55,10 +55,10 @@ public class Analytics : Singleton<Analytics>
         // A separate purchase counter is kept for each currency. The value reported is the count
         // before this purchase, so the first purchase in a currency reports 0.
         string prefString = "AnalyticsPurchaseCountForCurrency" + currency;
-        int num = PlayerPrefs.HasKey(prefString) ? PlayerPrefs.GetInt(prefString) : 0;
-        data["purchase_count_for_currency"] = num;
+        int purchaseCount = PlayerPrefs.HasKey(prefString) ? PlayerPrefs.GetInt(prefString) : 0;
+        data["purchase_count_for_currency"] = purchaseCount;
         // The counter is incremented even if a later send fails.
-        PlayerPrefs.SetInt(prefString, num + 1);
+        PlayerPrefs.SetInt(prefString, purchaseCount + 1);
         data["price"] = price;
         data["price_usd"] = priceUSD;
         if (OnUpdateCommonData != null)
