@@ -80,8 +80,8 @@ public class CharIndicatorManager : MonoBehaviour
 
         if (targets.Count > targetIndicators.Count)
         {
-            int num = targets.Count - targetIndicators.Count;
-            for (int i = 0; i < num; ++i)
+            int missingCount = targets.Count - targetIndicators.Count;
+            for (int i = 0; i < missingCount; ++i)
             {
                 instantiateTargetIndicator();
 
