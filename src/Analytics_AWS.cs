@@ -16,7 +16,7 @@ using System.Linq;
 
 public class Analytics_AWS : Singleton<Analytics_AWS>
 {
-	AmazonKinesisFirehoseClient c;
+	AmazonKinesisFirehoseClient firehoseClient;
 	PutRecordBatchRequest req;
 
 
@@ -41,7 +41,7 @@ public class Analytics_AWS : Singleton<Analytics_AWS>
 
 
         AWSCredentials cred = new Amazon.CognitoIdentity.CognitoAWSCredentials("YOUR_FIREHOSE_IDENTITY_POOL_ID", RegionEndpoint.USEast1);
-		c = new AmazonKinesisFirehoseClient(cred, RegionEndpoint.USEast1);
+		firehoseClient = new AmazonKinesisFirehoseClient(cred, RegionEndpoint.USEast1);
         StartCoroutine(process());
     }
 
@@ -84,7 +84,7 @@ public class Analytics_AWS : Singleton<Analytics_AWS>
 
 		req.DeliveryStreamName = "darkmoonfirehose";
 
-		c.PutRecordBatchAsync(req, responseObject =>
+		firehoseClient.PutRecordBatchAsync(req, responseObject =>
 			{
 				// This clears the records of the request that was just sent, which has already
 				// been replaced below, so a failed batch is dropped rather than retried.
