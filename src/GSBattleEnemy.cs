@@ -46,9 +46,9 @@ public class GSBattleEnemy : GSStaticData<GSBattleEnemy>
 		if (data != null && data.ContainsKey(id))
 		{
 			var bEnemy = data[id];
-			GSCharacter v = GSStaticData<GSCharacter>.ByID(bEnemy.enemyID);
+			GSCharacter staticCharacter = GSStaticData<GSCharacter>.ByID(bEnemy.enemyID);
 
-			if (v == null || bEnemy == null)
+			if (staticCharacter == null || bEnemy == null)
 			{
 				return null;
 			}
@@ -62,24 +62,24 @@ public class GSBattleEnemy : GSStaticData<GSBattleEnemy>
 				GSCharacter vClone = new GSCharacter();
 				foreach (var field in typeof(GSCharacter).GetFields())
 				{
-					field.SetValue(vClone, field.GetValue(v));
+					field.SetValue(vClone, field.GetValue(staticCharacter));
 				}
 
-				v = vClone;
-				v.skillsOverridden = true;
-				v.skillID1 = string.IsNullOrEmpty(bEnemy.skill1Override) ? null : bEnemy.skill1Override;
-				v.skillID2 = string.IsNullOrEmpty(bEnemy.skill2Override) ? null : bEnemy.skill2Override;
-				v.skillID3 = string.IsNullOrEmpty(bEnemy.skill3Override) ? null : bEnemy.skill3Override;
-				v.skillID4 = string.IsNullOrEmpty(bEnemy.skill4Override) ? null : bEnemy.skill4Override;
+				staticCharacter = vClone;
+				staticCharacter.skillsOverridden = true;
+				staticCharacter.skillID1 = string.IsNullOrEmpty(bEnemy.skill1Override) ? null : bEnemy.skill1Override;
+				staticCharacter.skillID2 = string.IsNullOrEmpty(bEnemy.skill2Override) ? null : bEnemy.skill2Override;
+				staticCharacter.skillID3 = string.IsNullOrEmpty(bEnemy.skill3Override) ? null : bEnemy.skill3Override;
+				staticCharacter.skillID4 = string.IsNullOrEmpty(bEnemy.skill4Override) ? null : bEnemy.skill4Override;
 			}
 
 			// Experience is worked out from the row's level and the character's rarity, and is
 			// then passed in to build the unit.
-			int exp = GSLevelExperience.total(bEnemy.level, v.rarity);
+			int exp = GSLevelExperience.total(bEnemy.level, staticCharacter.rarity);
 
 			// isBoss is cast directly to BossType, so the table value must match that enum's
 			// numbering.
-			character = Character.FromCharacter(v, exp, bEnemy.rank, Character.TEMP_UNIT_ID, null, -1, (BattleInitChar.BossType)bEnemy.isBoss);
+			character = Character.FromCharacter(staticCharacter, exp, bEnemy.rank, Character.TEMP_UNIT_ID, null, -1, (BattleInitChar.BossType)bEnemy.isBoss);
 			character.multiplier = bEnemy.statMultiplier;
 			character.healthMultiplier = bEnemy.healthMultiplier;
 			character.powerOverride = bEnemy.power;
