@@ -1129,18 +1129,18 @@ public class Character : GSCharacter
             return 1f;
         }
 
-        var a = affinities.IndexOf(currentAffinity);
-        var d = affinities.IndexOf(target.currentAffinity);
+        var attackerAffinityIndex = affinities.IndexOf(currentAffinity);
+        var defenderAffinityIndex = affinities.IndexOf(target.currentAffinity);
 
         // Affinities form a cycle of five by list index: the next index is strong, the previous is
         // weak, and 4 and 0 wrap around. Any other pairing gives 1.
-        if (d - a == 1 ||
-            a == 4 && d == 0)
+        if (defenderAffinityIndex - attackerAffinityIndex == 1 ||
+            attackerAffinityIndex == 4 && defenderAffinityIndex == 0)
         {
             return GSProperties.ByIdAsFloat("strong affinity multiplier");
         }
-        else if (a - d == 1 ||
-            d == 4 && a == 0)
+        else if (attackerAffinityIndex - defenderAffinityIndex == 1 ||
+            defenderAffinityIndex == 4 && attackerAffinityIndex == 0)
         {
             return GSProperties.ByIdAsFloat("weak affinity multiplier");
         }
