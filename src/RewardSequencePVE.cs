@@ -201,8 +201,8 @@ public class RewardSequencePVE : MonoBehaviour
 		nextZone = null;
 		nextBattle = null;
 		m_NextButton.gameObject.SetActive(value: false);
-		int num = 0;
-		int num2 = 0;
+		int zoneIndex = 0;
+		int battleIndex = 0;
 		// The next battle is one whose needKey matches this battle's winKey. Zones are read at the
 		// current difficulty.
 		BattleDB.BattleDBItem battleDBItem = BattleDB.s_Battles[BattleInitData.GetBattleID()];
@@ -214,14 +214,14 @@ public class RewardSequencePVE : MonoBehaviour
 				{
 					nextZone = value;
 					nextBattle = battlesInZone;
-					nextZoneIndex = num;
-					nextBattleIndex = num2;
+					nextZoneIndex = zoneIndex;
+					nextBattleIndex = battleIndex;
 					m_NextButton.gameObject.SetActive(value: true);
 					break;
 				}
-				num2++;
+				battleIndex++;
 			}
-			num++;
+			zoneIndex++;
 		}
 		// The button rules below are applied in order, and later ones override earlier ones.
 		// Tutorial and non-campaign (ID <= 0 or PvP) rules win over the zone-end rule.
@@ -310,29 +310,29 @@ public class RewardSequencePVE : MonoBehaviour
 				userXPTarget += respObj.userExpAdded[i];
 			}
 		}
-		// This sums friendship per class ID across all inner entries. num3 holds the grand total
+		// This sums friendship per class ID across all inner entries. totalFriendship holds the grand total
 		// over all classes.
-		Dictionary<int, int> dictionary = new Dictionary<int, int>();
-		int num3 = 0;
+		Dictionary<int, int> friendshipByClass = new Dictionary<int, int>();
+		int totalFriendship = 0;
 		if (BattleOverData.classFriendshipGained != null)
 		{
 			foreach (int key in BattleOverData.classFriendshipGained.Keys)
 			{
 				foreach (int key2 in BattleOverData.classFriendshipGained[key].Keys)
 				{
-					num3 += BattleOverData.classFriendshipGained[key][key2];
-					if (!dictionary.ContainsKey(key))
+					totalFriendship += BattleOverData.classFriendshipGained[key][key2];
+					if (!friendshipByClass.ContainsKey(key))
 					{
-						dictionary.Add(key, BattleOverData.classFriendshipGained[key][key2]);
+						friendshipByClass.Add(key, BattleOverData.classFriendshipGained[key][key2]);
 					}
 					else
 					{
-						dictionary[key] += BattleOverData.classFriendshipGained[key][key2];
+						friendshipByClass[key] += BattleOverData.classFriendshipGained[key][key2];
 					}
 				}
 			}
 		}
-		friendshipTarget = num3;
+		friendshipTarget = totalFriendship;
 		if (BattleOverData.unitExpGained == null)
 		{
 			BattleOverData.unitExpGained = new Dictionary<int, int>();
@@ -346,38 +346,38 @@ public class RewardSequencePVE : MonoBehaviour
 				BattleOverData.unitExpGained.Add(hero.unitID, 0);
 			}
 		}
-		foreach (int key3 in BattleOverData.unitExpGained.Keys)
+		foreach (int unitID in BattleOverData.unitExpGained.Keys)
 		{
-			// value2 stays 0 when the server sent no multiplier for this unit, and that 0 is
+			// xpMultiplier stays 0 when the server sent no multiplier for this unit, and that 0 is
 			// passed to the list item.
-			float value2 = 0f;
-			if (respObj.xpMultipliersApplied != null && respObj.xpMultipliersApplied.TryGetValue(key3, out value2))
+			float xpMultiplier = 0f;
+			if (respObj.xpMultipliersApplied != null && respObj.xpMultipliersApplied.TryGetValue(unitID, out xpMultiplier))
 			{
-				Singleton<AnalyticsManager>.Instance.DieHeroXPApplied(BlitzHelper.currentUser.units[key3], BattleOverData.unitExpGained[key3], value2, BattleOverData.battleID);
+				Singleton<AnalyticsManager>.Instance.DieHeroXPApplied(BlitzHelper.currentUser.units[unitID], BattleOverData.unitExpGained[unitID], xpMultiplier, BattleOverData.battleID);
 			}
-			listItem_RewardUnit listItem_RewardUnit = listItem_RewardUnit.Instantiate(BlitzHelper.currentUser.units[key3], BlitzHelper.currentUser.units[key3].displayExp, BattleOverData.unitExpGained[key3], value2);
+			listItem_RewardUnit listItem_RewardUnit = listItem_RewardUnit.Instantiate(BlitzHelper.currentUser.units[unitID], BlitzHelper.currentUser.units[unitID].displayExp, BattleOverData.unitExpGained[unitID], xpMultiplier);
 			m_RewardUnits.Add(listItem_RewardUnit);
 			listItem_RewardUnit.transform.SetParent(m_UnitRewardArea, worldPositionStays: false);
-			if (dictionary.ContainsKey(BlitzHelper.currentUser.units[key3].classID))
+			if (friendshipByClass.ContainsKey(BlitzHelper.currentUser.units[unitID].classID))
 			{
 				// The friendship label starts hidden at the unit's position. Only heroes whose
 				// class gained friendship get one.
 				Text text = UnityEngine.Object.Instantiate(mPrefabTxtFriendship);
 				text.transform.SetParent(base.transform, worldPositionStays: false);
 				text.name = "txtEffect";
-				text.text = string.Empty + dictionary[BlitzHelper.currentUser.units[key3].classID];
+				text.text = string.Empty + friendshipByClass[BlitzHelper.currentUser.units[unitID].classID];
 				text.transform.localScale = new Vector3(1f, 1f, 1f);
 				text.GetComponent<RectTransform>().position = listItem_RewardUnit.transform.position;
 				text.gameObject.SetActive(value: false);
 				m_UnitFriendRewards.Add(text.GetComponent<RectTransform>());
 			}
 		}
-		int num4 = 0;
-		// num4 counts every reward slot, including ones not shown. The player XP icon takes the
+		int rewardSlotCount = 0;
+		// rewardSlotCount counts every reward slot, including ones not shown. The player XP icon takes the
 		// first slot when any XP was gained.
-		if (num4 <= MAX_ITEM_REWARDS && userXPTarget > 0)
+		if (rewardSlotCount <= MAX_ITEM_REWARDS && userXPTarget > 0)
 		{
-			num4++;
+			rewardSlotCount++;
 			new GSItem().category = 19;
 			XPItemRef = listItem_GenericItem.InstantiateWithSprite("UI_Ico_XP_Icon", showBackground: true, useAlternateBG: false, userXPTarget);
 			XPItemRef.GetComponent<TooltipButton>().SetCustomTooltip(GSStaticData<GSTooltip>.ByID("ListItem_PlayerXP"));
@@ -389,36 +389,36 @@ public class RewardSequencePVE : MonoBehaviour
 		{
 			// Hero shards are placed first so they lead the row. The second loop
 			// adds every other category, so each item is placed exactly once.
-			foreach (int key4 in BattleOverData.itemsGained.Keys)
+			foreach (int itemID in BattleOverData.itemsGained.Keys)
 			{
-				GSItem item = ItemDB.GetItem(key4);
+				GSItem item = ItemDB.GetItem(itemID);
 				if (item.category != (int)ItemCategory.HeroPiece)
 				{
 					continue;
 				}
-				num4++;
+				rewardSlotCount++;
 				// Rewards beyond MAX_ITEM_REWARDS are still counted but get no list item. The
 				// total is logged below.
-				if (num4 <= MAX_ITEM_REWARDS)
+				if (rewardSlotCount <= MAX_ITEM_REWARDS)
 				{
-					GSCharacter gSCharacter = GSCharacter.ByTokenID(item.ID);
-					listItem_HeroPiece listItem_HeroPiece = listItem_HeroPiece.Instantiate(gSCharacter, BattleOverData.itemsGained[key4]);
+					GSCharacter character = GSCharacter.ByTokenID(item.ID);
+					listItem_HeroPiece listItem_HeroPiece = listItem_HeroPiece.Instantiate(character, BattleOverData.itemsGained[itemID]);
 					m_RewardHeroPieces.Add(listItem_HeroPiece);
 					m_HeroPieceRewardsItems.Add(listItem_HeroPiece.GetComponent<RectTransform>());
 					listItem_HeroPiece.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
 				}
 			}
-			foreach (int key5 in BattleOverData.itemsGained.Keys)
+			foreach (int itemID in BattleOverData.itemsGained.Keys)
 			{
-				GSItem item2 = ItemDB.GetItem(key5);
-				if (item2.category == (int)ItemCategory.HeroPiece)
+				GSItem item = ItemDB.GetItem(itemID);
+				if (item.category == (int)ItemCategory.HeroPiece)
 				{
 					continue;
 				}
-				num4++;
-				if (num4 <= MAX_ITEM_REWARDS)
+				rewardSlotCount++;
+				if (rewardSlotCount <= MAX_ITEM_REWARDS)
 				{
-					listItem_GenericItem listItem_GenericItem = listItem_GenericItem.InstantiateAsItem(key5, BattleOverData.itemsGained[key5], showBackground: true, useAlternateBG: false, BattleOverData.GetBonusItemAmount(key5));
+					listItem_GenericItem listItem_GenericItem = listItem_GenericItem.InstantiateAsItem(itemID, BattleOverData.itemsGained[itemID], showBackground: true, useAlternateBG: false, BattleOverData.GetBonusItemAmount(itemID));
 					m_RewardItems.Add(listItem_GenericItem);
 					listItem_GenericItem.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
 				}
@@ -430,12 +430,12 @@ public class RewardSequencePVE : MonoBehaviour
 		{
 			foreach (Pet item3 in BattleOverData.petsAdded)
 			{
-				num4++;
-				if (num4 <= MAX_ITEM_REWARDS)
+				rewardSlotCount++;
+				if (rewardSlotCount <= MAX_ITEM_REWARDS)
 				{
-					listItem_GenericItem listItem_GenericItem2 = listItem_GenericItem.InstantiateAsPet(item3);
-					listItem_GenericItem2.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
-					m_RewardPets.Add(listItem_GenericItem2);
+					listItem_GenericItem petItem = listItem_GenericItem.InstantiateAsPet(item3);
+					petItem.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
+					m_RewardPets.Add(petItem);
 				}
 			}
 		}
@@ -443,18 +443,18 @@ public class RewardSequencePVE : MonoBehaviour
 		{
 			for (int j = 0; j < BattleOverData.currencyGained.Length; j++)
 			{
-				num4++;
-				if (num4 <= MAX_ITEM_REWARDS)
+				rewardSlotCount++;
+				if (rewardSlotCount <= MAX_ITEM_REWARDS)
 				{
 					int currencyType = BattleOverData.currencyGained[j].currencyType;
-					listItem_GenericItem listItem_GenericItem3 = listItem_GenericItem.InstantiateAsCurrency(currencyType, BattleOverData.currencyGained[j].amount, showBackground: true, showCurrencyAmount: true, useAlternateBG: false, BattleOverData.GetBonusCurrencyAmount(currencyType));
-					listItem_GenericItem3.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
+					listItem_GenericItem currencyItem = listItem_GenericItem.InstantiateAsCurrency(currencyType, BattleOverData.currencyGained[j].amount, showBackground: true, showCurrencyAmount: true, useAlternateBG: false, BattleOverData.GetBonusCurrencyAmount(currencyType));
+					currencyItem.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
 				}
 			}
 		}
-		if (num4 > MAX_ITEM_REWARDS)
+		if (rewardSlotCount > MAX_ITEM_REWARDS)
 		{
-			Debug.LogError(string.Format("RewardsSequencePVE.Setup: Trying to display {0} item rewards, max is {1}", num4, MAX_ITEM_REWARDS));
+			Debug.LogError(string.Format("RewardsSequencePVE.Setup: Trying to display {0} item rewards, max is {1}", rewardSlotCount, MAX_ITEM_REWARDS));
 		}
 		// The original cover colour is kept so it can be restored after the fade-in, which starts
 		// from fully transparent.
@@ -550,7 +550,7 @@ public class RewardSequencePVE : MonoBehaviour
 		{
 			return;
 		}
-		GSInvasionEventNotes gSInvasionEventNotes = null;
+		GSInvasionEventNotes shownNote = null;
 		for (int i = 0; i < resp.eventProgress.invasionEventProgress.Count; i++)
 		{
 			InvasionEventProgress invasionEventProgress = resp.eventProgress.invasionEventProgress[i];
@@ -558,38 +558,38 @@ public class RewardSequencePVE : MonoBehaviour
 			{
 				continue;
 			}
-			InvasionEvent schedulableByItem = GSSchedule.GetSchedulableByItem<InvasionEvent>(invasionEventProgress.event_id);
-			if (schedulableByItem == null)
+			InvasionEvent invasionEvent = GSSchedule.GetSchedulableByItem<InvasionEvent>(invasionEventProgress.event_id);
+			if (invasionEvent == null)
 			{
 				continue;
 			}
 			List<GSInvasionEventNotes> list = new List<GSInvasionEventNotes>();
-			string text = null;
+			string specialNoteID = null;
 			// Only one special note ID is chosen, in priority order: same battle, then same zone,
 			// then a difficulty change. Server-sent notes are used only when none of those apply.
-			if (invasionEventProgress.same_battle && !Core.Str.IsEmpty(schedulableByItem.firstBattleNoteID))
+			if (invasionEventProgress.same_battle && !Core.Str.IsEmpty(invasionEvent.firstBattleNoteID))
 			{
-				text = schedulableByItem.firstBattleNoteID;
+				specialNoteID = invasionEvent.firstBattleNoteID;
 			}
-			else if (invasionEventProgress.same_zone && !Core.Str.IsEmpty(schedulableByItem.closeNoteID))
+			else if (invasionEventProgress.same_zone && !Core.Str.IsEmpty(invasionEvent.closeNoteID))
 			{
-				text = schedulableByItem.closeNoteID;
+				specialNoteID = invasionEvent.closeNoteID;
 			}
-			else if ((invasionEventProgress.to_easy && !Core.Str.IsEmpty(schedulableByItem.toEasyNoteID)) || (invasionEventProgress.to_hard && !Core.Str.IsEmpty(schedulableByItem.toHardNoteID)))
+			else if ((invasionEventProgress.to_easy && !Core.Str.IsEmpty(invasionEvent.toEasyNoteID)) || (invasionEventProgress.to_hard && !Core.Str.IsEmpty(invasionEvent.toHardNoteID)))
 			{
 				// When both difficulty flags are set and a split-difficulty note exists, it takes
 				// the place of the single-direction notes.
-				if (invasionEventProgress.to_easy && invasionEventProgress.to_hard && !Core.Str.IsEmpty(schedulableByItem.splitDifficultyNoteID))
+				if (invasionEventProgress.to_easy && invasionEventProgress.to_hard && !Core.Str.IsEmpty(invasionEvent.splitDifficultyNoteID))
 				{
-					text = schedulableByItem.splitDifficultyNoteID;
+					specialNoteID = invasionEvent.splitDifficultyNoteID;
 				}
-				else if (invasionEventProgress.to_easy && !Core.Str.IsEmpty(schedulableByItem.toEasyNoteID))
+				else if (invasionEventProgress.to_easy && !Core.Str.IsEmpty(invasionEvent.toEasyNoteID))
 				{
-					text = schedulableByItem.toEasyNoteID;
+					specialNoteID = invasionEvent.toEasyNoteID;
 				}
-				else if (invasionEventProgress.to_hard && !Core.Str.IsEmpty(schedulableByItem.toHardNoteID))
+				else if (invasionEventProgress.to_hard && !Core.Str.IsEmpty(invasionEvent.toHardNoteID))
 				{
-					text = schedulableByItem.toHardNoteID;
+					specialNoteID = invasionEvent.toHardNoteID;
 				}
 			}
 			else if (invasionEventProgress.notes != null)
@@ -599,27 +599,27 @@ public class RewardSequencePVE : MonoBehaviour
 					list.Add(GetNote(invasionEventProgress.notes[j]));
 				}
 			}
-			if (!Core.Str.IsEmpty(text))
+			if (!Core.Str.IsEmpty(specialNoteID))
 			{
-				list.Add(GetNote(text));
+				list.Add(GetNote(specialNoteID));
 			}
-			if (gSInvasionEventNotes == null && list.Count > 0)
+			if (shownNote == null && list.Count > 0)
 			{
 				// The pop-up note opens only once per event ID, tracked by a stored key, and only
 				// for the first event in this list that has notes.
-				string text2 = Core.Str.Build("ShownFirstNote", invasionEventProgress.event_id);
-				if (!BlitzPlayerPrefs.HasKey(text2))
+				string shownFirstNoteKey = Core.Str.Build("ShownFirstNote", invasionEventProgress.event_id);
+				if (!BlitzPlayerPrefs.HasKey(shownFirstNoteKey))
 				{
-					BlitzPlayerPrefs.SetInt(text2, 1);
+					BlitzPlayerPrefs.SetInt(shownFirstNoteKey, 1);
 					// The last note is the special note when one was chosen, because it is added
 					// after the others.
-					gSInvasionEventNotes = list[list.Count - 1];
-					BattleUIManager.Instance().OpenNote(gSInvasionEventNotes, schedulableByItem);
+					shownNote = list[list.Count - 1];
+					BattleUIManager.Instance().OpenNote(shownNote, invasionEvent);
 				}
 			}
 			for (int k = 0; k < list.Count; k++)
 			{
-				listItem_NoteItem listItem_NoteItem = listItem_NoteItem.Instantiate(list[k], schedulableByItem);
+				listItem_NoteItem listItem_NoteItem = listItem_NoteItem.Instantiate(list[k], invasionEvent);
 				m_RewardItems.Add(listItem_NoteItem);
 				listItem_NoteItem.transform.SetParent(m_ItemRewardArea, worldPositionStays: false);
 			}
@@ -842,12 +842,12 @@ public class RewardSequencePVE : MonoBehaviour
 		if (mChestInstance != null)
 		{
 			SkinnedMeshRenderer componentInChildren = mChestInstance.GetComponentInChildren<SkinnedMeshRenderer>();
-			Vector3 vector = Camera.main.WorldToScreenPoint(componentInChildren.bounds.center);
+			Vector3 chestScreenCenter = Camera.main.WorldToScreenPoint(componentInChildren.bounds.center);
 			// The click radius is the on-screen distance from the chest centre to a point 1.5
 			// times the bounds' extent magnitude above it. A press inside that radius plays the
 			// open animation; a press anywhere else still counts as opening.
-			Vector3 vector2 = Camera.main.WorldToScreenPoint(componentInChildren.bounds.center + 1.5f * componentInChildren.bounds.extents.magnitude * Vector3.up);
-			if (Core.Util.SqrDistance(Input.mousePosition, vector) < Core.Util.SqrDistance(vector2, vector))
+			Vector3 clickRadiusPoint = Camera.main.WorldToScreenPoint(componentInChildren.bounds.center + 1.5f * componentInChildren.bounds.extents.magnitude * Vector3.up);
+			if (Core.Util.SqrDistance(Input.mousePosition, chestScreenCenter) < Core.Util.SqrDistance(clickRadiusPoint, chestScreenCenter))
 			{
 				Animator[] componentsInChildren = mChestInstance.GetComponentsInChildren<Animator>();
 				foreach (Animator animator in componentsInChildren)
