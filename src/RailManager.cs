@@ -13,7 +13,7 @@ public class RailManager : MonoBehaviour
 {
 	private static readonly string RAIL_MOVEMENT_SETTINGS_PATH = "ResourcesBlitz/RailMovementSettings/RailMovementSettings";
 	private static readonly int PLAYER_MOVEMENT_DELAY		= 0;
-	private static readonly int ENEMEY_MOVEMENT_DELAY		= 0;
+	private static readonly int ENEMY_MOVEMENT_DELAY		= 0;
 	public static readonly float BOSSINTRO_READY_TIME 		= 3.5f;
 	public static readonly float BOSSINTRO_START_TIME 		= 0.25f;
 	private static readonly float MIN_TRANSITION_DURATION	= 2.0f; // seconds to delay the next movement
@@ -161,18 +161,18 @@ public class RailManager : MonoBehaviour
 		// Resetting the timer here delays the boss-intro checks in Update by at least this long.
 		m_MinTransitionTimer = MIN_TRANSITION_DURATION;
 		SimpleTransform waypointOrientation	= m_PlayerController.CalculateSegmentEndOrientation();
-		CameraOrientation2 camerOrientation = m_RailMovementSettings.FindCameraOrientation( m_MapID, false );
+		CameraOrientation2 cameraOrientation = m_RailMovementSettings.FindCameraOrientation( m_MapID, false );
 		SimpleTransform worldCameraOrientation = CalculateCameraOrientation( waypointOrientation
-			, camerOrientation.m_CameraPositionOffset, camerOrientation.m_CameraLookPointOffset );
+			, cameraOrientation.m_CameraPositionOffset, cameraOrientation.m_CameraLookPointOffset );
 		// Incremented before movement starts, so the rest of this method and Update refer to the
 		// wave being travelled to.
 		m_CurrentWaveIndex++;
 		m_PlayerController.StartMovement( PLAYER_MOVEMENT_DELAY );
 		m_CameraController.StartTransition( worldCameraOrientation, m_PlayerController.GetMovementDuration()
 			, m_RailMovementSettings.m_CameraMotionCurve );
-		m_CameraController.StartLookAt( m_PlayerController.transform, camerOrientation.m_CameraLookPointOffset
+		m_CameraController.StartLookAt( m_PlayerController.transform, cameraOrientation.m_CameraLookPointOffset
 			, m_PlayerController.GetMovementDuration(), 0.25f );
-		m_CameraController.BlendFOV( camerOrientation.m_FieldOfView, m_PlayerController.GetMovementDuration()
+		m_CameraController.BlendFOV( cameraOrientation.m_FieldOfView, m_PlayerController.GetMovementDuration()
 			, false, m_RailMovementSettings.m_CameraMotionCurve );
 
 		float waitDelay = m_PlayerController.GetMovementDuration();
@@ -205,7 +205,7 @@ public class RailManager : MonoBehaviour
 		// Always moves the most recently added controller, e.g. one from a delayed entry.
 		int controllerIndex	= m_OpponentControllers.Count - 1;
 		m_MinTransitionTimer = MIN_TRANSITION_DURATION;
-		m_OpponentControllers[controllerIndex].StartMovement( ENEMEY_MOVEMENT_DELAY );
+		m_OpponentControllers[controllerIndex].StartMovement( ENEMY_MOVEMENT_DELAY );
 		return Mathf.Max( m_OpponentControllers[controllerIndex].GetMovementDuration(), MIN_TRANSITION_DURATION );
 	}
 	
@@ -220,23 +220,23 @@ public class RailManager : MonoBehaviour
 	{
 		UpdateControllerFormation( m_PlayerController, true, true );
 		SimpleTransform waypointOrientation	= m_PlayerController.CalculateSegmentEndOrientation();
-		CameraOrientation2 camerOrientation = m_RailMovementSettings.FindCameraOrientation( m_MapID, true );
+		CameraOrientation2 cameraOrientation = m_RailMovementSettings.FindCameraOrientation( m_MapID, true );
 		SimpleTransform worldCameraOrientation = CalculateCameraOrientation( 
-			waypointOrientation, camerOrientation.m_CameraPositionOffset, camerOrientation.m_CameraLookPointOffset );
+			waypointOrientation, cameraOrientation.m_CameraPositionOffset, cameraOrientation.m_CameraLookPointOffset );
 
 		// Camera Ready movements
 		if( m_BossIntroStarted ) {
 			m_CameraController.SetAnimationEndOrientation( worldCameraOrientation );
-			if( camerOrientation.m_FieldOfView > Util.EPSILON ) {
-				m_CameraController.SetBaseFOV( camerOrientation.m_FieldOfView );
+			if( cameraOrientation.m_FieldOfView > Util.EPSILON ) {
+				m_CameraController.SetBaseFOV( cameraOrientation.m_FieldOfView );
 			}
 		}
 		else {
 			m_CameraController.StartTransition( worldCameraOrientation, 0.0f, null );
 			Vector3 lookPoint =  waypointOrientation.GetPosition() 
-					+ waypointOrientation.GetRotation() * camerOrientation.m_CameraLookPointOffset;
+					+ waypointOrientation.GetRotation() * cameraOrientation.m_CameraLookPointOffset;
 			m_CameraController.StartLookAt( lookPoint, 0.0f, 0.0f);
-			m_CameraController.BlendFOV( camerOrientation.m_FieldOfView, 0.0f, false, null);
+			m_CameraController.BlendFOV( cameraOrientation.m_FieldOfView, 0.0f, false, null);
 		}
 		BattleTextManager.ClearAllText();
 	}
@@ -475,11 +475,11 @@ public class RailManager : MonoBehaviour
 	private IEnumerator Start()
 	{
 		SimpleTransform firstWaypointOrientation	= m_PlayerController.CalculateSegmentStartOrientation();
-		CameraOrientation2 camerOrientation = m_RailMovementSettings.FindCameraOrientation( m_MapID, false );
+		CameraOrientation2 cameraOrientation = m_RailMovementSettings.FindCameraOrientation( m_MapID, false );
 		SimpleTransform startWorldCameraOrientation = CalculateCameraOrientation( 
 			firstWaypointOrientation
-			, camerOrientation.m_CameraPositionOffset
-			, camerOrientation.m_CameraLookPointOffset );
+			, cameraOrientation.m_CameraPositionOffset
+			, cameraOrientation.m_CameraLookPointOffset );
 
 		// Waits until a main camera exists, since it may appear after this object starts.
 		while( Camera.main == null ) {
@@ -490,6 +490,6 @@ public class RailManager : MonoBehaviour
 		Camera.main.transform.rotation				= startWorldCameraOrientation.GetRotation();
 		
 		m_CameraController		= CameraMovementController.Instance();
-		m_CameraController.BlendFOV( camerOrientation.m_FieldOfView, 0.0f, false, null);
+		m_CameraController.BlendFOV( cameraOrientation.m_FieldOfView, 0.0f, false, null);
 	}
 }
