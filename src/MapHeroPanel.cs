@@ -210,8 +210,8 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
         {
 			// Horizontal drift is made absolute so a drift either way counts. Vertical stays
 			// signed, so only upward movement can trigger a drag.
-			Vector2 deltaMosePos = (Vector2)Input.mousePosition - m_InitialTouchPosition;
-			deltaMosePos.x = Mathf.Abs( deltaMosePos.x );
+			Vector2 deltaMousePos = (Vector2)Input.mousePosition - m_InitialTouchPosition;
+			deltaMousePos.x = Mathf.Abs( deltaMousePos.x );
 			// Thresholds scale with the tile. On a 200x100 rect, more than 80 px sideways cancels
 			// the touch; more than 10 px up drags, or more than 5 px up once the pointer is above
 			// the rect's top edge.
@@ -223,10 +223,10 @@ public class MapHeroPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             // even without hovering.
             bool tutorialCondition = IntroTutorialManager.isTutorial && IntroTutorialManager.easyHeroPanelDrag;
 
-			if( Input.GetMouseButton( 0 ) == false || (!tutorialCondition && deltaMosePos.x > maxDropDistanceLeftRight) ) {
+			if( Input.GetMouseButton( 0 ) == false || (!tutorialCondition && deltaMousePos.x > maxDropDistanceLeftRight) ) {
 				m_InTouch = false;
 			}
-			else if( deltaMosePos.y > maxDropDistanceUp || (deltaMosePos.y > minDropDistanceUp && Input.mousePosition.y > m_CurrentRect.yMax)) {
+			else if( deltaMousePos.y > maxDropDistanceUp || (deltaMousePos.y > minDropDistanceUp && Input.mousePosition.y > m_CurrentRect.yMax)) {
 				// m_InTouch is cleared only when the drag actually fires; otherwise the touch
 				// stays live and is checked again next frame.
 				if( m_DragAction != null && (hoveringOver || tutorialCondition))
