@@ -88,7 +88,7 @@ public class Menu_Resupply : GameMenu
         if (isBuyabble)
         {
             List<GSCraftingItem> gsCraftingList = DB.CraftingDB.GetCraftingItems(targetItem.ID);
-            List<GSCraftingRequirement> gsCrafitngRequirements = DB.CraftingDB.GetCraftingRequirement(targetItem.ID);
+            List<GSCraftingRequirement> gsCraftingRequirements = DB.CraftingDB.GetCraftingRequirement(targetItem.ID);
             if (gsCraftingList != null && gsCraftingList.Count > 0)
             {
                 m_SelectedItemCraftingID = targetItem.ID;
@@ -98,8 +98,8 @@ public class Menu_Resupply : GameMenu
                 m_PurchaseQty = missingQty / Mathf.Max(1, gsCraftingList[0].min);
                 // Total cost is the first requirement's value times the craft count; for example,
                 // a value of 50 with 2 crafts gives 100.
-                m_TotalCost = gsCrafitngRequirements[0].reqVal * m_PurchaseQty;
-                m_PurchaseKey = gsCrafitngRequirements[0].reqKey;
+                m_TotalCost = gsCraftingRequirements[0].reqVal * m_PurchaseQty;
+                m_PurchaseKey = gsCraftingRequirements[0].reqKey;
                 m_TxtCost.text = m_TotalCost.ToString();
                 m_TxtCost.color = BlitzHelper.currentUser.UserHasResources(m_PurchaseKey, m_TotalCost) ? Color.white : ColorConstants.outOfResources;
 
