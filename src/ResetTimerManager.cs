@@ -116,10 +116,10 @@ public class ResetTimerManager
 						// update summ keys if summons were done.
 						if (VillageManager.Instance != null)
 						{
-							menu_HeroSummoner summmenu = VillageManager.Instance.GetMenu<menu_HeroSummoner>(VillageManager.MenuType.Menu_HeroSummoner);
-							if(summmenu)
+							menu_HeroSummoner summonerMenu = VillageManager.Instance.GetMenu<menu_HeroSummoner>(VillageManager.MenuType.Menu_HeroSummoner);
+							if(summonerMenu)
 							{
-								summmenu.ForceCheckKeys();
+								summonerMenu.ForceCheckKeys();
 							}
 						}
                     }
