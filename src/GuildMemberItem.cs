@@ -148,13 +148,13 @@ public class GuildMemberItem : MonoBehaviour, IPointerUpHandler
         {
             // Seconds since last activity: under 1800 (30 min) shows online, under 7200 (2 h)
             // shows yellow, anything older shows offline.
-            float myTime = DBTimeHelper.GetCurrentDBTimestamp() - member.lastActiveTime;
+            float secondsSinceActive = DBTimeHelper.GetCurrentDBTimestamp() - member.lastActiveTime;
 
-            if (myTime < 1800.0f)
+            if (secondsSinceActive < 1800.0f)
             { //green, online
                 onlineStatusImage.SetSprite("guild-member-online");
             }
-            else if (myTime < 7200.0f)
+            else if (secondsSinceActive < 7200.0f)
             {//yellow
                 onlineStatusImage.SetSprite("guild-member-yellow");
             }
