@@ -56,13 +56,13 @@ public class GuildManager : Singleton<GuildManager>
 	{
 		// Refresh interval in seconds; 300 applies only when no user is loaded when Start runs,
 		// and the delay is never rebuilt afterwards.
-		float timeFloat = 300.0f;
+		float refreshInterval = 300.0f;
 		if (BlitzHelper.currentUser != null)
 		{
-			timeFloat = BlitzHelper.currentUser.guildChatUpdateTime;
+			refreshInterval = BlitzHelper.currentUser.guildChatUpdateTime;
 		}
 		// One cached WaitForSeconds is reused by every refresh cycle.
-		m_UpdateDelay = new WaitForSeconds(timeFloat);
+		m_UpdateDelay = new WaitForSeconds(refreshInterval);
 		StartCoroutine(CycleRefresh());
 	}
 
