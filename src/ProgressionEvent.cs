@@ -66,22 +66,22 @@ public class ProgressionEvent : GSProgressionEvent, ISchedulable
 
 				// MaxValue stands for a missing side, so an existing event always beats a missing
 				// one. Example: ended 2 hours ago versus starting in 5 hours picks the past event.
-				TimeSpan pastdif = TimeSpan.MaxValue;
-				TimeSpan futuredif = TimeSpan.MaxValue;
+				TimeSpan timeSincePastEnd = TimeSpan.MaxValue;
+				TimeSpan timeUntilFutureStart = TimeSpan.MaxValue;
 				if(past != null)
 				{
-					pastdif = currentTime - past.schedule.end;
+					timeSincePastEnd = currentTime - past.schedule.end;
 				}
 				if(future != null)
 				{
-					futuredif = future.schedule.start - currentTime;
+					timeUntilFutureStart = future.schedule.start - currentTime;
 				}
 
-				if(pastdif <= futuredif)
+				if(timeSincePastEnd <= timeUntilFutureStart)
 				{
 					_relevantEvent = past;
 				}
-				else if(futuredif < pastdif)
+				else if(timeUntilFutureStart < timeSincePastEnd)
 				{
 					_relevantEvent = future;
 				}
