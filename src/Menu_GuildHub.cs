@@ -246,9 +246,9 @@ public class menu_GuildHub : GameMenu, IGameMenu
 			go.transform.SetParent(guildFlagTransform, false);
 			go.transform.localScale = Vector3.one;
 
-			GuildFlagItem items = go.GetComponent<GuildFlagItem>();
-			items.Initialize(i);
-			guildFlagItems.Add(items);
+			GuildFlagItem flagItem = go.GetComponent<GuildFlagItem>();
+			flagItem.Initialize(i);
+			guildFlagItems.Add(flagItem);
 		}
 
 		for(int i = 0; i < VillageManager.Instance.languageFlags.Count; i++)
