@@ -57,8 +57,8 @@ public class ResistanceEffect : Effect
         Vector3 position = battleChar.GetFixedMidPoint();
         string prefabName = "status";
         // When the caster is an enemy, the text shows "purge" instead of the effect name.
-        bool permanent = !(caster.isHeroTeam == applyTo.isHeroTeam);
-        string text = permanent ? I2.Loc.ScriptLocalization.Data_GSEffectType_displayName_purge : effectType.localizedDisplayName;
+        bool castByOpponent = !(caster.isHeroTeam == applyTo.isHeroTeam);
+        string text = castByOpponent ? I2.Loc.ScriptLocalization.Data_GSEffectType_displayName_purge : effectType.localizedDisplayName;
         // A negative hitNumber shows the text right away; otherwise it waits in the queue for that
         // hit.
         if (hitNumber < 0)
