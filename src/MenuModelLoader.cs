@@ -28,11 +28,11 @@ public class MenuModelLoader : Singleton<MenuModelLoader> {
     private Queue<int> m_Queue = new Queue<int>();
     private List<ModelCallback> m_CallbackList = new List<ModelCallback>();
 
-    private void LoadModelInteral(int classID, Transform parent, Vector3 localPosition, Quaternion localRotation, float baseScale, Camera characterCamera, GameObject callingGameObject,
+    private void LoadModelInternal(int classID, Transform parent, Vector3 localPosition, Quaternion localRotation, float baseScale, Camera characterCamera, GameObject callingGameObject,
         Action<GameObject> completeCallback = null, bool stripGameScripts = true) {
         GSCharacter character = GSCharacter.ByClassID(classID);
         if (character == null) {
-            Debug.LogWarning("MenuModelLoader.LoadModelInteral() Invalid class ID " + classID);
+            Debug.LogWarning("MenuModelLoader.LoadModelInternal() Invalid class ID " + classID);
             return;
         }
         Debug.Log("MenuModelLoader.Load3DModel() character: " + character.classID + " caller: " + (callingGameObject != null ? callingGameObject.name : "null") + " anchor: " + (parent != null ? parent.name : "null"));
@@ -159,7 +159,7 @@ public class MenuModelLoader : Singleton<MenuModelLoader> {
 	public static void Load3DModel(int classID, Transform parent, Vector3 localPosition, Quaternion localRotation, float baseScale, Camera characterCamera, 
     	GameObject callingGameObject, Action<GameObject> completeCallback = null, bool stripGameScripts = true) {
         
-        Singleton<MenuModelLoader>.Instance.LoadModelInteral(classID, parent, localPosition, localRotation, baseScale, characterCamera, callingGameObject, completeCallback, stripGameScripts);
+        Singleton<MenuModelLoader>.Instance.LoadModelInternal(classID, parent, localPosition, localRotation, baseScale, characterCamera, callingGameObject, completeCallback, stripGameScripts);
     }
 
     public static GameObject SetupPrefab(GameObject prefab, int classID, Transform parent, Vector3 localPosition, Quaternion localRotation, float baseScale, Camera characterCamera, GameObject callingGameObject, bool stripGameScripts = true) {
@@ -224,9 +224,9 @@ public class MenuModelLoader : Singleton<MenuModelLoader> {
         foreach (var match in alwaysMatch) {
             match.m_Camera = camera;
         }
-        var billboard = modelObj.GetComponentsInChildren<Billboard>();
-        foreach (var billy in billboard) {
-            billy.m_Camera = camera;
+        var billboards = modelObj.GetComponentsInChildren<Billboard>();
+        foreach (var billboard in billboards) {
+            billboard.m_Camera = camera;
         }
     }
 
