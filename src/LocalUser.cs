@@ -102,12 +102,12 @@ public class LocalUser
         // highest first.
         if (this.activeQuests != null && this.activeQuests.Length > 0)
         {
-            var q = from quest in this.activeQuests
+            var knownQuests = from quest in this.activeQuests
                     where DB.QuestDB.QuestExists(quest.questID)
                     select quest;
-            var l = q.ToList();
-            l.Sort((ActiveQuest x, ActiveQuest y) => y.progress.CompareTo(x.progress));
-            this.activeQuests = l.ToArray();
+            var sortedQuests = knownQuests.ToList();
+            sortedQuests.Sort((ActiveQuest x, ActiveQuest y) => y.progress.CompareTo(x.progress));
+            this.activeQuests = sortedQuests.ToArray();
         }
         this.dailyShopHero = dailyShopHero;
         this.dailyHeroPieces = dailyHeroPieces;
