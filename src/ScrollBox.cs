@@ -154,13 +154,13 @@ public class ScrollBox : MonoBehaviour {
 			pos -= GetComponent<RectTransform>().sizeDelta.x / m_ContentBox.sizeDelta.x * 0.5f;
 			m_ScrollRect.horizontalNormalizedPosition = Mathf.Clamp(pos, 0.0f, 1.0f);
 		} else if(m_ScrollDirection == ScrollDirection.vertical) {
-			float width = m_ContentBox.sizeDelta.y;
+			float contentHeight = m_ContentBox.sizeDelta.y;
 			RectTransform target = contentList[i];
 			var targetHeight = target.rect.size.y;
 
 			// Find full distance of target item from the top of my scroll
 			// position.
-			pos = width - -target.localPosition.y;
+			pos = contentHeight - -target.localPosition.y;
 
 			// Subtract off the border offset
 			pos -= targetHeight * 1.5f;
@@ -170,7 +170,7 @@ public class ScrollBox : MonoBehaviour {
 			pos -= scrollSize * 0.5f;
 
 			// Then normalize
-			var maxY = width - scrollSize;
+			var maxY = contentHeight - scrollSize;
 			// If the content is no taller than the view, maxY is zero or negative and the result
 			// is not a valid position.
 			pos /= maxY;
