@@ -893,19 +893,19 @@ public class ScrollBox2 : MonoBehaviour
         {
             case LayoutType.Vertical:
                 {
-                    float paddingWidth = m_Padding.horizontal + (filteredCount > 0 ? m_ContentSize.x : 0);
+                    float contentBoxWidth = m_Padding.horizontal + (filteredCount > 0 ? m_ContentSize.x : 0);
                     // Spacing is added only between items, so n items get n - 1 gaps. An empty
                     // list collapses to just the padding.
-                    float paddingHeight = m_Padding.vertical + (m_ContentSize.y * filteredCount) + (m_Spacing.y * Mathf.Max(0, filteredCount - 1));
+                    float contentBoxHeight = m_Padding.vertical + (m_ContentSize.y * filteredCount) + (m_Spacing.y * Mathf.Max(0, filteredCount - 1));
 
-                    m_ContentBoxSize = new Vector2(paddingWidth, paddingHeight);
+                    m_ContentBoxSize = new Vector2(contentBoxWidth, contentBoxHeight);
                     break;
                 }
             case LayoutType.Horizontal:
                 {
-                    float paddingWidth = m_Padding.horizontal + (m_ContentSize.x * filteredCount) + (m_Spacing.x * Mathf.Max(0, filteredCount - 1));
-                    float paddingHeight = m_Padding.vertical + (filteredCount > 0 ? m_ContentSize.y : 0);
-                    m_ContentBoxSize = new Vector2(paddingWidth, paddingHeight);
+                    float contentBoxWidth = m_Padding.horizontal + (m_ContentSize.x * filteredCount) + (m_Spacing.x * Mathf.Max(0, filteredCount - 1));
+                    float contentBoxHeight = m_Padding.vertical + (filteredCount > 0 ? m_ContentSize.y : 0);
+                    m_ContentBoxSize = new Vector2(contentBoxWidth, contentBoxHeight);
                     break;
                 }
             case LayoutType.Grid:
@@ -913,13 +913,13 @@ public class ScrollBox2 : MonoBehaviour
                     // Grid columns are capped by the item count, so a row that is not full does
                     // not widen the content. Rows use ceiling division, so 5 items in 2 columns
                     // gives 3 rows.
-                    int width = Mathf.Min(filteredCount, m_Columns);
-                    int height = (filteredCount == 0) ? 0 : (filteredCount - 1) / m_Columns + 1;
+                    int columns = Mathf.Min(filteredCount, m_Columns);
+                    int rows = (filteredCount == 0) ? 0 : (filteredCount - 1) / m_Columns + 1;
 
-                    float paddingWidth = m_Padding.horizontal + (m_ContentSize.x * width) + (m_Spacing.x * Mathf.Max(0, width - 1));
-                    float paddingHeight = m_Padding.vertical + (m_ContentSize.y * height) + (m_Spacing.y * Mathf.Max(0, height - 1));
+                    float contentBoxWidth = m_Padding.horizontal + (m_ContentSize.x * columns) + (m_Spacing.x * Mathf.Max(0, columns - 1));
+                    float contentBoxHeight = m_Padding.vertical + (m_ContentSize.y * rows) + (m_Spacing.y * Mathf.Max(0, rows - 1));
 
-                    m_ContentBoxSize = new Vector2(paddingWidth, paddingHeight);
+                    m_ContentBoxSize = new Vector2(contentBoxWidth, contentBoxHeight);
                     break;
                 }
         }
