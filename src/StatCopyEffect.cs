@@ -90,11 +90,11 @@ public class StatCopyEffect : StatChangeEffect
 
         // Source and affected characters are chosen separately; affected defaults to the target
         // unless it is the caster.
-        Character stat = statSourceTarget == EffectTargetType.Target ? target.character : caster.character;
-        Character effected = statAffectedTarget == EffectTargetType.Caster ? caster.character : target.character;
+        Character sourceCharacter = statSourceTarget == EffectTargetType.Target ? target.character : caster.character;
+        Character affectedCharacter = statAffectedTarget == EffectTargetType.Caster ? caster.character : target.character;
 
-        float statValue = stat.GetStatValue(statSource) * statSourceFraction;
-        float effectedValue = effected.GetStatValue(statAffected);
+        float statValue = sourceCharacter.GetStatValue(statSource) * statSourceFraction;
+        float effectedValue = affectedCharacter.GetStatValue(statAffected);
 
         return statValue - effectedValue;
     }
