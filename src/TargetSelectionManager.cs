@@ -21,16 +21,16 @@ public class TargetSelectionManager : MonoBehaviour
         for (int i = 0; i < hits.Length; i++)
         {
             RaycastHit hit = hits[i];
-            BattleChar componentInParent = hit.transform.GetComponentInParent<BattleChar>();
-            if (componentInParent == null)
+            BattleChar battleChar = hit.transform.GetComponentInParent<BattleChar>();
+            if (battleChar == null)
             {
                 Debug.LogError(string.Format("TargetSelectionManager.SelectATarget: Selectable object {0} does not have a BattleChar script on it.", hit.transform.name), hit.collider);
             }
-            else if (componentInParent.characterCollider.GetInstanceID() == hit.collider.GetInstanceID())
+            else if (battleChar.characterCollider.GetInstanceID() == hit.collider.GetInstanceID())
             {
                 characterRaycasts.Add(hit);
             }
-            else if (componentInParent.inputCollider.GetInstanceID() == hit.collider.GetInstanceID())
+            else if (battleChar.inputCollider.GetInstanceID() == hit.collider.GetInstanceID())
             {
                 inputOnlyRaycasts.Add(hit);
             }
@@ -81,7 +81,7 @@ public class TargetSelectionManager : MonoBehaviour
         {
             return battleCharacter;
         }
-        BattleCharacter m_TargetedCharacter = BattleManager.Instance().skillManager.m_TargetedCharacter;
+        BattleCharacter targetedCharacter = BattleManager.Instance().skillManager.m_TargetedCharacter;
 
         // Input colliders can overlap between characters. The current skill target is skipped when
         // another candidate exists, a valid target beats an invalid one, and otherwise the nearer
@@ -99,7 +99,7 @@ public class TargetSelectionManager : MonoBehaviour
                 {
                     continue;
                 }
-                if (battleCharacter != null && inputCharacter == m_TargetedCharacter)
+                if (battleCharacter != null && inputCharacter == targetedCharacter)
                 {
                     continue;
                 }
@@ -107,7 +107,7 @@ public class TargetSelectionManager : MonoBehaviour
                 {
                     continue;
                 }
-                if (battleCharacter == null || (!battleCharacter.isValidTarget && inputCharacter.isValidTarget) || battleCharacter == m_TargetedCharacter || inputHit.distance < closestDistance)
+                if (battleCharacter == null || (!battleCharacter.isValidTarget && inputCharacter.isValidTarget) || battleCharacter == targetedCharacter || inputHit.distance < closestDistance)
                 {
                     closestDistance = inputHit.distance;
                     battleCharacter = inputCharacter;
