@@ -206,12 +206,12 @@ public class SummonPortalBehaviour : MonoBehaviour, IGameMenu {
             }
 
             string imageTag = GSCharacter.ByClassID(m_HeroID).image;
-            Sprite tex = DMBundleUtil.LoadAsset<Sprite>(imageTag);
-            Texture tex_ = SpriteAsTexture(tex);
-            if(tex_ != null) {
+            Sprite heroSprite = DMBundleUtil.LoadAsset<Sprite>(imageTag);
+            Texture heroTexture = SpriteAsTexture(heroSprite);
+            if(heroTexture != null) {
                 MeshRenderer[] renderers2 = mSummonObject2.GetComponentsInChildren<MeshRenderer>();
                 foreach(MeshRenderer renderer in renderers2) {
-                    renderer.material.SetTexture("_HeroTex", tex_);
+                    renderer.material.SetTexture("_HeroTex", heroTexture);
                 }
             }
         }
@@ -265,8 +265,8 @@ public class SummonPortalBehaviour : MonoBehaviour, IGameMenu {
             Core.Util.SetLayer(go, "character layer", true);
 
             if(m_SummonIsHeroPieces) {
-                ParticleSystem[] pches = mSummonObject1.GetComponentsInChildren<ParticleSystem>(true);
-                foreach(ParticleSystem p in pches) {
+                ParticleSystem[] particleSystems = mSummonObject1.GetComponentsInChildren<ParticleSystem>(true);
+                foreach(ParticleSystem p in particleSystems) {
                     p.gameObject.SetActive(false);
                 }
 
