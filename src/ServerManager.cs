@@ -2063,14 +2063,14 @@ public class ServerManager : MonoBehaviour
 
             var focusDelta = currentTime - (long)m_LostFocusTimestamp;
 
-            long lastFocusTime = GSProperties.ByIdAsInt("game reload time in village");
+            long reloadThreshold = GSProperties.ByIdAsInt("game reload time in village");
 
             if (BattleManager.Instance() != null)
             {
-                lastFocusTime = GSProperties.ByIdAsInt("game reload time in battle");
+                reloadThreshold = GSProperties.ByIdAsInt("game reload time in battle");
             }
 
-            if (focusDelta >= lastFocusTime)
+            if (focusDelta >= reloadThreshold)
             {
                 Debug.Log("Resetting game due to time away");
                 StartSceneManager.RestartGame();
