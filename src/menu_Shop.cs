@@ -229,12 +229,12 @@ public class menu_Shop : GameMenu, IGameMenu
 					GameObject pfb = Resources.Load(prefab) as GameObject;
 					GameObject clone = Instantiate<GameObject>(pfb);
 					clone.name = Core.Str.Build(pfb.name, " ", item.name);
-					RectTransform replit = clone.GetComponent<RectTransform>();
+					RectTransform itemRect = clone.GetComponent<RectTransform>();
 					m_Ids.Add(tieredID);
-					replit.GetComponent<listItem_Shop>().Setup(item, false, new listItem_Shop.itemSelected(BuyItem),
+					itemRect.GetComponent<listItem_Shop>().Setup(item, false, new listItem_Shop.itemSelected(BuyItem),
 						((item.ID != tutStoreKeyID) && isTutorial));
 
-					purchasesList.AddItem(replit);
+					purchasesList.AddItem(itemRect);
 				}
 			}
 		}
