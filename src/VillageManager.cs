@@ -573,18 +573,18 @@ public class VillageManager : MonoBehaviour {
             SceneManager.LoadScene("StartScene");
         }
 
-        var schede = GSSchedule.GetSchedulablesForCurrentDate<ReadoutEvent>();
+        var readoutEvents = GSSchedule.GetSchedulablesForCurrentDate<ReadoutEvent>();
         // Only the first scheduled readout per category is kept; later ones for the same category
         // are skipped.
-        for (int i = 0; i < schede.Count; i++) {
-            if(m_ReadoutOverrides.ContainsKey(schede[i].readoutCategory)) continue;
+        for (int i = 0; i < readoutEvents.Count; i++) {
+            if(m_ReadoutOverrides.ContainsKey(readoutEvents[i].readoutCategory)) continue;
             
-            m_ReadoutOverrides.Add(schede[i].readoutCategory, schede[i]);
+            m_ReadoutOverrides.Add(readoutEvents[i].readoutCategory, readoutEvents[i]);
 
             // A defaulted-category readout with item_id other than -1 becomes the active override
             // at startup.
-            if(schede[i].item_id != -1 && schede[i].readoutCategory == ReadoutEvent.ReadoutCategory.defaulted) {
-				ReadoutOverride = schede[i];
+            if(readoutEvents[i].item_id != -1 && readoutEvents[i].readoutCategory == ReadoutEvent.ReadoutCategory.defaulted) {
+				ReadoutOverride = readoutEvents[i];
 				currentCategory = ReadoutEvent.ReadoutCategory.defaulted;
 			}            
         }
