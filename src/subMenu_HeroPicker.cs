@@ -538,11 +538,11 @@ public class subMenu_HeroPicker : SubMenu
         this.fightPressed = fightPressed;
         this.backPressed = backPressed;
 
-        var represents = SetupOpponentProperties();
-        foreach(var classId in represents.Keys)
+        var enemyPowerByClass = SetupOpponentProperties();
+        foreach(var classId in enemyPowerByClass.Keys)
         {
             var panel = Instantiate(m_EnemyPanelPrefab);
-            panel.SimpleSetUp(classId, represents[classId]);
+            panel.SimpleSetUp(classId, enemyPowerByClass[classId]);
             m_EnemyScrollBox.AddItem(panel.GetComponent<RectTransform>());
         }
 
