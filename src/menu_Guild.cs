@@ -489,7 +489,7 @@ public class menu_Guild : GameMenu, IGameMenu
             // until the keyboard is opened again.
             if( chatKeyboard.done && !chatKeyboard.wasCanceled )
             {
-                string chatText = FilterBullshit(chatKeyboard.text);
+                string chatText = TrimLineBreaks(chatKeyboard.text);
                 SendChatMessage(chatText);
                 chatKeyboard = null;
             } else if (chatKeyboard.active )
@@ -553,7 +553,7 @@ public class menu_Guild : GameMenu, IGameMenu
         }
     }
 
-    string FilterBullshit( string raw )
+    string TrimLineBreaks( string raw )
     {
         // Strips only leading and trailing newlines and carriage returns. Spaces and inner line
         // breaks are kept.
