@@ -891,9 +891,9 @@ public class menu_HeroCollections : GameMenu, IGameMenu
     private bool IsAtMaxLevel()
     {
         if (m_SelectedUnit == null) return false;
-        int currentUnitMaxLevel = m_SelectedUnit.rarity;
+        int rarity = m_SelectedUnit.rarity;
 
-        int level = GSLevelExperience.levelFromExperience(currentUnitMaxLevel, m_CurrentUnitExp);
+        int level = GSLevelExperience.levelFromExperience(rarity, m_CurrentUnitExp);
         // Uses the locally accumulated m_CurrentUnitExp, not server data, so the cap is detected
         // as soon as batched potions push the displayed exp over it.
         return ((level / 10) >= m_SelectedUnit.rank);
