@@ -39,22 +39,22 @@ public class VillageEffects : MonoBehaviour
     public void InstantiateEffect( EffectType eType, Vector3 worldPos, Vector3 offset = default( Vector3 ), float lifeTime = 5.0f )
     {
 
-        GameObject m_FX = null;
-        m_FX = Instantiate( m_effectsList[ (int)eType ] );
-        m_FX.transform.position = worldPos + offset;
-        Destroy( m_FX, lifeTime );
-		m_FX.gameObject.layer = 5;
-		for ( int i = 0; i < m_FX.gameObject.transform.childCount; ++i ) 
-			m_FX.gameObject.transform.GetChild(i).gameObject.layer = 5;
+        GameObject fx = null;
+        fx = Instantiate( m_effectsList[ (int)eType ] );
+        fx.transform.position = worldPos + offset;
+        Destroy( fx, lifeTime );
+		fx.gameObject.layer = 5;
+		for ( int i = 0; i < fx.gameObject.transform.childCount; ++i ) 
+			fx.gameObject.transform.GetChild(i).gameObject.layer = 5;
     }
 
     public void InstantiateUIEffect( EffectType eType, RectTransform targetRect, Vector3 offset = default( Vector3 ), float lifeTime = 5.0f )
     {
-        GameObject m_FX = null;
-        m_FX = Instantiate( m_effectsList[ (int)eType ] );
-        m_FX.name = "UI effect";
-        m_FX.transform.position = targetRect.transform.position + offset;
-        Destroy( m_FX, lifeTime );
+        GameObject fx = null;
+        fx = Instantiate( m_effectsList[ (int)eType ] );
+        fx.name = "UI effect";
+        fx.transform.position = targetRect.transform.position + offset;
+        Destroy( fx, lifeTime );
     }
 
     private void Awake()
