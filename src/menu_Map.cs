@@ -515,13 +515,13 @@ public class menu_Map : GameMenu, IGameMenu
 		var showingFTUE = DB.StoryDB.DoTutorialStoryIfNotDone("Map");
 		if(!showingFTUE)
 		{
-			DB.StoryDB.BattleStory bse = DB.StoryDB.CheckForVillageStory(DB.StoryDB.storyType.villageWorldMap);
+			DB.StoryDB.BattleStory villageStory = DB.StoryDB.CheckForVillageStory(DB.StoryDB.storyType.villageWorldMap);
 	
 			var isShowingCutscene = false;
-			if(bse != null)
+			if(villageStory != null)
 			{
 				isShowingCutscene = true;
-				PopupManager.Instance().NewStoryPopup(bse, ()=> { isShowingCutscene = false; }, true);
+				PopupManager.Instance().NewStoryPopup(villageStory, ()=> { isShowingCutscene = false; }, true);
 				AudioManager.Instance.SetGameState(AudioManager.GameState.VILLAGE_MAP, "story");
 				// Waits for the village story to finish before scrolling, and restores the music
 				// state afterwards.
