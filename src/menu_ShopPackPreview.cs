@@ -125,27 +125,12 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 		if (rewards != null && rewards.Count > 0)
 		{
 			string rewardString = "menu_ShopPackPreview.Setup: Pack contents:";
-			int itemCount = 0;
 			foreach (var qci in rewards)
 			{
 				rewardString += "\n" + qci.item.name + "(" + qci.item.ID + ")";
-				if (qci.item.category == (int)ItemCategory.Multipurpose) // counted by its expanded contents
-				{
-					itemCount += CountListItems(CraftingDB.FlattenMultipurposeQC(qci.item.name_id));
-					continue;
-				}
-				// Currency rewards (category 10) count the currency amount and not maxQuantity.
-				// This count must match the filter in SpawnListItems, or the row split will not
-				// line up.
-				int qty = (qci.item.category == (int)ItemCategory.Currency) ? ItemDB.CurrencyAmount(qci.item.ID) : qci.maxQuantity;
-				if (qty <= 0 || qci.item.category == (int)ItemCategory.UltraRare) // Skip quantity. It's a roll for highlight.
-				{
-					continue;
-				}
-
-				itemCount++;
 			}
 			Debug.Log(rewardString);
+			int itemCount = CountListItems(rewards);
 
 			int initCount = 0;
 			// Rewards are grouped by item id only to control order; each entry in a group still
@@ -339,6 +324,11 @@ public class menu_ShopPackPreview : GameMenu, IGameMenu
 		}
 	}
 
+	/// <summary>
+	/// Counts the views SpawnListItems makes, multipurpose items by their expanded contents.
+	/// Currency rewards (category 10) count the currency amount and not maxQuantity. This count
+	/// must match the filter in SpawnListItems, or the row split will not line up.
+	/// </summary>
 	private int CountListItems(IEnumerable<CraftingDB.QuantityChanceItem> rewards)
 	{
 		int count = 0;
