@@ -243,7 +243,7 @@ public class ServerManager : MonoBehaviour
 
 	public void SendWWWMessage(string fieldName, string fieldString, string source, Action<string> callback = null, Action<ServerObj_Response> processedCallback = null, bool showSmallLoad = true)
 	{	
-		Debug.Log("<color=green>[SERVER MANAGER] --> </color> sending " + source + ": " + fieldString);
+		Debug.Log("<color=green>[SERVER MANAGER] --> </color> sending " + source);
 
 		StartCoroutine(SendWWWMessageEnum(fieldName, fieldString, source, callback, processedCallback, showSmallLoad));
 	}
@@ -2023,6 +2023,7 @@ public class ServerManager : MonoBehaviour
 
 			if (processedCallback != null)
 				processedCallback(null);
+			return;
 		}
 
 		if (serv != null && serv.success)

@@ -23,7 +23,7 @@ public class StartTests
         List<int> polls = new List<int>();
         Application.LogCallback log = (text, stackTrace, type) =>
         {
-            if (text.Contains("\"guild.getGuildInfo\""))
+            if (text.EndsWith("sending guild.getGuildInfo"))
                 polls.Add(Time.frameCount);
         };
         Application.logMessageReceived += log;
