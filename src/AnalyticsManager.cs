@@ -629,7 +629,7 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 
 	void PetSold(Pet pet, string source)
 	{
-		var trackingEvent = new TrackingEvent("pet_upgraded");
+		var trackingEvent = new TrackingEvent("pet_sold");
 		trackingEvent.Payload["source"] = source;
 		trackingEvent.Payload["pet_name"] = pet.id;
 		trackingEvent.Payload["pet_rarity"] = pet.rarity;
