@@ -9,8 +9,7 @@ public class Button_EquipPet : MonoBehaviour {
   public void Setup(Pet pet)
   {
     m_Pet = pet;
-    // Every pet shows the same sprite regardless of which pet it is.
-    m_petImg.SetSprite("Button_Pet_Cat");
+    m_petImg.SetSprite(pet.image);
   }
 
   public void ClearInfo()

@@ -37,6 +37,7 @@ public class subMenu_HeroInfo : GameMenu
 		int critDmg = Mathf.RoundToInt(c.CritDamage * 100);
 
 		m_txtHp.text = string.Empty + Mathf.RoundToInt(c.maxHP);
+		m_txtAtt.text = string.Empty + Mathf.RoundToInt(c.attackDamageBasic);
 		m_txtDef.text = string.Empty + Mathf.RoundToInt(c.Defense * 100).ToString();
 		m_txtCrit.text = string.Empty + crit;
 		// Penetration and special are always shown as 0.
