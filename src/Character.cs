@@ -97,8 +97,8 @@ public class Character : GSCharacter
             return ColorConstants.RarityColor(rarity);
         }
     }
-    public string rarityNameWithRank { get { return rarityNameForNumber(isMaxRank ? rarity + 1 : rarity); } }
-    public string rarityNameForMaxRank { get { return rarityNameForNumber(rarity + 1); } }
+    public string rarityNameWithRank { get { return rarityNameForNumber(isMaxRank ? rarity + 1 : rarity) ?? rarityName; } }
+    public string rarityNameForMaxRank { get { return rarityNameForNumber(rarity + 1) ?? rarityName; } }
     public override string rarityIcon
     {
         // Title-casing uses the current thread culture, so the icon name can vary between locales.

@@ -274,10 +274,9 @@ public class GSCharacter : GSStaticData<GSCharacter>
 
 	[JsonIgnore] public string rarityName { get { return rarityNameForNumber(rarity); } }
 	/// <summary>
-	/// One rarity above the character's own. For rarity 6 there is no 7, so this is null and
-	/// maxRarityIcon throws in ToTitleCase.
+	/// One rarity above the character's own; the highest rarity, with none above it, keeps its own.
 	/// </summary>
-	[JsonIgnore] public string maxRarityName { get { return rarityNameForNumber(rarity+1); } }
+	[JsonIgnore] public string maxRarityName { get { return rarityNameForNumber(rarity+1) ?? rarityName; } }
 	/// <summary>
 	/// Title-cases the rarity name and strips spaces, so "very rare" becomes "Ico_Rarity_VeryRare".
 	/// This uses the current culture, so culture-specific casing can change the name. A rarity
