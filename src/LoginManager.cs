@@ -157,7 +157,13 @@ public class LoginManager : MonoBehaviour
     /// </summary>
     private void Response_CreateNewUser(string text)
     {
-        newUserLoginObj newUser = JsonConvert.DeserializeObject<newUserLoginObj>(text);
+        // A missing reply or a refused creation stores nothing and offers the same restart as a
+        // failed login.
+        newUserLoginObj newUser = text == null ? null : JsonConvert.DeserializeObject<newUserLoginObj>(text);
+        if (newUser == null || !newUser.success) {
+            PopupManager.Instance().NewOkayPopup(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Issue, I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_CouldNotConnect, () => StartSceneManager.RestartGame());
+            return;
+        }
         BlitzPlayerPrefs.SetInt("userID", newUser.userID);
         ELog.setUserID(newUser.userID);
         BlitzPlayerPrefs.SetString("userPass", newUser.pass);
