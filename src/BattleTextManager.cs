@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -191,7 +192,7 @@ public class BattleTextManager : MonoBehaviour
 			return false;
 		}
 
-		return s_Singleton.FindQueueIndex (queueID, s_Singleton.m_ShortTermQueues) >= 0;
+		return s_Singleton.m_ShortTermQueues.Concat (s_Singleton.m_LongTermQueues).Any (queue => queue.GetId () == queueID && queue.m_QueuedText.Count > 0);
 	}
 
 	/// <summary>
@@ -280,8 +281,7 @@ public class BattleTextManager : MonoBehaviour
 	private void StartQueuedBattleText(int queueID, int shortTermQueueIndex)
 	{
 		// Triggering a queue that was never used creates empty entries in both lists. Queue
-		// entries persist after they empty out, and IsTextQueued reports any existing short-term
-		// entry, even an empty one.
+		// entries persist after they empty out, so IsTextQueued looks at the texts they hold.
 		if (shortTermQueueIndex < 0)
 		{
 			shortTermQueueIndex = m_ShortTermQueues.Count;
