@@ -3,7 +3,7 @@ using System.Linq;
 
 /// <summary>
 /// A summon key (the item itemID): the summon group it draws from, the portal prefab it opens,
-/// its place in the key list and whether it is listed (hidden 1 or more shows it).
+/// its place in the key list and whether it is listed (hidden 1 or more keeps it out).
 /// </summary>
 [System.Serializable]
 public class GSSummonKey : GSStaticData<GSSummonKey>

@@ -254,8 +254,8 @@ public class listItem_Character : MonoBehaviour, ScrollBox2ListItem<HeroGridData
 
                 foreach (GSSummonKey key in heroKeys)
                 {
-                    // Keys with hidden below 1 are skipped.
-                    if (key.hidden < 1)
+                    // Hidden keys, with hidden 1 or more, are skipped.
+                    if (key.hidden >= 1)
                     {
                         continue;
                     }

@@ -69,7 +69,7 @@ public class menu_HeroSummoner : GameMenu, IGameMenu
             Destroy(item.gameObject);
         m_KeyItems.Clear();
 
-        foreach (GSSummonKey key in GSStaticData<GSSummonKey>.data.Values.Where(k => k.hidden >= 1).OrderBy(k => k.sortOrder))
+        foreach (GSSummonKey key in GSStaticData<GSSummonKey>.data.Values.Where(k => k.hidden < 1).OrderBy(k => k.sortOrder))
         {
             int quantity;
             BlitzHelper.currentUser.items.TryGetValue(key.itemID, out quantity);
