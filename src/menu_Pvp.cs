@@ -689,9 +689,9 @@ public class menu_Pvp : GameMenu, IGameMenu
 
         int num = BlitzPlayerPrefs.GetInt("PVPKillsMax", 0);
         int num2 = BlitzPlayerPrefs.GetInt("ScheduableKillsMax", 0);
-        // Both stored values are compared with a seconds-until-reset count, yet PVPKillsMax is
-        // written below as a DB timestamp.
-        if (num < GetSecondsTillChestReset())
+        // PVPKillsMax holds the chest reset time of the day the max-kill tooltip last refused a
+        // match, so it refuses once a day; ScheduableKillsMax is compared with a seconds count.
+        if (num < BlitzHelper.currentUser.pvpChestResetTS)
         {
             blockPVPKillCount = true;
         }
@@ -725,7 +725,7 @@ public class menu_Pvp : GameMenu, IGameMenu
         {
 			Tooltip.Get().OpenTooltip("ArenaMaxKill");
 
-            BlitzPlayerPrefs.SetInt("PVPKillsMax", (int)DBTimeHelper.GetCurrentDBTimestamp());
+            BlitzPlayerPrefs.SetInt("PVPKillsMax", (int)BlitzHelper.currentUser.pvpChestResetTS);
             if (resetMatchmaking != null)
             {
                 resetMatchmaking();
