@@ -782,13 +782,14 @@ public class VillageManager : MonoBehaviour {
             m_SummonAlertKey = FindObjectOfType<MotherKey>().gameObject.AddComponent<SummonKeyNotifier>();
         }
         // Runs once each time the stack goes empty. RegisterMenuToStack and the ReadoutOverride
-        // setter clear the flag, so the bars are restored again the next time the stack drains.
+        // setter clear the flag, so the bars are restored again the next time the stack drains;
+        // it is set after SetTopVisible, whose own readout change would clear it.
         if (m_MenuStack.Count <= 0 && !m_StackEmptyReset)
         {
-            m_StackEmptyReset = true;
             SetBottomVisible(true);
             SetLeftVisible(true);
             SetTopVisible(true, true, true, true, true, true, true, true, false, true, ReadoutEvent.ReadoutCategory.defaulted);
+            m_StackEmptyReset = true;
         }
         
         // The queue only advances once the village is ready and no popup is showing, so queued
