@@ -549,8 +549,8 @@ public class menu_Options02 :  GameMenu, IGameMenu
         PopupManager.Instance().NewConfirmationPopup(
             ScriptLocalization.TXT_UI_AccountConflict_AccountFound,
             messageString,
-            ScriptLocalization.TXT_UI_Generic_Cancel,
             ScriptLocalization.TXT_UI_Generic_Yes,
+            ScriptLocalization.TXT_UI_Generic_Cancel,
             new UnityAction(AcceptConflict),
             new UnityAction(DeclineConflict),
             ColorConstants.buttonYellow, ColorConstants.buttonRed);
