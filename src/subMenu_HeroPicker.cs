@@ -311,8 +311,9 @@ public class subMenu_HeroPicker : SubMenu
             }
             else if (Vector3.Distance(Input.mousePosition, m_InitialTouchPosition) > Screen.width * 0.01f || !m_MapHeroWindows.m_Windows[m_TouchedWindowIndex].m_Camera.pixelRect.Contains(Input.mousePosition))
             {
-                // The slot number is used as an index into the panel list here.
-                if (!m_HeroPanelData[m_TouchedWindowIndex].IsLocked)
+                // The lock is read from the panel of the hero in the touched slot; an empty slot has none.
+                int panelIndex = GetHeroPanelIndex(m_SelectedUnits[m_TouchedWindowIndex]);
+                if (panelIndex < 0 || !m_HeroPanelData[panelIndex].IsLocked)
                 {
                     OnWindowDrag(m_TouchedWindowIndex);
                 }
@@ -396,6 +397,7 @@ public class subMenu_HeroPicker : SubMenu
         }
         m_IsPvp = true;
         m_IsEvent = false;
+        m_DraftCount = -1;
         SetUp(new Dictionary<int, List<Character>>() { { 1, enemies } }, fightPressed, backPressed);
     }
 
@@ -462,6 +464,7 @@ public class subMenu_HeroPicker : SubMenu
         }
         m_IsPvp = false;
         m_IsEvent = false;
+        m_DraftCount = -1;
         SetUp(enemies, fightPressed, backPressed);
     }
 
@@ -474,6 +477,7 @@ public class subMenu_HeroPicker : SubMenu
 
         m_IsPvp = false;
         m_IsEvent = true;
+        m_DraftCount = -1;
 
         int stamCost = DB.BattleDB.GetBattleStaminaCost(challengeBattle.battleID);
         Dictionary<int, List<Character>> enemies = GSBattleEnemy.GetBattleEnemies(challengeBattle.battleID);
@@ -892,6 +896,11 @@ public class subMenu_HeroPicker : SubMenu
 
     private void UnitDragStartEvent(Character character, int unitIndex)
     {
+        // The tutorial's fight lock refuses a drop, so no drag starts under it.
+        if (tutorialFightLock)
+        {
+            return;
+        }
         if (character != null) unitIndex = GetHeroPanelIndex(character.unitID);
         // A die with no stock cannot be dragged.
         if (m_HeroPanelData[unitIndex].IsItem() && m_HeroPanelData[unitIndex].GetItemCount() <= 0)
@@ -951,7 +960,7 @@ public class subMenu_HeroPicker : SubMenu
         m_WindowsLoading[selectionIndex] = false;
         m_LoadingKeys[selectionIndex] = INVALID_ID;
         m_SelectedUnits[selectionIndex] = INVALID_ID;
-        Character sd = BlitzHelper.currentUser.units[unitId];
+        BlitzHelper.currentUser.units.TryGetValue(unitId, out Character sd);
         MenuModelLoader.Unload3DModel(m_LoadedUnits[selectionIndex]);
         m_LoadedUnits[selectionIndex] = 0;
         m_HeroPanelData[unitIndex].SetSelected(false);
@@ -1011,9 +1020,9 @@ public class subMenu_HeroPicker : SubMenu
         }
         else
         {
-            // The unit is not owned, so the slot is cleared. Loading still goes on afterwards with
-            // classId -1.
+            // The unit is not owned, so the slot is cleared and nothing is loaded.
             UnLoadUnit(unitIndex, selectionIndex, unitId);
+            return;
         }
 
         if (!IsSlotRollingEventDie(selectionIndex))
@@ -1348,7 +1357,7 @@ public class subMenu_HeroPicker : SubMenu
                 Debug.Log("Away in quest!!!");
                 int HeroInSQ = heroesInSideQuests[heroInSQIndex];
                 Debug.Log("Found hero ? " + HeroInSQ == null ? "it's null" : "we found it");
-                var heroSideQuest = userSideQuests.FirstOrDefault(x => x != null &&  x.units.Contains(HeroInSQ));
+                var heroSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && x.units.Contains(HeroInSQ));
                 if (heroSideQuest != null)
                 {
                     Debug.Log("Got heroSideQuest");
