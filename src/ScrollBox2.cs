@@ -375,12 +375,15 @@ public class ScrollBox2 : MonoBehaviour
         }
 
         m_Data.Clear();
-        // The pooled view lists are cleared without destroying their objects. Whatever CleanUp
-        // does with the views decides whether they remain in the hierarchy.
+        // The pooled views are destroyed with their lists, so none is left in the hierarchy.
         foreach (var items in m_ScrollBoxItems.Values)
         {
             if (items != null)
             {
+                foreach (var item in items)
+                {
+                    Destroy(item.rectTransform.gameObject);
+                }
                 items.Clear();
             }
         }
