@@ -182,8 +182,9 @@ public class NotificationManager : Singleton<NotificationManager>
     /// <summary>
     /// Moves a delay out of quiet hours. Hours before m_RestrictionEnd are pushed forward to that
     /// hour, for example a 03:xx time with end hour 8 gains 5 hours. Hours at or after
-    /// m_RestrictionStart are pulled back to the start of the start hour, for example 23:40 with
-    /// start 22 loses 1h40m. It uses local device time.
+    /// m_RestrictionStart are pulled back to the second before the start hour, for example 23:40:00
+    /// with start 22 loses 1h40m1s, or, when that is not ahead of now, pushed forward to the end
+    /// hour of the next morning. It uses local device time.
     /// </summary>
     private float CheckRestrictedTime(float delay)
     {
@@ -198,7 +199,10 @@ public class NotificationManager : Singleton<NotificationManager>
         else if (m_RestrictionStart <= notifTime.Hour)
         {
             newDelay -= (notifTime.Hour - m_RestrictionStart) * 3600;
-            newDelay -= notifTime.Minute * 60;
+            newDelay -= notifTime.Minute * 60 + notifTime.Second + 1;
+            // When quiet hours have already begun, the time moves on to the end hour instead.
+            if (newDelay <= 0f)
+                newDelay = delay + (24 - notifTime.Hour + m_RestrictionEnd) * 3600;
         }
 
         return newDelay;

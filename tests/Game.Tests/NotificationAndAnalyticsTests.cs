@@ -59,16 +59,17 @@ public class NotificationAndAnalyticsTests
     }
 
     [Theory]
-    [InlineData(12, 0, 0)]
-    [InlineData(3, 30, 6 * 3600)]
-    [InlineData(23, 40, -(3600 + 40 * 60))]
-    public void ReminderInQuietHoursIsMovedOutOfThem(int hour, int minute, int shift)
+    [InlineData(12, 0, 12, 0)]
+    [InlineData(3, 30, 9, 30)]
+    [InlineData(23, 40, 21, 59)]
+    public void ReminderInQuietHoursIsMovedOutOfThem(int hour, int minute, int landingHour, int landingMinute)
     {
         NotificationQueue queue = Queue();
         DateTime now = DateTime.Now, at = now.Date.AddDays(1).AddHours(hour).AddMinutes(minute).AddSeconds(30);
         float delay = (float)Math.Round((at - now).TotalSeconds);
         NotificationManager.Instance.QueueNotification("DailyReward1", delay);
-        Assert.Equal(delay + shift, queue.QueuedNotifications()["DailyReward1"].delay);
+        DateTime landing = now.AddSeconds(queue.QueuedNotifications()["DailyReward1"].delay);
+        Assert.Equal((landingHour, landingMinute), (landing.Hour, landing.Minute));
         UnityEngine.Engine.ApplicationPause(false);
     }
 
