@@ -24,5 +24,10 @@ public class MenuTests
 		Assert.False(village.IsMenuOpen(VillageManager.MenuType.Menu_Shop));
 		Assert.True(shop == null);
 		Assert.True(village.bottomUI.activeSelf);
+		// The bars are restored once per return home, so a bar hidden afterwards stays hidden.
+		village.SetBottomVisible(false);
+		World.Until(() => false, 2);
+		Assert.False(village.bottomUI.activeSelf);
+		village.SetBottomVisible(true);
 	}
 }

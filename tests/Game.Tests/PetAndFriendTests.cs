@@ -71,10 +71,13 @@ public class PetAndFriendTests
             menu_HeroCollections menu = HeroTests.OpenHero(knight);
             menu.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
             submenu_Pets pets = menu.GetComponentInChildren<submenu_Pets>();
+            int logged = KHD.FlurryAnalytics.Instance.LoggedEvents.Count;
             pets.ButtonMassSell();
             menu.GetComponentsInChildren<listItem_CollectionPet>().Single(r => r.pet == cat).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             pets.ButtonMassSell();
             Assert.True(World.Until(() => !BlitzHelper.currentUser.pets.ContainsKey(9615)));
+            // The sale is tracked as a sale, with the pet's price.
+            Assert.Contains(KHD.FlurryAnalytics.Instance.LoggedEvents.Skip(logged), e => e.Key == "pet_sold" && e.Value["coin_value"] == cat.sellPrice.ToString());
             Assert.False(Server.Record.pets.ContainsKey(9615));
             Assert.True(World.Until(() => menu.GetComponentsInChildren<listItem_CollectionPet>().All(r => r.pet != cat)));
             Assert.Contains(owl, menu.GetComponentsInChildren<listItem_CollectionPet>().Select(r => r.pet));

@@ -92,6 +92,21 @@ public class ServerResponseTests
     }
 
     [Fact]
+    public void AnswerThatCannotBeParsedReachesTheCallerOnceAndItsPopupRestartsTheGame()
+    {
+        World.LogIn();
+        GameServer.Server.Record.pending["test.unknown"] = JObject.FromObject(new { cur = "none" });
+        List<string> answers = new List<string>();
+        ServerManager.Instance.SendWWWMessage("json", "{\"cmd\":\"test.unknown\"}", "test", answers.Add);
+        Assert.True(World.Until(() => answers.Count > 0));
+        World.Until(() => false, 10);
+        Assert.Equal(new string[] { null }, answers);
+        Popup(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_YouHaveBeenDisconnected).m_RightButton.onClick.Invoke();
+        Assert.True(World.Until(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000));
+        World.Village();
+    }
+
+    [Fact]
     public void LoggedOutAnswerAndSuspendedAccountEachShowTheirPopupWhoseOkayRestartsTheGame()
     {
         World.LogIn();

@@ -21,16 +21,20 @@ public class StartTests
     {
         World.Village();
         List<int> polls = new List<int>();
+        bool passwordLogged = false;
         Application.LogCallback log = (text, stackTrace, type) =>
         {
             if (text.EndsWith("sending guild.getGuildInfo"))
                 polls.Add(Time.frameCount);
+            passwordLogged |= text.Contains(GameServer.Server.Record.pass);
         };
         Application.logMessageReceived += log;
         try
         {
             StartSceneManager.RestartGame();
             Assert.True(World.Until(() => LoginManager.loggedIn && BlitzHelper.currentUser != null, 3000));
+            // The login request, which carries the password, is logged without its fields.
+            Assert.False(passwordLogged);
             World.Village();
             int interval = (int)Math.Round(GameServer.Server.Record.guildChatUpdateTime / Engine.FrameStep);
             int seen = polls.Count;
