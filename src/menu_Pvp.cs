@@ -689,8 +689,8 @@ public class menu_Pvp : GameMenu, IGameMenu
 
         int num = BlitzPlayerPrefs.GetInt("PVPKillsMax", 0);
         int num2 = BlitzPlayerPrefs.GetInt("ScheduableKillsMax", 0);
-        // PVPKillsMax holds the chest reset time of the day the max-kill tooltip last refused a
-        // match, so it refuses once a day; ScheduableKillsMax is compared with a seconds count.
+        // PVPKillsMax holds the chest reset time of the day whose max-kill refusal was shown, so
+        // the refusal comes once each day.
         if (num < BlitzHelper.currentUser.pvpChestResetTS)
         {
             blockPVPKillCount = true;
