@@ -105,6 +105,39 @@ public class HeroTests
         }
     }
 
+    /// <summary>
+    /// The hero collection from the village's hero button: the row of an unowned hero in keys state
+    /// shows one icon per ordinary key that summons it (the bronze key), and none for a hidden key.
+    /// </summary>
+    [Fact]
+    public void HeroInKeysStateShowsTheOrdinaryKeysThatSummonIt()
+    {
+        World.Village();
+        VillageManager village = VillageManager.Instance;
+        GSCharacterEvent rogue = GSCharacterEvent.ByClassId(GSCharacter.ByID("hero_rogue").classID);
+        HeroState main = rogue.m_MainState, post = rogue.m_PostState;
+        rogue.m_MainState = rogue.m_PostState = HeroState.InKeys;
+        GSStaticData<GSSummonKey>.data["key_hidden_test"] = new GSSummonKey { id = "key_hidden_test", itemID = 401, summonGroupID = "group_bronze", hidden = 1, sortOrder = 2 };
+        try
+        {
+            village.ButtonHeroCollection();
+            Assert.True(World.Until(() => village.IsMenuOpen(VillageManager.MenuType.Menu_HeroGrid)));
+            listItem_Character row = Assert.Single(village.GetMenu<menu_HeroGrid>().GetComponentsInChildren<listItem_Character>(),
+                r => r.m_NotificationText.text == LocUtil.Localize("TXT_SCRIPTS_ListItemCharacter_InKeys"));
+            SpriteSwapper[] icons = row.m_ObtainFromKey.transform.parent.GetComponentsInChildren<SpriteSwapper>();
+            Assert.Equal(new[] { "Key_Bronze" }, icons.Select(i => i.myImg.sprite.name));
+            Assert.False(row.m_ObtainFromKey.activeSelf);
+            village.CloseMenu(VillageManager.MenuType.Menu_HeroGrid);
+            Assert.True(World.Until(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_HeroGrid)));
+        }
+        finally
+        {
+            rogue.m_MainState = main;
+            rogue.m_PostState = post;
+            GSStaticData<GSSummonKey>.data.Remove("key_hidden_test");
+        }
+    }
+
     [Fact]
     public void AHeroAtTheTopRankHasNoRankUpCost()
     {

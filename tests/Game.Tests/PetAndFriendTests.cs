@@ -60,7 +60,7 @@ public class PetAndFriendTests
         }
     }
 
-    /// <summary>The pets tab's sell button: a pet tapped while picking is sold to the server and leaves the tab.</summary>
+    /// <summary>The pets tab's sell button: a pet tapped while picking is sold to the server and leaves the tab; each refill of the tab leaves only its own rows' views.</summary>
     [Fact]
     public void APetPickedInThePetsTabIsSold()
     {
@@ -78,6 +78,13 @@ public class PetAndFriendTests
             Assert.False(Server.Record.pets.ContainsKey(9615));
             Assert.True(World.Until(() => menu.GetComponentsInChildren<listItem_CollectionPet>().All(r => r.pet != cat)));
             Assert.Contains(owl, menu.GetComponentsInChildren<listItem_CollectionPet>().Select(r => r.pet));
+            // Back to the tab refills the list once more; the views of the earlier fills are gone a frame later.
+            menu.SetMenuState((int)menu_HeroCollections.MenuState.PROFILE);
+            menu.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
+            World.Until(() => false, 1);
+            ScrollBox2 box = pets.GetComponentInChildren<ScrollBox2>();
+            Assert.Equal(BlitzHelper.currentUser.pets.Count, box.GetCount());
+            Assert.Equal(box.GetCount(), box.scrollRect.content.GetComponentsInChildren<listItem_CollectionPet>(true).Length);
         }
         finally
         {
