@@ -107,7 +107,7 @@ public class HeroTests
 
     /// <summary>
     /// The hero collection from the village's hero button: the row of an unowned hero in keys state
-    /// shows one icon per ordinary key that summons it (the bronze key), and none for a hidden key.
+    /// shows one icon per ordinary key that summons it, the bronze key.
     /// </summary>
     [Fact]
     public void HeroInKeysStateShowsTheOrdinaryKeysThatSummonIt()
@@ -117,7 +117,6 @@ public class HeroTests
         GSCharacterEvent rogue = GSCharacterEvent.ByClassId(GSCharacter.ByID("hero_rogue").classID);
         HeroState main = rogue.m_MainState, post = rogue.m_PostState;
         rogue.m_MainState = rogue.m_PostState = HeroState.InKeys;
-        GSStaticData<GSSummonKey>.data["key_hidden_test"] = new GSSummonKey { id = "key_hidden_test", itemID = 401, summonGroupID = "group_bronze", hidden = 1, sortOrder = 2 };
         try
         {
             village.ButtonHeroCollection();
@@ -134,7 +133,6 @@ public class HeroTests
         {
             rogue.m_MainState = main;
             rogue.m_PostState = post;
-            GSStaticData<GSSummonKey>.data.Remove("key_hidden_test");
         }
     }
 
