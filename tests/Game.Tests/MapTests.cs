@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -135,6 +136,48 @@ public class MapTests
 			Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Map)));
 		}
 		finally { Restore(); }
+	}
+
+	/// <summary>
+	/// A hero away on a side quest is shown away in the map's team select, also when a quest that
+	/// holds no heroes (the server sends its units as []) comes before it in the player's list.
+	/// </summary>
+	[Fact]
+	public void HeroAwayOnASideQuestIsShownAwayInTheTeamSelect()
+	{
+		Heroes();
+		GameServer.PlayerRecord record = GameServer.Server.Record;
+		int end = (int)GameServer.Server.Now() + 3600;
+		record.sideQuests = new List<JObject> {
+			new JObject { { "userSideQuestID", 61 }, { "sideQuestID", 1 }, { "units", new JArray() }, { "complete", 0 }, { "endTS", end } },
+			new JObject { { "userSideQuestID", 62 }, { "sideQuestID", 1 }, { "units", new JArray(7001) }, { "complete", 0 }, { "endTS", end } } };
+		try
+		{
+			// The village fetches the side quests after the login.
+			World.Relaunch();
+			Assert.True(World.Until(() => Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests().Count == 2));
+			Assert.Null(Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests()[0].units);
+			menu_Map map = OpenMap();
+			map.ButtonOpenHeroPicker();
+			Assert.True(map.heroPicker.gameObject.activeSelf);
+			// The list holds every hero: the one on the quest is away on it, the others are free.
+			ScrollBox2 list = map.heroPicker.GetComponentInChildren<ScrollBox2>();
+			Assert.Equal(new[] { 62, 0, 0, 0 }, Enumerable.Range(7001, 4).Select(id => list.Find<MapHeroPanelData>(d => d.GetUnitID() == id).SideQuest?.userSideQuestID ?? 0));
+			// The player scrolls the list to the hero: its panel shows it away.
+			int index = list.FindIndex<MapHeroPanelData>(d => d.GetUnitID() == 7001);
+			list.scrollRect.horizontalNormalizedPosition = (float)index / Mathf.Max(1, list.GetCount() - 1);
+			MapHeroPanel away = null;
+			Assert.True(World.Until(() => (away = list.GetComponentsInChildren<MapHeroPanel>().FirstOrDefault(p => p.GetUnitID() == 7001)) != null));
+			Assert.Equal(62, away.currentUserSideQuest.userSideQuestID);
+			Assert.True(away.awayOnQuest.activeSelf);
+			map.CloseMenu();
+			Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Map)));
+		}
+		finally
+		{
+			record.sideQuests = new List<JObject>();
+			Restore();
+		}
 	}
 
 	[Theory]

@@ -79,6 +79,47 @@ public class PvpTests
         Done();
     }
 
+    /// <summary>
+    /// At the last daily chest's kill count, fight shows the max-kill tooltip and refuses the match
+    /// once; the next press that day goes on to matchmaking, and the next day refuses once again.
+    /// </summary>
+    [Fact]
+    public void FightAtTheDailyKillCapIsRefusedOnceEachDay()
+    {
+        World.Village();
+        int refusedOn = BlitzPlayerPrefs.GetInt("PVPKillsMax", 0);
+        int cap = GSProperties.ByIdAsInt(string.Format(menu_Pvp.GAUNTLET_CHEST_REQUIREMENTS_PROPERY, GSProperties.ByIdAsInt(menu_Pvp.GAUNTLET_CHEST_COUNT_PROPERTY)));
+        long reset = Server.Now() + 3600;
+        BlitzPlayerPrefs.SetInt("PVPKillsMax", 0);
+        try
+        {
+            foreach (long day in new[] { reset, reset + 86400 })
+            {
+                // That day's login brings the kills and the chest reset time.
+                Server.Record.pending["user.login"] = new JObject { { "userData", new JObject { { "pvpDailyKills", cap }, { "pvpChestResetTS", day } } } };
+                World.Relaunch();
+                Assert.Equal(day, BlitzHelper.currentUser.pvpChestResetTS);
+                Assert.False(Tooltip.Get().IsOpen());
+                Assert.False(Fight(Rival()), "fight at the cap was not refused on the day resetting at " + day);
+                Assert.True(Tooltip.Get().IsOpen());
+                Assert.Contains(I2.Loc.LocalizationManager.GetTranslation(GSTooltip.ByID("ArenaMaxKill").headerText), Tooltip.Get().GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
+                Assert.True(Server.Record.pending.ContainsKey("pvp.getOpponents"));
+                Tooltip.Get().CloseTooltip();
+                Done();
+                Assert.True(Fight(Rival()));
+                Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_PvpVersusMenu));
+                Done();
+            }
+        }
+        finally
+        {
+            BlitzPlayerPrefs.SetInt("PVPKillsMax", refusedOn);
+            Server.Record.pending.Remove("user.login");
+            Server.Record.pending.Remove("pvp.getOpponents");
+            World.Relaunch();
+        }
+    }
+
     [Fact]
     public void OpponentTeamPutsDefendersFirst()
     {
