@@ -183,10 +183,13 @@ public class Character : GSCharacter
         // A negative currentHp means start at full health. Otherwise the given value is rounded.
         newCharacter.hp = currentHp >= 0 ? UnityEngine.Mathf.Round(currentHp) : newCharacter.maxHP;
 
-        // These subscriptions invalidate the pet cache. The finalizer removes them, so an instance
-        // stays subscribed until it is collected.
-        PetManager.OnAnyUpdate += newCharacter.PetsUpdated;
-        PetManager.OnPetActivated += newCharacter.PetActivated;
+        // These subscriptions invalidate the pet cache. They hold the instance only weakly, so it can
+        // still be collected, and the finalizer removes them.
+        WeakReference<Character> weakCharacter = new WeakReference<Character>(newCharacter);
+        newCharacter._petsUpdated = (pets, source) => { Character c; if (weakCharacter.TryGetTarget(out c)) c.PetsUpdated(pets, source); };
+        newCharacter._petActivated = (pet, source) => { Character c; if (weakCharacter.TryGetTarget(out c)) c.PetActivated(pet, source); };
+        PetManager.OnAnyUpdate += newCharacter._petsUpdated;
+        PetManager.OnPetActivated += newCharacter._petActivated;
 
         return newCharacter;
     }
@@ -1019,13 +1022,16 @@ public class Character : GSCharacter
         _petCached = false;
     }
 
+    private Action<List<Pet>, string> _petsUpdated;
+    private Action<Pet, string> _petActivated;
+
     /// <summary>
     /// Detaches the pet handlers; this runs only when the garbage collector finalizes the object.
     /// </summary>
     ~Character()
     {
-        PetManager.OnAnyUpdate -= PetsUpdated;
-        PetManager.OnPetActivated -= PetActivated;
+        PetManager.OnAnyUpdate -= _petsUpdated;
+        PetManager.OnPetActivated -= _petActivated;
     }
 
     private bool _petCached = false;

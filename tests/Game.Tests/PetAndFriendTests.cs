@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using ServerObjects;
@@ -14,6 +16,24 @@ public class PetAndFriendTests
         Server.Record.pets[petID] = pet;
         PetManager.addPets(new[] { pet.ToObject<Pet>() }, "test");
         return BlitzHelper.currentUser.pets[petID];
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static WeakReference DropACharacter(string id)
+    {
+        return new WeakReference(Character.FromCharacter(GSCharacter.ByID(id)));
+    }
+
+    /// <summary>A character follows the pet updates, yet once the game drops it, it is collected.</summary>
+    [Fact]
+    public void ACharacterThatIsDroppedIsCollected()
+    {
+        World.LogIn();
+        WeakReference character = DropACharacter("hero_knight");
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(character.IsAlive);
     }
 
     static void RemovePets(params int[] petIDs)
