@@ -351,7 +351,7 @@ public class NotificationManager : Singleton<NotificationManager>
 
         if (BlitzHelper.currentUser != null)
         {
-            if (lastCooldown < DateTime.Now.AddSeconds(notif.cooldown * -1) || notif.cooldown < 0)
+            if ((lastCooldown < DateTime.Now.AddSeconds(notif.cooldown * -1) || notif.cooldown < 0) && BlitzHelper.currentUser.activeQuests != null)
             {
                 for(int i  = 0; i < BlitzHelper.currentUser.activeQuests.Length; i++)
                 {

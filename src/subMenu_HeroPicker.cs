@@ -565,9 +565,14 @@ public class subMenu_HeroPicker : SubMenu
         for(int i = 0; i < m_MapHeroWindows.m_Windows.Length; ++i){
             m_WindowsLoading[i] = false;
             m_LoadStartTimes[i] = 0.0f;
-            // Every slot is emptied before InitHeroes. Earlier picks come back only through the
-            // PlayerPrefs restore there.
+            // Every slot is emptied before InitHeroes, with its old model and any load still on
+            // its way. Earlier picks come back only through the PlayerPrefs restore there.
             m_SelectedUnits[i] = INVALID_ID;
+            m_LoadingKeys[i] = INVALID_ID;
+            if (m_HeroObjects[i] != null)
+            {
+                Destroy(m_HeroObjects[i]);
+            }
             UpdateUnitWindowState(i);
         }
 

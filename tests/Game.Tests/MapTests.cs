@@ -180,6 +180,38 @@ public class MapTests
 		}
 	}
 
+	/// <summary>A hero picked into the team select and then sent on a side quest is not restored when the team select opens again: its slot is empty and its model is gone.</summary>
+	[Fact]
+	public void HeroSentOnASideQuestLeavesAnEmptySlotWhenTheTeamSelectOpensAgain()
+	{
+		try
+		{
+			menu_Map map = OpenMap();
+			map.ButtonOpenHeroPicker();
+			subMenu_HeroPicker picker = map.heroPicker;
+			for (int slot = 0; slot < picker.GetSelectedUnits().Length; slot++)
+				picker.ButtonClearSlot(slot);
+			picker.GetComponentsInChildren<MapHeroPanel>().First(p => p.GetUnitID() == 7001).m_InfoButton.onClick.Invoke();
+			Transform anchor = VillageManager.Instance.m_MapHeroWindows.m_Windows[0].m_HeroAnchor;
+			Assert.True(World.Until(() => anchor.Cast<Transform>().Any(c => c.gameObject.activeInHierarchy)));
+			picker.ButtonBack();
+			GameServer.Server.Record.sideQuests = new List<JObject> { new JObject { { "userSideQuestID", 63 }, { "sideQuestID", 1 }, { "units", new JArray(7001) }, { "complete", 0 }, { "endTS", (int)GameServer.Server.Now() + 3600 } } };
+			bool fetched = false;
+			Singleton<SideQuestManager>.Instance.GetSideQuests(q => fetched = true);
+			Assert.True(World.Until(() => fetched));
+			map.ButtonOpenHeroPicker();
+			Assert.Equal(subMenu_HeroPicker.INVALID_ID, picker.GetSelectedUnits()[0]);
+			Assert.True(World.Until(() => !anchor.Cast<Transform>().Any(c => c.gameObject.activeInHierarchy)));
+			map.CloseMenu();
+			Assert.True(World.Until(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_Map)));
+		}
+		finally
+		{
+			GameServer.Server.Record.sideQuests = new List<JObject>();
+			Restore();
+		}
+	}
+
 	[Theory]
 	[InlineData(3f, 0L, 3f)]
 	[InlineData(3f, 10000000L, -1f)]
